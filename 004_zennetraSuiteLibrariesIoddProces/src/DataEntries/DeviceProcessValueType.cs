@@ -1,0 +1,9 @@
+namespace zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries
+{
+	public enum DeviceProcessValueType
+    {
+        NUMERIC_VALUE,
+        STRING_VALUE,
+        REPLACEMENT_TEXT
+    }
+}

@@ -1,0 +1,11 @@
+using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
+
+namespace DrateMex.Classes.ParameterizationConfiguration
+{
+    public class BaseConfigurationCommand
+    {
+        public BaseConfigurationCommand() { }
+
+
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace DrateMex.Classes
+{
+    public class RangeSliderEffect : RoutingEffect
+    {
+        public RangeSliderEffect() : base("XamarinDocs.RangeSliderEffect") { }
+    }
+}

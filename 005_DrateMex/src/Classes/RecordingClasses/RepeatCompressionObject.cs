@@ -1,0 +1,19 @@
+using DrateMex.Classes.BTPlug;
+using Newtonsoft.Json;
+
+namespace DrateMex.Classes.RecordingClasses
+{
+    public class RepeatCompressionObject
+    {
+        public StorageParser.RECORD_TIME_STAMP Timestamp;
+
+        public string ProcessData;
+
+        public string EventData;
+
+        public StorageParser.eDataObjectType EdataObjectType;
+
+        public RepeatCompressionObject() { }
+
+    }
+}

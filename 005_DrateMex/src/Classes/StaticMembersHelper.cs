@@ -1,0 +1,10 @@
+namespace DrateMex.Classes
+{
+    public static class StaticMembersHelper
+    {
+        public static bool IsBluetoothDisconnectionMessageInitiated = false;
+        internal static void AddTabBarItems()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using static System.Environment;
+
+namespace DrateMex.Classes
+{
+    public class UrlMaker
+    {
+        private const string urlPrefix = "https://ioddfinder.io-link.com/api/ioddarchive?";
+
+        public string GenerateUrl(Content device)
+        {
+            return (urlPrefix + string.Format("vendorId={0}&deviceId={1}&ioLinkRev={2}", device.VendorId, device.DeviceId, device.IoLinkRev));
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace DrateMex.Controls
+{
+    public class HtmlFormattedLabel : Label
+    {
+        #region constructors
+        public HtmlFormattedLabel() : base()
+        {
+
+        }
+
+        #endregion
+    }
+}

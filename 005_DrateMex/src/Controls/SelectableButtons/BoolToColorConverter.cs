@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using DrateMex.Classes;
+using DrateMex.Manager;
+using Xamarin.Forms;
+
+namespace DrateMex.Controls.SelectableButtons
+{
+    class  BoolToColorConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+           bool  action =(bool) value;
+           var param=(string)parameter;
+            switch (param)
+            {
+                case "SelectionIndicator":
+                    return action ? Color.FromHex("#FFFFFF") : Util.GetColor("ButtonUnselectedBgColor");              
+                case "Background":
+                    return action? Util.GetColor("ButtonSelectedBgColor"):Util.GetColor("ButtonUnselectedBgColor") ;                                 
+                default:
+                    return Color.Transparent;
+                    
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

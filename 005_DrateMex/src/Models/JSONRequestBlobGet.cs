@@ -1,0 +1,8 @@
+namespace DrateMex.Models
+{
+    public class JSONRequestBlobGet
+    {
+        public uint length { get; set; }
+        public double pos { get; set; }
+    }
+}

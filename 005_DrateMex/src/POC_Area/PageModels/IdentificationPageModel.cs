@@ -1,0 +1,20 @@
+namespace DrateMex.POC_Area.PageModels
+{
+    using System.Runtime.CompilerServices;
+
+    using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesISDU;
+
+    using DrateMex.Classes;
+
+    using Xamarin.Forms;
+
+    public class IdentificationPageModel : BasePageModel
+    {
+        #region Constructors and Destructors
+        public IdentificationPageModel()
+        {
+          
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,38 @@
+using DrateMex.Classes;
+using DrateMex.Enum;
+using DrateMex.Helpers;
+using DrateMex.Models;
+using DrateMex.Resources.Localization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Plugin.CrossLogger;
+using DrateMex.Classes.ParameterizationConfiguration;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+using DrateMex.brarerex.ParameterizationDashboard;
+using DrateMex.Settings;
+using DrateMex.CustomControls;
+using ZennetraIoddParserLibrary.ParserModule;
+using ZennetraIoddParserLibrary.DTO;
+using System.Reactive.Linq;
+using System.Reactive.Concurrency;
+using DrateMex.CustomControls.CustomGlassButton;
+using DrateMex.Common;
+using DrateMex.POC_Area.Commands;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
+using System.Reactive;
+using PlugCommandApi.Queuing;
+using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+using PlugCommandApi.Classes.Models.IoTCore.Response;
+using DrateMex.brarerex.OperationalControlView;
+
+namespace DrateMex.POC_Area.PageModels
+{
+    class ParameterizationSetupPageModel : BasePageModel
+    {
+        public ParameterizationSetupPageModel()
+        {
+        }
+    }
+}

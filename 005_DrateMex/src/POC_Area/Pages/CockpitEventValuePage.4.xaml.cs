@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DrateMex.POC_Area.Pages
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class CockpitEventValuePage : ContentView
+	{
+	}
+}

@@ -1,0 +1,17 @@
+using DrateMex.POC_Area.PageModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DrateMex.POC_Area.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CockpitEventValuePage : ContentView
+    {
+        public CockpitEventValuePage()
+        {
+            InitializeComponent();
+            CockpitProcessEventPageModel pageModel = new CockpitProcessEventPageModel();
+            this.BindingContext = pageModel;
+        }
+    }
+}

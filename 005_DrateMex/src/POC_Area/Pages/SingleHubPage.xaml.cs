@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace DrateMex.POC_Area.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class IdentificationPage : ContentView
+    {
+		public IdentificationPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

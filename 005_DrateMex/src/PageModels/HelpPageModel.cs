@@ -1,0 +1,11 @@
+using FreshMvvm;
+
+namespace DrateMex.PageModels
+{
+    public class HelpPageModel : Classes.BasePageModel
+    {
+        public HelpPageModel()
+        {
+        }
+    }
+}

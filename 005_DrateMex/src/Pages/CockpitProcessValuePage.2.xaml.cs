@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DrateMex.Pages
+{
+    public partial class CockpitProcessValuePage : ContentView
+    {
+        private void __InitComponentRuntime()
+        {
+            this.LoadFromXaml(typeof(CockpitProcessValuePage));
+            MainPage = (ContentView)this.FindByName("MainPage");
+            pvListView = (ListView)this.FindByName("pvListView");
+        }
+    }
+}

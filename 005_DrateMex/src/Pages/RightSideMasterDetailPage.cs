@@ -1,0 +1,31 @@
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
+using IODD_Analyzer.ShareService;
+using Xamarin.Essentials;
+using DrateMex.POC_Area.Pages;
+using DrateMex.POC_Area.PageModels;
+using Plugin.Toast;
+using DrateMex.Classes.ParameterizationConfiguration;
+using Xamarin.Forms;
+
+namespace DrateMex.Pages
+{
+    public interface IRightSideMasterDetailPage
+    {
+        void CloseDrawerMenu();
+        void OnPageSelected(int selectedPageIndex);
+        void OnProcessScreenSelected();
+        void OnEventsScreenSelected();
+        void OnDeviceInfoSelected();
+        void NavigateToHelpScreen();
+        void NavigateAdapterList();
+        void OnReadFromDeviceClicked();
+        void FinishedWritingParameterValuesOnDevice(int delayDuration);
+    }
+
+    public enum ToastPopupIcon
+    {
+        Ok,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace DrateMex.Services.BLOBTransfer
+{
+    public interface IBLOBTransferService
+    {
+        void ReadBlob(string blobId, IBLOBTransferServiceCallback callback);
+        void Dispose();
+        void Abort();
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace PlugCommandApi.Classes.BTPlug
+{
+    internal class JsonData
+    {
+        public string newvalue;
+    }
+
+    public class JsonResponseData
+    {
+        public string value;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using Newtonsoft.Json;
+
+namespace PlugCommandApi.Classes.BTPlug
+{
+    internal class JsonIndexData
+    {
+        public UInt16 index;
+       public byte subindex;
+    }
+}

@@ -1,0 +1,9 @@
+namespace PlugCommandApi.Classes.Enums
+{
+   public  enum DeviceType
+    {
+        MultiPlug,
+        InlinePlug,
+        Both
+    }
+}

@@ -1,0 +1,57 @@
+/*
+ * Reads an IoTCoreRequest back from JSON by hand. Writing is switched off, so serialization still
+ * uses the attribute-driven form. ReadJson expects the keys cid, data, IsIOLinkMasterRequest, url
+ * and code, and a missing cid, url or code makes it throw.
+ */
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+
+namespace PlugCommandApi.Classes.Models.IoTCore.JsonConverter
+{
+    public class IoTJsonConverter : Newtonsoft.Json.JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            if (objectType == typeof(IoTCoreRequest))
+                return true;
+
+            return false;
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            JObject jsonObject = JObject.Load(reader);
+
+            // Data keeps the raw JToken from the input, and Url is assigned after the flag, so the
+            // stored address is the url value as read.
+            var _target = new IoTCoreRequest
+            {
+                CommandId = Int32.Parse(jsonObject["cid"].ToString()),
+                Data = jsonObject["data"],
+                IsIOLinkMasterRequest = Convert.ToBoolean((jsonObject["IsIOLinkMasterRequest"])),
+                Url = jsonObject["url"].ToString(),
+                Code = Convert.ToInt32(jsonObject["code"].ToString())
+            };
+
+            return _target;
+        }
+
+        /// <summary>
+        /// Returning false makes Newtonsoft.Json use its default writer, so WriteJson is not
+        /// called.
+        /// </summary>
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+
+        }
+
+
+    }
+}

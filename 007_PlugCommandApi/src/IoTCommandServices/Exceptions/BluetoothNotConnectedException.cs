@@ -1,0 +1,10 @@
+using System;
+namespace PlugCommandApi.IoTCommandServices.Exceptions
+{
+    public class BluetoothNotConnectedException : Exception
+    {
+        public BluetoothNotConnectedException(string message) : base(message)
+        {
+        }
+    }
+}

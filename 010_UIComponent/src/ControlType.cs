@@ -1,0 +1,12 @@
+namespace UIComponent
+{
+    public enum ControlType
+    {
+        Entry,
+        Picker,
+        ReadOnly,
+        PickerWithEntry,
+        Button,
+        DatePicker
+    }
+}

@@ -1,0 +1,9 @@
+namespace UIComponent.Shared.TN
+{
+    public enum TypeOfGraph
+    {
+        AEPASP,
+        HNO,
+        FNO
+    }
+}
