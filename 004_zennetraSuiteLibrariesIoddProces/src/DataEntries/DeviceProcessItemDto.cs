@@ -5,7 +5,6 @@
  * display units by applying Gradient and then Offset. Items can be compared field by field with
  * their ranges matched by position, and cloned shallowly.
  */
-using zennetra.Suite.Libraries.IoddProcessDataConverter.Utils;
 using System;
 using System.Collections.Generic;
 
