@@ -138,9 +138,12 @@ namespace Plugin.CrossBluetooth
         /// <param name="ex"></param>
         /// <param name="errormessage"></param>
         /// <param name="isSuccess"></param>
-        internal static void RaiseBluetoothEvent(BluetoothEvent btEvent, object data, Exception ex, string errormessage, bool isSuccess)
+        internal static void RaiseBluetoothEvent(BluetoothEvent btEvent, object data, Exception ex = null, string errormessage = "", bool isSuccess = true)
         {
             object convertedType = null;
+            // A read routine hands over its whole response; the event carries its bytes.
+            if (data is ApiResponse<byte[]> response)
+                data = response.Data;
 
             // Convert.ChangeType returns a value that already has the target type unchanged, and
             // converts IConvertible values such as an int to bool. A null payload is left null, so

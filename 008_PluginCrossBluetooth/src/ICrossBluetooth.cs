@@ -82,5 +82,11 @@ namespace Plugin.CrossBluetooth
         BluetoothConnection GetBluetoothConnection();
     }
 
-    public enum PlugType { Inline, Multi }
+    public enum PlugType
+    {
+        Inline, Multi,
+        // Names the app uses for the same adapter kinds
+        BT_Inline = Inline, BtInline = Inline, Basic = Inline, BT_Plug = Inline, BluetoothFD = Inline, Ble = Inline, Hart = Inline, USB = Inline, P2P = Inline,
+        BT = Multi, Bluetooth = Multi, PlugBox = Multi
+    }
 }

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Text;
 using Android.Bluetooth;
 using System.IO;
-using Android.OS;
 using Java.IO;
 using Android;
 using Android.Content.PM;
@@ -22,7 +21,6 @@ using System.Threading.Tasks;
 using System.Threading;
 using static Plugin.CrossBluetooth.CrossBluetooth;
 using Android.Content;
-using Android.OS.Storage;
 using Plugin.CrossLogger;
 using Plugin.CrossBluetooth.Shared;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
@@ -186,7 +184,7 @@ namespace Plugin.CrossBluetooth.Android
             catch (Exception ex)
             {
                 CrossLogger.Current.Log(ex);
-                CrossLogger.Current.Log(LogLevel.Warn, "CrossBluetooth :: BluetoothManager :: Socket Creation Failed ::");
+                CrossLogger.Current.Log(LogLevel.Warning, "CrossBluetooth :: BluetoothManager :: Socket Creation Failed ::");
                 TasksAfterSocketConnectionFailed();
             }
 
@@ -355,9 +353,9 @@ namespace Plugin.CrossBluetooth.Android
                 DeviceName = connection.Name.ToString(),
                 AdapterFullName = connection.Name
             } ;
-            // A name that starts with this prefix, compared case-insensitively, is marked Classic;
-            // every other name is marked BLE.
-            BluetoothConnection.AdapterType =  BluetoothConnection.AdapterFullName.ToLower().StartsWith("E30446".ToLower()) ? PlugType.Classic: PlugType.BLE;
+            // A name that starts with the inline prefix, compared case-insensitively, is marked
+            // Inline; every other name is marked Multi.
+            BluetoothConnection.AdapterType =  BluetoothConnection.AdapterFullName.ToLower().StartsWith("E30446".ToLower()) ? PlugType.Inline: PlugType.Multi;
             if (BluetoothConnection.IsMultiAdapter())
             {
                 Task.Factory.StartNew(() => StartThreadPollingInputStream(), TaskCreationOptions.AttachedToParent)
@@ -442,17 +440,14 @@ namespace Plugin.CrossBluetooth.Android
         }
         
         /// <summary>
-        /// Cancelling the token first lets the loop exit at its next check; Abort stops a thread
-        /// blocked in Read. Clearing the field lets a later start build a new thread.
+        /// Cancelling the token lets the loop exit at its next check; a thread blocked in Read ends
+        /// when CloseActiveSocket then closes the stream. Clearing the field lets a later start
+        /// build a new thread.
         /// </summary>
         private void StopPollingThread()
         {
             CrossLogger.Current.Log(LogLevel.Debug, $"CrossBluetooth :: Start StopPollingThread");
             CancellationTokenSource?.Cancel();
-            if (thread != null && thread.IsAlive)
-            {
-                thread.Abort();
-            }
             thread = null;
             CrossLogger.Current.Log(LogLevel.Debug, $"CrossBluetooth :: End StopPollingThread");
         }
@@ -466,8 +461,8 @@ namespace Plugin.CrossBluetooth.Android
         private void ListenAndReadFromInputStream(object cancellationToken)
         {
             CrossLogger.Current.Log(LogLevel.Debug, $"CrossBluetooth :: Start ListenAndReadFromInputStream");
-            // A null argument leaves the default token, which is never cancelled, so only Abort
-            // can end the thread.
+            // A null argument leaves the default token, which is never cancelled, so only closing
+            // the stream can end the thread.
             CancellationToken token = default(CancellationToken);
             if (cancellationToken != null)
             {
@@ -694,7 +689,7 @@ namespace Plugin.CrossBluetooth.Android
                 response.IsSuccess = false;
                 if (raiseEvent)
                 {
-                    RaiseBluetoothEvent(BluetoothEvent.DataReceived, response, e, e.Message, success: false);
+                    RaiseBluetoothEvent(BluetoothEvent.DataReceived, response, e, e.Message, isSuccess: false);
                     return null;
                 }
                 else
@@ -809,7 +804,7 @@ namespace Plugin.CrossBluetooth.Android
                 response.IsSuccess = false;
                 if (raiseEvent)
                 {
-                    RaiseBluetoothEvent(BluetoothEvent.DataReceived, response, e, e.Message, success: false);
+                    RaiseBluetoothEvent(BluetoothEvent.DataReceived, response, e, e.Message, isSuccess: false);
                     return null;
                 }
                 else

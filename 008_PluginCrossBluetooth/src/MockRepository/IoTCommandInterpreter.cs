@@ -132,7 +132,7 @@ namespace Plugin.CrossBluetooth.MockRepository
 
                     var index = Convert.ToInt32(jsonObj["data"].Value<string>("index"));
                     var subindex = Convert.ToInt32(jsonObj["data"].Value<string>("subindex"));
-                    var value = jsonObj["data"].Value<string>("value");
+                    var value = jsonObj["data"].Value<string>("data");
                     var portNo = Convert.ToInt32(json.Substring(json.IndexOf('[') + 1, 1));
 
                     MockApiClient.Instance.WriteAcyclicDataToDevice(index, subindex, value, portNo, (result) =>
@@ -703,7 +703,7 @@ namespace Plugin.CrossBluetooth.MockRepository
                     {
                         cnt = eventNo,
                         dev = "00-02-01-06-DE-EE/iolinkmaster/iolinklbevent/datachanged",
-                        data = jobj
+                        payload = jobj
                     }
                 };
 
@@ -741,7 +741,7 @@ namespace Plugin.CrossBluetooth.MockRepository
                     {
                         cnt = IOLEventNo,
                         dev = $"00-02-01-06-DE-EE/iolinkmaster/port[{obj.PortNo}]/iolinkdevice/iolinkevent/datachanged",
-                        data = jobj
+                        payload = jobj
                     }
                 };
 

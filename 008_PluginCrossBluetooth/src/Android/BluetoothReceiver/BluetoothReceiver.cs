@@ -3,16 +3,15 @@ using System.Linq;
 using Android.App;
 using Android.Bluetooth;
 using Android.Content;
-using Android.Runtime;
 using Android.Util;
-using Plugin.CrossBluetooth.Exceptions;
-using Plugin.CrossBluetooth.Helpers;
 using Plugin.CrossLogger;
 
 namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 {
   [BroadcastReceiver(Enabled = true)]
   [IntentFilter(new[] { BluetoothDevice.ActionAclDisconnected,
+    BluetoothDevice.ActionFound,
+    BluetoothAdapter.ActionStateChanged,
     BluetoothAdapter.ActionDiscoveryStarted,
     BluetoothAdapter.ActionDiscoveryFinished,
     BluetoothDevice.ActionBondStateChanged,
@@ -40,7 +39,7 @@ namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 						CrossBluetooth.BluetoothEvent.DeviceDisconnected,
 						new BluetoothConnection { DeviceID = disconnectedDevice.Address, DeviceName = disconnectedDevice.Name, AdapterFullName = disconnectedDevice.Name }, null, string.Empty, true);
 
-					BluetoothManager.Instance.CloseActiveSocket(disposing: false);
+					BluetoothManager.Instance.CloseActiveSocket(raiseEvent: false);
 
 					break;
 
