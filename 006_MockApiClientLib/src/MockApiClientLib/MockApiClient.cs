@@ -93,7 +93,7 @@ namespace MockApiClientLib
                 opts.CloseTimeout = TimeSpan.FromMinutes(1);
             }).ConfigureLogging(option =>
                  {
-                     option.SetMinimumLevel(LogLevel.Information);
+                     option.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Information);
                      option.AddConsole();
                  }).Build();
 
