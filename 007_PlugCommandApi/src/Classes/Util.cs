@@ -11,8 +11,6 @@ using System.Text;
 using System.Net.Http;
 using PlugCommandApi.Interfaces;
 using PlugCommandApi.Classes.Models.IoTCore.Response;
-using Plugin.CrossBluetooth.Abstractions;
-using Plugin.CrossBluetooth.Implementation;
 
 namespace PlugCommandApi.Classes
 {

@@ -17,7 +17,10 @@ namespace PlugCommandApi.Constants
     {
         DeviceAdded=0,
         DeviceRemoved=1,
-        Unknown=2
+        Unknown=2,
+        Removed=DeviceRemoved,
+        AttachedDetaching=DeviceAdded,
+        DetachingAttaching=DeviceRemoved
     }
 
     /// <summary>

@@ -53,8 +53,31 @@ namespace PlugCommandApi.Enums
         GetIoTNetworkMacAddressMaster,
         GetIoTNetworkIPAddressMaster,
         GetProductNameMulti,
-        IoTCoreRequest
-        
+        IoTCoreRequest,
+
+        // Names the app uses for the same commands
+        SoftwareRev = GetSWVersion,
+        Vendor = GetVendorID,
+        VendorText = GetVendorText,
+        ProductName = GetProductName,
+        ProductUrl = GetProductText,
+        Revision = GetHWVersion,
+        SerialNumber = GetSerialNumber,
+        BluetoothName = GetPlugName,
+        SetFullDeviceNameComplete = SetPlugName,
+        ActivateFactoryDefaults = SetFactoryReset,
+        IoilStatus = GetIOLinkStatus,
+        ReadIoLinkSensorStatus = GetIOLinkStatus,
+        IOL_ReadAcyclic = IOLinkReadAcyclic,
+        PLUG_CMD_READ_VIA_INDEX = IOLinkReadAcyclic,
+        ReadStartAndStopParameter = GetStartStopRecording,
+        Btc_getStartStopRecording = GetStartStopRecording,
+        SetRecordingParameters = SetRecordingParameter,
+        GetCurrentRecordingParameters = GetRecordingParameter,
+        ReadStoredDataSector = GetStoredData,
+        APP_CMD_PLUG_ERASE = SetResetStoredData,
+        Btc_resetPlugEventLog = SetResetStoredData,
+        GetProcessData = GetLiveProcessData
 
     }
 

@@ -12,6 +12,15 @@ namespace PlugCommandApi.Enums
         /// <summary>
         /// Complext of nested JSON Types
         /// </summary>
-        Complex
+        Complex,
+
+        // Names the app uses for the same content types
+        Response = Unit,
+        StringEventContent = Unit,
+        StringCmd = Unit,
+        Success = Unit,
+        Command = Complex,
+        ValueObject = Complex,
+        Header = Complex
     }
 }

@@ -9,7 +9,7 @@ using PlugCommandApi.IoTCommandServices.Models;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive;
-using PlugCommandApi.Classes.Util;
+using PlugCommandApi.Classes;
 using PlugCommandApi.Constants;
 using PlugCommandApi.Classes.Models.Enums;
 using Zalrovia.Linerecorder.IoddParserLibrary.Utils.Exceptions;

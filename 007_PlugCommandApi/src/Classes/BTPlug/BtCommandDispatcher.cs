@@ -350,6 +350,12 @@ namespace PlugCommandApi.Classes.BTPlug
 
                         //All these below are of the JsonResponse type
                         case BtPlugCommandEnum.GetSWVersion:
+                        case BtPlugCommandEnum.GetHWVersion:
+                        case BtPlugCommandEnum.GetSerialNumber:
+                        case BtPlugCommandEnum.GetVendorID:
+                        case BtPlugCommandEnum.GetVendorText:
+                        case BtPlugCommandEnum.GetProductName:
+                        case BtPlugCommandEnum.GetProductText:
                         case BtPlugCommandEnum.GetPlugName:
                         case BtPlugCommandEnum.SetPlugName:
 

@@ -4,6 +4,7 @@ namespace PlugCommandApi.Classes.Enums
     {
         MultiPlug,
         InlinePlug,
-        Both
+        Both,
+        SerialPlug = InlinePlug
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Reads an IoTCoreRequest back from JSON by hand. Writing is switched off, so serialization still
- * uses the attribute-driven form. ReadJson expects the keys cid, data, IsIOLinkMasterRequest, url
- * and code, and a missing cid, url or code makes it throw.
+ * uses the attribute-driven form. ReadJson expects the keys cid, data, IsIOLinkMasterRequest, adr
+ * and code, and a missing cid, adr or code makes it throw.
  */
 using System;
 using Newtonsoft.Json;
@@ -24,14 +24,15 @@ namespace PlugCommandApi.Classes.Models.IoTCore.JsonConverter
         {
             JObject jsonObject = JObject.Load(reader);
 
-            // Data keeps the raw JToken from the input, and Url is assigned after the flag, so the
-            // stored address is the url value as read.
+            // Data keeps the raw JToken from the input. Url is assigned before the flag, whose
+            // setter edits it: without the flag the /remotemaster prefix is taken off, and
+            // SendCommand puts it back once.
             var _target = new IoTCoreRequest
             {
                 CommandId = Int32.Parse(jsonObject["cid"].ToString()),
                 Data = jsonObject["data"],
+                Url = jsonObject["adr"].ToString(),
                 IsIOLinkMasterRequest = Convert.ToBoolean((jsonObject["IsIOLinkMasterRequest"])),
-                Url = jsonObject["url"].ToString(),
                 Code = Convert.ToInt32(jsonObject["code"].ToString())
             };
 

@@ -1,0 +1,102 @@
+/*
+ * The one entry point for plug commands. Inline plug commands are looked up in BtPlugIoTCommands,
+ * written through BtCommandDispatcher and answered at once from the plug's reply frame. IoT-Core
+ * requests for the multi adapter are handed to the QueueProcessor; their replies arrive later
+ * through QueueProcessor.CommandResponseReceived.
+ */
+using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Exceptions;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+using PlugCommandApi.Enums;
+using PlugCommandApi.Interfaces;
+using PlugCommandApi.Queuing;
+using Plugin.CrossBluetooth;
+
+namespace PlugCommandApi
+{
+    public class PlugCommandApi : IPlugCommandApi
+    {
+        private static readonly object _lock = new object();
+        private static PlugCommandApi _instance;
+        private static ICrossBluetooth _bluetooth;
+        private DeviceType _deviceType = DeviceType.InlinePlug;
+        private bool _isInitialized = true;
+
+        private PlugCommandApi()
+        {
+        }
+
+        public static PlugCommandApi GetInstance()
+        {
+            lock (_lock)
+            {
+                if (_instance == null)
+                    _instance = new PlugCommandApi();
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// The platform the commands are framed for, Android unless InitCommandApi says otherwise
+        /// </summary>
+        public static RuntimePlatform RuntimePlatform { get; private set; }
+
+        /// <summary>
+        /// The backend given to InitCommandApi; without one, the backend CrossBluetooth.Current
+        /// picks at each call, so that switching UseMock takes effect at once
+        /// </summary>
+        public static ICrossBluetooth CrossBluetooth => _bluetooth ?? Plugin.CrossBluetooth.CrossBluetooth.Current;
+
+        public bool InitCommandApi(ICrossBluetooth bluetooth, RuntimePlatform platform, DeviceType deviceType)
+        {
+            _bluetooth = bluetooth;
+            RuntimePlatform = platform;
+            _deviceType = deviceType;
+            _isInitialized = true;
+            return true;
+        }
+
+        public CommandResponseEventArgs SendCommand(BtPlugCommandEnum btPlugCommand, object data, int portNumber = 0, bool returnBytesOnly = false)
+        {
+            if (!_isInitialized)
+                throw new CommandInitializationException();
+
+            if (btPlugCommand == BtPlugCommandEnum.IoTCoreRequest)
+            {
+                var ioTCoreRequest = (IoTCoreRequest)data;
+                QueueProcessor.Instance.QueueCommand(ioTCoreRequest);
+                return new IoTCommandResponseEventArgs { Command = ioTCoreRequest, CommandId = ioTCoreRequest.CommandId, RequestAddress = ioTCoreRequest.Url };
+            }
+
+            var command = new BtPlugIoTCommands()[btPlugCommand, _deviceType];
+            if (command == null)
+                throw new CommandNotFoundException();
+
+            // The data objects the callers pass already have the shape of the request's data field.
+            ICommandRequest request = data == null
+                ? (ICommandRequest)new JsonRequestNoData { adr = command.Url }
+                : new JsonRequestWithData { adr = command.Url, data = data };
+            var result = BtCommandDispatcher.Instance.SendCommandToPlug(request, btPlugCommand).Result;
+
+            if (returnBytesOnly)
+                return new CommandResponseEventArgs { Command = btPlugCommand, Content = result?.ResponseBytes, HasError = result == null || !result.IsSuccess };
+            return BtCommandDispatcher.ExtractResponseResult(result, btPlugCommand);
+        }
+
+        public CommandResponseEventArgs SendCommand(BtPlugCommandEnum btPlugCommand, int portNumber = 0)
+        {
+            return SendCommand(btPlugCommand, null, portNumber);
+        }
+
+        /// <summary>
+        /// Drops the backend and the queued requests; commands fail until InitCommandApi runs again
+        /// </summary>
+        public void Dispose()
+        {
+            _bluetooth = null;
+            _isInitialized = false;
+            QueueProcessor.Instance.ClearCommandQueue();
+        }
+    }
+}
