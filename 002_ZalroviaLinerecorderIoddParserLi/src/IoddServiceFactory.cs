@@ -1,4 +1,4 @@
-using LorvoRio;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.Utilities;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LorvoRio;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using LorvoRio;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;

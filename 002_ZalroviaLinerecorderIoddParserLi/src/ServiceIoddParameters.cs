@@ -5,8 +5,8 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Xml;
 using System.Linq;
-using LorvoRio;
-using LorvoRio.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
@@ -468,7 +468,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
             return indexBitlengthMap;
         }
 
-        public List<LorvoRio.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId, List<DeviceParameterDto> parameterDtos)
+        public List<Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId, List<DeviceParameterDto> parameterDtos)
         {
             IoddParser ioddParser = IoddParser.GetInstance(null, deviceId, vendorId, getDefaultCulture());
             List<DeviceParameterEditEntryDto> editEntries = GetParameterEditEntriesByParameters(parameterDtos, false, ioddParser.getMenus(), ioddParser);

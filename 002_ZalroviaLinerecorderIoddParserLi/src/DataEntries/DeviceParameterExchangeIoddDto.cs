@@ -1,9 +1,9 @@
-namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
+namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor {
 
     /// <summary>
     /// Object for exchanging data with IODD (as Hexadecimal values)
     /// </summary>
-    public class DeviceParameterExchangeIoddDto {
+    public class DeviceParameterExchangeDto {
 
         /// <summary>
         /// no error
@@ -42,7 +42,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
         /// <summary>
         /// constructor
         /// </summary>
-        public DeviceParameterExchangeIoddDto() {
+        public DeviceParameterExchangeDto() {
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
         /// </summary>
         /// <param name="hexValue"></param>
         /// <param name="paramIndex">Index of the parameter.</param>
-        public DeviceParameterExchangeIoddDto(string hexValue, int paramIndex) {
+        public DeviceParameterExchangeDto(string hexValue, int paramIndex) {
             this.ParamIndex = paramIndex;
             this.HexValue = hexValue;
         }
@@ -61,7 +61,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
         /// <param name="hexValue"></param>
         /// <param name="paramIndex">Index of the parameter.</param>
         /// <param name="errorCode">The error code.</param>
-        public DeviceParameterExchangeIoddDto(string hexValue, int paramIndex, string errorCode) {
+        public DeviceParameterExchangeDto(string hexValue, int paramIndex, string errorCode) {
             this.ParamIndex = paramIndex;
             this.HexValue = hexValue;
             this.ErrorCode = errorCode;

@@ -19,6 +19,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries
         { 
         }
 
+        public DeviceProcessItemsValueRangeDto ( double min, double max ) : this ( min, max, null, null )
+        {
+        }
+
         public DeviceProcessItemsValueRangeDto ( double min, double max, string textId, string text )
         {
             Min = min;

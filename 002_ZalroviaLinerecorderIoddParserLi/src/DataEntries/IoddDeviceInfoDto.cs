@@ -1,4 +1,4 @@
-using LorvoRio.SpecialDevices;
+using Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries
 {

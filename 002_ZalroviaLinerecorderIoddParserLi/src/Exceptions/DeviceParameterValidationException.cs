@@ -1,5 +1,5 @@
 using System;
-using LorvoRio.IoddCore;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.Exceptions

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
-using LorvoRio.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.Interfaces
 {
@@ -53,7 +53,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.Interfaces
         Dictionary<int, int> GetParameterIndexLengths(string vendorId, string deviceId,
             bool includeProcessData);
 
-        List<LorvoRio.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId,
+        List<Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId,
             List<DeviceParameterDto> parameterDtos);
     }
 }

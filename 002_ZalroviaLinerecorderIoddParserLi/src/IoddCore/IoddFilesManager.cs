@@ -17,10 +17,9 @@ using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper;
 using Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices;
 using zennetra.Suite.Libraries.IoddParserLibrary.DataEntries;
-using zennetra.Suite.Libraries.IoddParserLibrary.IoddFinder;
 using Microsoft.Extensions.Logging;
-using ImportIoddResultEnum = LorvoRio.IoddUpdate.ImportIoddResultEnum;
-using IoddInformationsDto = LorvoRio.DataEntries.IoddInformationsDto;
+using ImportIoddResultEnum = Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.ImportIoddResultEnum;
+using IoddInformationsDto = Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.IoddInformationsDto;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
 {
@@ -830,7 +829,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
         /// <param name="deviceId"></param>
         /// <param name="vendorId"></param>
         /// <param name="cultureInfo"></param>
-        internal IoddParser GetIoddParserInstanceThreadSafe(string productId, string deviceId, string vendorId, CultureInfo cultureInfo)
+        internal IoddParser GetIoddParserInstanceThreadSafe(string productId, string deviceId, string vendorId, CultureInfo cultureInfo = null)
         {
             return IoddParser.GetInstance(productId, deviceId, vendorId, cultureInfo);
         }

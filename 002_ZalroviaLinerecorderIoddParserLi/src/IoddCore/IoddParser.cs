@@ -11,8 +11,8 @@ using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices;
-using LorvoRio.IoddCore;
-using LorvoRio.IoddParserComponents;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Microsoft.Extensions.Logging;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_1;
 using System.Collections.Concurrent;
@@ -98,6 +98,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
 
         public static readonly System.Version IODD_VERSION_1_0 = new System.Version(1, 0);
         public static readonly System.Version IODD_VERSION_1_1 = new System.Version(1, 1);
+        public const IoddObjects_1_1.ProfileHeaderTProfileRevision IODD_1_1_HELPER = IoddObjects_1_1.ProfileHeaderTProfileRevision.Item11;
         private static ConcurrentDictionary<string, IoddParser> IoddParserCache = new ConcurrentDictionary<string, IoddParser>();
         #endregion
 
@@ -385,7 +386,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 SetMenuLevels(m_vMenus);
                 foreach (DeviceParameterMenuDto menu in m_vMenus)
                 {
-                    menu.Name = LorvoRio.IoddParserComponents.IoddMenuRootTranslator.Get().GetIoddRootMenuName(menu.RootMenuId, m_cLocale);
+                    menu.Name = Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents.IoddMenuRootTranslator.Get().GetIoddRootMenuName(menu.RootMenuId, m_cLocale);
                 }
                 if (m_cMenuObservation == null)
                 {

@@ -6,7 +6,7 @@ using System.Xml;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
-using LorvoRio.IoddCore;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore

@@ -36,7 +36,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             XmlNamespaceMan = getXmlNamespaceManagerFromNavigator(XPathDoc.CreateNavigator(), namespaceDoc);
 
             string versionDoc = getVersionV5();
-            string xsdFileContentV4 = LorvoRio.Properties.Resources.LinerecorderParameterFileSchemaV4;
+            string xsdFileContentV4 = Zalrovia.Linerecorder.IoddParserLibrary.Properties.Resources.LinerecorderParameterFileSchemaV4;
             xsdFileContentV4 = xsdFileContentV4.Replace(Environment.NewLine, "");
             if (isXmlVsV5XsdValid(doc, xsdFileContentV4))
             {
@@ -47,7 +47,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             }
             else
             {
-                string xsdFileContentV5 = LorvoRio.Properties.Resources.LinerecorderParameterFileSchemaV5;
+                string xsdFileContentV5 = Zalrovia.Linerecorder.IoddParserLibrary.Properties.Resources.LinerecorderParameterFileSchemaV5;
                 xsdFileContentV5 = xsdFileContentV5.Replace(Environment.NewLine, "");
                 if (isXmlVsV5XsdValid(doc, xsdFileContentV5))
                 {
@@ -178,7 +178,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             try
             {
                 String xsdFileContent;
-                xsdFileContent = LorvoRio.Properties.Resources.LinerecorderParameterFileSchemaV4;
+                xsdFileContent = Zalrovia.Linerecorder.IoddParserLibrary.Properties.Resources.LinerecorderParameterFileSchemaV4;
                 xsdFileContent = xsdFileContent.Replace(Environment.NewLine, "");
 
                 XsdValidationErrorCounter = 0;

@@ -101,7 +101,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             foreach (SingleValueDto singleValue in listSingleValue)
             {
-                if (singleValue.valueType == SingleValueDto.ValueType.Enum)
+                if (singleValue.valueType == SingleValueDto.ValueType.Value)
                 {
                     if (subindex == singleValue.subIndex)
                     {
@@ -211,7 +211,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
             foreach (SingleValueDto singleValue in listSingleValue)
             {
-                if (singleValue.valueType == SingleValueDto.ValueType.Enum)
+                if (singleValue.valueType == SingleValueDto.ValueType.Value)
                 {
                     if (subindex == singleValue.subIndex)
                     {

@@ -37,7 +37,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         //Methods
         //##########
 
-        protected void processItem(List<DeviceParameterExtendedDto> subParameterList, DeviceParameterExtendedDto pBean, int? pFixedLengthRestricted)
+        protected void processItem(List<DeviceParameterExtendedDto> subParameterList, DeviceParameterExtendedDto pBean, int? pFixedLengthRestricted = null)
         {
             if(pBean.getIoddFileObject() is UIntegerT)
             {
@@ -801,7 +801,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
                             DeviceParameterDto parameter = new DeviceParameterDto(deviceParameterExtendedDto.getDeviceParameter());
                             parameter.Value = buttonIndex;
-                            return new DeviceParameterEditEntryDto(parameter, variableName, buttonNameObject.name, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, buttonNameObject.diplayFormat, description: description);
+                            return new DeviceParameterEditEntryDto(parameter, variableName, buttonNameObject.name, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, buttonNameObject.diplayFormat, description, null, null, null, null, null, false);
                         }
 
                         LoggerExtensions.LogWarning(_logger,"Display format was defined, but isn't 'Dec' or 'Button' but '" + displayFormat + "'");
@@ -946,7 +946,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
             if(buttonNameObject != null)
             {
-                deviceParameterEditEntryDto = new DeviceParameterEditEntryDto(dto, variableName, buttonNameObject.name, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, buttonNameObject.diplayFormat, description: description, minValueString: minValueString, minValueGradientOffset: minValueGradientOffset, maxValueString: maxValueString, maxValueGradientOffset: maxValueGradientOffset, _default: buttonValue);
+                deviceParameterEditEntryDto = new DeviceParameterEditEntryDto(dto, variableName, buttonNameObject.name, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, buttonNameObject.diplayFormat, description, minValueGradientOffset, maxValueGradientOffset, minValueString, maxValueString, buttonValue, false);
             }
             else
             {
@@ -973,7 +973,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     }
                 }
 
-                deviceParameterEditEntryDto = new DeviceParameterEditEntryDto(dto, variableName, value, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, displayFormat, description: description, minValueString: minValueString, minValueGradientOffset: minValueGradientOffset, maxValueString: maxValueString, maxValueGradientOffset: maxValueGradientOffset, _default: _default);
+                deviceParameterEditEntryDto = new DeviceParameterEditEntryDto(dto, variableName, value, unitRaw, showValueRangeInsteadOfRawValue, variableNotEditable, conversationRule, displayFormat, description, minValueGradientOffset, maxValueGradientOffset, minValueString, maxValueString, _default, false);
             }
 
             if(cbxStrList != null)

@@ -53,7 +53,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
         }
 
-        protected void processItem(List<DeviceParameterExtendedDto> subParameterList, DeviceParameterExtendedDto pBean, int? pFixedLengthRestricted)
+        protected void processItem(List<DeviceParameterExtendedDto> subParameterList, DeviceParameterExtendedDto pBean, int? pFixedLengthRestricted = null)
         {
             if (pBean.getIoddFileObject() is UIntegerT)
             {

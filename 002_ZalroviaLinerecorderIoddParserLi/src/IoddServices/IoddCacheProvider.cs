@@ -8,7 +8,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Linq;
-using LorvoRio.IoddServices;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddServices;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 

@@ -4,6 +4,8 @@ using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddServices;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddStandardObjects_1_0_1;
+using DatatypeT = Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1.DatatypeT;
+using ExternalTextDocumentT = Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1.ExternalTextDocumentT;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -487,7 +489,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 ExternalTextDocumentT lExternalText = null;
                 try
                 {
-                    using (MemoryStream lIoddFileStream = global::LorvoRio.IoddServices.IoddFileStreamProvider.GetIoddFileStream(lIoddFileInfo))
+                    using (MemoryStream lIoddFileStream = Zalrovia.Linerecorder.IoddParserLibrary.IoddServices.IoddFileStreamProvider.GetIoddFileStream(lIoddFileInfo))
                     {
                         lExternalText = (ExternalTextDocumentT)lExternalTextDocumentSerializer.Deserialize(lIoddFileStream);
                     }

@@ -10,6 +10,7 @@ using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_1;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddServices;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddStandardObjects_1_1;
+using ExternalTextDocumentT = Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_1.ExternalTextDocumentT;
 
 
 
@@ -435,7 +436,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 				ExternalTextDocumentT iddeviceTranslationDoc = null;
 				try
 				{
-					using (var filestream = LorvoRio.IoddServices.IoddFileStreamProvider.GetIoddFileStream(iddeviceTranslationFile))
+					using (var filestream = Zalrovia.Linerecorder.IoddParserLibrary.IoddServices.IoddFileStreamProvider.GetIoddFileStream(iddeviceTranslationFile))
 					{
 						iddeviceTranslationDoc = (ExternalTextDocumentT)serializer.Deserialize(filestream);
 					}

@@ -85,16 +85,16 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                 DeviceParameterExtendedDto deviceParam =
                     new DeviceParameterExtendedDto(
                             new DeviceParameterDto(
-                                    id: objectId,
-                                    name: nameId,
-                                    description: defaultValue,
+                                    dataId: objectId,
+                                    parameter: nameId,
+                                    value: defaultValue,
                                     dataType: dataType,
-                                    minValue: null,
-                                    maxValue: null,
+                                    bitOffset: null,
+                                    bitLength: null,
                                     paramIndex: index,
                                     paramSubIndex: null,
-                                    rwDirection: mVariable.accessRights.ToString(),
-                                    stringFormat: "0",
+                                    accessRights: mVariable.accessRights.ToString(),
+                                    errorCode: "0",
                                     defaultValue: defaultValue
                             ),
                             mVariable.Item
@@ -148,16 +148,16 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                 DeviceParameterExtendedDto deviceParam =
                     new DeviceParameterExtendedDto(
                             new DeviceParameterDto(
-                                    id: objectId,
-                                    name: nameId,
-                                    description: defaultValue,
+                                    dataId: objectId,
+                                    parameter: nameId,
+                                    value: defaultValue,
                                     dataType: dataType,
-                                    minValue: null,
-                                    maxValue: null,
+                                    bitOffset: null,
+                                    bitLength: null,
                                     paramIndex: index,
                                     paramSubIndex: null,
-                                    rwDirection: mAbstractVariable.accessRights.ToString(),
-                                    stringFormat: "0",
+                                    accessRights: mAbstractVariable.accessRights.ToString(),
+                                    errorCode: "0",
                                     defaultValue: defaultValue
                             ),
                             mAbstractVariable.Item
@@ -215,16 +215,16 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                 DeviceParameterExtendedDto deviceParam =
                     new DeviceParameterExtendedDto(
                             new DeviceParameterDto(
-                                    id: objectId,
-                                    name: nameId,
-                                    description: defaultValue,
+                                    dataId: objectId,
+                                    parameter: nameId,
+                                    value: defaultValue,
                                     dataType: dataType,
-                                    minValue: null,
-                                    maxValue: fixedLength,
+                                    bitOffset: null,
+                                    bitLength: fixedLength,
                                     paramIndex: index,
                                     paramSubIndex: null,
-                                    rwDirection: mStandardVariable.accessRights.ToString(),
-                                    stringFormat: "0",
+                                    accessRights: mStandardVariable.accessRights.ToString(),
+                                    errorCode: "0",
                                     defaultValue: defaultValue
                             ),
                             mStandardVariable.Item

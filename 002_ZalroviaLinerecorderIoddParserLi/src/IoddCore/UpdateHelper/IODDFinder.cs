@@ -1,10 +1,9 @@
-using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Security;
-using LorvoRio.IoddCore.UpdateHelper;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper;

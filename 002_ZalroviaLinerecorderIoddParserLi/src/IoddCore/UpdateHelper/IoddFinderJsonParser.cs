@@ -4,7 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net.Http;
 using Newtonsoft.Json;
-using LorvoRio.IoddCore.UpdateHelper;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper;
 using Microsoft.Extensions.Logging;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper

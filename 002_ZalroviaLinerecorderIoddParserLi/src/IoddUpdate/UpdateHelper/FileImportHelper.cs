@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using LorvoRio.IoddUpdate;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
@@ -381,7 +381,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 				IoddDeviceInterface sensorDevice = IoddCacheProvider.getInstance().getIoddDevice(file);
 				if (sensorDevice != null)
 				{
-					string[] imageList = sensorDevice.getDeviceIcons();
+					List<string> imageList = sensorDevice.getDeviceIcons();
 					foreach (string aSensorImage in imageList)
 					{
 						if (aSensorImage.Equals(pImageFile) && !sensorDevice.getFileName().Equals(pIoddFile))

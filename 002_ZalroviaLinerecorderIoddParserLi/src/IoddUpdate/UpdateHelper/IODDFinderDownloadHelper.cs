@@ -1,4 +1,4 @@
-using LorvoRio.Utilities;
+using Zalrovia.Linerecorder.IoddParserLibrary.Utilities;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper;

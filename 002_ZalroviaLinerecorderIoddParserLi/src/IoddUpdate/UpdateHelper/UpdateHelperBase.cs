@@ -8,7 +8,7 @@ using Microsoft.Extensions.Logging;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
-using LorvoRio.Utilities;
+using Zalrovia.Linerecorder.IoddParserLibrary.Utilities;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper

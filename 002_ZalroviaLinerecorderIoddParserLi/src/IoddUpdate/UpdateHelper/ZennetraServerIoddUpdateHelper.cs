@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.XPath;
-using LorvoRio.IoddUpdate;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;

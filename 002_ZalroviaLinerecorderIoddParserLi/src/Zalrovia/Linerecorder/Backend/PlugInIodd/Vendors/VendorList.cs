@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml.Linq;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper;
-using LorvoRio.Properties;
+using Zalrovia.Linerecorder.IoddParserLibrary.Properties;
 
 namespace Zalrovia.Linerecorder.Backend.PlugInIodd.Vendors
 {

@@ -1,0 +1,7 @@
+namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries
+{
+    public class IoddFileInfoDto
+    {
+        public string IoddFileName { get; set; }
+    }
+}
