@@ -12,7 +12,6 @@ using System.Reactive;
 using PlugCommandApi.Classes;
 using PlugCommandApi.Constants;
 using PlugCommandApi.Classes.Models.Enums;
-using Zalrovia.Linerecorder.IoddParserLibrary.Utils.Exceptions;
 using PlugCommandApi.Classes.BTPlug;
 using Plugin.CrossBluetooth;
 using PlugCommandApi.IoTCommandServices.Exceptions;

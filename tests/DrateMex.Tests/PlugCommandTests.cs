@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using Plugin.CrossBluetooth;
+using Plugin.CrossBluetooth.Shared.Classes.Models;
+using PlugCommandApi.Classes;
+using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+using PlugCommandApi.Enums;
+using PlugCommandApi.Queuing;
+using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
+
+namespace DrateMex.Tests
+{
+  // 007/008: commands to the adapter and replies back.
+  public class PlugCommandTests
+  {
+    [Fact]
+    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    {
+      CrossBluetooth.UseMock = true;
+      var request = new IoTCoreRequest { CommandId = Util.GetCommandId(), Url = "/iolinkmaster/port[2]/iolinkdevice/productname/getdata" };
+      var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
+      EventHandler<IoTCommandResponseEventArgs> handler = (s, e) => { if (e.CommandId == request.CommandId) replied.TrySetResult(e); };
+      QueueProcessor.Instance.CommandResponseReceived += handler;
+      try
+      {
+        request.SendCommand();
+        var reply = await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Same(request, reply.Command);
+        Assert.Equal(200, reply.ResponseCode);
+        Assert.Equal("/remotemaster/iolinkmaster/port[2]/iolinkdevice/productname/getdata", reply.RequestAddress);
+      }
+      finally
+      {
+        QueueProcessor.Instance.CommandResponseReceived -= handler;
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public void InlineReplyFrameIsParsedToItsValue()
+    {
+      var plug = DispatchProxy.Create<ICrossBluetooth, InlinePlug>();
+      InlinePlug.Reply = Encoding.Latin1.GetBytes("{\"adr\":\"/deviceinfo/swrevision/getdata\",\"code\":200,\"cid\":42,\"data\":{\"value\":\"V1.0.7\"}}");
+      Api.GetInstance().InitCommandApi(plug, RuntimePlatform.Android, DeviceType.InlinePlug);
+      try
+      {
+        var response = Api.GetInstance().SendCommand(BtPlugCommandEnum.SoftwareRev, 0);
+
+        Assert.Equal(EventContentType.Response, response.ContentType);
+        Assert.Equal("V1.0.7", response.Content);
+        var frame = InlinePlug.Written.DataToWrite;
+        Assert.Equal(new byte[] { 0, 0, 0, (byte)frame.Length, 1 }, frame.Take(5));
+        Assert.Contains("\"adr\":\"/deviceinfo/swrevision/getdata\"", Encoding.Latin1.GetString(frame, 5, frame.Length - 5));
+      }
+      finally
+      {
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
+      }
+    }
+
+    [Fact]
+    public async Task AndroidScanWithNoAdapterInReachStopsWithoutDevice()
+    {
+      CrossBluetooth.UseMock = false;
+      var found = new List<BluetoothConnection>();
+      var stopped = new TaskCompletionSource<bool>();
+      EventHandler<ApiResponse<BluetoothConnection>> onFound = (s, e) => found.Add(e.Data);
+      EventHandler<ApiResponse<bool>> onStopped = (s, e) => stopped.TrySetResult(e.Data);
+      CrossBluetooth.DeviceFound += onFound;
+      CrossBluetooth.ScanningStopped += onStopped;
+      try
+      {
+        Assert.True(CrossBluetooth.Current.IsBluetoothEnabled());
+        Assert.True(await CrossBluetooth.Current.ScanBluetoothDevicesAsync(5));
+
+        Assert.True(await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Empty(found);
+      }
+      finally
+      {
+        CrossBluetooth.DeviceFound -= onFound;
+        CrossBluetooth.ScanningStopped -= onStopped;
+      }
+    }
+
+    // An inline plug that answers every write with the reply frame's JSON, as the Android read hands it on.
+    public class InlinePlug : DispatchProxy
+    {
+      public static byte[] Reply;
+      public static ApiRequest Written;
+
+      protected override object Invoke(MethodInfo method, object[] args)
+      {
+        Written = (ApiRequest)args[0];
+        return Task.FromResult(new ApiResponse<byte[]> { IsSuccess = true, Data = Reply, CommandId = Written.Commandid });
+      }
+    }
+  }
+}
