@@ -92,6 +92,56 @@ namespace DrateMex.Tests
       }
     }
 
+    [Fact]
+    public void QueueSendsOneRequestAtATimeHoldsWhilePausedAndDropsClearedOnes()
+    {
+      var adapter = DispatchProxy.Create<ICrossBluetooth, SilentAdapter>();
+      Api.GetInstance().InitCommandApi(adapter, RuntimePlatform.Android, DeviceType.MultiPlug);
+      var queue = QueueProcessor.Instance;
+      Action<int> send = cid => new IoTCoreRequest { CommandId = cid, Url = "/deviceinfo/productcode/getdata" }.SendCommand();
+      try
+      {
+        queue.ShouldProcessCommands = false;
+        send(1001);
+        queue.ClearCommandQueue();
+        send(1002);
+        send(1003);
+        Assert.Empty(SilentAdapter.Written);
+
+        queue.ShouldProcessCommands = true;
+        send(1004);
+        Assert.Equal(new[] { "1002" }, SilentAdapter.Written);
+
+        SilentAdapter.FailLastWrite();
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SilentAdapter.Written.Count == 2, 5000));
+        SilentAdapter.FailLastWrite();
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SilentAdapter.Written.Count == 3, 5000));
+        SilentAdapter.FailLastWrite();
+        Assert.Equal(new[] { "1002", "1003", "1004" }, SilentAdapter.Written);
+      }
+      finally
+      {
+        queue.ShouldProcessCommands = true;
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
+      }
+    }
+
+    // A multi adapter that never answers; the test ends each write by failing it.
+    public class SilentAdapter : DispatchProxy
+    {
+      public static readonly List<string> Written = new List<string>();
+      static TaskCompletionSource<bool> lastWrite;
+
+      public static void FailLastWrite() => lastWrite.SetResult(false);
+
+      protected override object Invoke(MethodInfo method, object[] args)
+      {
+        var write = lastWrite = new TaskCompletionSource<bool>();
+        Written.Add(((ApiRequest)args[0]).Commandid);
+        return write.Task;
+      }
+    }
+
     // An inline plug that answers every write with the reply frame's JSON, as the Android read hands it on.
     public class InlinePlug : DispatchProxy
     {
