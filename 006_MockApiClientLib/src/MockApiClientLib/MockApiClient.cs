@@ -15,6 +15,7 @@ using IoLinkSimulator.Models;
 using IoLinkSimulator.Models.ClientMasterConfig;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using MockApiClientLib.ClientMasterConfig;
 using MockApiClientLib.ClientMasterConfig.Models;
@@ -47,6 +48,11 @@ namespace MockApiClientLib
         /// be read.
         /// </summary>
         public string MasterId { get; set; }
+        /// <summary>
+        /// Address of the simulation service's hub, read each time a connection is built. It starts
+        /// from the DRATEMEX_MOCK_URL environment variable when that is set.
+        /// </summary>
+        public static string ServiceUrl { get; set; } = Environment.GetEnvironmentVariable("DRATEMEX_MOCK_URL") ?? "https://provisioning.example/device/provision";
         /// <summary>
         /// Each slot holds a single delegate, so a second request of the same kind replaces the
         /// first caller's callback before the first reply arrives.
@@ -87,11 +93,11 @@ namespace MockApiClientLib
             {
                 return;
             }
-            Connection = new HubConnectionBuilder().WithUrl("https://provisioning.example/device/provision", opts =>
+            Connection = new HubConnectionBuilder().WithUrl(ServiceUrl, opts =>
 
             {
                 opts.CloseTimeout = TimeSpan.FromMinutes(1);
-            }).ConfigureLogging(option =>
+            }).AddJsonProtocol(o => o.PayloadSerializerOptions.IncludeFields = true).ConfigureLogging(option =>
                  {
                      option.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Information);
                      option.AddConsole();
@@ -103,7 +109,8 @@ namespace MockApiClientLib
             Connection.ServerTimeout = TimeSpan.FromMinutes(5);
             Connection.On<ApiResponse>("provisionmaster", MasterProvisionResponse);
             // Several replies arrive as (bool, string) tuples; their handlers copy them into the
-            // matching response objects before calling the callback.
+            // matching response objects before calling the callback. Tuples carry fields, not
+            // properties, hence IncludeFields in the JSON protocol above.
             Connection.On<(bool result, string Message)>("unsubscribeFromProcessValues", UnsubscribeFromProcessValuesResponse);
             Connection.On<(bool result, string Message)>("subscribeToProcessValues", ProcessValueSubscriptionResponse);
             Connection.On<bool>("WriteAcyclicDataToDevice", WriteAcyclicDataToDeviceResponse);
@@ -140,22 +147,22 @@ namespace MockApiClientLib
         }
 
         /// <summary>
-        /// Stops the current connection. The method is async void, so callers cannot await it or
-        /// observe when it finishes.
+        /// Stops the current connection, if one was built. The method is async void, so callers
+        /// cannot await it or observe when it finishes.
         /// </summary>
         public async void DisconnectApiClient()
         {
-            await Connection?.StopAsync();
+            if (Connection != null)
+                await Connection.StopAsync();
         }
 
         /// <summary>
-        /// Acts only when a connection exists and is Disconnected; if none was ever built, the null
-        /// state skips the call. Initialize is not awaited, so this returns before the connection
-        /// is up.
+        /// Acts when no connection was built yet or the connection is Disconnected. Initialize is
+        /// not awaited, so this returns before the connection is up.
         /// </summary>
         public void ConnectApiClient()
         {
-            if (Connection?.State == HubConnectionState.Disconnected)
+            if (Connection == null || Connection.State == HubConnectionState.Disconnected)
             {
                 Initialize();
             }
@@ -221,11 +228,13 @@ namespace MockApiClientLib
             if (String.IsNullOrEmpty(MasterId))
             {
                 Console.WriteLine("Master id not found, skipping process value subscription");
+                return;
             }
 
             if (!Guid.TryParse(MasterId, out var parsedMasterId))
             {
                 Console.WriteLine("Master id is Invalid,skipping process value subscription");
+                return;
             }
             // Both callbacks are stored before the hub call, so the confirmation and the first
             // updates have a target.
@@ -247,11 +256,13 @@ namespace MockApiClientLib
             if (String.IsNullOrEmpty(MasterId))
             {
                 Console.WriteLine("Master id not found, skipping process value subscription");
+                return;
             }
 
             if (!Guid.TryParse(MasterId, out var parsedMasterId))
             {
                 Console.WriteLine("Master id is Invalid,skipping process value subscription");
+                return;
             }
 
             // The update callback stays active until the unsubscribe reply arrives;
@@ -276,11 +287,13 @@ namespace MockApiClientLib
             if (String.IsNullOrEmpty(MasterId))
             {
                 Console.WriteLine("Master id not found, skipping io link event subscription");
+                return;
             }
 
             if (!Guid.TryParse(MasterId, out var parsedMasterId))
             {
                 Console.WriteLine("Master id is Invalid,skipping io link event subscription");
+                return;
             }
             IoLinkEventSubscriptionCallback = subscriptionCallback;
             IoLinkEventUpdateCallback = callback;
@@ -298,11 +311,13 @@ namespace MockApiClientLib
             if (String.IsNullOrEmpty(MasterId))
             {
                 Console.WriteLine("Master id not found, skipping process value subscription");
+                return;
             }
 
             if (!Guid.TryParse(MasterId, out var parsedMasterId))
             {
                 Console.WriteLine("Master id is Invalid,skipping process value subscription");
+                return;
             }
 
             // Unlike the process value unsubscribe reply, the event unsubscribe reply leaves
@@ -355,21 +370,25 @@ namespace MockApiClientLib
                 await Connection.InvokeAsync("ReadAcyclicDataFromDevice", parameter);
         }
         /// <summary>
-        /// Runs when the connection closes. It reports the failure once, then clears
+        /// Runs when the connection closes. It clears MasterId, so provisioning must run again
+        /// before any calls that send it. A stop asked for by DisconnectApiClient closes without an
+        /// error and ends there. Otherwise it reports the failure once, then clears
         /// ConnectionErrorCallback, so later failures, including one from the restart below, are
-        /// reported only if the caller sets it again. It also clears MasterId, so provisioning must
-        /// run again before any calls that send it.
+        /// reported only if the caller sets it again, and builds a new connection.
         /// </summary>
         private Task Connection_Closed(Exception arg)
         {
+            var closedConnection = Connection;
+            IsClientInitialized = false;
+            MasterId = string.Empty;
             return Task.Run(async () =>
             {
+                _ = closedConnection.DisposeAsync();
+                if (arg == null)
+                    return;
                 ConnectionErrorCallback?.Invoke("Connection to service failed");
                 ConnectionErrorCallback = null;
-                IsClientInitialized = false;
-                MasterId = string.Empty;
-                Connection?.DisposeAsync();
-                await ConnectionStartAsync();
+                await Initialize();
 
             });
         }
@@ -457,8 +476,10 @@ namespace MockApiClientLib
                 {
                     MasterId = string.Empty;
                 }
-
-                MasterId = response.MasterId;
+                else
+                {
+                    MasterId = response.MasterId;
+                }
             }
             catch (Exception)
             {
