@@ -1,0 +1,142 @@
+// Part of the IO-Link simulation stand-in (see Program.cs): one provisioned master, its ports, their
+// parameter stores and the process values computed from each port's pattern.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using IoLinkSimulator.Models.ClientMasterConfig;
+
+namespace IoLinkSimulator
+{
+    public class SimPort
+    {
+        public DeviceProvisioningConfiguration Config { get; set; }
+        public string SerialNumber { get; set; }
+        /// <summary>
+        /// Acyclic parameters by (index, subindex), as hex strings.
+        /// </summary>
+        public Dictionary<(int Index, int SubIndex), string> Parameters { get; } = new Dictionary<(int, int), string>();
+        /// <summary>
+        /// Set by a ProcessValue dependency rule; replaces the computed PDIN.
+        /// </summary>
+        public string ProcessValueOverride { get; set; }
+        public DateTime NextProcessValue { get; set; }
+        public DateTime NextEvent { get; set; }
+    }
+
+    public class SimMaster
+    {
+        /// <summary>
+        /// IO-Link event code 0x8C10 (process variable range overrun), sent on a port's events timer.
+        /// </summary>
+        public const int TimedEventCode = 0x8C10;
+
+        public string Id { get; set; }
+        public string SerialNumber { get; set; }
+        public MasterConfiguration Config { get; set; }
+        public DateTime Started { get; set; }
+        public Dictionary<int, SimPort> Ports { get; } = new Dictionary<int, SimPort>();
+
+        /// <summary>
+        /// Checks the configuration and builds the master from it, or returns the reason it cannot.
+        /// </summary>
+        public static string TryCreate(MasterConfiguration config, out SimMaster master)
+        {
+            master = null;
+            var devices = config?.DeviceProvisioningConfigurations;
+            if (devices == null || devices.Count == 0)
+            {
+                return "No device provisioning configuration given";
+            }
+            foreach (var device in devices)
+            {
+                if (device == null || device.PortNo < 1 || device.PortNo > 8)
+                {
+                    return "Port numbers must lie between 1 and 8";
+                }
+                if (!int.TryParse(device.VendorId, out _) || !int.TryParse(device.DeviceId, out _))
+                {
+                    return $"Port {device.PortNo}: vendor id and device id must be numbers";
+                }
+            }
+            if (devices.Select(x => x.PortNo).Distinct().Count() != devices.Count)
+            {
+                return "A port is provisioned twice";
+            }
+
+            var id = Guid.NewGuid();
+            master = new SimMaster { Id = id.ToString(), SerialNumber = id.ToString("N").Substring(0, 12).ToUpperInvariant(), Config = config, Started = DateTime.UtcNow };
+            foreach (var device in devices)
+            {
+                var port = new SimPort { Config = device, SerialNumber = $"{master.SerialNumber}{device.PortNo}" };
+                // Identification parameters of IO-Link: vendor name, product name, product id,
+                // serial number and application-specific tag.
+                port.Parameters[(16, 0)] = Hex($"Vendor {device.VendorId}");
+                port.Parameters[(18, 0)] = Hex(ProductName(device));
+                port.Parameters[(19, 0)] = Hex(device.DeviceId);
+                port.Parameters[(21, 0)] = Hex(port.SerialNumber);
+                port.Parameters[(24, 0)] = Hex("***");
+                master.Ports[device.PortNo] = port;
+            }
+            return null;
+        }
+
+        public static string ProductName(DeviceProvisioningConfiguration device)
+        {
+            return $"Device {device.DeviceId}";
+        }
+
+        public static string Hex(string text)
+        {
+            return Convert.ToHexString(Encoding.ASCII.GetBytes(text));
+        }
+
+        public static string Text(string hex)
+        {
+            try
+            {
+                return Encoding.ASCII.GetString(Convert.FromHexString(hex ?? string.Empty));
+            }
+            catch (FormatException)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// PDIN of a port at a moment: the pattern's 16-bit value in the upper word of 4 bytes.
+        /// Sine and square have a 10 s period; Default is a ramp over the same period.
+        /// </summary>
+        public string ProcessValue(SimPort port, DateTime now)
+        {
+            if (!string.IsNullOrEmpty(port.ProcessValueOverride))
+            {
+                return port.ProcessValueOverride;
+            }
+            var t = (now - Started).TotalSeconds % 10;
+            int value;
+            switch (port.Config.ProcessValueGenerationPattern)
+            {
+                case ProcessValueGenerationPattern.Sine:
+                    value = (int)Math.Round(16000 + 15000 * Math.Sin(2 * Math.PI * t / 10));
+                    break;
+                case ProcessValueGenerationPattern.Square:
+                    value = t < 5 ? 30000 : 1000;
+                    break;
+                default:
+                    value = (int)(t * 3200);
+                    break;
+            }
+            return ((uint)value << 16).ToString("X8");
+        }
+
+        /// <summary>
+        /// Process value interval of a port: its own, else the master's, else 500 ms.
+        /// </summary>
+        public TimeSpan ProcessValueInterval(SimPort port)
+        {
+            var ms = port.Config.ProcessValueTimerInterval > 0 ? port.Config.ProcessValueTimerInterval : Config.ProcessValueTimerInterval;
+            return TimeSpan.FromMilliseconds(ms > 0 ? ms : 500);
+        }
+    }
+}
