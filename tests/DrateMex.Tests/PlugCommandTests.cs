@@ -4,6 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using MockApiClientLib;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using Newtonsoft.Json.Linq;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using PlugCommandApi.Classes;
@@ -18,14 +21,20 @@ using Api = PlugCommandApi.PlugCommandApi;
 
 namespace DrateMex.Tests
 {
-  // 007/008: commands to the adapter and replies back.
-  public class PlugCommandTests
+  // 007/008: an IoT-Core request through the mock backend, answered by the simulation service.
+  [Collection("simulator")]
+  public class PlugCommandMockTests
   {
     [Fact]
     public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
     {
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(MasterConfiguration.GetDefaultConfiguration(2).Item1);
+      for (var i = 0; i < 500 && client.MasterId == before; i++)
+        await Task.Delay(20);
       CrossBluetooth.UseMock = true;
-      var request = new IoTCoreRequest { CommandId = Util.GetCommandId(), Url = "/iolinkmaster/port[2]/iolinkdevice/productname/getdata" };
+      var request = new IoTCoreRequest { CommandId = Util.GetCommandId() }.CreateIoLinkReadCommand(2, 24, 0);
       var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
       EventHandler<IoTCommandResponseEventArgs> handler = (s, e) => { if (e.CommandId == request.CommandId) replied.TrySetResult(e); };
       QueueProcessor.Instance.CommandResponseReceived += handler;
@@ -36,7 +45,7 @@ namespace DrateMex.Tests
 
         Assert.Same(request, reply.Command);
         Assert.Equal(200, reply.ResponseCode);
-        Assert.Equal("/remotemaster/iolinkmaster/port[2]/iolinkdevice/productname/getdata", reply.RequestAddress);
+        Assert.Equal("2A2A2A", ((JObject)reply.Content).Value<string>("value"));
       }
       finally
       {
@@ -44,7 +53,11 @@ namespace DrateMex.Tests
         CrossBluetooth.UseMock = false;
       }
     }
+  }
 
+  // 007/008: commands to the adapter and replies back.
+  public class PlugCommandTests
+  {
     [Fact]
     public void InlineReplyFrameIsParsedToItsValue()
     {
