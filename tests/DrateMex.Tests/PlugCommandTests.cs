@@ -15,6 +15,7 @@ using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Enums;
+using PlugCommandApi.IoTCommandServices;
 using PlugCommandApi.Queuing;
 using Xunit;
 using Api = PlugCommandApi.PlugCommandApi;
@@ -25,14 +26,19 @@ namespace DrateMex.Tests
   [Collection("simulator")]
   public class PlugCommandMockTests
   {
-    [Fact]
-    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    static async Task ProvisionTwoPortMaster()
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;
       client.ProvisionMaster(MasterConfiguration.GetDefaultConfiguration(2).Item1);
       for (var i = 0; i < 500 && client.MasterId == before; i++)
         await Task.Delay(20);
+    }
+
+    [Fact]
+    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    {
+      await ProvisionTwoPortMaster();
       CrossBluetooth.UseMock = true;
       var request = new IoTCoreRequest { CommandId = Util.GetCommandId() }.CreateIoLinkReadCommand(2, 24, 0);
       var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
@@ -50,6 +56,26 @@ namespace DrateMex.Tests
       finally
       {
         QueueProcessor.Instance.CommandResponseReceived -= handler;
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task MasterDetailChainThroughTheMockFindsTheProvisionedDevices()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var result = new TaskCompletionSource<MasterDetailResult>();
+        Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => result.TrySetResult(r)));
+        var master = (await result.Task.WaitAsync(TimeSpan.FromSeconds(20))).MasterDetail;
+
+        Assert.Equal(new[] { 1, 2 }, master.ConnectedDevices.Where(d => d.IsDeviceConnectedToPort).Select(d => d.PortNo));
+        Assert.Equal(("310", "595"), (master.ConnectedDevices[1].VendorId, master.ConnectedDevices[1].DeviceId));
+      }
+      finally
+      {
         CrossBluetooth.UseMock = false;
       }
     }
