@@ -16,6 +16,7 @@ using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Enums;
 using PlugCommandApi.IoTCommandServices;
+using PlugCommandApi.IoTCommandServices.Models.Responses;
 using PlugCommandApi.Queuing;
 using Xunit;
 using Api = PlugCommandApi.PlugCommandApi;
@@ -26,11 +27,16 @@ namespace DrateMex.Tests
   [Collection("simulator")]
   public class PlugCommandMockTests
   {
-    static async Task ProvisionTwoPortMaster()
+    // As at the app's start: the services log their errors.
+    public PlugCommandMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+
+    static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;
-      client.ProvisionMaster(MasterConfiguration.GetDefaultConfiguration(2).Item1);
+      var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
+      configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
+      client.ProvisionMaster(configuration);
       for (var i = 0; i < 500 && client.MasterId == before; i++)
         await Task.Delay(20);
     }
@@ -73,6 +79,26 @@ namespace DrateMex.Tests
 
         Assert.Equal(new[] { 1, 2 }, master.ConnectedDevices.Where(d => d.IsDeviceConnectedToPort).Select(d => d.PortNo));
         Assert.Equal(("310", "595"), (master.ConnectedDevices[1].VendorId, master.ConnectedDevices[1].DeviceId));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task IoLinkEventOfASubscribedPortReachesTheDeviceService()
+    {
+      await ProvisionTwoPortMaster(100);
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var ioLinkEvent = new TaskCompletionSource<IoLinkDeviceEvent>();
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(2, r => { if (r.IoLinkDeviceEvent != null) ioLinkEvent.TrySetResult(r.IoLinkDeviceEvent); });
+        var received = await ioLinkEvent.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(2);
+
+        Assert.Equal((2, "8C10"), (received.PortNo, received.EventValueInHex));
       }
       finally
       {
