@@ -41,19 +41,32 @@ namespace DrateMex.Tests
         await Task.Delay(20);
     }
 
-    [Fact]
-    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)
     {
-      await ProvisionTwoPortMaster();
-      CrossBluetooth.UseMock = true;
-      var request = new IoTCoreRequest { CommandId = Util.GetCommandId() }.CreateIoLinkReadCommand(2, 24, 0);
+      request.CommandId = Util.GetCommandId();
       var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
       EventHandler<IoTCommandResponseEventArgs> handler = (s, e) => { if (e.CommandId == request.CommandId) replied.TrySetResult(e); };
       QueueProcessor.Instance.CommandResponseReceived += handler;
       try
       {
         request.SendCommand();
-        var reply = await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        return await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
+      }
+      finally
+      {
+        QueueProcessor.Instance.CommandResponseReceived -= handler;
+      }
+    }
+
+    [Fact]
+    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var request = new IoTCoreRequest().CreateIoLinkReadCommand(2, 24, 0);
+        var reply = await Send(request);
 
         Assert.Same(request, reply.Command);
         Assert.Equal(200, reply.ResponseCode);
@@ -61,7 +74,25 @@ namespace DrateMex.Tests
       }
       finally
       {
-        QueueProcessor.Instance.CommandResponseReceived -= handler;
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task IoTCoreWriteThroughTheMockIsReadBack()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var written = await Send(new IoTCoreRequest().CreateIoLinkWriteCommand(1, 24, 0, "41424344"));
+        var read = await Send(new IoTCoreRequest().CreateIoLinkReadCommand(1, 24, 0));
+
+        Assert.Equal(200, written.ResponseCode);
+        Assert.Equal("41424344", ((JObject)read.Content).Value<string>("value"));
+      }
+      finally
+      {
         CrossBluetooth.UseMock = false;
       }
     }
