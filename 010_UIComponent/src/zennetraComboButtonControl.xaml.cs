@@ -39,11 +39,10 @@ namespace UIComponent
             set { SetValue(zennetraUnitProperty, value); }
         }
         /// <summary>
-        /// OneWayToSource means a value set on this control flows out to the bound source, never
-        /// back in from it; the value label shows whatever was last set here.
+        /// The bound source's value flows in; the value label shows it.
         /// </summary>
         public static readonly BindableProperty zennetraEntryTextProperty = BindableProperty.Create(nameof(zennetraEntryText),
-            typeof(string), typeof(zennetraComboButtonControl), null, BindingMode.OneWayToSource);
+            typeof(string), typeof(zennetraComboButtonControl), null, BindingMode.OneWay);
         public string zennetraEntryText
         {
             get { return (string)GetValue(zennetraEntryTextProperty); }

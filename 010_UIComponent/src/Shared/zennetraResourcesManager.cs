@@ -1,9 +1,10 @@
 /*
  * Shares localization state: a culture, a resource base name and a lazily built ResourceManager
- * that reads this assembly.
+ * that reads the loaded assembly holding that resource (the app's), else this assembly.
  */
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 
@@ -20,6 +21,8 @@ namespace UIComponent.Shared
         /// has no effect.
         /// </summary>
         public static readonly Lazy<ResourceManager> ResManager = new Lazy<ResourceManager>(
-            () => new ResourceManager(zennetraResourceId, typeof(zennetraResourcesManager).GetTypeInfo().Assembly));
+            () => new ResourceManager(zennetraResourceId,
+                AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Contains(zennetraResourceId + ".resources"))
+                ?? typeof(zennetraResourcesManager).GetTypeInfo().Assembly));
     }
 }

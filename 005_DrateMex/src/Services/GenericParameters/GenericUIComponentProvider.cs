@@ -76,9 +76,9 @@ namespace DrateMex.Services.GenericParameters
             switch (controlType)
             {
                 case ControlType.Button: return GetButtonControl();
-                case ControlType.DropDown: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.DropDown);
-                case ControlType.DropDownWithEditField: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.DropDownEditField, true);
-                case ControlType.DropDownWithEditFieldWithRange: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.DropDownEditField, true, true);
+                case ControlType.DropDown: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.Picker);
+                case ControlType.DropDownWithEditField: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.PickerWithEntry, true);
+                case ControlType.DropDownWithEditFieldWithRange: return GetPickerControl((List<ComboboxStringEntryDto>)value, UIComponent.ControlType.PickerWithEntry, true, true);
                 case ControlType.Entry: return GetEntryControl();
                 case ControlType.EntryWithRange: return GetEntryControlWithRange();
                 case ControlType.Readonly: return GetReadOnlyControl(value);
@@ -264,7 +264,7 @@ namespace DrateMex.Services.GenericParameters
                     readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
                 }
             }
-            readOnlyControl.zennetraControlType = UIComponent.ControlType.Readonly;
+            readOnlyControl.zennetraControlType = UIComponent.ControlType.ReadOnly;
             readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
             readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
             readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter.DataType)));

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Rg.Plugins.Popup.Extensions;
@@ -91,15 +92,14 @@ namespace UIComponent.Shared.Common
         }
 
         /// <summary>
-        /// Truncates rather than rounds, by cutting the text form: 12.37 becomes 12.3 and -12.37
-        /// becomes -12.3. Only a '.' separator is recognised, so in a culture that writes a comma,
-        /// or for exponent text such as 1E-05, the value is parsed back unchanged.
+        /// Truncates rather than rounds, by cutting the invariant text form: 12.37 becomes 12.3 and
+        /// -12.37 becomes -12.3. Exponent text such as 1E-05 is parsed back unchanged.
         /// </summary>
         public static float GetAngleWithoutRounding(float currentangle)
         {
             string Gstart;
             string Gend;
-            string pointerCurrentAngle = currentangle.ToString();
+            string pointerCurrentAngle = currentangle.ToString(CultureInfo.InvariantCulture);
             if (pointerCurrentAngle.Contains("."))
             {
                 Gstart = pointerCurrentAngle.Split('.')[0];
@@ -109,10 +109,10 @@ namespace UIComponent.Shared.Common
                 else
                     Gend = pointerEndAngle;
                 var Pointerangle = Gstart + "." + Gend;
-                return float.Parse(Pointerangle);
+                return float.Parse(Pointerangle, CultureInfo.InvariantCulture);
             }
 
-            return float.Parse(pointerCurrentAngle);
+            return float.Parse(pointerCurrentAngle, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -7,7 +7,6 @@
  */
 using System.Linq;
 using UIComponent.Shared.Common;
-using UIComponent.Shared.Enums;
 using UIComponent.Shared.Models;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

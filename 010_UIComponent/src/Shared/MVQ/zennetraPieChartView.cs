@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using UIComponent.Resources;
 using UIComponent.Shared.Common;
 using UIComponent.Shared.Models;
 using Xamarin.Forms;
@@ -349,14 +348,14 @@ namespace UIComponent.Shared.MVQ
                         canvas.Save();
                         canvas.RotateDegrees(zennetraPieChartUtility.DEFAULT_ROTATION, center.X, center.Y);
                         canvas.DrawPath(path, paint);
-                        canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, _angle), zennetraUtility.DottedLinePaintCreator());
+                        canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, _angle, 1), zennetraUtility.DottedLinePaintCreator());
                         canvas.Restore();
                     }
                 }
 
                 canvas.Save();
                 canvas.RotateDegrees(zennetraPieChartUtility.DEFAULT_ROTATION, center.X, center.Y);
-                canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, CurrentProcessValue), zennetraUtility.DottedLinePaintCreator());
+                canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, CurrentProcessValue, 1), zennetraUtility.DottedLinePaintCreator());
                 canvas.Restore();
             }
         }
@@ -400,7 +399,7 @@ namespace UIComponent.Shared.MVQ
             }
             else
             {
-                pieDataModels.Add(new PieDataModel((int)PieChartType.Open, OpenAngle, zennetraUtility.GetSweepAngle(OpenTolerance), OpenHysteresis, OpenColor));
+                pieDataModels.Add(new PieDataModel((int)PieChartType.Open, OpenAngle, zennetraUtility.GetSweepAngle(OpenTolerance), OpenHysteresis, OpenColor, null));
             }
 
             if (pieDataModels.Where(a => a.AngleId == (int)PieChartType.Close).ToList().Count > 0)
@@ -433,7 +432,7 @@ namespace UIComponent.Shared.MVQ
             }
             else
             {
-                pieDataModels.Add(new PieDataModel((int)PieChartType.Seat, SeatAngle, zennetraUtility.GetSweepAngle(SeatTolerance), SeatHysteresis, SeatColor));
+                pieDataModels.Add(new PieDataModel((int)PieChartType.Seat, SeatAngle, zennetraUtility.GetSweepAngle(SeatTolerance), SeatHysteresis, SeatColor, null));
             }
         }
 

@@ -1,4 +1,3 @@
-using Android.Content;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Core.iPR.Common;
+using SkiaSharp.Views.Forms;
 using Newtonsoft.Json;
 using SkiaSharp;
 using UIComponent.Shared.TN;

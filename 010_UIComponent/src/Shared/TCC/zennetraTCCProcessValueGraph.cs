@@ -85,7 +85,7 @@ namespace UIComponent.Shared.TCC
 
 
         public static readonly BindableProperty Ou2ValueProperty =
-            BindableProperty.Create("Ou2Value", typeof(string), typeof(zennetraTCCProcessValueGraph), default(float), BindingMode.OneWay,
+            BindableProperty.Create("Ou2Value", typeof(string), typeof(zennetraTCCProcessValueGraph), null, BindingMode.OneWay,
                 propertyChanged: Ou2Changed);
 
         public string Ou2Value

@@ -483,14 +483,14 @@ namespace UIComponent.Shared.TN
                 returnType: typeof(string),
                 declaringType: typeof(zennetraParameterOverviewGraph),
                 defaultValue: null,
-             defaultBindingMode: BindingMode.OneWayToSource);
+             defaultBindingMode: BindingMode.OneWay);
         public static readonly BindableProperty XAxisUnitProperty =
        BindableProperty.Create(
            propertyName: "XAxisUnit",
            returnType: typeof(string),
            declaringType: typeof(zennetraParameterOverviewGraph),
            defaultValue: "Sec",
-         defaultBindingMode: BindingMode.OneWayToSource);
+         defaultBindingMode: BindingMode.OneWay);
 
         public static readonly BindableProperty zennetraGradientProperty =
     BindableProperty.Create(
@@ -498,7 +498,7 @@ namespace UIComponent.Shared.TN
         returnType: typeof(double),
         declaringType: typeof(zennetraParameterOverviewGraph),
         defaultValue: 0.0,
-        defaultBindingMode: BindingMode.OneWayToSource,
+        defaultBindingMode: BindingMode.OneWay,
         propertyChanged: ConvertCurrentValue);
 
         public static readonly BindableProperty zennetraOffsetProperty =
@@ -507,7 +507,7 @@ namespace UIComponent.Shared.TN
                 returnType: typeof(double),
                 declaringType: typeof(zennetraParameterOverviewGraph),
                 defaultValue: 0.0,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: ConvertCurrentValue);
         public static readonly BindableProperty zennetraDisplayFormatProperty =
   BindableProperty.Create(
@@ -515,7 +515,7 @@ namespace UIComponent.Shared.TN
       returnType: typeof(string),
       declaringType: typeof(zennetraParameterOverviewGraph),
       defaultValue: null,
-      defaultBindingMode: BindingMode.OneWayToSource);
+      defaultBindingMode: BindingMode.OneWay);
 
         public static readonly BindableProperty zennetraAEPGradientProperty =
            BindableProperty.Create(
@@ -523,7 +523,7 @@ namespace UIComponent.Shared.TN
                returnType: typeof(double),
                declaringType: typeof(zennetraParameterOverviewGraph),
                defaultValue: 0.0,
-               defaultBindingMode: BindingMode.OneWayToSource,
+               defaultBindingMode: BindingMode.OneWay,
                propertyChanged: ConvertCurrentValue);
 
         public static readonly BindableProperty zennetraAEPOffsetProperty =
@@ -532,7 +532,7 @@ namespace UIComponent.Shared.TN
                 returnType: typeof(double),
                 declaringType: typeof(zennetraParameterOverviewGraph),
                 defaultValue: 0.0,
-                defaultBindingMode: BindingMode.OneWayToSource,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: ConvertCurrentValue);
         public static readonly BindableProperty zennetraAEPDisplayFormatProperty =
   BindableProperty.Create(
@@ -540,7 +540,7 @@ namespace UIComponent.Shared.TN
       returnType: typeof(string),
       declaringType: typeof(zennetraParameterOverviewGraph),
       defaultValue: null,
-      defaultBindingMode: BindingMode.OneWayToSource);
+      defaultBindingMode: BindingMode.OneWay);
 
         public static readonly BindableProperty zennetraIsUpperHandlerUpdatingValueProperty =
       BindableProperty.Create(

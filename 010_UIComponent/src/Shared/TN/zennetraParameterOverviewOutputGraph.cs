@@ -4,13 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using TN_Core.UICore;
-using TN_Core.UICore.Extension.ColorExtensions;
-using TN_Core.UICore.Extension.SKCanvasExtensions;
-using TN_Core.UICore.Extension.SKPathExtensions;
-using TN_Core.UICore.Interface;
-using TN_Core.UICore.Language;
-using TN_Core.Utility;
 using Xamarin.Forms;
 
 namespace UIComponent.Shared.TN

@@ -200,7 +200,7 @@ namespace UIComponent.Shared.TN
 			float height = info.Height - heightOffset;
 
 			float WidthForEachValue = (float)Widthofbar / XMaxValue;
-			HeightForEachValue = ((float)height - heightOffset) / YMaxValue;
+			HeightForEachValue = (float)(((float)height - heightOffset) / YMaxValue);
 			canvas.Clear();
 
 			SKPaint mainPath = new SKPaint()
@@ -603,7 +603,7 @@ namespace UIComponent.Shared.TN
 			float highY = 0;
 			if (XAxisLowLimit >= 0)
 			{
-				highY = YMaxValue;
+				highY = (float)YMaxValue;
 			}
 			else
 			{

@@ -31,9 +31,9 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
                 case 3:
                     return _genericComponentProvider.GetButtonControl();
                 case 2:
-                    return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.COMBOBOXPICKER, false);
+                    return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.Picker, false);
                 case 4:
-                    return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.EDITABLECOMBOBOXPICKER, true);
+                    return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.PickerWithEntry, true);
                 case 1:
                     return _genericComponentProvider.GetEntryControl();
                 case 5:
