@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UIComponent;
-using ControlType = UIComponent.ControlType;
 using UIComponent.Popups;
 using UIComponent.Popups.OrientationSelectPopup;
 using UIComponent.Popups.PictureSelectPopup;
@@ -170,7 +169,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
             }
 
-            control.zennetraControlType = ControlType.ReadOnly;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
 
 
             control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -188,7 +187,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         public zennetraGenericParameterControl GetReadOnlyControlWithoutBinding(KeyValuePair<string, string> titleValuePair)
         {
             var control = new zennetraGenericParameterControl();
-            control.zennetraControlType = ControlType.ReadOnly;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
             control.zennetraTitle = titleValuePair.Key;
             control.zennetraEntryText = titleValuePair.Value;
             control.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
