@@ -1,0 +1,107 @@
+/*
+ * Stand-in for the platform head of Xamarin.Forms (Forms.Init and LoadApplication of the Android
+ * activity). Init installs the platform services on a MainLoop owned by the calling thread;
+ * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
+ * (and the one it replaces disappear) whenever MainPage, a navigation stack or the modal stack
+ * changes, and tells PageShown which page is now on screen.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.Platform.Headless
+{
+  public static class Forms
+  {
+    static readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
+    static Application application;
+
+    public static MainLoop MainLoop { get; private set; }
+
+    public static bool IsInitialized => MainLoop != null;
+
+    /// <summary>The page now on screen (the innermost page of containers), after each change.</summary>
+    public static event Action<Page> PageShown;
+
+    /// <summary>Makes the calling thread the main thread. storageFolder holds the platform's own files (image cache).</summary>
+    public static void Init(string storageFolder = null)
+    {
+      storageFolder = storageFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+        Assembly.GetEntryAssembly()?.GetName().Name ?? "app", "platform");
+      MainLoop = new MainLoop();
+      Device.PlatformServices = new PlatformServices(MainLoop, storageFolder);
+      Device.Info = new HeadlessDeviceInfo();
+      Device.SetIdiom(TargetIdiom.Phone);
+      Device.SetFlags(new string[0]);
+      DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+      SynchronizationContext.SetSynchronizationContext(MainLoop.Context);
+      watched.Clear();
+      PageShown = null;
+    }
+
+    /// <summary>Shows the application's MainPage, follows its page changes and starts it.</summary>
+    public static void LoadApplication(Application app)
+    {
+      application = app;
+      app.PropertyChanging += (sender, e) =>
+      {
+        if (e.PropertyName == nameof(Application.MainPage) && sender == application)
+          application.MainPage?.SendDisappearing();
+      };
+      app.PropertyChanged += (sender, e) =>
+      {
+        if (e.PropertyName == nameof(Application.MainPage) && sender == application)
+          Show(application.MainPage);
+      };
+      app.ModalPushed += (sender, e) => Show(e.Modal);
+      app.ModalPopped += (sender, e) =>
+      {
+        e.Modal.SendDisappearing();
+        Show(application.MainPage?.Navigation.ModalStack.LastOrDefault() ?? application.MainPage);
+      };
+      Show(app.MainPage);
+      app.SendStart();
+    }
+
+    static void Show(Page page)
+    {
+      if (page == null)
+        return;
+      Watch(page);
+      page.SendAppearing();
+      PageShown?.Invoke(Innermost(page));
+    }
+
+    static Page Innermost(Page page)
+    {
+      while (page is IPageContainer<Page> container && container.CurrentPage != null)
+        page = container.CurrentPage;
+      return page;
+    }
+
+    static void Watch(Page page)
+    {
+      if (page is IPageContainer<Page> container && container.CurrentPage != null && container.CurrentPage != page)
+        Watch(container.CurrentPage);
+      if (!(page is NavigationPage navigation) || !watched.Add(navigation))
+        return;
+      navigation.Pushed += (sender, e) =>
+      {
+        var stack = navigation.Navigation.NavigationStack;
+        if (stack.Count > 1)
+          stack[stack.Count - 2].SendDisappearing();
+        Show(e.Page);
+      };
+      navigation.Popped += (sender, e) =>
+      {
+        e.Page.SendDisappearing();
+        Show(navigation.CurrentPage);
+      };
+      navigation.PoppedToRoot += (sender, e) => Show(navigation.CurrentPage);
+    }
+  }
+}
