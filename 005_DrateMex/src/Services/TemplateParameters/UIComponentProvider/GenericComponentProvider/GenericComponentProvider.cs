@@ -169,7 +169,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
             }
 
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
 
 
             control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -187,7 +187,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         public zennetraGenericParameterControl GetReadOnlyControlWithoutBinding(KeyValuePair<string, string> titleValuePair)
         {
             var control = new zennetraGenericParameterControl();
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
             control.zennetraTitle = titleValuePair.Key;
             control.zennetraEntryText = titleValuePair.Value;
             control.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
