@@ -454,12 +454,12 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                 int? processDataInBitlength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInBitlength(vendorId, deviceId);
                 if (processDataInBitlength.HasValue)
                 {
-                    indexBitlengthMap.Add(40, processDataInBitlength.Value);
+                    indexBitlengthMap[40] = processDataInBitlength.Value;
                 }
                 int? processDataOutByteLength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutBitlength(vendorId, deviceId);
                 if (processDataOutByteLength.HasValue)
                 {
-                    indexBitlengthMap.Add(41, processDataOutByteLength.Value);
+                    indexBitlengthMap[41] = processDataOutByteLength.Value;
                 }
 
             }

@@ -12,9 +12,9 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.Interfaces
         List<DeviceProcessValueDto> GetProcessValuesFromProcessDataOutHexValue(string hexValue, string vendorId, string deviceId,
            string productId, string locale, List<DeviceParameterDto> parameters);
 
-        List<DeviceProcessItemDto> GetProcessDataInByDevice(string vendorId, string deviceId, string productId, string locale, List<DeviceParameterDto> parameters);
+        List<DeviceProcessItemDto> GetProcessDataInByDevice(string vendorId, string deviceId, string productId, string locale, List<DeviceParameterDto> parameters = null);
         List<DeviceProcessItemDto> GetProcessDataOutByDevice(string vendorId, string deviceId, string productId,
-            string locale, List<DeviceParameterDto> parameters);
+            string locale, List<DeviceParameterDto> parameters = null);
 
         string GetHexForProcessValues(string vendorId, string deviceId, string locale, List<DeviceProcessItemDto> processItems);
         IoddProcessDataConverter GetProcessDataConverter(string vendorId, string deviceId, string locale, List<DeviceParameterDto> parameters, DeviceProcessItemDto.TransmissionType transmissionType);

@@ -25,7 +25,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
         }
         public class UrlMaker
         {
-            private const string urlPrefix = "https://ioddfinder.io-link.com/api/ioddarchive?";
+            private static string urlPrefix => Constants.IoddFinderUrl + "/api/ioddarchive?";
             public string GenerateUrl(IoddId ientry1)
             {
                 string url = urlPrefix + string.Format("vendorId={0}&deviceId={1}&ioLinkRev={2}",ientry1.VendorId,ientry1.DeviceId,ientry1.IoLinkRev);

@@ -90,7 +90,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                     
                     string temp = createFolderinTemp(true, TEMP_FOLDER).FullName;
 
-                    string jsonGetDeviceURLInitial = "https://ioddfinder.io-link.com/api/drivers?size=2000&page=0";
+                    string jsonGetDeviceURLInitial = Constants.IoddFinderUrl + "/api/drivers?size=2000&page=0";
                     string path = Path.Combine(temp, "deviceJson_0.json");
 
                     IoddFinderJsonParser.DeviceListJSON.Capacity = jsonParser.getTotalElements(path);
@@ -180,7 +180,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
         {
             IODDFinderDownloadHelper ioddFinderdownloadHelper = new IODDFinderDownloadHelper();
             string tempDirectory = ioddFinderdownloadHelper.createFolderinTemp(true, TEMP_FOLDER).FullName;
-            string jsonGetDeviceURLInitial = "https://ioddfinder.io-link.com/api/drivers?size=2000&page=0";
+            string jsonGetDeviceURLInitial = Constants.IoddFinderUrl + "/api/drivers?size=2000&page=0";
             string path = Path.Combine(tempDirectory, "deviceJson_0.json");
 
             ioddFinderdownloadHelper.downloadDeviceJSONFile(jsonGetDeviceURLInitial, path);
@@ -348,7 +348,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 
         public FileInfo downloadVendorList()
         {
-            string url = "https://www.io-link.com/share/Downloads/Vendor_ID_Table.xml";
+            string url = Constants.VendorIdTableUrl;
             string path = Path.Combine(this.createFolderinTemp(true, "TRIC_Info").FullName,
                 "vendorList.xml");
             return this.downloadFile(url, path);
@@ -358,7 +358,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
         {
             List<VendorInfo> urlList = new List<VendorInfo>();
 
-            string url = "https://ioddfinder.io-link.com/api/drivers?size=1000000&vendorId=";
+            string url = Constants.IoddFinderUrl + "/api/drivers?size=1000000&vendorId=";
 
             foreach (string vendorID in vendorIDList)
             {

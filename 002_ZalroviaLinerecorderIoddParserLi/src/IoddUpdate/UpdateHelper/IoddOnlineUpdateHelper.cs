@@ -414,7 +414,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
     }
     public class UrlMaker
     {
-        const String urlPrefix = "https://ioddfinder.io-link.com/api/ioddarchive?";
+        static String urlPrefix => Constants.IoddFinderUrl + "/api/ioddarchive?";
         public string GenerateUrl(IoddId ientry1)
         {
             String url = urlPrefix

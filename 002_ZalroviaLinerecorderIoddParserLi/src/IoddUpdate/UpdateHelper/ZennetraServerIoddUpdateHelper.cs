@@ -12,7 +12,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 {
 	class ZennetraServerIoddUpdateHelper : UpdateHelperBase
 	{
-		private const string IODD_UPDATE_INDEXFILE_URL = "https://updates.example/downcont.nsf/files/update_IODDs_LRS4/$file/update_IODDs_LRS4.xml";
+		private static string IODD_UPDATE_INDEXFILE_URL => Constants.IoddUpdateIndexFileUrl;
 
 		public ZennetraServerIoddUpdateHelper(ILogger logger) : base(logger)
 		{

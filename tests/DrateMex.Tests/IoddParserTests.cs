@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xunit;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
+
+namespace DrateMex.Tests
+{
+  // 002: the IODD library on the two small IODDs in Data/Iodd (1.1: TS-100, 1.0.1: TS-200).
+  // The library's licence gate is opened by reflection here, in test code only.
+  public class IoddParserTests
+  {
+    const string Vendor = "4711", Device11 = "1001", Device101 = "1002";
+    static bool folderSet;
+
+    static IoddServiceFactory Open()
+    {
+      var protection = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.Utilities.LibraryProtection");
+      var instance = protection.GetMethod("getInstance").Invoke(null, null);
+      protection.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(instance, true);
+      var factoryField = typeof(IoddServiceFactory).GetField("mServiceFactory", BindingFlags.NonPublic | BindingFlags.Static);
+      if (factoryField.GetValue(null) == null)
+        factoryField.SetValue(null, Activator.CreateInstance(typeof(IoddServiceFactory), true));
+      var factory = IoddServiceFactory.GetInstance();
+      if (!folderSet)
+      {
+        factory.GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
+        folderSet = true;
+      }
+      return factory;
+    }
+
+    [Fact]
+    public void FactoryRefusesWithoutCredentials()
+    {
+      IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+
+      var e = Assert.Throws<ZennetraDefaultException>(() => IoddServiceFactory.GetInstance());
+      Assert.Equal(BackendErrorCode.AccessDenied, e.Code);
+    }
+
+    [Fact]
+    public void SetIoddFolderLoadsBothIoddVersionsIntoTheCatalog()
+    {
+      var catalog = Open().GetIoddServiceFiles().GetDeviceCatalog("en").OrderBy(c => c.DeviceId).ToList();
+
+      Assert.Equal(new[] { "TS-100", "TS-200" }, catalog.Select(c => c.ProductId));
+      Assert.Equal(new[] { new Version(1, 1), new Version(1, 0) }, catalog.Select(c => c.IolRevision));
+      Assert.Equal("Test sensors", catalog[0].Family);
+    }
+
+    [Fact]
+    public void DeviceInfoIsReadFromBothIoddVersions()
+    {
+      var info = Open().GetIoddServiceInfo();
+
+      Assert.Equal("Test Vendor", info.GetVendorName(Vendor, Device11));
+      Assert.Equal("TS-100", info.GetProductName(Vendor, Device11, "TS-100", "en"));
+      Assert.Equal("Test sensors", info.GetDeviceFamily(Vendor, Device11, "en"));
+      Assert.Equal("TS-200", info.GetProductName(Vendor, Device101, "TS-200", "en"));
+      Assert.Equal("Old test sensors", info.GetDeviceFamily(Vendor, Device101, "en"));
+    }
+
+    [Fact]
+    public void EditEntriesCarryDefaultsChoicesAndUnitsAndMenusFollowTheRoleMenuSet()
+    {
+      var parameters = Open().GetIoddServiceParameters();
+      var entries = parameters.GetParameterEditEntriesByDeviceWithDefaultValues(Vendor, Device11, "TS-100", "en");
+
+      var setpoint = entries.Single(e => e.DeviceParameter.DataId == "V_Setpoint");
+      Assert.Equal(("100", "°C"), (setpoint.Value, setpoint.Unit));
+      var mode = entries.Single(e => e.DeviceParameter.DataId == "V_Config" && e.DeviceParameter.ParamSubIndex == 1);
+      Assert.True(mode.isCombobox());
+      Assert.Equal("On", mode.Value);
+      Assert.True(entries.Single(e => e.DeviceParameter.DataId == "V_SystemCommand").isButton());
+      Assert.Equal("High", parameters.GetAllParameterEditEntriesByDevice(Vendor, Device101, "TS-200", "en").Single().Value);
+
+      var menus = parameters.GetMenusByDevice(Vendor, Device11, "TS-100", "en");
+      Assert.Equal(new[] { "Identification", "Parameter", "Observation", "Diagnosis" }, menus.Select(m => m.Name));
+    }
+
+    [Fact]
+    public void HexAndParameterValuesConvertBothWaysForARecordAndASingleValue()
+    {
+      var parameters = Open().GetIoddServiceParameters();
+
+      var record = parameters.GetParameterByRawValue(65, "0114", Vendor, Device11, "TS-100");
+      Assert.Equal(new[] { "1", "20" }, record.OrderBy(p => p.ParamSubIndex).Select(p => p.Value));
+      var single = parameters.GetParameterByRawValue(64, "03E8", Vendor, Device11, "TS-100");
+      Assert.Equal("1000", single.Single().Value);
+
+      var hex = parameters.GetRawDataForParameters(record.Concat(single).ToList(), Vendor, Device11, "TS-100");
+      Assert.Equal(new[] { "0114", "03E8" }, hex.OrderByDescending(x => x.ParamIndex).Select(x => x.HexValue));
+    }
+
+    [Fact]
+    public void ProcessDataItemsAndDecodedValues()
+    {
+      var processItems = Open().GetIoddServiceProcessItems();
+
+      var itemsIn = processItems.GetProcessDataInByDevice(Vendor, Device11, "TS-100", "en");
+      Assert.Equal(new[] { "Temperature", "Level", "Switch state" }, itemsIn.Select(i => i.TranslatedName));
+      Assert.Equal("UIntegerT", processItems.GetProcessDataOutByDevice(Vendor, Device11, "TS-100", "en").Single().DataType);
+
+      var values = processItems.GetProcessValuesFromProcessDataInHexValue("00FB2A01", Vendor, Device11, "TS-100", "en", null);
+      Assert.Equal((25.1, "°C"), (values[0].Value.Value, values[0].Unit));
+      Assert.Equal(42, values[1].Value);
+      Assert.Equal("true", values[2].StringValue);
+    }
+
+    [Fact]
+    public void EventsOfTheIoddAndOfTheStandardDefinitions()
+    {
+      var events = Open().GetIoddServiceEvents();
+
+      var events11 = events.GetEventsByDevice(Vendor, Device11, "en");
+      Assert.Equal(("Warning", "Sensor dirty"), events11.Where(e => e.EventCode == 6144).Select(e => (e.Type, e.NameTranslated)).Single());
+      Assert.Contains(events11, e => e.EventCode == 0x4000 && e.NameTranslated == "Temperature fault");
+      Assert.Equal("Level low", events.GetEventsByDevice(Vendor, Device101, "en").Single().NameTranslated);
+    }
+
+    [Fact]
+    public void ParameterFileIsExportedAndReadBack()
+    {
+      var parameters = Open().GetIoddServiceParameters();
+      var entries = parameters.GetParameterEditEntriesByDeviceWithDefaultValues(Vendor, Device11, "TS-100", "en");
+      entries.Single(e => e.DeviceParameter.DataId == "V_Setpoint").Value = "250";
+
+      var file = parameters.CreateParameterFileExport(new IoddDeviceInfoDto(Vendor, Device11, "TS-100"), entries);
+      var read = parameters.GetParametersAndDeviceInfoByParameterFile(file, "en");
+
+      Assert.Equal(("4711", "1001", "TS-100"), (read.DeviceInfo.VendorId, read.DeviceInfo.DeviceId, read.DeviceInfo.ProductId));
+      Assert.Equal("250", read.Parameters.Single(p => p.DataId == "V_Setpoint").Value);
+      Assert.Equal("10", read.Parameters.Single(p => p.DataId == "V_Config" && p.ParamSubIndex == 2).Value);
+    }
+
+    [Fact]
+    public void ParameterFileOfAnotherFormatIsRefused()
+    {
+      var parameters = Open().GetIoddServiceParameters();
+      var file = Encoding.UTF8.GetBytes("<Linerecorder_Sensor xmlns=\"http://www.zennetra.com/datalink/LinerecorderSensor4\"><Sensor/></Linerecorder_Sensor>");
+
+      var e = Assert.Throws<ZennetraDefaultException>(() => parameters.GetParametersAndDeviceInfoByParameterFile(file, "en"));
+      Assert.Equal(BackendErrorCode.IoddParameterImportFileInvalidFormat, e.Code);
+    }
+  }
+}
