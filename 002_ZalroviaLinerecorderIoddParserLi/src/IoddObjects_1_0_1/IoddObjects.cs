@@ -18,12 +18,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1
     public class DocumentInfoT {
         [XmlAttribute] public string version { get; set; }
         [XmlAttribute(DataType = "date")] public DateTime releaseDate { get; set; }
-        [XmlAttribute] public string copyright { get; set; }
-    }
-
-    [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
-    public class StampT {
-        [XmlAttribute] public uint crc { get; set; }
     }
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
@@ -118,7 +112,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
     public class StringT : DatatypeT {
         [XmlAttribute] public byte fixedLength { get; set; }
-        [XmlAttribute] public CharacterEncodingT encoding { get; set; }
     }
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
@@ -215,7 +208,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1
         public ProfileHeaderT ProfileHeader { get; set; }
         public ProfileBodyT ProfileBody { get; set; }
         public ExternalTextCollectionT ExternalTextCollection { get; set; }
-        public StampT Stamp { get; set; }
     }
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
@@ -231,9 +223,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
     public class DeviceIdentityT {
-        public TextRefT VendorText { get; set; }
         public TextRefT VendorUrl { get; set; }
-        public TextRefT DeviceName { get; set; }
         public TextRefT DeviceFamily { get; set; }
         public DeviceVariantCollectionT DeviceVariantCollection { get; set; }
         [XmlAttribute] public ushort vendorId { get; set; }

@@ -18,12 +18,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddStandardObjects_1_0_1
     public class DocumentInfoT {
         [XmlAttribute] public string version { get; set; }
         [XmlAttribute(DataType = "date")] public DateTime releaseDate { get; set; }
-        [XmlAttribute] public string copyright { get; set; }
-    }
-
-    [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
-    public class StampT {
-        [XmlAttribute] public uint crc { get; set; }
     }
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
@@ -118,7 +112,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddStandardObjects_1_0_1
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
     public class StringT : DatatypeT {
         [XmlAttribute] public byte fixedLength { get; set; }
-        [XmlAttribute] public CharacterEncodingT encoding { get; set; }
     }
 
     [XmlType(Namespace = "http://www.io-link.com/IODD/2009/11")]
