@@ -8,7 +8,6 @@ using System.Linq;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
-using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;

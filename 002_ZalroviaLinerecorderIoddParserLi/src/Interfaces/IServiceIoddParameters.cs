@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
-using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 
 namespace Zalrovia.Linerecorder.IoddParserLibrary.Interfaces
 {

@@ -12,7 +12,6 @@ using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_0_1;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
-using Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents;
 using Microsoft.Extensions.Logging;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddObjects_1_1;
 using System.Collections.Concurrent;
