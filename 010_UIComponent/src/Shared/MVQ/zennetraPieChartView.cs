@@ -13,7 +13,7 @@ namespace UIComponent.Shared.MVQ
     {
         public static readonly BindableProperty IsOffsetProperty = BindableProperty.Create(nameof(IsOffset), typeof(bool), typeof(zennetraPieChartView), false, BindingMode.TwoWay);
 
-        public static readonly BindableProperty OffsetAngleProperty = BindableProperty.Create(nameof(OffsetAngle), typeof(float), typeof(zennetraPieChartView), 0f, BindingMode.OneWay);
+        public static readonly BindableProperty OffsetAngleProperty = BindableProperty.Create(nameof(OffsetAngle), typeof(float), typeof(zennetraPieChartView), 0f, BindingMode.TwoWay);
 
         public static readonly BindableProperty CurrentSelectedArcProperty = BindableProperty.Create(nameof(CurrentSelectedArc), typeof(string), typeof(zennetraPieChartView), null, BindingMode.TwoWay);
 

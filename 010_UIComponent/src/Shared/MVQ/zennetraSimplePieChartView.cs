@@ -21,7 +21,7 @@ namespace UIComponent.Shared.MVQ
         }
 
         #region Open Speed 
-        public static readonly BindableProperty OpenAngleProperty = BindableProperty.Create(nameof(OpenAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
+        public static readonly BindableProperty OpenAngleProperty = BindableProperty.Create(nameof(OpenAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.TwoWay);
         public static readonly BindableProperty OpenToleranceProperty = BindableProperty.Create(nameof(OpenTolerance), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty OpenHysteresisProperty = BindableProperty.Create(nameof(OpenHysteresis), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty OpenColorProperty = BindableProperty.Create(nameof(OpenColor), typeof(string), typeof(zennetraPieChartView), null, BindingMode.OneWay);
@@ -53,7 +53,7 @@ namespace UIComponent.Shared.MVQ
 
         #region Seat Speed
 
-        public static readonly BindableProperty SeatAngleProperty = BindableProperty.Create(nameof(SeatAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
+        public static readonly BindableProperty SeatAngleProperty = BindableProperty.Create(nameof(SeatAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.TwoWay);
         public static readonly BindableProperty SeatToleranceProperty = BindableProperty.Create(nameof(SeatTolerance), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty SeatHysteresisProperty = BindableProperty.Create(nameof(SeatHysteresis), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty SeatColorProperty = BindableProperty.Create(nameof(SeatColor), typeof(string), typeof(zennetraPieChartView), null, BindingMode.OneWay);
@@ -85,7 +85,7 @@ namespace UIComponent.Shared.MVQ
         #endregion
 
         #region  Close Speed 
-        public static readonly BindableProperty CloseAngleProperty = BindableProperty.Create(nameof(CloseAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
+        public static readonly BindableProperty CloseAngleProperty = BindableProperty.Create(nameof(CloseAngle), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.TwoWay);
         public static readonly BindableProperty CloseToleranceProperty = BindableProperty.Create(nameof(CloseTolerance), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty CloseHysteresisProperty = BindableProperty.Create(nameof(CloseHysteresis), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
         public static readonly BindableProperty CloseSealWarningProperty = BindableProperty.Create(nameof(CloseSealWarning), typeof(float), typeof(zennetraPieChartView), default(float), BindingMode.OneWay);
