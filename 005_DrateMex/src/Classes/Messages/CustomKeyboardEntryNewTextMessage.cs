@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Sender of the text typed on the custom keyboard entry.
+    public class CustomKeyboardEntryNewTextMessage
+    {
+    }
+}

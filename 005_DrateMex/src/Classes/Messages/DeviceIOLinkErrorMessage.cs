@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Sender of an IO-Link error of the device.
+    public class DeviceIOLinkErrorMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Back was pressed on the device information page.
+    public class DeviceInformationPageBackPressedMessage
+    {
+    }
+}

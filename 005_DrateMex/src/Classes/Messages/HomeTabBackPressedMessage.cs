@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Back was pressed on the home tab.
+    public class HomeTabBackPressedMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // The IODD catalogue download ended: close its progress and show the result.
+    public class IODDDownloadCloseProgressUpdateStatusMessage
+    {
+    }
+}

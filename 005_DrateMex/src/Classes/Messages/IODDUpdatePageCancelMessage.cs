@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // The IODD catalogue update was cancelled.
+    public class IODDUpdatePageCancelMessage
+    {
+    }
+}

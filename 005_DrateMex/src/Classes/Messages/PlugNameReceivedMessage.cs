@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // The adapter's name was read or changed.
+    public class PlugNameReceivedMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Back was pressed on the plug recording page.
+    public class PlugRecordingPageBackPressedMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Sender of newly decoded process values.
+    public class ProcessValueReceivedMessage
+    {
+    }
+}

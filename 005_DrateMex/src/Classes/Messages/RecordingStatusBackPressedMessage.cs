@@ -1,0 +1,8 @@
+namespace DrateMex.Classes.Messages
+{
+    // Back was pressed on the recording settings page, with the recording state.
+    public class RecordingStatusBackPressedMessage
+    {
+        public bool IsRecordingStarted { get; set; }
+    }
+}

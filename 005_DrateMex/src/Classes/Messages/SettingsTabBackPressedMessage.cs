@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Back was pressed on the settings tab.
+    public class SettingsTabBackPressedMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Closes the download progress and shows the download-failed text.
+    public class ShowFailedMessageAndCloseProgressBarMessage
+    {
+    }
+}

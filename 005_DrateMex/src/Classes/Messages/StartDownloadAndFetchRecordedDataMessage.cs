@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Asks for the recorded data of the adapter to be downloaded.
+    public class StartDownloadAndFetchRecordedDataMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Asks the files tab to open the IODD update page.
+    public class SwitchToIoddUpdatePageMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrateMex.Classes.Messages
+{
+    // Sender of a new process status text.
+    public class UpdateProcessStatusMessage
+    {
+    }
+}
