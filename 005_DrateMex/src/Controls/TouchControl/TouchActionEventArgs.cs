@@ -1,6 +1,8 @@
 /*
- * Declares the touch event handler delegate and the touch phases, from Entered through Cancelled.
+ * Declares the touch event handler delegate, the touch phases from Entered through Cancelled, and
+ * the arguments of a touch: its phase and where it happened.
  */
+using System;
 using Xamarin.Forms;
 
 namespace DrateMex.Controls.TouchControl
@@ -15,5 +17,18 @@ namespace DrateMex.Controls.TouchControl
         Released,
         Exited,
         Cancelled
+    }
+
+    public class TouchActionEventArgs : EventArgs
+    {
+        public TouchActionEventArgs(TouchActionType type, Point location)
+        {
+            Type = type;
+            Location = location;
+        }
+
+        public TouchActionType Type { get; }
+
+        public Point Location { get; }
     }
 }
