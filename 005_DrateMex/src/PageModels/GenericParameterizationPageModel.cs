@@ -7,7 +7,6 @@ using DrateMex.Classes;
 using DrateMex.Classes.LRPExport;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.Utility;
-using DrateMex.Controls.Banners;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Controls.Popup.PopupPages;

@@ -7,7 +7,6 @@ using DrateMex.Models;
 using DrateMex.Controls;
 using DrateMex.Converters;
 using DrateMex.Extensions;
-using DrateMex.Helper;
 using System.Collections.Specialized;
 
 namespace DrateMex.Pages

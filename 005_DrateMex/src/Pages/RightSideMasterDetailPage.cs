@@ -1,9 +1,7 @@
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
-using IODD_Analyzer.ShareService;
 using Xamarin.Essentials;
 using DrateMex.POC_Area.Pages;
 using DrateMex.POC_Area.PageModels;
-using Plugin.Toast;
 using DrateMex.Classes.ParameterizationConfiguration;
 using Xamarin.Forms;
 

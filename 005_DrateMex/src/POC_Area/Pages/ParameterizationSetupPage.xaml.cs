@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DrateMex.POC_Area.PageModels;
-using DrateMex.Controls.SelectableButtons.SelectableButtons;
+using static DrateMex.Controls.SelectableButtons.SelectableButtons;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
 using DrateMex.Resources.Localization.cmnLocalization;

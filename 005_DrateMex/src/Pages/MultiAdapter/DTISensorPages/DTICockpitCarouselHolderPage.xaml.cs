@@ -13,9 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DrateMex.Controls.ParameterizationFlyout.ParamatrizationMenu_RightSideFlyout;
 using static DrateMex.Controls.RightSideMasterDetailPage.MenuContainerPage;
-using static DrateMex.Converters.DeviceStateEnumConverter;
 
 namespace DrateMex.Pages.MultiAdapter.DTISensorPages
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
-using DrateMex.CustomControls;
 using DrateMex.PageModels;
 
 using DrateMex.Pages.cmnPages.cmnLoginPages;

@@ -1,4 +1,4 @@
-namespace DrateMex.Classes.Messages
+namespace DrateMex.Classes.Messages.BackButtonPressedMessages
 {
     // Back was pressed on the recording settings page, with the recording state.
     public class RecordingStatusBackPressedMessage
