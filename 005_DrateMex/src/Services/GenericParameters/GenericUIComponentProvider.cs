@@ -148,11 +148,11 @@ namespace DrateMex.Services.GenericParameters
         private zennetraGenericParameterControl GetPickerControl(List<ComboboxStringEntryDto> pickerItems, UIComponent.ControlType controlType, bool showFreeInput = false, bool hasRange = false)
         {
             zennetraGenericParameterControl pickerControl = new zennetraGenericParameterControl();
-            List<PickerItemModel> pickerItemsModel = GetPickerItemSource(pickerItems);
+            List<ModelForPicker> pickerItemsModel = GetPickerItemSource(pickerItems);
             pickerControl.zennetraItemSource = pickerItemsModel.Cast<object>().ToList();
 
-            pickerControl.zennetraBindingText = nameof(PickerItemModel.Value);
-            pickerControl.zennetraActualItemName = nameof(PickerItemModel.Key);
+            pickerControl.zennetraBindingText = nameof(ModelForPicker.Value);
+            pickerControl.zennetraActualItemName = nameof(ModelForPicker.Key);
             pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
             pickerControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
             pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Description)));
@@ -184,14 +184,14 @@ namespace DrateMex.Services.GenericParameters
         /// </summary>
         /// <param name="pickerItems">Picker items.</param>
         /// <returns>The picker item source.</returns>
-        private List<PickerItemModel> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
+        private List<ModelForPicker> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
         {
-            var pickerItemsModel = new List<PickerItemModel>();
+            var pickerItemsModel = new List<ModelForPicker>();
             if (pickerItems != null)
             {
                 foreach (var item in pickerItems)
                 {
-                    pickerItemsModel.Add(new PickerItemModel(item.Key, item.Value));
+                    pickerItemsModel.Add(new ModelForPicker { Key = item.Key, Value = item.Value });
                 }
             }
             else
@@ -254,11 +254,11 @@ namespace DrateMex.Services.GenericParameters
             zennetraGenericParameterControl readOnlyControl = new zennetraGenericParameterControl();
             if (itemSource is List<ComboboxStringEntryDto>)
             {
-                List<PickerItemModel> pickerItemsModel = GetPickerItemSource((List<ComboboxStringEntryDto>)itemSource);
+                List<ModelForPicker> pickerItemsModel = GetPickerItemSource((List<ComboboxStringEntryDto>)itemSource);
                 readOnlyControl.zennetraItemSource = pickerItemsModel.Cast<object>().ToList();
 
-                readOnlyControl.zennetraBindingText = nameof(PickerItemModel.Value);
-                readOnlyControl.zennetraActualItemName = nameof(PickerItemModel.Key);
+                readOnlyControl.zennetraBindingText = nameof(ModelForPicker.Value);
+                readOnlyControl.zennetraActualItemName = nameof(ModelForPicker.Key);
                 if ((itemSource as List<ComboboxStringEntryDto>).Any(a => a.Selected))
                 {
                     readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));

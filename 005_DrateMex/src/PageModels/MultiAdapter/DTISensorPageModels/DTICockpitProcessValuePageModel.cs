@@ -87,9 +87,9 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
 
 
 
-        private List<PickerItemModel> _ListItemSource;
+        private List<UIComponent.ModelForPicker> _ListItemSource;
 
-        public List<PickerItemModel> ListItemSource
+        public List<UIComponent.ModelForPicker> ListItemSource
         {
             get { return _ListItemSource; }
             set
@@ -101,16 +101,16 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
             }
         }
 
-        private List<PickerItemModel> GetPickerItemSource()
+        private List<UIComponent.ModelForPicker> GetPickerItemSource()
         {
-            return new List<PickerItemModel>
+            return new List<UIComponent.ModelForPicker>
             {
-                new PickerItemModel("0","Read_UID"),
-                new PickerItemModel("1","Auto_Read_Data"),
-                new PickerItemModel("2","Auto_Write_Data"),
-                new PickerItemModel("3","Read_Data"),
-                new PickerItemModel("4","Write_Data"),
-                new PickerItemModel("5","Deactivate Antenna"),
+                new UIComponent.ModelForPicker { Key = "0", Value = "Read_UID" },
+                new UIComponent.ModelForPicker { Key = "1", Value = "Auto_Read_Data" },
+                new UIComponent.ModelForPicker { Key = "2", Value = "Auto_Write_Data" },
+                new UIComponent.ModelForPicker { Key = "3", Value = "Read_Data" },
+                new UIComponent.ModelForPicker { Key = "4", Value = "Write_Data" },
+                new UIComponent.ModelForPicker { Key = "5", Value = "Deactivate Antenna" },
             };
         }
 

@@ -123,8 +123,8 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
                         var control = new zennetraGenericParameterControl();
                         var pickerItemSource = GetPickerItemSource(pickerItems);
                         control.zennetraItemSource = pickerItemSource.Cast<Object>().ToList();
-                        control.zennetraBindingText = nameof(PickerItemModel.Value);
-                        control.zennetraActualItemName = nameof(PickerItemModel.Key);
+                        control.zennetraBindingText = nameof(ModelForPicker.Value);
+                        control.zennetraActualItemName = nameof(ModelForPicker.Key);
                         control.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, GetReferencePath("ReferencedDataModel", "NewValue"));
 
                         control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -162,8 +162,8 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             {
                 var pickerItemSource = GetPickerItemSource(itemSource as List<ComboboxStringEntryDto>);
                 control.zennetraItemSource = pickerItemSource.Cast<Object>().ToList();
-                control.zennetraBindingText = nameof(PickerItemModel.Value);
-                control.zennetraActualItemName = nameof(PickerItemModel.Key);
+                control.zennetraBindingText = nameof(ModelForPicker.Value);
+                control.zennetraActualItemName = nameof(ModelForPicker.Key);
                 if ((itemSource as List<ComboboxStringEntryDto>).Any(a => a.Selected))
                     control.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, GetReferencePath("ReferencedDataModel", "NewValue"));
 
@@ -195,14 +195,14 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
         }
 
-        private List<PickerItemModel> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
+        private List<ModelForPicker> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
         {
-            var pickerItemSource = new List<PickerItemModel>();
+            var pickerItemSource = new List<ModelForPicker>();
             if (pickerItems != null)
             {
                 foreach (var item in pickerItems)
                 {
-                    pickerItemSource.Add(new PickerItemModel(item.Key, item.Value));
+                    pickerItemSource.Add(new ModelForPicker { Key = item.Key, Value = item.Value });
                 }
             }
             else
