@@ -14,12 +14,12 @@ namespace DrateMex.Classes
     {
         public static List<CockpitProcessData> _cockpitProcessData;
         public static List<CockpitProcessData> _parameterProcessData;
-        public static List<PieDataModel> pieDatas;
-        public static List<PieDataModel> GetPieDataPlotting(List<ProcessParameterModel> processParameterModels)
+        public static List<DrateMex.Models.PieDataModel> pieDatas;
+        public static List<DrateMex.Models.PieDataModel> GetPieDataPlotting(List<ProcessParameterModel> processParameterModels)
         {
             try
             {
-                pieDatas = new List<PieDataModel>();
+                pieDatas = new List<DrateMex.Models.PieDataModel>();
                 foreach (ProcessParameterModel processParameterModel in processParameterModels.Where(a => a.IsVisible && a.ParameterValue != null))
                 {
 
@@ -46,10 +46,10 @@ namespace DrateMex.Classes
             }
         }
 
-        private static List<PieDataModel> AddPieChartData(List<PieDataModel> pieDatas, float sscAngle, float sscTolerance, float hysteresis, string colorCode, string processValuePosition, float? seal = default)
+        private static List<DrateMex.Models.PieDataModel> AddPieChartData(List<DrateMex.Models.PieDataModel> pieDatas, float sscAngle, float sscTolerance, float hysteresis, string colorCode, string processValuePosition, float? seal = default)
         {
             var angle = GetSwipeAngle(seal, sscTolerance);
-            var pieDataModel = new PieDataModel(sscAngle, angle, hysteresis, colorCode, processValuePosition, seal);
+            var pieDataModel = new DrateMex.Models.PieDataModel(sscAngle, angle, hysteresis, colorCode, processValuePosition, seal);
             pieDatas.Add(pieDataModel);
 
             return pieDatas;
@@ -93,7 +93,7 @@ namespace DrateMex.Classes
             return paint;
         }
 
-        public static bool CheckCurrentSSCSection(PieDataModel pieDataModel, List<Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor.DeviceProcessValueDto> pdlist)
+        public static bool CheckCurrentSSCSection(DrateMex.Models.PieDataModel pieDataModel, List<Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor.DeviceProcessValueDto> pdlist)
         {
             if (pdlist != null && pdlist.Count > 0)
             {

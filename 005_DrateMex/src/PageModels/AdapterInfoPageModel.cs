@@ -34,8 +34,8 @@ namespace DrateMex.PageModels
             }
         }
 
-        private BluetoothConnection _selectedConnection;
-        public BluetoothConnection SelectedConnection
+        private DrateMex.Models.BluetoothConnection _selectedConnection;
+        public DrateMex.Models.BluetoothConnection SelectedConnection
         {
             get { return _selectedConnection; }
             set
@@ -264,7 +264,7 @@ namespace DrateMex.PageModels
             try
             {
                 base.Init(initData);
-                SelectedConnection = (BluetoothConnection)initData;
+                SelectedConnection = (DrateMex.Models.BluetoothConnection)initData;
                 GetInlineAdapterDetails();
             }
             catch (Exception e)
@@ -499,7 +499,7 @@ namespace DrateMex.PageModels
                 ex.WriteExceptionToConsole(false, this.GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
             }
         }
-        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
+        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<Plugin.CrossBluetooth.BluetoothConnection> e)
         {
             await ShowDisconnectionPopup();
         }

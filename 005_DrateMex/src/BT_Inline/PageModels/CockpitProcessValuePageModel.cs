@@ -361,7 +361,7 @@ namespace DrateMex.BT_Inline.PageModels
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
         }
 
-        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
+        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<Plugin.CrossBluetooth.BluetoothConnection> e)
         {
             try
             {

@@ -52,7 +52,7 @@ namespace DrateMex.POC_Area.PageModels
             ShowIndentificationFrame = false;
         }
 
-        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
+        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<Plugin.CrossBluetooth.BluetoothConnection> e)
         {
             await ShowDisconnectionPopup();
         }

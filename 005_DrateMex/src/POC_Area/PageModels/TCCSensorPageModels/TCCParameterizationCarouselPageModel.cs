@@ -32,7 +32,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             OFFEST_FOR_OVERVIEW_SCREEN = 1;
         }
 
-        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
+        private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<Plugin.CrossBluetooth.BluetoothConnection> e)
         {
             await ShowDisconnectionPopup();
         }

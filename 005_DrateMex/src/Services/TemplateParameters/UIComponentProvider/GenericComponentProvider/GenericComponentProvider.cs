@@ -25,7 +25,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         {
             var button = new zennetraGenericParameterControl
             {
-                zennetraControlType = ControlType.Button
+                zennetraControlType = UIComponent.ControlType.Button
             };
             button.SetBinding(zennetraGenericParameterControl.ActionCommandProperty, GetReferencePath("ReferencedDataModel", "SystemCommand"));
             button.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Value"));
@@ -53,7 +53,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             entry.SetBinding(zennetraGenericParameterControl.zennetraIsHandlerUpdatingValueProperty, GetReferencePath("ReferencedDataModel", "IsHandlerUpdatingValue"));
             entry.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entry.HorizontalOptions = LayoutOptions.Fill;
-            entry.zennetraControlType = ControlType.Entry;
+            entry.zennetraControlType = UIComponent.ControlType.Entry;
             entry.zennetraOKButtonText = cmnLocalization.pvrResource.DlgConfirmText;
             entry.zennetraCancelButtonText = cmnLocalization.pvrResource.CmnDlgCancel;
             entry.Margin = new Thickness(0, 3, 0, 10);
@@ -78,7 +78,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             entry.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Description"));
             entry.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entry.HorizontalOptions = LayoutOptions.Fill;
-            entry.zennetraControlType = ControlType.DatePicker;
+            entry.zennetraControlType = UIComponent.ControlType.DatePicker;
             entry.zennetraOKButtonText = cmnLocalization.pvrResource.CmnDlgOK;
             entry.zennetraCancelButtonText = cmnLocalization.pvrResource.CmnDlgCancel;
             entry.Margin = new Thickness(0, 3, 0, 10);
@@ -113,12 +113,12 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             return entry;
         }
 
-        public zennetraGenericParameterControl GetPickerControl(List<ComboboxStringEntryDto> pickerItems, ControlType controlType, bool showFreeInput = false)
+        public zennetraGenericParameterControl GetPickerControl(List<ComboboxStringEntryDto> pickerItems, UIComponent.ControlType controlType, bool showFreeInput = false)
         {
             switch (controlType)
             {
-                case ControlType.Picker:
-                case ControlType.PickerWithEntry:
+                case UIComponent.ControlType.Picker:
+                case UIComponent.ControlType.PickerWithEntry:
                     {
                         var control = new zennetraGenericParameterControl();
                         var pickerItemSource = GetPickerItemSource(pickerItems);
@@ -169,7 +169,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
             }
 
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnlyEntry;
 
 
             control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -187,7 +187,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         public zennetraGenericParameterControl GetReadOnlyControlWithoutBinding(KeyValuePair<string, string> titleValuePair)
         {
             var control = new zennetraGenericParameterControl();
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnlyEntry;
             control.zennetraTitle = titleValuePair.Key;
             control.zennetraEntryText = titleValuePair.Value;
             control.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
