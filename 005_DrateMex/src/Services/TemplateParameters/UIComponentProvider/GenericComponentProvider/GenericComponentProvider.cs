@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UIComponent;
+using ControlType = UIComponent.ControlType;
 using UIComponent.Popups;
 using UIComponent.Popups.OrientationSelectPopup;
 using UIComponent.Popups.PictureSelectPopup;
@@ -25,7 +26,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         {
             var button = new zennetraGenericParameterControl
             {
-                zennetraControlType = UIComponent.ControlType.Button
+                zennetraControlType = ControlType.Button
             };
             button.SetBinding(zennetraGenericParameterControl.ActionCommandProperty, GetReferencePath("ReferencedDataModel", "SystemCommand"));
             button.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Value"));
@@ -53,7 +54,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             entry.SetBinding(zennetraGenericParameterControl.zennetraIsHandlerUpdatingValueProperty, GetReferencePath("ReferencedDataModel", "IsHandlerUpdatingValue"));
             entry.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entry.HorizontalOptions = LayoutOptions.Fill;
-            entry.zennetraControlType = UIComponent.ControlType.Entry;
+            entry.zennetraControlType = ControlType.Entry;
             entry.zennetraOKButtonText = cmnLocalization.pvrResource.DlgConfirmText;
             entry.zennetraCancelButtonText = cmnLocalization.pvrResource.CmnDlgCancel;
             entry.Margin = new Thickness(0, 3, 0, 10);
@@ -78,7 +79,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             entry.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Description"));
             entry.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entry.HorizontalOptions = LayoutOptions.Fill;
-            entry.zennetraControlType = UIComponent.ControlType.DatePicker;
+            entry.zennetraControlType = ControlType.DatePicker;
             entry.zennetraOKButtonText = cmnLocalization.pvrResource.CmnDlgOK;
             entry.zennetraCancelButtonText = cmnLocalization.pvrResource.CmnDlgCancel;
             entry.Margin = new Thickness(0, 3, 0, 10);
@@ -113,12 +114,12 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             return entry;
         }
 
-        public zennetraGenericParameterControl GetPickerControl(List<ComboboxStringEntryDto> pickerItems, UIComponent.ControlType controlType, bool showFreeInput = false)
+        public zennetraGenericParameterControl GetPickerControl(List<ComboboxStringEntryDto> pickerItems, ControlType controlType, bool showFreeInput = false)
         {
             switch (controlType)
             {
-                case UIComponent.ControlType.Picker:
-                case UIComponent.ControlType.PickerWithEntry:
+                case ControlType.Picker:
+                case ControlType.PickerWithEntry:
                     {
                         var control = new zennetraGenericParameterControl();
                         var pickerItemSource = GetPickerItemSource(pickerItems);
@@ -169,7 +170,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
             }
 
-            control.zennetraControlType = UIComponent.ControlType.ReadOnlyEntry;
+            control.zennetraControlType = ControlType.ReadOnly;
 
 
             control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -187,7 +188,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         public zennetraGenericParameterControl GetReadOnlyControlWithoutBinding(KeyValuePair<string, string> titleValuePair)
         {
             var control = new zennetraGenericParameterControl();
-            control.zennetraControlType = UIComponent.ControlType.ReadOnlyEntry;
+            control.zennetraControlType = ControlType.ReadOnly;
             control.zennetraTitle = titleValuePair.Key;
             control.zennetraEntryText = titleValuePair.Value;
             control.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
