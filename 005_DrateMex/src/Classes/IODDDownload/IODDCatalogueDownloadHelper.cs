@@ -46,14 +46,14 @@ namespace DrateMex.Classes.IODDDownload
                 }
                 if (string.IsNullOrWhiteSpace(directory))
                 {
-                    MessagingCenter.Send(new ShowMessageAndCloseProgressMessage(), cmnLocalization.pvrResource.DlgDeviceListFailed);
+                    MessagingCenter.Send(new ShowMessageAndCloseProgressMessage { message = cmnLocalization.pvrResource.DlgDeviceListFailed }, Constants.MessagingkeyShowMessageAndCloseProgressMessage);
                     return;
                 }
 
                 deviceList = iODDCatalogueUpdater.GetZennetraDeviceInfoList(deviceList, directory);
                 if (deviceList?.Count == 0)
                 {
-                    MessagingCenter.Send(new ShowMessageAndCloseProgressMessage(), cmnLocalization.pvrResource.DlgDeviceListFailed);
+                    MessagingCenter.Send(new ShowMessageAndCloseProgressMessage { message = cmnLocalization.pvrResource.DlgDeviceListFailed }, Constants.MessagingkeyShowMessageAndCloseProgressMessage);
                     return;
                 }
 
