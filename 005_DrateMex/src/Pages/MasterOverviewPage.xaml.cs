@@ -4,6 +4,7 @@ using System.Linq;
 using DrateMex.POC_Area.Classes.IoTCoreClasses.Models;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.Converters;
+using BoolToColorConverter = DrateMex.Controls.SelectableButtons.BoolToColorConverter;
 using DrateMex.Extensions;
 using DrateMex.PageModels;
 using Rg.Plugins.Popup.Services;
