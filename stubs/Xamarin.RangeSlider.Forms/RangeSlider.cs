@@ -39,9 +39,6 @@ namespace Xamarin.RangeSlider.Forms
         public static readonly BindableProperty ActiveColorProperty =
             BindableProperty.Create(nameof(ActiveColor), typeof(Color), typeof(RangeSlider), Color.Default);
 
-        public static readonly BindableProperty TextColorProperty =
-            BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(RangeSlider), Color.Default);
-
         public event EventHandler LowerValueChanged;
         public event EventHandler UpperValueChanged;
 
@@ -91,12 +88,6 @@ namespace Xamarin.RangeSlider.Forms
         {
             get => (Color)GetValue(ActiveColorProperty);
             set => SetValue(ActiveColorProperty, value);
-        }
-
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
         }
 
         private float Coerce(float value)
