@@ -37,7 +37,7 @@ namespace DrateMex.Pages
         {
             int index = 0;
             
-            foreach (IoddProcessDataValue item in bindingContext.ProcessValueList)
+            foreach (ProcessValueModel item in bindingContext.ProcessValueList)
             {
                 if (item.ID == "4080")
                 {

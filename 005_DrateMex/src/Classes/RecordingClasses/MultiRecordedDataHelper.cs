@@ -501,9 +501,9 @@ namespace DrateMex.Classes.RecordingClasses
 
                 foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in port.processValueItems_in)
                 {
-                    processItemsIn.Add(new zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto(item.DataType, item.Subindex, item.BitOffset, item.BitLength, item.Name, item.TranslatedName, item.DataId, item.Gradient, item.Offset, item.Unit, item.DisplayFormat, item.UnitCode));
+                    processItemsIn.Add(new zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto(item.DataType, item.Subindex, item.BitOffset, item.BitLength, item.Name, item.TranslatedName, item.Description, item.TranslatedDescription, item.DataId, item.Gradient, item.Offset, item.Unit, item.DisplayFormat, item.UnitCode));
                 }
-                port.ioddProcessDataConverter_in = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsIn);
+                port.ioddProcessDataConverter_in = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsIn, vendorId.ToString(), device_id.ToString());
 
                 port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
 
@@ -511,9 +511,9 @@ namespace DrateMex.Classes.RecordingClasses
 
                 foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in port.processValueItems_out)
                 {
-                    processItemsOut.Add(new zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto(item.DataType, item.Subindex, item.BitOffset, item.BitLength, item.Name, item.TranslatedName, item.DataId, item.Gradient, item.Offset, item.Unit, item.DisplayFormat, item.UnitCode));
+                    processItemsOut.Add(new zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto(item.DataType, item.Subindex, item.BitOffset, item.BitLength, item.Name, item.TranslatedName, item.Description, item.TranslatedDescription, item.DataId, item.Gradient, item.Offset, item.Unit, item.DisplayFormat, item.UnitCode));
                 }
-                port.ioddProcessDataConverter_out = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsOut, vendorId.ToString(), device_id.ToString());
+                port.ioddProcessDataConverter_out = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsOut);
             }
                 catch (Exception)
             {
@@ -521,8 +521,12 @@ namespace DrateMex.Classes.RecordingClasses
             }
             return return_value;
         }
-        public bool CreateCSV(byte[] arrBytes, RecordedDataInfo record_information, String fileName)
+        public bool CreateCSV(byte[] arrBytes, RecordedDataInfo record_information, String fileName, string startTime = null)
         {
+            if (startTime != null)
+            {
+                _multiStartRecordedTime = startTime;
+            }
 
             bool bDecompressResult = Decompress(arrBytes, record_information);
             WriteCSVFile(fileName, record_information);

@@ -1,4 +1,4 @@
-using DrateMex.Classes.BTPlug;
+using StorageParser = DrateMex.Classes.BTPlug.StorageParser;
 using Newtonsoft.Json;
 
 namespace DrateMex.Classes.RecordingClasses
