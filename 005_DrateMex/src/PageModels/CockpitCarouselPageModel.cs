@@ -282,7 +282,7 @@ namespace DrateMex.PageModels
             CarouselPages = new List<View>()
             {
                 new CockpitProcessValuePage() { BindingContext = new BT_Inline.PageModels.CockpitProcessValuePageModel()},
-                new CockpitEventsPage() { BindingContext = new CockpitEventsPageModel() }
+                new CockpitEventsPage() { BindingContext = new AvailableEventsPageModel() }
             };
 
             CockpitScreens = new List<CockpitScreen>

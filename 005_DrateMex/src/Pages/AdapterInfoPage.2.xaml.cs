@@ -4,13 +4,15 @@ using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.Controls;
 using DrateMex.Converters;
 using DrateMex.Extensions;
-using DrateMex.Utils;
 
 namespace DrateMex.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdapterInfoPage : MenuContainerPage, IRightSideMasterDetailPage
     {
+        private BorderlessEntry AppSecificTagEntry;
+        private BoxView MultiAdaptorEntryBoxView;
+        private Label lblvendor, lblvendortext, lblmacaddress;
+
         private void InitializeComponent()
         {
             string Translate(string key)

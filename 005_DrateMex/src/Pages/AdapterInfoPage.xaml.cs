@@ -6,7 +6,9 @@ using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.PageModels;
 using DrateMex.Controls.HamburgerSlideMenu;
 using Xamarin.Forms.Xaml;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace DrateMex.Pages
 {

@@ -9,15 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CockpitEventsPage : ContentView
     {
-        public CockpitEventsPage()
-        {
-            InitializeComponent();
-            this.BindingContextChanged += CockpitEventsPage_BindingContextChanged;
-        }
-
         private void CockpitEventsPage_BindingContextChanged(object sender, EventArgs e)
         {
             var root = this;

@@ -127,7 +127,7 @@ namespace DrateMex.Pages
                 {
                     foreach (var parent in parentValues)
                     {
-                        if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out value))
+                        if (parent is VisualElement provider && provider.Resources != null && provider.Resources.TryGetValue(key, out value))
                             return value;
                         if (parent is ResourceDictionary dictionary && dictionary.TryGetValue(key, out value))
                             return value;

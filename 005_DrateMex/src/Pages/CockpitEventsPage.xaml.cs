@@ -18,6 +18,9 @@ namespace DrateMex.Pages
         public CockpitEventsPage()
         {
             InitializeComponent();
+            this.BindingContextChanged += CockpitEventsPage_BindingContextChanged;
+            ActiveEventsListView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new EventItemTemplate(this).LoadDataTemplate() });
+            EventsLogListView.ItemTemplate = new DataTemplate(() => new ViewCell { View = (View)new EventItemTemplate(this).LoadDataTemplate() });
         }
 
         void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)

@@ -8,7 +8,7 @@ namespace DrateMex.Pages
         private void __InitComponentRuntime()
         {
             this.LoadFromXaml(typeof(CockpitProcessValuePage));
-            MainPage = (ContentView)this.FindByName("MainPage");
+            MainPage = (CockpitProcessValuePage)this.FindByName("MainPage");
             pvListView = (ListView)this.FindByName("pvListView");
         }
     }

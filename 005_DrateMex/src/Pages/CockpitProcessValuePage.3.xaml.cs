@@ -1,13 +1,10 @@
 using FreshMvvm;
-using DrateMex.Core;
 using DrateMex.Models;
 using DrateMex.PageModels;
 using DrateMex.Services;
-using PlugCommandApi.PCD;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DrateMex.Core.AppConstants;
 
 namespace DrateMex.Pages
 {
@@ -76,7 +73,7 @@ namespace DrateMex.Pages
                     TextColor = Color.Red,
                 };
                 errorLabel.SetDynamicResource(VisualElement.StyleProperty, "OneRowListTitleLabel");
-                errorLabel.SetBinding(Label.TextProperty, new Binding("BindingContext.ProcessValueErrorText", source: this.FindByName("pvListView")));
+                errorLabel.SetBinding(Label.TextProperty, new Binding("BindingContext.ProcessValueErrorText", source: pvListView));
                 errorLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsValid") { Converter = (IValueConverter)FindStaticResource("InvertedBoolConverter") });
                 valueLayout.Children.Add(errorLabel);
 

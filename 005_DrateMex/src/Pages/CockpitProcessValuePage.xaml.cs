@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZennetraIoddParserLibrary;
 using DrateMex.Models;
 using DrateMex.Controls;
 using DrateMex.Converters;
@@ -24,7 +23,7 @@ namespace DrateMex.Pages
 
             MainPage.BindingContextChanged += (sender, e) =>
             {
-                MainPage bindingContext = (MainPage)MainPage.BindingContext;
+                var bindingContext = (BT_Inline.PageModels.CockpitProcessValuePageModel)MainPage.BindingContext;
                 ((INotifyCollectionChanged)bindingContext.ProcessValueList).CollectionChanged += (object sender1, NotifyCollectionChangedEventArgs args) =>
                 {
                     ScrollToCorrectItem(bindingContext);
@@ -32,7 +31,7 @@ namespace DrateMex.Pages
             };
         }
 
-        private void ScrollToCorrectItem(MainPage bindingContext)
+        private void ScrollToCorrectItem(BT_Inline.PageModels.CockpitProcessValuePageModel bindingContext)
         {
             int index = 0;
             
@@ -143,9 +142,7 @@ namespace DrateMex.Pages
             pvListView.SetBinding(VisualElement.HeightRequestProperty, "ListHeight");
             Grid.SetRow(pvListView, 1);
 
-            var itemTemplateLoader = new ProcessValueItemTemplate();
-            itemTemplateLoader.root = this;
-            pvListView.ItemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
+            pvListView.ItemTemplate = LoadDataTemplate();
 
             processValueGrid.Children.Add(pvListView);
             mainGrid.Children.Add(processValueGrid);

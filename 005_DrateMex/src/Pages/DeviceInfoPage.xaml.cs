@@ -6,6 +6,8 @@ using DrateMex.PageModels;
 using DrateMex.Services.TemplateParameters;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using Page = Xamarin.Forms.Page;
 using Xamarin.Forms.Xaml;
 using TemplateParameters = DrateMex.Services.TemplateParameters;
 

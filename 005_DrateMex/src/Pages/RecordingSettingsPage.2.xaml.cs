@@ -19,7 +19,7 @@ namespace DrateMex.Pages
                 name.HorizontalOptions = LayoutOptions.StartAndExpand;
 
                 var radioImage = new Image();
-                radioImage.SetBinding(Image.SourceProperty, new Binding("IsSelected", converter: (IValueConverter)Application.Current.Resources["ImageConverter"]));
+                radioImage.SetBinding(Image.SourceProperty, new Binding("IsSelected", converter: (IValueConverter)Resources["ImageConverter"]));
                 radioImage.SetDynamicResource(VisualElement.StyleProperty, "RadioImage");
                 radioImage.HorizontalOptions = LayoutOptions.End;
 

@@ -1,12 +1,11 @@
 using DrateMex.Classes.Messages;
-using DrateMex.ControlHelpers;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.PageModels;
-using DrateMex.PopUpDialogs;
 using DrateMex.Resources;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace DrateMex.Pages
 {

@@ -11,6 +11,9 @@ namespace DrateMex.Pages
 {
     public partial class RecordingSettingsPage : MenuContainerPage, IRightSideMasterDetailPage
     {
+        private Picker dlgRatePicker, dlgTimePicker;
+        private StackLayout MainStack, LocalSegmentList;
+
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary
@@ -128,7 +131,7 @@ namespace DrateMex.Pages
             var fullMemoryList = new ListView
             {
                 Margin = new OnIdiom<Thickness> { Phone = new Thickness(0, 8, 0, 0), Tablet = new Thickness(0, 16, 0, 0) },
-                ItemTemplate = new DataTemplate(new FullMemoryOptionTemplate { root = this }.LoadDataTemplate)
+                ItemTemplate = CreateSegmentItemTemplate()
             };
             fullMemoryList.SetBinding(ListView.ItemsSourceProperty, "FullMemoryOptionsList");
             fullMemoryList.SetDynamicResource(VisualElement.StyleProperty, "OneRowItemList");
