@@ -1,0 +1,42 @@
+/*
+ * Page model of the settings page (Home menu "Settings"): the colour scheme and the language of the
+ * app. A choice is sent to the App ("ChangeTheme" with the theme number, "ChangeLanguage" with the
+ * culture name), which applies and stores it.
+ */
+using System.Collections.Generic;
+using System.Linq;
+using DrateMex.Models;
+using FreshMvvm;
+using Xamarin.Forms;
+
+namespace DrateMex.PageModels.cmnPageModels
+{
+    public class SettingsPageModel : FreshBasePageModel
+    {
+        public List<string> Themes => GlobalSettings.UIThemeCollection.Values.ToList();
+
+        public List<string> Languages => GlobalSettings.UILanguageCollection.Values.ToList();
+
+        public int SelectedThemeIndex
+        {
+            get => GlobalSettings.UIThemeCollection.Keys.ToList().IndexOf(GlobalSettings.CurrentTheme);
+            set
+            {
+                if (value < 0 || value >= GlobalSettings.UIThemeCollection.Count || value == SelectedThemeIndex) return;
+                MessagingCenter.Send(this, "ChangeTheme", GlobalSettings.UIThemeCollection.Keys.ElementAt(value));
+                RaisePropertyChanged(nameof(SelectedThemeIndex));
+            }
+        }
+
+        public int SelectedLanguageIndex
+        {
+            get => GlobalSettings.UILanguageCollection.Keys.ToList().IndexOf(Resources.Localization.cmnLocalization.pvrResource.Culture?.Name);
+            set
+            {
+                if (value < 0 || value >= GlobalSettings.UILanguageCollection.Count || value == SelectedLanguageIndex) return;
+                MessagingCenter.Send(this, "ChangeLanguage", GlobalSettings.UILanguageCollection.Keys.ElementAt(value));
+                RaisePropertyChanged(nameof(SelectedLanguageIndex));
+            }
+        }
+    }
+}
