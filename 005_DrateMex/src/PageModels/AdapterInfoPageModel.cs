@@ -9,10 +9,13 @@ using Plugin.CrossBluetooth.Shared.Classes.Models;
 using System.Reflection;
 using DrateMex.Resources.Localization;
 using DrateMex.Models;
-using Plugin.CrossBluetooth.Enums;
 using PlugCommandApi.Enums;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
+
+using EventContentType = PlugCommandApi.Enums.EventContentType;
+using CommonStates = DrateMex.Models.CommonStates;
+using PlugType = Plugin.CrossBluetooth.PlugType;
 
 namespace DrateMex.PageModels
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using DrateMex.Annotations;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.Messages;

@@ -4,18 +4,12 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DrateMex.Classes;
-using DrateMex.IO_Link;
 using DrateMex.Models;
 using DrateMex.Pages;
-using DrateMex.POC_Area.Models;
 using DrateMex.POC_Area.Pages;
-using PlugCommandAPI.Enums;
-using PlugCommandAPI.Helper.Serializer;
-using PlugCommandAPI.ProcessData;
-using PlugCommandAPI.ProcessData.Parse;
 using Xamarin.Forms;
-using static DrateMex.PageModels.AboutPageModel;
-using static DrateMex.Pages.CarouselPageExtender;
+
+using IRightSideMasterDetailPage = DrateMex.Pages.IRightSideMasterDetailPage;
 
 namespace DrateMex.PageModels
 {

@@ -1,4 +1,3 @@
-using ZennetraIoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
@@ -7,8 +6,6 @@ using DrateMex.Pages;
 using DrateMex.POC_Area.Pages;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.BTPlug;
-using PlugCommandApi.Classes.C2LC;
-using PlugCommandApi.Classes.IoLic;
 using PlugCommandApi.Classes.Models.IoTCore;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;

@@ -13,7 +13,6 @@ using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.POC_Area.PageModels;
-using DrateMex.Properties;
 using DrateMex.Resources.Localization;
 using DrateMex.Services.GenericParameters;
 using Newtonsoft.Json;

@@ -19,6 +19,8 @@ using System.IO.Compression;
 using System.Text;
 using System.Globalization;
 
+using CommonStates = DrateMex.Models.CommonStates;
+
 namespace DrateMex.PageModels
 {
     public class IODDImportPageModel : BasePageModel

@@ -18,6 +18,8 @@ using System.Reflection;
 using PlugCommandApi.Classes.BTPlug;
 using MenuItem = DrateMex.Models.MenuItem;
 
+using IRightSideMasterDetailPage = DrateMex.Pages.IRightSideMasterDetailPage;
+
 namespace DrateMex.PageModels
 {
     public class InlineDeviceInfoPageModel : BasePageModel

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
-using Plugin.CrossBluetooth.Shared.Enum;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.StorageParser;
 using DrateMex.Classes.Messages;

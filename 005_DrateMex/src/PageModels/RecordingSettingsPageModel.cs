@@ -23,6 +23,10 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+using IRightSideMasterDetailPage = DrateMex.Pages.IRightSideMasterDetailPage;
+using EventContentType = PlugCommandApi.Enums.EventContentType;
+using PlugType = Plugin.CrossBluetooth.PlugType;
+
 namespace DrateMex.PageModels
 {
     public class RecordingSettingsPageModel : BaseRecordingSettingsPageModel, ISenderPage
@@ -106,7 +110,7 @@ namespace DrateMex.PageModels
                 FullMemoryOptionsListHeight = FullMemoryOptionsList.Count * CommonHelpers.ListItemHeight(1) + 10;
                 LoadDefaults();
                 ActivateTimerToFetchRecordingParameters();
-                SelectedDataLoggingMethod = ExtensionMethodHelper.GetValueFromApplicationProperties<string>(nameof(Constants.ChoosenDataLoggingOption));
+                SelectedDataLoggingMethod = ExtensionMethodHelper.GetValueFromApplicationProperties<string>("ChoosenDataLoggingOption");
                 _initialDefaultParametersLoaded = true;
                 HamburgerSlideMenu.SetSelectedMenu(cmnLocalization.pvrResource.DlgPlugRecordingTitle);
             }
@@ -416,7 +420,7 @@ namespace DrateMex.PageModels
         private void LoadDataOptionList()
         {
             SelectedDataLoggingMethod =
-                ExtensionMethodHelper.GetValueFromApplicationProperties<string>(nameof(Constants.ChoosenDataLoggingOption));
+                ExtensionMethodHelper.GetValueFromApplicationProperties<string>("ChoosenDataLoggingOption");
         }
 
         private void GetRecordingParameters()

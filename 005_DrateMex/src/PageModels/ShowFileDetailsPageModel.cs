@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices.ComTypes;
 using FreshMvvm;
 using DrateMex.Classes;
-using DrateMex.Classes.DBClasses;
 using DrateMex.Models;
 using DrateMex.Resources.Localization;
 using Xamarin.Forms;
@@ -13,13 +12,14 @@ using Plugin.FilePicker.Abstractions;
 using DrateMex.Services;
 using Plugin.Permissions.Abstractions;
 using Device = Xamarin.Forms.Device;
-using DrateMex.Enums;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using Newtonsoft.Json;
 using Plugin.Permissions;
 using Rg.Plugins.Popup.Services;
 
+
+using MenuItem = DrateMex.Models.MenuItem;
 
 namespace DrateMex.PageModels
 {

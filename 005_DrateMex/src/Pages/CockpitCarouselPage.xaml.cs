@@ -1,6 +1,5 @@
 using CarouselView.FormsPlugin.Abstractions;
 using DrateMex.BT_Inline.PageModels;
-using DrateMex.Constants;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.PageModels;

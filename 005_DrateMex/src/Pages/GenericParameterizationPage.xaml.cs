@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Services.GenericParameters;

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using DrateMex.Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Xamarin.Forms.Xaml;
 
 namespace DrateMex.Pages

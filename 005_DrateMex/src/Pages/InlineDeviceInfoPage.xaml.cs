@@ -7,10 +7,11 @@
  * page model.
  */
 using System;
-using DrateMex.Interface;
 using DrateMex.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.PlatformConfiguration;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Xamarin.Forms.Xaml;
 
 namespace DrateMex.Pages

@@ -125,6 +125,19 @@ namespace DrateMex.Pages
         }
 
         /// <summary>
+        /// Moves the bar to the given percentage; when the item counts are given (not -1) the text
+        /// line names the item being worked on, e.g. "Loading 3/10".
+        /// </summary>
+        public void SetProgress(int progress, int currentItem = -1, int totalItems = -1)
+        {
+            DlgProgressBar.Progress = progress / 100.0;
+            if (currentItem >= 0 && totalItems > 0)
+            {
+                DlgText.Text = $"{_loadingText} {currentItem}/{totalItems}";
+            }
+        }
+
+        /// <summary>
         /// Being async void, callers cannot await it; failures are only logged. The Any check skips
         /// PopAllAsync when no popup is open, and PopAllAsync also closes popups beneath this one.
         /// </summary>

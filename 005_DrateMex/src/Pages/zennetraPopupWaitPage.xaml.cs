@@ -43,7 +43,7 @@ namespace DrateMex.Pages
             processingStatus = ProcessingText;
             Device.BeginInvokeOnMainThread(() =>
             {
-                SpinnerImage.Source = ImageSource.FromResource($"{App.ThemedIconPath}.spinner.png", null);
+                SpinnerImage.Source = ImageSource.FromResource($"{App.ThemedIconPath}.spinner.png", (System.Reflection.Assembly)null);
                 // Centre anchors make the rotation spin the image in place.
                 SpinnerImage.AnchorX = 0.5;
                 SpinnerImage.AnchorY = 0.5;
@@ -93,7 +93,7 @@ namespace DrateMex.Pages
             }
             catch (Exception exception)
             {
-                exception.WriteExceptionToConsole(contextName: nameof(Close));
+                exception.WriteExceptionToConsole(methodName: nameof(Close));
             }
         }
 
@@ -119,7 +119,7 @@ namespace DrateMex.Pages
             }
             catch (Exception exception)
             {
-                exception.WriteExceptionToConsole(contextName: nameof(ZennetraPopupWaitPageAppearing));
+                exception.WriteExceptionToConsole(methodName: nameof(ZennetraPopupWaitPageAppearing));
             }
         }
 
@@ -137,7 +137,7 @@ namespace DrateMex.Pages
             }
             catch (Exception exception)
             {
-                exception.WriteExceptionToConsole(contextName: nameof(ZennetraPopupWaitPageDisappearing));
+                exception.WriteExceptionToConsole(methodName: nameof(ZennetraPopupWaitPageDisappearing));
             }
         }
     }

@@ -5,9 +5,10 @@ using Xamarin.Forms;
 using DrateMex.Classes;
 using DrateMex.Classes.Messages;
 using DrateMex.Resources.Localization.cmnLocalization;
-using DrateMex.Classes.FileManager;
 using DrateMex.Models;
 using System.Collections.Generic;
+
+using MenuItem = DrateMex.Models.MenuItem;
 
 namespace DrateMex.PageModels.cmnPageModels
 {

@@ -1,8 +1,6 @@
-using DrateMex.Common.Classes;
 using DrateMex.Models;
 using PlugCommandApi.Classes;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
-using PlugCommandApi.Classes.StaticMethods;
 using Xamarin.Forms;
 
 namespace DrateMex.Pages.Common.DiagScreenPages

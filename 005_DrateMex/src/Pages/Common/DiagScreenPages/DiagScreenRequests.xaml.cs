@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZennetraIoddParserLibrary.Classes;
-using ZennetraIoddParserLibrary.Classes.Models;
 using DrateMex.Controls;
 using PlugCommandApi.Classes;
 using PlugCommandApi.Classes.Models.IoTCore;
@@ -10,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using System.Linq;
-using PlugCommandApi.Classes.Models.Events;
 
 namespace DrateMex.Pages.Common.DiagScreenPages
 {

@@ -6,11 +6,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Xamarin.Forms.Xaml;
 using DrateMex.PageModels;
 
-using DrateMex.Pages.cmnPages.cmnLoginPages;
-using DrateMex.CustomLogger;
 using DrateMex.PageModels.cmnPageModels.cmnInfoPageModels;
 
 namespace DrateMex.Pages.cmnPages.cmnInfoPages
