@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DrateMex.Classes;
+using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Models;
 using DrateMex.Pages;
 using DrateMex.POC_Area.Pages;

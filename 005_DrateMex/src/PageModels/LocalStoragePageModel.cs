@@ -630,7 +630,7 @@ namespace DrateMex.PageModels
             catch (Exception ex)
             {
 
-                ex.WriteCustomLogsToConsole(ex.Message, "QuickZip");
+                ex.Message.WriteCustomLogsToConsole("QuickZip");
             }
 
             cacheDirectory = Path.Combine(cacheDirectory, destinationZipPath);
@@ -652,7 +652,7 @@ namespace DrateMex.PageModels
             }
             catch (Exception ex)
             {
-                ex.WriteCustomLogsToConsole(ex.Message, "QuickZip");
+                ex.Message.WriteCustomLogsToConsole("QuickZip");
                 return false;
             }
         }

@@ -680,7 +680,7 @@ namespace DrateMex.PageModels
             }
             catch (Exception ex)
             {
-                ex.WriteExceptionToConsole(GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
+                ex.WriteExceptionToConsole(false, GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
             }
         }
 
@@ -921,7 +921,7 @@ namespace DrateMex.PageModels
             }
             catch (Exception ex)
             {
-                ex.WriteExceptionToConsole(GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
+                ex.WriteExceptionToConsole(false, GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
             }
         }
 
@@ -969,7 +969,7 @@ namespace DrateMex.PageModels
             }
             catch (Exception ex)
             {
-                ex.WriteExceptionToConsole(GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
+                ex.WriteExceptionToConsole(false, GetType().Name + " - " + MethodBase.GetCurrentMethod().Name);
             }
         }
 
