@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.Resources.Themes.cmnThemes
 {
-    [XamlFilePath("Resources\\Themes\\cmnThemes\\cmnBaseTheme.xaml")]
     public partial class cmnBaseTheme : Xamarin.Forms.ResourceDictionary
     {
         public cmnBaseTheme()

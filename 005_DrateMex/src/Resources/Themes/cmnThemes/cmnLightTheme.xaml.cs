@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.Resources.Themes.cmnThemes
 {
-    [XamlFilePath("Resources\\Themes\\cmnThemes\\cmnLightTheme.xaml")]
     public partial class cmnLightTheme : Xamarin.Forms.ResourceDictionary
     {
         public cmnLightTheme()
