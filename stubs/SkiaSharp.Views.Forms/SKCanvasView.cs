@@ -1,7 +1,7 @@
 // Stand-in for SkiaSharp.Views.Forms.SKCanvasView (the package is not served). There is no native renderer
-// headless: the view is drawn when it has a size and its surface is invalid, into an SKSurface of its size
-// made with the served SkiaSharp, either on the next main-loop turn (when Xamarin.Forms has a platform) or
-// when its picture is asked for (Snapshot). Touches come in through SendTouch.
+// headless: the view is drawn when it has a size and its surface is invalid, into an SKSurface of its size in
+// the screen's pixels made with the served SkiaSharp, either on the next main-loop turn (when Xamarin.Forms has
+// a platform) or when its picture is asked for (Snapshot). Touches come in through SendTouch, in those pixels.
 using System;
 using Xamarin.Forms;
 
@@ -79,11 +79,25 @@ namespace SkiaSharp.Views.Forms
             InvalidateSurface();
         }
 
+        private static double PixelsPerUnit()
+        {
+            try
+            {
+                return Device.Info.ScalingFactor;
+            }
+            catch (InvalidOperationException)
+            {
+                // No platform: one pixel a unit.
+                return 1;
+            }
+        }
+
         private void Draw()
         {
             if (!surfaceInvalid || drawing || Width <= 0 || Height <= 0)
                 return;
-            var info = new SKImageInfo((int)Math.Ceiling(Width), (int)Math.Ceiling(Height));
+            var scale = PixelsPerUnit();
+            var info = new SKImageInfo((int)Math.Round(Width * scale), (int)Math.Round(Height * scale));
             drawing = true;
             try
             {

@@ -1,8 +1,12 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
 using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using UIComponent;
 using UIComponent.Shared;
+using UIComponent.Shared.MVQ;
 using UIComponent.Shared.TN;
 using Xamarin.Forms;
 using Xunit;
@@ -29,9 +33,9 @@ namespace DrateMex.Tests
     [Fact]
     public void TNWindowOutputGraphFillsTheBandBetweenSwitchAndResetPoint()
     {
-      // Limits 0..100 on a 600x450 surface: 3.5 px per unit below a 50 px top margin.
+      // Limits 0..100 on a 600x450 pixel surface: 3.5 px per unit below a 50 px top margin.
       var graph = new zennetraTNOutputGraph { XAxisHighLimit = 100, XAxisLowLimit = 0, OU2Value = 5, SetPointValue = 80, ResetPointValue = 60 };
-      graph.Layout(new Rectangle(0, 0, 600, 450));
+      graph.Layout(new Rectangle(0, 0, 600 / Device.Info.ScalingFactor, 450 / Device.Info.ScalingFactor));
 
       using (var bitmap = SKBitmap.FromImage(graph.Snapshot()))
       {
@@ -65,6 +69,50 @@ namespace DrateMex.Tests
       Assert.Equal("The value is out of range.", validation.Text);
       Assert.Same(popup, PopupNavigation.Instance.PopupStack.Last());
       Assert.Equal("pump", control.zennetraEntryText);
+    }
+
+    class SSCParameter
+    {
+      public string NewValue { get; set; }
+    }
+
+    // A pixel of the dial: degrees clockwise from 12 o'clock, pixels from the centre of the surface.
+    static SKPoint Dial(SKCanvasView chart, double degrees, double distance)
+    {
+      var centre = (int)Math.Round(chart.Width * Device.Info.ScalingFactor) / 2;
+      return new SKPoint((float)(centre + distance * Math.Sin(degrees * Math.PI / 180)), (float)(centre - distance * Math.Cos(degrees * Math.PI / 180)));
+    }
+
+    static SKColor DialPixel(zennetraPieChartView chart, double degrees)
+    {
+      using (var bitmap = SKBitmap.FromImage(chart.Snapshot()))
+      {
+        var p = Dial(chart, degrees, 400);
+        return bitmap.GetPixel((int)p.X, (int)p.Y);
+      }
+    }
+
+    [Fact]
+    public void MVQPieChartDrawsItsArcsAndItsDraggedPointerReachesTheBoundValue()
+    {
+      var open = new SSCParameter { NewValue = "90" };
+      var chart = new zennetraPieChartView { BindingContext = open, OpenTolerance = 10, OpenColor = "1", CloseAngle = 180, CloseTolerance = 10, CloseColor = "2", SeatAngle = -90, SeatTolerance = 5, SeatColor = "4" };
+      chart.SetBinding(zennetraSimplePieChartView.OpenAngleProperty, nameof(SSCParameter.NewValue));
+      chart.CurrentSelectedArc = "V_SSC1-Param";
+      chart.Layout(new Rectangle(0, 0, chart.WidthRequest, chart.HeightRequest));
+
+      var selectedOpen = SKColor.Parse("#468CC7");
+      Assert.Equal(selectedOpen, DialPixel(chart, 95));
+      Assert.Equal(SKColor.Parse("#97FF66"), DialPixel(chart, 185));
+      Assert.Equal(SKColor.Parse("#DF2A29"), DialPixel(chart, 272));
+      Assert.NotEqual(selectedOpen, DialPixel(chart, 125));
+
+      chart.SendTouch(new SKTouchEventArgs(SKTouchAction.Pressed, Dial(chart, 90, 588)));
+      chart.SendTouch(new SKTouchEventArgs(SKTouchAction.Moved, Dial(chart, 120, 588)));
+      chart.SendTouch(new SKTouchEventArgs(SKTouchAction.Released, Dial(chart, 120, 588)));
+
+      Assert.Equal(120, double.Parse(open.NewValue, CultureInfo.InvariantCulture), 1);
+      Assert.Equal(selectedOpen, DialPixel(chart, 125));
     }
   }
 }
