@@ -4,6 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using MockApiClientLib;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using Newtonsoft.Json.Linq;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using PlugCommandApi.Classes;
@@ -12,39 +15,132 @@ using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Enums;
+using PlugCommandApi.IoTCommandServices;
+using PlugCommandApi.IoTCommandServices.Models.Responses;
 using PlugCommandApi.Queuing;
 using Xunit;
 using Api = PlugCommandApi.PlugCommandApi;
 
 namespace DrateMex.Tests
 {
-  // 007/008: commands to the adapter and replies back.
-  public class PlugCommandTests
+  // 007/008: an IoT-Core request through the mock backend, answered by the simulation service.
+  [Collection("simulator")]
+  public class PlugCommandMockTests
   {
-    [Fact]
-    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    // As at the app's start: the services log their errors.
+    public PlugCommandMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+
+    static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
     {
-      CrossBluetooth.UseMock = true;
-      var request = new IoTCoreRequest { CommandId = Util.GetCommandId(), Url = "/iolinkmaster/port[2]/iolinkdevice/productname/getdata" };
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
+      configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
+      client.ProvisionMaster(configuration);
+      for (var i = 0; i < 500 && client.MasterId == before; i++)
+        await Task.Delay(20);
+    }
+
+    static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)
+    {
+      request.CommandId = Util.GetCommandId();
       var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
       EventHandler<IoTCommandResponseEventArgs> handler = (s, e) => { if (e.CommandId == request.CommandId) replied.TrySetResult(e); };
       QueueProcessor.Instance.CommandResponseReceived += handler;
       try
       {
         request.SendCommand();
-        var reply = await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
-
-        Assert.Same(request, reply.Command);
-        Assert.Equal(200, reply.ResponseCode);
-        Assert.Equal("/remotemaster/iolinkmaster/port[2]/iolinkdevice/productname/getdata", reply.RequestAddress);
+        return await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
       }
       finally
       {
         QueueProcessor.Instance.CommandResponseReceived -= handler;
+      }
+    }
+
+    [Fact]
+    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var request = new IoTCoreRequest().CreateIoLinkReadCommand(2, 24, 0);
+        var reply = await Send(request);
+
+        Assert.Same(request, reply.Command);
+        Assert.Equal(200, reply.ResponseCode);
+        Assert.Equal("2A2A2A", ((JObject)reply.Content).Value<string>("value"));
+      }
+      finally
+      {
         CrossBluetooth.UseMock = false;
       }
     }
 
+    [Fact]
+    public async Task IoTCoreWriteThroughTheMockIsReadBack()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var written = await Send(new IoTCoreRequest().CreateIoLinkWriteCommand(1, 24, 0, "41424344"));
+        var read = await Send(new IoTCoreRequest().CreateIoLinkReadCommand(1, 24, 0));
+
+        Assert.Equal(200, written.ResponseCode);
+        Assert.Equal("41424344", ((JObject)read.Content).Value<string>("value"));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task MasterDetailChainThroughTheMockFindsTheProvisionedDevices()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var result = new TaskCompletionSource<MasterDetailResult>();
+        Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => result.TrySetResult(r)));
+        var master = (await result.Task.WaitAsync(TimeSpan.FromSeconds(20))).MasterDetail;
+
+        Assert.Equal(new[] { 1, 2 }, master.ConnectedDevices.Where(d => d.IsDeviceConnectedToPort).Select(d => d.PortNo));
+        Assert.Equal(("310", "595"), (master.ConnectedDevices[1].VendorId, master.ConnectedDevices[1].DeviceId));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task IoLinkEventOfASubscribedPortReachesTheDeviceService()
+    {
+      await ProvisionTwoPortMaster(100);
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var ioLinkEvent = new TaskCompletionSource<IoLinkDeviceEvent>();
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(2, r => { if (r.IoLinkDeviceEvent != null) ioLinkEvent.TrySetResult(r.IoLinkDeviceEvent); });
+        var received = await ioLinkEvent.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(2);
+
+        Assert.Equal((2, "8C10"), (received.PortNo, received.EventValueInHex));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+  }
+
+  // 007/008: commands to the adapter and replies back.
+  public class PlugCommandTests
+  {
     [Fact]
     public void InlineReplyFrameIsParsedToItsValue()
     {
