@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using MockApiClientLib;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using Newtonsoft.Json.Linq;
+using Plugin.CrossBluetooth;
+using Plugin.CrossBluetooth.Shared.Classes.Models;
+using PlugCommandApi.Classes;
+using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+using PlugCommandApi.Enums;
+using PlugCommandApi.IoTCommandServices;
+using PlugCommandApi.IoTCommandServices.Models.Responses;
+using PlugCommandApi.Queuing;
+using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
+
+namespace DrateMex.Tests
+{
+  // 007/008: an IoT-Core request through the mock backend, answered by the simulation service.
+  [Collection("simulator")]
+  public class PlugCommandMockTests
+  {
+    // As at the app's start: the services log their errors.
+    public PlugCommandMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+
+    static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
+    {
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
+      configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
+      client.ProvisionMaster(configuration);
+      for (var i = 0; i < 500 && client.MasterId == before; i++)
+        await Task.Delay(20);
+    }
+
+    static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)
+    {
+      request.CommandId = Util.GetCommandId();
+      var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();
+      EventHandler<IoTCommandResponseEventArgs> handler = (s, e) => { if (e.CommandId == request.CommandId) replied.TrySetResult(e); };
+      QueueProcessor.Instance.CommandResponseReceived += handler;
+      try
+      {
+        request.SendCommand();
+        return await replied.Task.WaitAsync(TimeSpan.FromSeconds(10));
+      }
+      finally
+      {
+        QueueProcessor.Instance.CommandResponseReceived -= handler;
+      }
+    }
+
+    [Fact]
+    public async Task IoTCoreReadThroughTheMockComesBackWithItsCid()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var request = new IoTCoreRequest().CreateIoLinkReadCommand(2, 24, 0);
+        var reply = await Send(request);
+
+        Assert.Same(request, reply.Command);
+        Assert.Equal(200, reply.ResponseCode);
+        Assert.Equal("2A2A2A", ((JObject)reply.Content).Value<string>("value"));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task IoTCoreWriteThroughTheMockIsReadBack()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var written = await Send(new IoTCoreRequest().CreateIoLinkWriteCommand(1, 24, 0, "41424344"));
+        var read = await Send(new IoTCoreRequest().CreateIoLinkReadCommand(1, 24, 0));
+
+        Assert.Equal(200, written.ResponseCode);
+        Assert.Equal("41424344", ((JObject)read.Content).Value<string>("value"));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task MasterDetailChainThroughTheMockFindsTheProvisionedDevices()
+    {
+      await ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var result = new TaskCompletionSource<MasterDetailResult>();
+        Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => result.TrySetResult(r)));
+        var master = (await result.Task.WaitAsync(TimeSpan.FromSeconds(20))).MasterDetail;
+
+        Assert.Equal(new[] { 1, 2 }, master.ConnectedDevices.Where(d => d.IsDeviceConnectedToPort).Select(d => d.PortNo));
+        Assert.Equal(("310", "595"), (master.ConnectedDevices[1].VendorId, master.ConnectedDevices[1].DeviceId));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+
+    [Fact]
+    public async Task IoLinkEventOfASubscribedPortReachesTheDeviceService()
+    {
+      await ProvisionTwoPortMaster(100);
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var ioLinkEvent = new TaskCompletionSource<IoLinkDeviceEvent>();
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(2, r => { if (r.IoLinkDeviceEvent != null) ioLinkEvent.TrySetResult(r.IoLinkDeviceEvent); });
+        var received = await ioLinkEvent.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(2);
+
+        Assert.Equal((2, "8C10"), (received.PortNo, received.EventValueInHex));
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+  }
+
+  // 007/008: commands to the adapter and replies back.
+  public class PlugCommandTests
+  {
+    [Fact]
+    public void InlineReplyFrameIsParsedToItsValue()
+    {
+      var plug = DispatchProxy.Create<ICrossBluetooth, InlinePlug>();
+      InlinePlug.Reply = Encoding.Latin1.GetBytes("{\"adr\":\"/deviceinfo/swrevision/getdata\",\"code\":200,\"cid\":42,\"data\":{\"value\":\"V1.0.7\"}}");
+      Api.GetInstance().InitCommandApi(plug, RuntimePlatform.Android, DeviceType.InlinePlug);
+      try
+      {
+        var response = Api.GetInstance().SendCommand(BtPlugCommandEnum.SoftwareRev, 0);
+
+        Assert.Equal(EventContentType.Response, response.ContentType);
+        Assert.Equal("V1.0.7", response.Content);
+        var frame = InlinePlug.Written.DataToWrite;
+        Assert.Equal(new byte[] { 0, 0, 0, (byte)frame.Length, 1 }, frame.Take(5));
+        Assert.Contains("\"adr\":\"/deviceinfo/swrevision/getdata\"", Encoding.Latin1.GetString(frame, 5, frame.Length - 5));
+      }
+      finally
+      {
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
+      }
+    }
+
+    [Fact]
+    public async Task AndroidScanWithNoAdapterInReachStopsWithoutDevice()
+    {
+      CrossBluetooth.UseMock = false;
+      var found = new List<BluetoothConnection>();
+      var stopped = new TaskCompletionSource<bool>();
+      EventHandler<ApiResponse<BluetoothConnection>> onFound = (s, e) => found.Add(e.Data);
+      EventHandler<ApiResponse<bool>> onStopped = (s, e) => stopped.TrySetResult(e.Data);
+      CrossBluetooth.DeviceFound += onFound;
+      CrossBluetooth.ScanningStopped += onStopped;
+      try
+      {
+        Assert.True(CrossBluetooth.Current.IsBluetoothEnabled());
+        Assert.True(await CrossBluetooth.Current.ScanBluetoothDevicesAsync(5));
+
+        Assert.True(await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Empty(found);
+      }
+      finally
+      {
+        CrossBluetooth.DeviceFound -= onFound;
+        CrossBluetooth.ScanningStopped -= onStopped;
+      }
+    }
+
+    [Fact]
+    public void QueueSendsOneRequestAtATimeHoldsWhilePausedAndDropsClearedOnes()
+    {
+      var adapter = DispatchProxy.Create<ICrossBluetooth, SilentAdapter>();
+      Api.GetInstance().InitCommandApi(adapter, RuntimePlatform.Android, DeviceType.MultiPlug);
+      var queue = QueueProcessor.Instance;
+      Action<int> send = cid => new IoTCoreRequest { CommandId = cid, Url = "/deviceinfo/productcode/getdata" }.SendCommand();
+      try
+      {
+        queue.ShouldProcessCommands = false;
+        send(1001);
+        queue.ClearCommandQueue();
+        send(1002);
+        send(1003);
+        Assert.Empty(SilentAdapter.Written);
+
+        queue.ShouldProcessCommands = true;
+        send(1004);
+        Assert.Equal(new[] { "1002" }, SilentAdapter.Written);
+
+        SilentAdapter.FailLastWrite();
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SilentAdapter.Written.Count == 2, 5000));
+        SilentAdapter.FailLastWrite();
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SilentAdapter.Written.Count == 3, 5000));
+        SilentAdapter.FailLastWrite();
+        Assert.Equal(new[] { "1002", "1003", "1004" }, SilentAdapter.Written);
+      }
+      finally
+      {
+        queue.ShouldProcessCommands = true;
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
+      }
+    }
+
+    // A multi adapter that never answers; the test ends each write by failing it.
+    public class SilentAdapter : DispatchProxy
+    {
+      public static readonly List<string> Written = new List<string>();
+      static TaskCompletionSource<bool> lastWrite;
+
+      public static void FailLastWrite() => lastWrite.SetResult(false);
+
+      protected override object Invoke(MethodInfo method, object[] args)
+      {
+        var write = lastWrite = new TaskCompletionSource<bool>();
+        Written.Add(((ApiRequest)args[0]).Commandid);
+        return write.Task;
+      }
+    }
+
+    // An inline plug that answers every write with the reply frame's JSON, as the Android read hands it on.
+    public class InlinePlug : DispatchProxy
+    {
+      public static byte[] Reply;
+      public static ApiRequest Written;
+
+      protected override object Invoke(MethodInfo method, object[] args)
+      {
+        Written = (ApiRequest)args[0];
+        return Task.FromResult(new ApiResponse<byte[]> { IsSuccess = true, Data = Reply, CommandId = Written.Commandid });
+      }
+    }
+  }
+}
