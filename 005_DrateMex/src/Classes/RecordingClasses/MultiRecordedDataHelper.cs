@@ -496,7 +496,7 @@ namespace DrateMex.Classes.RecordingClasses
                 port.device_family = myDeviceVendrInggInformation.DeviceFamily;
                 port.vendor_url = myDeviceVendrInggInformation.VendorUrl;
 
-                port.processValueItems_in = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en", null);
+                port.processValueItems_in = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsIn = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
                 foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in port.processValueItems_in)
@@ -505,7 +505,7 @@ namespace DrateMex.Classes.RecordingClasses
                 }
                 port.ioddProcessDataConverter_in = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsIn, vendorId.ToString(), device_id.ToString());
 
-                port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en", null);
+                port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
 
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsOut = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
