@@ -11,7 +11,6 @@ using DrateMex.Classes.BTPlug;
 using DrateMex.Classes.BTPlug.StorageParser;
 using DrateMex.Models;
 using DrateMex.Pages;
-using DrateMex.Services.ExtensionMethodServices;
 using Plugin.CrossLogger;
 using PlugCommandApi;
 using PlugCommandApi.Classes.BTPlug;

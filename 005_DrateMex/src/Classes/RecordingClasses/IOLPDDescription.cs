@@ -1,4 +1,3 @@
-using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesDevice;
 
 namespace DrateMex.Classes.RecordingClasses
 {

@@ -11,5 +11,10 @@ namespace PlugCommandApi.Classes.BTPlug
         Off=6,
         RestartRecord=7,
         EepromErrorState=8,
+        // The stored-data info answers its status with the recording status codes.
+        RecIsRunning=Recording,
+        DataIsAvailable=RecordAvailable,
+        PlugHasData=RecordAvailable,
+        NoDataAvailable=Off,
         }
 }
