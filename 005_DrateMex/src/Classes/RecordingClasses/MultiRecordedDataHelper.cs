@@ -812,7 +812,7 @@ namespace DrateMex.Classes.RecordingClasses
             processDataItem.BitOffset = 0;
             foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in processValueItems_in)
             {
-                if (item.BitOffset >= processDataItem.BitOffset)
+                if (item.BitOffset.GetValueOrDefault() >= processDataItem.BitOffset)
                 {
                     processDataItem = item;
                 }
@@ -820,7 +820,7 @@ namespace DrateMex.Classes.RecordingClasses
             // Calculate total PDin length
             if (processValueItems_in.Count > 0)
             {
-                pd_end_offset = processDataItem.BitOffset.Value + processDataItem.BitLength;
+                pd_end_offset = processDataItem.BitOffset.GetValueOrDefault() + processDataItem.BitLength;
             }
             // return value in byte
             return ((pd_end_offset + 7) / 8);
@@ -835,7 +835,7 @@ namespace DrateMex.Classes.RecordingClasses
             processDataItem.BitOffset = 0;
             foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in processValueItems_out)
             {
-                if (item.BitOffset >= processDataItem.BitOffset)
+                if (item.BitOffset.GetValueOrDefault() >= processDataItem.BitOffset)
                 {
                     processDataItem = item;
                 }
@@ -844,7 +844,7 @@ namespace DrateMex.Classes.RecordingClasses
             // Calculate total PDout length
             if (processValueItems_out.Count > 0)
             {
-                pd_end_offset = processDataItem.BitOffset.Value + processDataItem.BitLength;
+                pd_end_offset = processDataItem.BitOffset.GetValueOrDefault() + processDataItem.BitLength;
             }
             // return value in byte
             return (pd_end_offset + 7) / 8;
