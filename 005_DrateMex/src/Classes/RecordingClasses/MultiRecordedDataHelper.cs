@@ -1001,15 +1001,15 @@ namespace DrateMex.Classes.RecordingClasses
         private void WriteHeaderData(StreamWriter streamWriter, RecordedDataInfo record_information, RecordedPort record_port)
         {
             streamWriter.WriteLine("Plug Parameters" + "\r");
-            streamWriter.WriteLine("PlugName" + _seprator + _recordInformation.PlugParameters.PlugName + "\r");
-            streamWriter.WriteLine("VendorName"  + _seprator + _recordInformation.PlugParameters.VendorName + "\r");
-            streamWriter.WriteLine("VendorText" + _seprator + _recordInformation.PlugParameters.VendorText + "\r");
-            streamWriter.WriteLine("ProductName" + _seprator + _recordInformation.PlugParameters.ProductName + "\r");
-            streamWriter.WriteLine("ProductID" + _seprator + _recordInformation.PlugParameters.ProductName + "\r");
-            streamWriter.WriteLine("ProductText" + _seprator + _recordInformation.PlugParameters.ProductText + "\r");
-            streamWriter.WriteLine("SerialNumber" + _seprator + _recordInformation.PlugParameters.SerialNumber + "\r");
-            streamWriter.WriteLine("Hardware Revision" +  _seprator + _recordInformation.PlugParameters.Hardware_Revision + "\r");
-            streamWriter.WriteLine("Firmware Revision" + _seprator  + _recordInformation.PlugParameters.Firmware_Revision + "\r");
+            streamWriter.WriteLine("PlugName" + _seprator + record_information.PlugParameters.PlugName + "\r");
+            streamWriter.WriteLine("VendorName"  + _seprator + record_information.PlugParameters.VendorName + "\r");
+            streamWriter.WriteLine("VendorText" + _seprator + record_information.PlugParameters.VendorText + "\r");
+            streamWriter.WriteLine("ProductName" + _seprator + record_information.PlugParameters.ProductName + "\r");
+            streamWriter.WriteLine("ProductID" + _seprator + record_information.PlugParameters.ProductName + "\r");
+            streamWriter.WriteLine("ProductText" + _seprator + record_information.PlugParameters.ProductText + "\r");
+            streamWriter.WriteLine("SerialNumber" + _seprator + record_information.PlugParameters.SerialNumber + "\r");
+            streamWriter.WriteLine("Hardware Revision" +  _seprator + record_information.PlugParameters.Hardware_Revision + "\r");
+            streamWriter.WriteLine("Firmware Revision" + _seprator  + record_information.PlugParameters.Firmware_Revision + "\r");
             streamWriter.WriteLine("\r");
 
             streamWriter.WriteLine("Device parameters" + "\r");
