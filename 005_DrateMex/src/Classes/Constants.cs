@@ -7,6 +7,9 @@ namespace DrateMex.Classes
         public static readonly List<string> SupportedMultiPlugPrefixes = new List<string> { "E30484", "E30499", "M33379", "EIO230", "EIO330" };
         public const string SharedFileName = "PlugConfig";
 
+        // IODDfinder service; IODDFINDER_URL points it elsewhere (e.g. a server on this machine)
+        public static readonly string IoddFinderUrl = System.Environment.GetEnvironmentVariable("IODDFINDER_URL") ?? "https://ioddfinder.io-link.com";
+
         // Inline & multi-plug prefix
         public const string InlinePlugPrefix = "E30446";
         public const string MultiPlugPrefix = "E30484";

@@ -16,9 +16,9 @@ namespace DrateMex.Classes
         {
             try
             {
-                Uri ioddFinderURI = new Uri("https://ioddfinder.io-link.com");
+                Uri ioddFinderURI = new Uri(Constants.IoddFinderUrl);
 
-                System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("https://ioddfinder.io-link.com");
+                System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(Constants.IoddFinderUrl);
                 webRequest.Method = "HEAD";
 
                 //Adding a timeout to the request.
@@ -35,7 +35,7 @@ namespace DrateMex.Classes
                 if ((locationHeader) == ioddFinderURI.OriginalString)
                 {
                     //Permanent redirection even if the internet connection is not available for us
-                    return true;
+                    return false;
                 }
                 else
                 {

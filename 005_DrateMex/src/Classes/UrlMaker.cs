@@ -5,7 +5,7 @@ namespace DrateMex.Classes
 {
     public class UrlMaker
     {
-        private const string urlPrefix = "https://ioddfinder.io-link.com/api/ioddarchive?";
+        private static readonly string urlPrefix = Constants.IoddFinderUrl + "/api/ioddarchive?";
 
         public string GenerateUrl(Content device)
         {
