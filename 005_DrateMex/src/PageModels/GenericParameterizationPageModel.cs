@@ -21,7 +21,7 @@ using Xamarin.Forms;
 
 namespace DrateMex.PageModels
 {
-    class GenericParameterizationPageModel : BasePageModel, IParameterValuesReaderAndWriter
+    public class GenericParameterizationPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
         #region Constructor
 
