@@ -13,16 +13,20 @@ namespace DrateMex.PageModels.cmnPageModels
 {
     public class SettingsPageModel : FreshBasePageModel
     {
+        private int _selectedThemeIndex = GlobalSettings.UIThemeCollection.Keys.ToList().IndexOf(GlobalSettings.CurrentTheme);
+        private int _selectedLanguageIndex = GlobalSettings.UILanguageCollection.Keys.ToList().IndexOf(Resources.Localization.cmnLocalization.pvrResource.Culture?.Name);
+
         public List<string> Themes => GlobalSettings.UIThemeCollection.Values.ToList();
 
         public List<string> Languages => GlobalSettings.UILanguageCollection.Values.ToList();
 
         public int SelectedThemeIndex
         {
-            get => GlobalSettings.UIThemeCollection.Keys.ToList().IndexOf(GlobalSettings.CurrentTheme);
+            get => _selectedThemeIndex;
             set
             {
-                if (value < 0 || value >= GlobalSettings.UIThemeCollection.Count || value == SelectedThemeIndex) return;
+                if (value < 0 || value >= GlobalSettings.UIThemeCollection.Count || value == _selectedThemeIndex) return;
+                _selectedThemeIndex = value;
                 MessagingCenter.Send(this, "ChangeTheme", GlobalSettings.UIThemeCollection.Keys.ElementAt(value));
                 RaisePropertyChanged(nameof(SelectedThemeIndex));
             }
@@ -30,10 +34,11 @@ namespace DrateMex.PageModels.cmnPageModels
 
         public int SelectedLanguageIndex
         {
-            get => GlobalSettings.UILanguageCollection.Keys.ToList().IndexOf(Resources.Localization.cmnLocalization.pvrResource.Culture?.Name);
+            get => _selectedLanguageIndex;
             set
             {
-                if (value < 0 || value >= GlobalSettings.UILanguageCollection.Count || value == SelectedLanguageIndex) return;
+                if (value < 0 || value >= GlobalSettings.UILanguageCollection.Count || value == _selectedLanguageIndex) return;
+                _selectedLanguageIndex = value;
                 MessagingCenter.Send(this, "ChangeLanguage", GlobalSettings.UILanguageCollection.Keys.ElementAt(value));
                 RaisePropertyChanged(nameof(SelectedLanguageIndex));
             }
