@@ -5,10 +5,9 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Xml;
 using System.Linq;
-using LorvoRio;
-using LorvoRio.DataEntries;
-using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
@@ -454,12 +453,12 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                 int? processDataInBitlength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInBitlength(vendorId, deviceId);
                 if (processDataInBitlength.HasValue)
                 {
-                    indexBitlengthMap.Add(40, processDataInBitlength.Value);
+                    indexBitlengthMap[40] = processDataInBitlength.Value;
                 }
                 int? processDataOutByteLength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutBitlength(vendorId, deviceId);
                 if (processDataOutByteLength.HasValue)
                 {
-                    indexBitlengthMap.Add(41, processDataOutByteLength.Value);
+                    indexBitlengthMap[41] = processDataOutByteLength.Value;
                 }
 
             }
@@ -468,7 +467,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
             return indexBitlengthMap;
         }
 
-        public List<LorvoRio.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId, List<DeviceParameterDto> parameterDtos)
+        public List<Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.IoddParameterIndex> ConvertParameterDtoToIoddParameter(string vendorId, string deviceId, List<DeviceParameterDto> parameterDtos)
         {
             IoddParser ioddParser = IoddParser.GetInstance(null, deviceId, vendorId, getDefaultCulture());
             List<DeviceParameterEditEntryDto> editEntries = GetParameterEditEntriesByParameters(parameterDtos, false, ioddParser.getMenus(), ioddParser);

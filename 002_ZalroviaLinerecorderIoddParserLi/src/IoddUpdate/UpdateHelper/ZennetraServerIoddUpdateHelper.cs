@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.XPath;
-using LorvoRio.IoddUpdate;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.IoddCore;
@@ -12,7 +12,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 {
 	class ZennetraServerIoddUpdateHelper : UpdateHelperBase
 	{
-		private const string IODD_UPDATE_INDEXFILE_URL = "https://updates.example/downcont.nsf/files/update_IODDs_LRS4/$file/update_IODDs_LRS4.xml";
+		private static string IODD_UPDATE_INDEXFILE_URL => Constants.IoddUpdateIndexFileUrl;
 
 		public ZennetraServerIoddUpdateHelper(ILogger logger) : base(logger)
 		{

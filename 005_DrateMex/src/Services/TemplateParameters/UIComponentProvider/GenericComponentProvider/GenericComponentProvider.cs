@@ -123,8 +123,8 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
                         var control = new zennetraGenericParameterControl();
                         var pickerItemSource = GetPickerItemSource(pickerItems);
                         control.zennetraItemSource = pickerItemSource.Cast<Object>().ToList();
-                        control.zennetraBindingText = nameof(PickerItemModel.Value);
-                        control.zennetraActualItemName = nameof(PickerItemModel.Key);
+                        control.zennetraBindingText = nameof(ModelForPicker.Value);
+                        control.zennetraActualItemName = nameof(ModelForPicker.Key);
                         control.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, GetReferencePath("ReferencedDataModel", "NewValue"));
 
                         control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -162,14 +162,14 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
             {
                 var pickerItemSource = GetPickerItemSource(itemSource as List<ComboboxStringEntryDto>);
                 control.zennetraItemSource = pickerItemSource.Cast<Object>().ToList();
-                control.zennetraBindingText = nameof(PickerItemModel.Value);
-                control.zennetraActualItemName = nameof(PickerItemModel.Key);
+                control.zennetraBindingText = nameof(ModelForPicker.Value);
+                control.zennetraActualItemName = nameof(ModelForPicker.Key);
                 if ((itemSource as List<ComboboxStringEntryDto>).Any(a => a.Selected))
                     control.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, GetReferencePath("ReferencedDataModel", "NewValue"));
 
             }
 
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
 
 
             control.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath("ReferencedDataModel", "DeviceParameterDto", "Name"));
@@ -187,7 +187,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
         public zennetraGenericParameterControl GetReadOnlyControlWithoutBinding(KeyValuePair<string, string> titleValuePair)
         {
             var control = new zennetraGenericParameterControl();
-            control.zennetraControlType = ControlType.ReadOnlyEntry;
+            control.zennetraControlType = UIComponent.ControlType.ReadOnly;
             control.zennetraTitle = titleValuePair.Key;
             control.zennetraEntryText = titleValuePair.Value;
             control.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
@@ -195,14 +195,14 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericCompon
 
         }
 
-        private List<PickerItemModel> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
+        private List<ModelForPicker> GetPickerItemSource(List<ComboboxStringEntryDto> pickerItems)
         {
-            var pickerItemSource = new List<PickerItemModel>();
+            var pickerItemSource = new List<ModelForPicker>();
             if (pickerItems != null)
             {
                 foreach (var item in pickerItems)
                 {
-                    pickerItemSource.Add(new PickerItemModel(item.Key, item.Value));
+                    pickerItemSource.Add(new ModelForPicker { Key = item.Key, Value = item.Value });
                 }
             }
             else
