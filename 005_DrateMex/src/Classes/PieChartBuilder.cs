@@ -1,7 +1,7 @@
 using System;
 using SkiaSharp;
 using System.Collections.Generic;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using System.Linq;

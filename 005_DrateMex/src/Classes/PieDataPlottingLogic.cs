@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DrateMex.Models;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using UIComponent.Shared.Models;

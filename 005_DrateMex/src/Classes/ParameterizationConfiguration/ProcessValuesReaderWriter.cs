@@ -13,7 +13,7 @@ using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes.GenericParameterization;
 using DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Interfaces;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using Plugin.CrossLogger;
 using System;

@@ -15,7 +15,7 @@ using System.Linq;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Models;
 using DrateMex.Resources.Localization;
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using APL_Engine;
 using ZennetraIoddParserLibrary;
 using MockApiClientLib.Models.UI;

@@ -14,7 +14,7 @@ using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.Classes.ProcessValueProvider;

@@ -1,4 +1,4 @@
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;

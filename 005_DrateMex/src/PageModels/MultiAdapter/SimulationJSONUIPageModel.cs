@@ -5,7 +5,7 @@ using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_CommunicationManager.Appliction.PDCommandBase;
 using DrateMex.POC_CommunicationManager.Appliction.RequestResponseManager;
 using DrateMex.Resources.Localization.cmnLocalization;

@@ -1,7 +1,7 @@
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.Resources.Localization;
 using System;

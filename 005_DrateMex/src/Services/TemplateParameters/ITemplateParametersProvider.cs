@@ -1,7 +1,7 @@
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using DrateMex.Classes.GenericParameterization.Models;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

@@ -11,7 +11,7 @@ using DrateMex.Classes.GenericParameterization.Models;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.Utility;
 using DrateMex.Interfaces;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Resources.Localization;
 using DrateMex.Services.CockpitParameters;
 using Plugin.CrossLogger;

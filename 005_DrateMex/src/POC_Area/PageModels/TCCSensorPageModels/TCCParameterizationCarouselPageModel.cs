@@ -14,7 +14,7 @@ using DrateMex.PageModels;
 using System.Threading.Tasks;
 using DrateMex.POC_Area.Pages;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Classes;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;

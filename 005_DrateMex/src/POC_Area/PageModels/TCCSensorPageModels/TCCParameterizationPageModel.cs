@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Controls.HamburgerSlideMenu;

@@ -12,7 +12,7 @@ using DrateMex.Resources.Localization;
 using DrateMex.POC_Area.Pages;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.Pages;
-using CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Pages.MultiAdapter.Common;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;

@@ -12,7 +12,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
     using DrateMex.Models;
     using DrateMex.Pages.MultiAdapter.Common;
     using DrateMex.POC_Area.PageModels;
-    using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+    using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
     using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
     using DrateMex.Resources.Localization.cmnLocalization;
     using Newtonsoft.Json.Linq;

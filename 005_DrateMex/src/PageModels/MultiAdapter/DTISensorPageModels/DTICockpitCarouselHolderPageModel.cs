@@ -10,7 +10,7 @@ using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.Pages.MultiAdapter.DTISensorPages;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;

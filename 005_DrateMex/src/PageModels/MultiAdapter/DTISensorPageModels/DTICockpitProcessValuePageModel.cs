@@ -9,7 +9,7 @@ using System.Text;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes;
 using DrateMex.Models;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Services.GenericParameters;
 using Plugin.CrossBluetooth.Platforms.Mono.Extensions;
 using PlugCommandApi.Classes.BTPlug;

@@ -23,7 +23,7 @@ using UIComponent.Shared.Models;
 using Xamarin.Forms;
 using UIComponent.Shared.LR;
 using DrateMex.PageModels;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using System.Collections.ObjectModel;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using DrateMex.Classes.ProcessValueProvider;

@@ -17,7 +17,7 @@ using DrateMex.Pages;
 
 using DrateMex.POC_Area.PageModels.CockpitEventValuePage;
 using DrateMex.POC_Area.Pages;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Resources.Localization;
 using DrateMex.Pages.MultiAdapter.VVBSensorPages;
 using DrateMex.PageModels.MultiAdapter.Common;

@@ -9,7 +9,7 @@ using DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Models;
 using DrateMex.PageModels.MultiAdapter.LRSensorPageModels;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
 using Newtonsoft.Json.Linq;
