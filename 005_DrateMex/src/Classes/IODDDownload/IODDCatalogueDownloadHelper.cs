@@ -8,7 +8,6 @@ using DrateMex.Classes.IODD;
 using DrateMex.Classes.Messages;
 using DrateMex.Resources;
 using DrateMex.Resources.Localization;
-using DrateMex.Resources.Localization.IODDResources.Devices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
