@@ -8,7 +8,7 @@ namespace DrateMex.Classes
         public const string SharedFileName = "PlugConfig";
 
         // IODDfinder service; IODDFINDER_URL points it elsewhere (e.g. a server on this machine)
-        public static readonly string IoddFinderUrl = System.Environment.GetEnvironmentVariable("IODDFINDER_URL") ?? "https://ioddfinder.io-link.com";
+        public static string IoddFinderUrl { get; set; } = System.Environment.GetEnvironmentVariable("IODDFINDER_URL") ?? "https://ioddfinder.io-link.com";
 
         // Inline & multi-plug prefix
         public const string InlinePlugPrefix = "E30446";

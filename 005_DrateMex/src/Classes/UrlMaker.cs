@@ -5,7 +5,7 @@ namespace DrateMex.Classes
 {
     public class UrlMaker
     {
-        private static readonly string urlPrefix = Constants.IoddFinderUrl + "/api/ioddarchive?";
+        private static string urlPrefix => Constants.IoddFinderUrl + "/api/ioddarchive?";
 
         public string GenerateUrl(Content device)
         {
