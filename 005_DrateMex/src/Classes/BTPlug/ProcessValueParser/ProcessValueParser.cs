@@ -172,7 +172,7 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
         private void FetchActiveEvents()
         {
             string eventsInHex = PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(BtPlugCommandEnum.GetActiveEvents, 0)?.Content?.ToString();
-            byte[] events = Util.ToByteArray(eventsInHex ?? string.Empty);
+            byte[] events = Convert.FromHexString(eventsInHex ?? string.Empty);
             for (int i = 0; i + 2 < events.Length; i += 3)
             {
                 int eventCode = (events[i + 2] << 8) | events[i + 1];
