@@ -7,7 +7,6 @@
  * parameter entries, or from an IsDirty flag set directly.
  */
 using DrateMex.Models;
-using DrateMex.Utilities.SingletonModels.Settings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

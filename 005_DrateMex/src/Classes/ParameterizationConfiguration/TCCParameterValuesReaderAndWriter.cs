@@ -8,14 +8,11 @@
  */
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
-using Zalrovia.Linerecorder.IoddParserLibrary.IoDDDataModel.IoDDDataObject;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;
-using DrateMex.Concrete;
 using DrateMex.Interfaces;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using System.Collections.Generic;
-using UIComponent.Shared.Util;
 
 namespace DrateMex.Classes.ParameterizationConfiguration
 {

@@ -16,7 +16,6 @@ using DrateMex.Resources.Localization;
 using DrateMex.Services.TemplateParameters.UIComponentProvider;
 using Plugin.CrossLogger;
 using Plugin.CrossBluetooth;
-using DrateMex.Services.TemplateParameters.ConditionValidation;
 using Xamarin.Forms;
 
 namespace DrateMex.Services.TemplateParameters
