@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.IO;
-using ZennetraIoddParserLibrary.OtherHelper;
 
 namespace DrateMex.Classes
 {

@@ -1,4 +1,3 @@
-using DrateMex.Pages.CockpitPageRelated;
 
 namespace DrateMex.Classes
 {
