@@ -13,7 +13,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using FreshMvvm;
-using ZennetraIoddParserLibrary.Main;
 using DrateMex.Classes;
 using DrateMex.Classes.Messages;
 using DrateMex.Classes.Sqlite;
@@ -175,7 +174,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "InitialiseAppSettings");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "InitialiseAppSettings");
             }
 
             return false;
@@ -196,7 +195,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "FillAvailableThemesCollection");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "FillAvailableThemesCollection");
             }
         }
 
@@ -249,7 +248,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "GetLanguage");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "GetLanguage");
             }
             return string.Empty;
         }
@@ -288,7 +287,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "SubscribeMessagingCenter");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "SubscribeMessagingCenter");
             }
         }
 
@@ -331,7 +330,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "SwitchToHomeTab");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "SwitchToHomeTab");
             }
         }
 
@@ -349,7 +348,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "SwitchToFilesTab");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "SwitchToFilesTab");
             }
         }
 
@@ -429,7 +428,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "SetUITheme");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "SetUITheme");
             }
 
         }
@@ -459,7 +458,7 @@ namespace DrateMex
             }
             catch (Exception ex)
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, messagePrefix: "SetUILanguage");
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, methodName: "SetUILanguage");
             }
 
         }

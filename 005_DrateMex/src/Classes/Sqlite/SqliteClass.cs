@@ -1,5 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using DrateMex.Helpers;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using DrateMex.Interfaces;
 using DrateMex.Models;
 using System.Collections.Generic;
@@ -26,6 +26,8 @@ namespace DrateMex.Classes.Sqlite {
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
       optionsBuilder.UseSqlite($"Filename={_databasePath}");
+      // The store has no migrations: EnsureCreated builds the tables, and Migrate only records its history.
+      optionsBuilder.ConfigureWarnings(w => w.Ignore(RelationalEventId.PendingModelChangesWarning));
     }
   }
   public class Sqlite
@@ -33,7 +35,6 @@ namespace DrateMex.Classes.Sqlite {
     public DatabaseContext Data { get; set; }
 
     private string DatabasePath { get; } = DependencyService.Get<ISqlite>().GetFolderPath();
-    private static readonly AsyncLock _locker = new AsyncLock();
 
     public Sqlite()
     {

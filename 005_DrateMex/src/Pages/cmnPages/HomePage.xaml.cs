@@ -13,7 +13,6 @@ using FreshMvvm;
 using DrateMex.Classes.Messages;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using ZennetraBase;
 using Plugin.CrossBluetooth;
 
 namespace DrateMex.Pages.cmnPages
