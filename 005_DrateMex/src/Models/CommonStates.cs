@@ -147,11 +147,11 @@ namespace DrateMex.Models
                 // FadeByValue is reset to 1.0 for every non-null connection.
                 if (newValue != null)
                 {
-                    if (newValue.AdapterType == PlugType.PlugBox)
+                    if (newValue.AdapterType == Plugin.CrossBluetooth.PlugType.PlugBox)
                     {
                         newValue.IsInlineAdapter = false;
                     }
-                    else if (newValue.AdapterType == PlugType.P2P)
+                    else if (newValue.AdapterType == Plugin.CrossBluetooth.PlugType.P2P)
                     {
                         newValue.IsInlineAdapter = true;
                     }
