@@ -3,7 +3,8 @@
  * activity). Init installs the platform services on a MainLoop owned by the calling thread;
  * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
  * (and the one it replaces disappear) whenever MainPage, a navigation stack or the modal stack
- * changes, and tells PageShown which page is now on screen.
+ * changes, and tells PageShown which page is now on screen; a page that appears on its own (a
+ * popup) is told too.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,7 @@ namespace Xamarin.Forms.Platform.Headless
   {
     static readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
     static Application application;
+    static Page current;
 
     public static MainLoop MainLoop { get; private set; }
 
@@ -40,6 +42,7 @@ namespace Xamarin.Forms.Platform.Headless
       DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
       SynchronizationContext.SetSynchronizationContext(MainLoop.Context);
       watched.Clear();
+      current = null;
       PageShown = null;
     }
 
@@ -57,6 +60,11 @@ namespace Xamarin.Forms.Platform.Headless
         if (e.PropertyName == nameof(Application.MainPage) && sender == application)
           Show(application.MainPage);
       };
+      app.PageAppearing += (sender, page) =>
+      {
+        if (sender == application && page != current && !(page is IPageContainer<Page>))
+          PageShown?.Invoke(page);
+      };
       app.ModalPushed += (sender, e) => Show(e.Modal);
       app.ModalPopped += (sender, e) =>
       {
@@ -72,8 +80,9 @@ namespace Xamarin.Forms.Platform.Headless
       if (page == null)
         return;
       Watch(page);
+      current = Innermost(page);
+      PageShown?.Invoke(current);
       page.SendAppearing();
-      PageShown?.Invoke(Innermost(page));
     }
 
     static Page Innermost(Page page)

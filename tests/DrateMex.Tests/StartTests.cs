@@ -31,7 +31,7 @@ namespace DrateMex.Tests
       Headless.Forms.PageShown += shown.Add;
       AppStartup.Init();
       Headless.Forms.LoadApplication(new App());
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => shown.LastOrDefault() is HomePage, TimeSpan.FromSeconds(20)));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => shown.Any(page => page is HomePage), TimeSpan.FromSeconds(20)));
       return shown;
     }
 
@@ -48,7 +48,7 @@ namespace DrateMex.Tests
       ClearStore();
       var shown = Start();
       Assert.IsType<SplashPage>(shown.First());
-      Assert.Equal("DrateMex", shown.Last().Title);
+      Assert.Equal("DrateMex", shown.OfType<HomePage>().Single().Title);
     }
 
     [Fact]
