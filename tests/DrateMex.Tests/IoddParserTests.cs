@@ -17,7 +17,7 @@ namespace DrateMex.Tests
     const string Vendor = "4711", Device11 = "1001", Device101 = "1002";
     static bool folderSet;
 
-    static IoddServiceFactory Open()
+    internal static IoddServiceFactory Open()
     {
       var protection = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.Utilities.LibraryProtection");
       var instance = protection.GetMethod("getInstance").Invoke(null, null);

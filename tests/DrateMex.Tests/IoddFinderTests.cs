@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
+using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
+using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
+
+namespace DrateMex.Tests
+{
+  // 002's IODDfinder path (drivers list, ioddarchive download, vendor table) against the IODDfinder
+  // stand-in (stubs/IoddFinder), started in-process on a free loopback port over a temp folder that holds
+  // the two small IODDs of Data/Iodd. The library's own IODD folder is an empty temp folder during each test.
+  public sealed class IoddFinderTests : IDisposable
+  {
+    readonly string finderFolder = Directory.CreateTempSubdirectory("finder").FullName;
+    readonly string ioddFolder = Directory.CreateTempSubdirectory("iodds").FullName;
+    readonly WebApplication finder;
+    readonly IServiceIoddFiles files;
+
+    public IoddFinderTests()
+    {
+      foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd")))
+        File.Copy(file, Path.Combine(finderFolder, Path.GetFileName(file)));
+      finder = IoddFinder.Program.Build(new[] { finderFolder, "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      finder.StartAsync().Wait();
+      Constants.IoddFinderUrl = finder.Urls.First();
+      Constants.VendorIdTableUrl = finder.Urls.First() + "/Vendor_ID_Table.xml";
+      files = IoddParserTests.Open().GetIoddServiceFiles();
+      files.SetIoddFolder(ioddFolder);
+    }
+
+    public void Dispose()
+    {
+      files.SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
+      finder.DisposeAsync().AsTask().Wait();
+      Directory.Delete(finderFolder, true);
+      Directory.Delete(ioddFolder, true);
+    }
+
+    [Fact]
+    public void UpdatesAreListedFromTheDriversListAndInstalledFromTheirArchives()
+    {
+      var updates = files.GetIoddFinderUpdateFile(new[] { "4711" }, IoddFinderMode.Mixed).OrderBy(u => u.UpdateIodd.DeviceShortInfoList[0].DeviceId).ToList();
+
+      Assert.Equal(new[] { ("1001", "TS-100", "1.1", "1.2.0"), ("1002", "TS-200", "1.0", "1.0") },
+        updates.Select(u => (u.UpdateIodd.DeviceShortInfoList[0].DeviceId, u.UpdateIodd.DeviceShortInfoList[0].ProductId, u.UpdateIodd.IoddVersion.ToString(), u.UpdateIodd.FileVersion.ToString())));
+      Assert.Equal(new DateTime(2024, 1, 1), updates[0].UpdateIodd.IoddReleaseDate);
+
+      var installed = files.InstallIoddFilesWithFinder(updates);
+
+      Assert.Equal(2, installed.Count);
+      Assert.Equal(new[] { "TS-100", "TS-200" }, files.GetDeviceCatalog("en").Select(c => c.ProductId).OrderBy(p => p));
+      Assert.Empty(files.GetIoddFinderUpdateFile(new[] { "4711" }, IoddFinderMode.Mixed));
+    }
+
+    [Fact]
+    public void ADeviceTheFinderDoesNotHoldIsNotFound()
+    {
+      var update = files.GetIoddFinderUpdateFile(new[] { "4711" }, IoddFinderMode.Mixed)[0];
+      update.UpdateIodd.DeviceShortInfoList[0].DeviceId = "999";
+
+      Assert.Throws<IoddOnlineUpdateIODDNotFoundException>(() => files.InstallIoddFilesWithFinder(new[] { update }.ToList()));
+    }
+
+    [Fact]
+    public void VendorListComesFromTheVendorTable()
+    {
+      var vendor = files.GetIoddVendorList().Single();
+
+      Assert.Equal(("4711", "Test Vendor"), (vendor.vendorID, vendor.vendorName));
+    }
+  }
+}
