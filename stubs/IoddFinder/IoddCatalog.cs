@@ -21,7 +21,7 @@ namespace IoddFinder
         public DateTime ReleaseDate;
         public List<(string ProductId, string ProductName)> Products = new List<(string, string)>();
 
-        public Version Version => Version.TryParse(VersionString.TrimStart('V', 'v'), out Version v) ? v : new Version(0, 0);
+        public Version Version => Version.Parse(VersionString.TrimStart('V', 'v'));
     }
 
     public static class IoddCatalog
@@ -32,15 +32,7 @@ namespace IoddFinder
             var entries = new List<IoddEntry>();
             foreach (string file in Directory.GetFiles(folder, "*.xml", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
             {
-                XElement root;
-                try
-                {
-                    root = XDocument.Load(file).Root;
-                }
-                catch (Exception)
-                {
-                    continue;
-                }
+                XElement root = XDocument.Load(file).Root;
                 XNamespace ns = root.Name.Namespace;
                 XElement identity = root.Descendants(ns + "DeviceIdentity").FirstOrDefault();
                 if (root.Name.LocalName != "IODevice" || identity == null)
@@ -56,8 +48,8 @@ namespace IoddFinder
                     VendorName = (string)identity.Attribute("vendorName"),
                     DeviceId = (int)identity.Attribute("deviceId"),
                     IoLinkRev = (string)root.Element(ns + "ProfileHeader")?.Element(ns + "ProfileRevision"),
-                    VersionString = (string)info?.Attribute("version") ?? "V1.0",
-                    ReleaseDate = DateTime.TryParse((string)info?.Attribute("releaseDate"), out DateTime date) ? date : File.GetLastWriteTimeUtc(file).Date,
+                    VersionString = (string)info.Attribute("version"),
+                    ReleaseDate = (DateTime)info.Attribute("releaseDate"),
                 };
                 var texts = root.Descendants(ns + "PrimaryLanguage").Elements(ns + "Text")
                     .GroupBy(t => (string)t.Attribute("id")).ToDictionary(g => g.Key, g => (string)g.First().Attribute("value"));
@@ -75,9 +67,8 @@ namespace IoddFinder
         // The newest IODD of one device for one IO-Link revision, or null.
         public static IoddEntry Find(string folder, int vendorId, int deviceId, string ioLinkRev)
         {
-            Version rev = Version.TryParse(ioLinkRev, out Version r) ? r : null;
             return Read(folder)
-                .Where(e => e.VendorId == vendorId && e.DeviceId == deviceId && Version.TryParse(e.IoLinkRev, out Version v) && v == rev)
+                .Where(e => e.VendorId == vendorId && e.DeviceId == deviceId && e.IoLinkRev == ioLinkRev)
                 .OrderByDescending(e => e.Version).ThenByDescending(e => e.ReleaseDate)
                 .FirstOrDefault();
         }

@@ -51,8 +51,7 @@ namespace IoddFinder
 
         static IResult Drivers(string folder, int size, int page, int? vendorId)
         {
-            var all = IoddCatalog.Read(folder).Where(e => vendorId == null || e.VendorId == vendorId).ToList();
-            var rows = all
+            var rows = IoddCatalog.Read(folder).Where(e => vendorId == null || e.VendorId == vendorId)
                 .SelectMany(e => e.Products.Select(p => new
                 {
                     deviceId = e.DeviceId,
@@ -67,10 +66,9 @@ namespace IoddFinder
                 }))
                 .OrderBy(r => r.vendorId).ThenBy(r => r.deviceId).ThenBy(r => r.ioddId)
                 .ToList();
-            size = Math.Max(size, 1);
             int totalPages = (rows.Count + size - 1) / size;
             var content = rows.Skip(page * size).Take(size);
-            return Results.Json(new { content, totalPages, totalElements = rows.Count, size, number = page });
+            return Results.Json(new { content, totalPages, totalElements = rows.Count });
         }
 
         static IResult Archive(string folder, int vendorId, int deviceId, string ioLinkRev)
