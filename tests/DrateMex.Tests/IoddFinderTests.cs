@@ -12,20 +12,22 @@ using Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate;
 namespace DrateMex.Tests
 {
   // 002's IODDfinder path (drivers list, ioddarchive download, vendor table) against the IODDfinder
-  // stand-in (stubs/IoddFinder), started in-process on a free loopback port over a temp folder that holds
-  // the two small IODDs of Data/Iodd. The library's own IODD folder is an empty temp folder during each test.
+  // stand-in (stubs/IoddFinder), started in-process on a free loopback port over the two small IODDs of
+  // Data/Iodd. The library's own IODD folder is an emptied folder during each test (the library keeps the
+  // IODDs it parsed, so the files it installs there stay until the next test).
   public sealed class IoddFinderTests : IDisposable
   {
-    readonly string finderFolder = Directory.CreateTempSubdirectory("finder").FullName;
-    readonly string ioddFolder = Directory.CreateTempSubdirectory("iodds").FullName;
+    static readonly string DataFolder = Path.Combine(AppContext.BaseDirectory, "Data", "Iodd");
+    readonly string ioddFolder = Path.Combine(AppContext.BaseDirectory, "FinderIodds");
     readonly WebApplication finder;
     readonly IServiceIoddFiles files;
 
     public IoddFinderTests()
     {
-      foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd")))
-        File.Copy(file, Path.Combine(finderFolder, Path.GetFileName(file)));
-      finder = IoddFinder.Program.Build(new[] { finderFolder, "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      if (Directory.Exists(ioddFolder))
+        Directory.Delete(ioddFolder, true);
+      Directory.CreateDirectory(ioddFolder);
+      finder = IoddFinder.Program.Build(new[] { DataFolder, "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
       finder.StartAsync().Wait();
       Constants.IoddFinderUrl = finder.Urls.First();
       Constants.VendorIdTableUrl = finder.Urls.First() + "/Vendor_ID_Table.xml";
@@ -35,10 +37,8 @@ namespace DrateMex.Tests
 
     public void Dispose()
     {
-      files.SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
+      files.SetIoddFolder(DataFolder);
       finder.DisposeAsync().AsTask().Wait();
-      Directory.Delete(finderFolder, true);
-      Directory.Delete(ioddFolder, true);
     }
 
     [Fact]
