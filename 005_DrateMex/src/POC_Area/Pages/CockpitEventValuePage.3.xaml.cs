@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.POC_Area.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CockpitEventValuePage : ContentView
     {
-        public CockpitEventValuePage()
-        { 
-            InitializeComponent();
-        }
-
         private View LoadDataTemplate()
         {
             StackLayout projectorBodyStack = new StackLayout() { Spacing = 0, VerticalOptions=LayoutOptions.FillAndExpand };

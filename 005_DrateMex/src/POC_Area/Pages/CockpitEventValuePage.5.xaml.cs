@@ -3,10 +3,14 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.POC_Area.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CockpitEventValuePage : ContentView
     {
         private DataTemplate EventValueItemTemplate => new DataTemplate(CreateEventValueItem);
+
+        // Row templates of the two lists built in InitializeComponent: active events and the event log.
+        private object LoadActiveEventTemplate() => LoadDataTemplate();
+
+        private object LoadEventLogTemplate() => CreateEventValueItem();
 
         private View CreateEventValueItem()
         {

@@ -6,6 +6,9 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue
     {
         private sealed partial class afs
         {
+            internal GenericCockpitEventsPage root;
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var root = new StackLayout
@@ -119,6 +122,15 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue
                 Application.Current?.Resources?.TryGetValue(key, out applicationValue);
                 return applicationValue;
             }
+        }
+
+        // Row template of the event log list: the same event row the page builds.
+        private sealed class aft
+        {
+            internal GenericCockpitEventsPage root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => root.LoadEventRowTemplate();
         }
     }
 }

@@ -8,7 +8,6 @@ using DrateMex.MultiAdapter.Model;
 
 namespace DrateMex.POC_Area.Pages.GenericProcessValue
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GenericCockpitEventsPage : ContentView
     {
         GenericEventViewModel controller;

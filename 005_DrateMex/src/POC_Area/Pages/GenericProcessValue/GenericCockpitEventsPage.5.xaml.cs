@@ -4,7 +4,6 @@ using DrateMex.Resources.Localization.cmnLocalization;
 
 namespace DrateMex.POC_Area.Pages.GenericProcessValue
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GenericCockpitEventsPage : ContentView
     {
         // Builds one event row: state icon, state text, name and description, code, and a separator line.

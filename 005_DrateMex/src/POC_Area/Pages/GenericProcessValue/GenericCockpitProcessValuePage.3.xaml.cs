@@ -1,18 +1,26 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DrateMex.Utils;
-using DrateMex.POC_Area.Resources;
-
 namespace DrateMex.POC_Area.Pages.GenericProcessValue
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GenericCockpitProcessValuePage : ContentView
     {
+        private ContentView MainPage;
+        private StackLayout pvListView;
+
         public GenericCockpitProcessValuePage()
         {
-            BindingContext = this;
             InitializeComponent();
+        }
+
+        // Loads one row of the process value list (ProcessValueModel: Desc, Value, Unit, IsValid).
+        private sealed class ProcessValueItemTemplateLoader
+        {
+            internal GenericCockpitProcessValuePage root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => root.CreateProcessValueTemplate().CreateContent();
         }
 
         private DataTemplate CreateProcessValueTemplate()
