@@ -4,18 +4,13 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DrateMex.Classes;
-using DrateMex.IO_Link;
+using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Models;
 using DrateMex.Pages;
-using DrateMex.POC_Area.Models;
 using DrateMex.POC_Area.Pages;
-using PlugCommandAPI.Enums;
-using PlugCommandAPI.Helper.Serializer;
-using PlugCommandAPI.ProcessData;
-using PlugCommandAPI.ProcessData.Parse;
 using Xamarin.Forms;
-using static DrateMex.PageModels.AboutPageModel;
-using static DrateMex.Pages.CarouselPageExtender;
+
+using IRightSideMasterDetailPage = DrateMex.Pages.IRightSideMasterDetailPage;
 
 namespace DrateMex.PageModels
 {
@@ -282,7 +277,7 @@ namespace DrateMex.PageModels
             CarouselPages = new List<View>()
             {
                 new CockpitProcessValuePage() { BindingContext = new BT_Inline.PageModels.CockpitProcessValuePageModel()},
-                new CockpitEventsPage() { BindingContext = new CockpitEventsPageModel() }
+                new CockpitEventsPage() { BindingContext = new AvailableEventsPageModel() }
             };
 
             CockpitScreens = new List<CockpitScreen>

@@ -13,7 +13,6 @@ using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.POC_Area.PageModels;
-using DrateMex.Properties;
 using DrateMex.Resources.Localization;
 using DrateMex.Services.GenericParameters;
 using Newtonsoft.Json;
@@ -22,7 +21,7 @@ using Xamarin.Forms;
 
 namespace DrateMex.PageModels
 {
-    class GenericParameterizationPageModel : BasePageModel, IParameterValuesReaderAndWriter
+    public class GenericParameterizationPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
         #region Constructor
 
