@@ -1,8 +1,9 @@
 using DrateMex.Base.MasterData;
 using DrateMex.Base.MSADC;
 using DrateMex.Controls.RightSideMasterDetailPage;
+using DrateMex.Controls.SelectableButtons;
 using DrateMex.Converters;
-using DrateMex.Styles;
+using DrateMex.Extensions;
 using DrateMex.ViewModels.SensorPages;
 using System;
 using Xamarin.Forms;
@@ -10,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.POC_Area.Pages.TCCSensorPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TCCSimulationPage : MenuContainerPage, IRightSideMasterDetailPage
     {
         private DrateMex.Controls.SelectableButtons.SelectableButtons SelectableButtonsForSimulation;
