@@ -18,13 +18,10 @@ using Plugin.CrossBluetooth;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
-using IoddProcessDataConverter;
-using DrateMex.Classes.BTPlug.ProcessValueHandler;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Pages;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Enums;
-using PlugCommandApi.Models.DeviceIdent;
 using Constants = DrateMex.Classes.Constants;
 using Localization = DrateMex.Resources.Localization.cmnLocalization;
 namespace DrateMex.BT_Inline.PageModels
@@ -238,7 +235,7 @@ namespace DrateMex.BT_Inline.PageModels
                 {
                     var inputData = new {index = (ushort)commandIndex, subindex = 0};
                     CommandResponseEventArgs response = PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(BtPlugCommandEnum.PLUG_CMD_READ_VIA_INDEX, inputData);
-                    if (response != null && response.ContentType == EventContentType.StringEventContent)
+                    if (response != null && response.ContentType == PlugCommandApi.Enums.EventContentType.StringEventContent)
                     {
                         App.CommonStates.FormFullIOLinkDeviceName(response.Content?.ToString() ?? "");
                         UpdateIOLinkDeviceName();
@@ -266,7 +263,7 @@ namespace DrateMex.BT_Inline.PageModels
 
         private void StartTimer(string obj)
         {
-            if (App.CommonStates.SelectedConnection.AdapterType == PlugType.BtInline)
+            if (App.CommonStates.SelectedConnection.AdapterType == DrateMex.Models.PlugType.BtInline)
             {
                 InstantiateProcessValueParser();
                 if (_processValueParser != null && IsProcessValueReceived == true)
@@ -278,7 +275,7 @@ namespace DrateMex.BT_Inline.PageModels
 
         private void StopTimer(string obj)
         {
-            if (App.CommonStates.SelectedConnection.AdapterType == PlugType.BtInline)
+            if (App.CommonStates.SelectedConnection.AdapterType == DrateMex.Models.PlugType.BtInline)
             {
                 StopFetchingProcessValues();
             }

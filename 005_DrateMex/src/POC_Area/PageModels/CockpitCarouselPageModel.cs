@@ -22,8 +22,8 @@ namespace DrateMex.POC_Area.PageModels
 {
     public class CockpitCarouselPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private IRightSideMasterDetailPage gos;
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        private POC_Area.Pages.IRightSideMasterDetailPage gos;
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get => gos;
             set
@@ -412,7 +412,7 @@ namespace DrateMex.POC_Area.PageModels
 
                     OnPageSelected(_currentPageIndex);
                     // Reset selected indicator
-                    (CurrentPage as CockpitCarouselPage).SetCurrentCarouselViewCurrentIndex(_currentPageIndex);
+                    (CurrentPage as POC_Area.Pages.CockpitCarouselPage).SetCurrentCarouselViewCurrentIndex(_currentPageIndex);
                 });
             }
             catch (Exception ex)

@@ -43,7 +43,7 @@ namespace DrateMex.POC_Area.PageModels
     {
         #region Members
 
-        private IRightSideMasterDetailPage _iRightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _iRightSideMasterDetailPage;
         private int offset;
         private int _currentPagePosition;
         private const string SIMULATION_STEP_ID = "4";
@@ -164,7 +164,7 @@ namespace DrateMex.POC_Area.PageModels
 
         #region Public Methods
 
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return _iRightSideMasterDetailPage; }
             set

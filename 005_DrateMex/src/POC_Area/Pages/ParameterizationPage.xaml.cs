@@ -305,7 +305,7 @@ namespace DrateMex.POC_Area.Pages
         public void OnResposeDataReceived(object sender, EventArgs eventArgs)
         {
             float processValue = float.Parse(((((ProcessValueProvider.ProcessValueEventArgs)eventArgs).PDList)[0]).Value.ToString());
-            CockpitProcessValuePage.AddNewChartData(new UIComponent.Shared.Models.LineChartData(60, float.Parse(processValue.ToString()), 0));
+            POC_Area.PageModels.CockpitProcessValuePage.AddNewChartData(new UIComponent.Shared.Models.LineChartData(60, float.Parse(processValue.ToString()), 0));
         }
 
 

@@ -38,14 +38,14 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 {
     public class TCCCockpitCarouselHolderPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private IRightSideMasterDetailPage _rightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _rightSideMasterDetailPage;
 
         private List<ProcessParameterModel> ProcessParameterModels;
         public bool ParameterNavigateLock;
         private View _diagnosisView;
         public int _currentPageIndex;
 
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return this._rightSideMasterDetailPage; }
             set

@@ -22,7 +22,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 {
     public class TCCSimulationPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private IRightSideMasterDetailPage iRightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage iRightSideMasterDetailPage;
         private double tempratureReading;
         private double referenceReading;
         private float tempratureHighRange = 10.0f;
@@ -126,7 +126,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
         #endregion
 
         #region PageLevel
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return iRightSideMasterDetailPage; }
 

@@ -46,7 +46,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         public TCCParameterizationCarouselPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
             On<iOS>().SetUseSafeArea(true);
             OnResetCounterButtonClickedDelegate = OnResetCounterButtonClicked;
         }

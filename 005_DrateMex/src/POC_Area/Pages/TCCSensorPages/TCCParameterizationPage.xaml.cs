@@ -65,7 +65,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         public TCCParameterizationPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
 
             BindingContext = new TCCParameterizationPageModel();
