@@ -263,7 +263,7 @@ namespace DrateMex.BT_Inline.PageModels
 
         private void StartTimer(string obj)
         {
-            if (App.CommonStates.SelectedConnection.AdapterType == DrateMex.Models.PlugType.BtInline)
+            if (App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.BtInline)
             {
                 InstantiateProcessValueParser();
                 if (_processValueParser != null && IsProcessValueReceived == true)
@@ -275,7 +275,7 @@ namespace DrateMex.BT_Inline.PageModels
 
         private void StopTimer(string obj)
         {
-            if (App.CommonStates.SelectedConnection.AdapterType == DrateMex.Models.PlugType.BtInline)
+            if (App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.BtInline)
             {
                 StopFetchingProcessValues();
             }

@@ -291,8 +291,8 @@ namespace DrateMex.POC_Area.PageModels
                         this.processParameterModelsList
                             .Where(a => a.IndexForSSC == indexofitem)
                             .OrderBy(x => x.CommandId).ToList()[3].ParameterValue);
-                    item.StackBackgroundColor = Classes.Util.GetColor("ProcessValueFlexlayoutBgColor");
-                    item.ParameterColor = Color.FromHex(Classes.Util.GetAlphaColorFromCode(bgc));
+                    item.StackBackgroundColor = DrateMex.Classes.Util.GetColor("ProcessValueFlexlayoutBgColor");
+                    item.ParameterColor = Color.FromHex(DrateMex.Classes.Util.GetAlphaColorFromCode(bgc));
                     if (item.ParameterName.ToUpper() != "ANGLE" && item.ParameterValue != null && pdlist!=null && pdlist.Count>0)
                     {
                         foreach (var item1 in pdlist)
@@ -301,8 +301,8 @@ namespace DrateMex.POC_Area.PageModels
                             {
                                 if (item1.StringValue.ToUpper().Equals("TRUE") || item1.StringValue.ToUpper().Equals("1"))
                                 {
-                                    item.StackBackgroundColor = Classes.Util.GetColor("ProcessValueActivatedColor");
-                                    item.ParameterColor = Color.FromHex(Classes.Util.GetColorFromCode(bgc));
+                                    item.StackBackgroundColor = DrateMex.Classes.Util.GetColor("ProcessValueActivatedColor");
+                                    item.ParameterColor = Color.FromHex(DrateMex.Classes.Util.GetColorFromCode(bgc));
                                 }
                             }
                         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -23,6 +24,7 @@ using PlugCommandApi.Queuing;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 
 namespace DrateMex.POC_Area.PageModels
 {
@@ -269,6 +271,29 @@ namespace DrateMex.POC_Area.PageModels
 				return "0";
 			}
 
+		}
+
+		/// <summary>
+		/// A device value of the parameter in the form shown: raw × gradient + offset when its IODD conversion rule has them.
+		/// </summary>
+		public string SetConverSionRule(string uniqueId, string value)
+		{
+			DeviceParameterEditEntryDto editEntry = (this.CurrentConfigurationStep?.ConfigurationCommands.Find(x => (((ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId)) as ConfigurationCommand<SingleValueCommandType<object>>)?.CommandType.DeviceParameterDto;
+			double? gradient = editEntry?.ConversationRule?.Gradient;
+			if (gradient.HasValue && gradient.Value != 0 && double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double raw))
+			{
+				return (raw * gradient.Value + (editEntry.ConversationRule.Offset ?? 0)).ToString(CultureInfo.CurrentCulture);
+			}
+			return value;
+		}
+
+		/// <summary>
+		/// A shown value of the parameter back in the device's form (the reverse of SetConverSionRule).
+		/// </summary>
+		public string SetInvertConversionRule(string uniqueId, string value)
+		{
+			DeviceParameterEditEntryDto editEntry = (this.CurrentConfigurationStep?.ConfigurationCommands.Find(x => (((ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId)) as ConfigurationCommand<SingleValueCommandType<object>>)?.CommandType.DeviceParameterDto;
+			return Util.GetNormalizedParameterValue(editEntry, value);
 		}
 		#endregion
 		#endregion

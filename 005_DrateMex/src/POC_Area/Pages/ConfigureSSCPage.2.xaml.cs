@@ -312,5 +312,39 @@ namespace DrateMex.POC_Area.Pages
             ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
             ProcessValueSingleton.Instance.OnProcessValueChange += OnResposeDataReceived;
         }
+
+        /// <summary>
+        /// Colour of a value of this switch point: changed (not yet written) or as on the device.
+        /// </summary>
+        private Color CheckAndAssignColorToDirtyChange(DirtyChangeType dirtyChangeType)
+        {
+            if (BindingContext is ConfigureSSCPageModel configureSSCPageModel)
+            {
+                switch (dirtyChangeType)
+                {
+                    case DirtyChangeType.Angle:
+                        return ReturnCurrentColor(configureSSCPageModel.sscParamClass.SSCID);
+                    case DirtyChangeType.Tolerance:
+                        return ReturnCurrentColor(configureSSCPageModel.sscParamClass.SSCTol);
+                    case DirtyChangeType.Hysteresis:
+                        return ReturnCurrentColor(configureSSCPageModel.sscParamClass.SSCConfiHysteresis);
+                    case DirtyChangeType.SealValue:
+                        return ReturnCurrentColor(configureSSCPageModel.sscParamClass.SSCSealWarningRange);
+                    case DirtyChangeType.OffsetValue:
+                        return ReturnCurrentColor(configureSSCPageModel.sscParamClass.ValveOffset);
+                }
+            }
+            return (Color)Application.Current.Resources["DefaultTextColor"];
+        }
+
+        private Color ReturnCurrentColor(string uniqueId)
+        {
+            var command = (BindingContext as ConfigureSSCPageModel).CurrentConfigurationStep?.ConfigurationCommands.Find(x => (x as ConfigurationCommand<SingleValueCommandType<object>>)?.CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId) as ConfigurationCommand<SingleValueCommandType<object>>;
+            if (command?.CommandType.NewValue != null && command.CommandType.NewValue != command.CommandType.CurrentValue)
+            {
+                return (Color)Application.Current.Resources["ChangedTextColor"];
+            }
+            return (Color)Application.Current.Resources["DefaultTextColor"];
+        }
     }
 }

@@ -173,11 +173,11 @@ namespace DrateMex.POC_Area.Pages
             return (Color)Application.Current.Resources["DefaultTextColor"];
         }
 
-        private Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>> ReturnCommandType(string uniqueId)
+        private DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>> ReturnCommandType(string uniqueId)
         {
             var convigurationData = (CurrentBindingModel.CurrentConfigurationStep.ConfigurationCommands.Find(x =>
-                ((Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId))
-                    as Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>>;
+                ((DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId))
+                    as DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<SingleValueCommandType<object>>;
             
             return convigurationData;
         }

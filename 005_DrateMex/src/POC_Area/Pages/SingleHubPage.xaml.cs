@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DrateMex.POC_Area.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IdentificationPage : ContentView
     {
 		public IdentificationPage()

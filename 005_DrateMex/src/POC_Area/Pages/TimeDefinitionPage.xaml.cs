@@ -88,9 +88,9 @@ namespace DrateMex.POC_Area.Pages
 
             return (Color)Application.Current.Resources["DefaultTextColor"];
         }
-        private Classes.ParameterizationConfiguration.ConfigurationCommand<Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>> ReturnCommandType(string uniqueId)
+        private DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<DrateMex.Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>> ReturnCommandType(string uniqueId)
         {
-            return (this.BindingContext as ConfigureSSCPageModel).CurrentConfigurationStep.ConfigurationCommands.Find(x => ((Classes.ParameterizationConfiguration.ConfigurationCommand<Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId) as Classes.ParameterizationConfiguration.ConfigurationCommand<Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>;
+            return (this.BindingContext as ConfigureSSCPageModel).CurrentConfigurationStep.ConfigurationCommands.Find(x => ((DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<DrateMex.Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto?.DeviceParameter.Parameter == uniqueId) as DrateMex.Classes.ParameterizationConfiguration.ConfigurationCommand<DrateMex.Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>;
         }
     }
 }

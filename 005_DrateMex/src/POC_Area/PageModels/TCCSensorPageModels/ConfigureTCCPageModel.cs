@@ -194,6 +194,44 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
         }
 
+        public double ASPHighValue
+        {
+            get
+            {
+                ValidationUpperRange.TryGetValue(tccParamClass.ASPTemperature, out double ASPHighValue);
+                ASPHighValue = Convert.ToDouble(SetConverSionRule(tccParamClass.ASPTemperature, ASPHighValue.ToString()));
+                return ASPHighValue;
+            }
+        }
+        public double ASPLowValue
+        {
+            get
+            {
+                ValidationLowerRange.TryGetValue(tccParamClass.ASPTemperature, out double ASPLowValue);
+                ASPLowValue = Convert.ToDouble(SetConverSionRule(tccParamClass.ASPTemperature, ASPLowValue.ToString()));
+                return ASPLowValue;
+            }
+        }
+
+        public double AEPHighValue
+        {
+            get
+            {
+                ValidationUpperRange.TryGetValue(tccParamClass.AEPTemperature, out double AEPHighValue);
+                AEPHighValue = Convert.ToDouble(SetConverSionRule(tccParamClass.AEPTemperature, AEPHighValue.ToString()));
+                return AEPHighValue;
+            }
+        }
+        public double AEPLowValue
+        {
+            get
+            {
+                ValidationLowerRange.TryGetValue(tccParamClass.AEPTemperature, out double AEPLowValue);
+                AEPLowValue = Convert.ToDouble(SetConverSionRule(tccParamClass.AEPTemperature, AEPLowValue.ToString()));
+                return AEPLowValue;
+            }
+        }
+
         // To check if variable is empty or null...Then assign 0 value initial 
         public string CheckBlankAndNullBeforeAssignValue(string uniqueId)
         {

@@ -309,7 +309,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 
                 else
                 {
-                    await CoreMethods.PushPageModel<BTConnectionPageModel>(new Classes.ComingFromHome() { Flag = false });
+                    await CoreMethods.PushPageModel<BTConnectionPageModel>(new DrateMex.Classes.ComingFromHome() { Flag = false });
                 }
             }
 

@@ -361,7 +361,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
                 TCCBindingModels.Clear();
             }
 
-            for (int i = 0; i < Classes.ParameterizationConfiguration.ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count; i++)
+            for (int i = 0; i < DrateMex.Classes.ParameterizationConfiguration.ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count; i++)
             {
                 TCCBindingModels.Add(new ConfigureTCCPageModel(i));
             }

@@ -65,6 +65,8 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         bool IsAEPPreseed;
         bool IsASPPressed;
         bool IsPressedInZone;
+        List<SelectableButton> selectableButtonsForOU;
+        List<SelectableButton> selectableButtonsForUnit;
 
         public List<SelectableButton> SelectableButtonsForOU
         {

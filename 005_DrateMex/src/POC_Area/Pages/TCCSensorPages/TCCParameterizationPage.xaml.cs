@@ -98,9 +98,9 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             ConfigureTCCPageModel ocpm = (BindingContext as TCCParameterizationPageModel).OutputConfigPageModel;
             if (ocpm != null)
             {
-                float AEPhigh = ocpm.AEPHighValue;
-                float UIRange = (AEPhigh + Math.Abs(ocpm.ASPLowValue));
-                float CCLValue1 = float.Parse(ocpm.CCLValue) - ocpm.CCLLowValue;
+                float AEPhigh = (float)ocpm.AEPHighValue;
+                float UIRange = (AEPhigh + Math.Abs((float)ocpm.ASPLowValue));
+                float CCLValue1 = float.Parse(ocpm.CCLValue) - (float)ocpm.CCLLowValue;
                 float.TryParse(ocpm?.AEPTemprature, out AEPValue);
                 float.TryParse(ocpm?.ASPTemprature, out ASPValue);
                 float.TryParse(ocpm?.CCLValue, out CCLValue);
@@ -115,18 +115,18 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 canvas.Clear();
 
                 SKPaint axeres = new SKPaint();
-                axeres.Color = Classes.Util.GetColor("DefaultTextColor").ToSKColor();
+                axeres.Color = DrateMex.Classes.Util.GetColor("DefaultTextColor").ToSKColor();
                 axeres.Style = SKPaintStyle.Stroke;
                 axeres.StrokeWidth = 5;
 
                 SKPaint linepaint = new SKPaint();
                 linepaint.Style = SKPaintStyle.Stroke;
-                linepaint.Color = Classes.Util.GetColor("GraphScaleValuesTextColor").ToSKColor();
+                linepaint.Color = DrateMex.Classes.Util.GetColor("GraphScaleValuesTextColor").ToSKColor();
                 linepaint.StrokeWidth = 1;
 
                 SKPaint textpaint = new SKPaint();
                 textpaint.Style = SKPaintStyle.Fill;
-                textpaint.Color = Classes.Util.GetColor("GraphScaleValuesTextColor").ToSKColor();
+                textpaint.Color = DrateMex.Classes.Util.GetColor("GraphScaleValuesTextColor").ToSKColor();
                 textpaint.TextSize = 25;
                 textpaint.StrokeWidth = 1;
 
@@ -144,8 +144,8 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
                 linepaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
                 linepaint.StrokeWidth = 3;
-                linepaint.Color = Classes.Util.GetColor("DefaultTextColor").ToSKColor();
-                textpaint.Color = Classes.Util.GetColor("DefaultTextColor").ToSKColor();
+                linepaint.Color = DrateMex.Classes.Util.GetColor("DefaultTextColor").ToSKColor();
+                textpaint.Color = DrateMex.Classes.Util.GetColor("DefaultTextColor").ToSKColor();
                 if (!ViewModel.OutputConfigPageModel.Ou2Value.Equals(OUT2OffValue))
                 {
                     float aepDistance = (AEPhigh - AEPValue) * HeightForEachValue;
@@ -160,7 +160,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 axeres.Style = SKPaintStyle.Stroke;
                 axeres.StrokeJoin = SKStrokeJoin.Round;
                 axeres.IsAntialias = true;
-                axeres.Color = Classes.Util.GetColor("DefaultTextColor").ToSKColor();
+                axeres.Color = DrateMex.Classes.Util.GetColor("DefaultTextColor").ToSKColor();
                 var list = btnDraw_Click(Widthofbar, Height);
                 canvas.DrawPoints(SKPointMode.Points, list.ToArray(), axeres);
 
@@ -174,7 +174,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
         List<SKPoint> btnDraw_Click(float width, float height)
         {
-            float AEPhigh = (BindingContext as TCCParameterizationPageModel).OutputConfigPageModel.AEPHighValue;
+            float AEPhigh = (float)(BindingContext as TCCParameterizationPageModel).OutputConfigPageModel.AEPHighValue;
             float widthOfGraph = (Widthofbar) / 2 - 25;
             float MiddlewidthOfGraph = (Widthofbar) / 2 - 25;
             float aspEndAxis = ASPValue > AEPValue ? ((ASPValue - AEPValue) * HeightForEachValue) / 2 : ((AEPValue - ASPValue) * HeightForEachValue) / 2;
