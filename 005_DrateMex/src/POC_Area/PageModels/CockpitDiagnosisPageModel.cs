@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.POC_Area.Pages;
 using Xamarin.Forms;
-using static DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
+using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
 
 namespace DrateMex.POC_Area.PageModels
 {

@@ -5,16 +5,11 @@ using System.Linq;
 
 using DrateMex.Models;
 using DrateMex.Classes;
-using DrateMex.Classes.DeviceMessages;
 using DrateMex.Classes.IoLinkEventLedger;
 using DrateMex.Classes.IoLinkEventLedger.Models;
 using Newtonsoft.Json;
-using IoddProcessDataHandler;
-using IODDOperations;
 using System.Security.Cryptography.X509Certificates;
-using ZennetraIoddParserLibrary.IODD;
 using System.ComponentModel.DataAnnotations;
-using ZennetraIoddParserLibrary.Classes;
 
 namespace DrateMex.POC_Area.PageModels
 {
@@ -96,6 +91,8 @@ namespace DrateMex.POC_Area.PageModels
 		public CockpitProcessEventPageModel()
 		{
 			IoLinkEventLedger.Instance.EventUpdateReceived += ParseDeviceIoLinkEvent;
+			Xamarin.Forms.MessagingCenter.Subscribe<List<DeviceEventsModel>>(this, "active_event_list", ErrorEventReceived);
+			Xamarin.Forms.MessagingCenter.Subscribe<List<DeviceEventsModel>>(this, "past_event_list", EventLogReceived);
 		}
 
 

@@ -1,7 +1,6 @@
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.Classes.MetricsCollection;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
 using DrateMex.Classes.ProcessValueProvider;
@@ -196,6 +195,20 @@ namespace DrateMex.POC_Area.PageModels
 
         }
 
+
+        // The last process value joins the 60 s line graph; the pie and the graph are redrawn with it.
+        private void PlotGraphValue()
+        {
+            if (randomValue != null)
+            {
+                AddNewChartData(new LineChartData(60f, randomValue.Value, 0));
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    sKCanvasViewPie.InvalidateSurface();
+                    sKCanvasViewGraph.InvalidateSurface();
+                });
+            }
+        }
 
         private void GetEvents()
         {

@@ -17,7 +17,6 @@ using DrateMex.POC_Area.Pages;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.Resources.Localization;
 using PlugCommandApi.Classes.BTPlug;
-using PlugCommandApi.Classes.Models.DeviceDataSet;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Queuing;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using DrateMex.Classes;
-using DrateMex.Classes.BackingDataLogic;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
 using DrateMex.Controls;

@@ -16,7 +16,6 @@ using System.Reactive.Subjects;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Services.GenericParameters;
 using System.Linq;
-using DrateMex.CommunicationAbstraction.Contracts;
 using DrateMex.Controls;
 using DrateMex.Helpers;
 using DrateMex.PageModels;

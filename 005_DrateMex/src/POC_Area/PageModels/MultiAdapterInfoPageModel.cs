@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.CrossBluetooth;
-using Plugin.CrossBluetooth.Constants;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;

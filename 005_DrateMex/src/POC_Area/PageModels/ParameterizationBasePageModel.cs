@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using DrateMex.Communication.Ethernet;
 using DrateMex.Controls;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Classes;
 using DrateMex.POC_Area.Pages;
-using DrateMex.POC_HelpPages;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -16,26 +14,16 @@ using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Models;
 using DrateMex.Resources.Localization;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
-using APL_Engine;
-using ZennetraIoddParserLibrary;
-using MockApiClientLib.Models.UI;
 using System.Reactive.Linq;
-using ZennetraIoddParserLibrary.Validators;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using System.Reactive.Disposables;
-using DrateMex.Classes.APLEngine;
 using Plugin.CrossLogger;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;
-using DrateMex.POC_Area.Pages.SensorSignalsPages;
-using DrateMex.Classes.POCDataManagerProvider;
 using Plugin.Permissions;
-using DrateMex.UI_Classes;
 using DrateMex.PageModels.Common;
 
-using static DrateMex.POC_Area.PageModels.POC_Overview_PoCPageModel;
-using DrateMex.Classes.POCUIClasses;
 
 namespace DrateMex.POC_Area.PageModels
 {

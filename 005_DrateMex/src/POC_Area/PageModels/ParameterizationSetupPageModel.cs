@@ -1,5 +1,4 @@
 using DrateMex.Classes;
-using DrateMex.Enum;
 using DrateMex.Helpers;
 using DrateMex.Models;
 using DrateMex.Resources.Localization;
@@ -9,21 +8,14 @@ using Plugin.CrossLogger;
 using DrateMex.Classes.ParameterizationConfiguration;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using DrateMex.brarerex.ParameterizationDashboard;
-using DrateMex.Settings;
-using ZennetraIoddParserLibrary.ParserModule;
-using ZennetraIoddParserLibrary.DTO;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using DrateMex.Common;
-using DrateMex.POC_Area.Commands;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using System.Reactive;
 using PlugCommandApi.Queuing;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Classes.Models.IoTCore.Response;
-using DrateMex.brarerex.OperationalControlView;
 
 namespace DrateMex.POC_Area.PageModels
 {

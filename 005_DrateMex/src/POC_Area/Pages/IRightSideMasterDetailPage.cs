@@ -1,9 +1,7 @@
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
-using IODD_Analyzer.ShareService;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.Utility;
 using DrateMex.Services;
-using DrateMex.Services.DeviceRecorder;
 using DrateMex.Services.TemplateParameters;
 using Xamarin.Forms;
 

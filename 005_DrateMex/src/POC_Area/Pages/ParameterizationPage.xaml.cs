@@ -1,14 +1,12 @@
 using FreshMvvm;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.Core.Messages.Neo;
 using DrateMex.Controls;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.Helpers;
 using DrateMex.Pages;
 using DrateMex.POC_Area.PageModels;
-using DrateMex.POC_Area.PopupPage;
 using DrateMex.Resources.Localization.cmnLocalization;
 using Rg.Plugins.Popup.Services;
 using System;

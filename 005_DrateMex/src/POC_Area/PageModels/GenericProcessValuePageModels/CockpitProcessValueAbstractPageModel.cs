@@ -4,7 +4,6 @@ using System.Timers;
 using DrateMex.Models;
 using DrateMex.Classes;
 using DrateMex.Services;
-using DrateMex.Services.DevicePermission;
 using DrateMex.Resources.Localization;
 
 namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels

@@ -5,11 +5,9 @@ using DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Models;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;
-using DrateMex.Services.BlueToothConnection;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TinyIoC;
 using Xamarin.Forms;
 
 namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels

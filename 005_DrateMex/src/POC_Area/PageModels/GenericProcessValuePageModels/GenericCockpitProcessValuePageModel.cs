@@ -11,20 +11,13 @@ using FreshMvvm;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Services;
 using DrateMex.Classes;
-using DrateMex.POC_Area.Pages.ProcessValueCockpitPages;
-using DrateMex.Services.DevicePermission;
 using DrateMex.Resources.Localization;
 using DrateMex.Classes.ProcessValueProvider;
 
-using SF.Core.IoLink.Iodd;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.POC_Area.PageModels.EventCockpitPageModels;
-using DrateMex.POC_Area.PageModels.GenericEventsPageModels.EventValueCockpitPageModels;
 using DrateMex.Services.GenericParameters;
 using DrateMex.Classes.IoLinkEventLedger.Models;
 using DrateMex.Classes.IoLinkEventLedger;
-using DrateMex.Services.BlueToothConnection;
-using TinyIoC;
 
 namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 {

@@ -6,7 +6,6 @@ using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Pages;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Services;
-using DrateMex.Services.LocalStorage;
 using DrateMex.Services.TemplateParameters;
 using SkiaSharp;
 using System;

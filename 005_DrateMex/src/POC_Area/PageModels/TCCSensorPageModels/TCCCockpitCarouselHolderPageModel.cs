@@ -1,14 +1,10 @@
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.Classes.TCC_Unit;
 using DrateMex.Controls.HamburgerSlideMenu;
-using DrateMex.Enum;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.Pages.MultiAdapter.Common.Homescreen;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
-using DrateMex.PageModels.MasterDetailPageModel;
 using DrateMex.PageModels.MultiAdapter;
 using DrateMex.PageModels.MultiAdapter.Common;
 using DrateMex.POC_Area.Pages;
@@ -16,7 +12,6 @@ using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;
-using DrateMex.Services.BluetoothConnectionService;
 using DrateMex.Services.TemplateParameters;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
@@ -27,12 +22,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
-using static DrateMex.Classes.DeviceCommands;
 using DrateMex.Classes.ProcessValueProvider;
 using System;
-using DrateMex.Classes.UCM;
-using DrateMex.Services.UCMProvider;
-using DrateMex.POC_Area.PageModels.UCMPageModels.UCMCockpitPagesPageModels;
 
 namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 {
@@ -40,7 +31,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
     {
         private POC_Area.Pages.IRightSideMasterDetailPage _rightSideMasterDetailPage;
 
-        private List<ProcessParameterModel> ProcessParameterModels;
+        private List<ProcessParameterModel> ProcessParameterModels = new List<ProcessParameterModel>();
         public bool ParameterNavigateLock;
         private View _diagnosisView;
         public int _currentPageIndex;

@@ -8,7 +8,6 @@ using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Pages.MultiAdapter.Common;
 using Plugin.FilePicker.Abstractions;
 using Rg.Plugins.Popup.Services;
-using DrateMex.DependencyServices;
 using Xamarin.Essentials;
 using DrateMex.PageModels;
 using System.Threading.Tasks;

@@ -237,14 +237,14 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
         {
             HamburgerSlideMenu.UpdateSelectedMenuDelegate(1, cmnLocalization.pvrResource.TxtParameterization);
 
-            await CoreMethods.PushPageModel<ParameterizationCarouselPageModel>(true);
+            await CoreMethods.PushPageModel<TCCParameterizationCarouselPageModel>(true);
         }
 
         private async void ConfigureSCC(ParamMockDataModel paramMockDataModel)
         {
 
             OnParameterizationScreenSelected(ParamMockDataModels.IndexOf(paramMockDataModel) + PageOffset);
-            await CoreMethods.PushPageModel<ParameterizationCarouselPageModel>(true);
+            await CoreMethods.PushPageModel<TCCParameterizationCarouselPageModel>(true);
 
         }
         private async void NavigateToIndentification()

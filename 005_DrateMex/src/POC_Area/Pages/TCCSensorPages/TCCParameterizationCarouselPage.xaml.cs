@@ -7,7 +7,6 @@ using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.Pages;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
-using DrateMex.POC_Area.Pages.BluetoothSearch;
 using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.Resources.Localization;
 using Rg.Plugins.Popup.Services;
