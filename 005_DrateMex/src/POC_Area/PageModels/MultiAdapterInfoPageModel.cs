@@ -1021,7 +1021,7 @@ namespace DrateMex.POC_Area.PageModels
         {
             if (MultiAdapterName != null && MultiAdapterName.Length > 0)
             {
-                MultiAdapterName = CommonStates.ValidateString(MultiAdapterName);
+                MultiAdapterName = DrateMex.Models.CommonStates.ValidateString(MultiAdapterName);
                 IsNewPlugNameErrorVisible = false;
             }
         }

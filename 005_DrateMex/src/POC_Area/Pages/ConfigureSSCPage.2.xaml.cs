@@ -314,6 +314,30 @@ namespace DrateMex.POC_Area.Pages
         }
 
         /// <summary>
+        /// Selects the offset button the angle stands for: 0°, the middle of SSC 1 or of SSC 2, else Free.
+        /// </summary>
+        private void SelectButtonForOffset(float angle)
+        {
+            float offset = float.Parse((angle > 180f ? angle - 360f : angle).ToString("0.0"));
+            PieDataModel ssc1 = sKCanvasViewPie._ChartData[0];
+            PieDataModel ssc2 = sKCanvasViewPie._ChartData[1];
+            int state = 0;
+            if (offset == 0f)
+            {
+                state = 1;
+            }
+            else if (offset == float.Parse((ssc1.StartAngle + ssc1.SweepAngle / 2f).ToString("0.0")))
+            {
+                state = 2;
+            }
+            else if (offset == float.Parse((ssc2.StartAngle + ssc2.SweepAngle / 2f + (ssc2.Seal ?? 0f)).ToString("0.0")))
+            {
+                state = 3;
+            }
+            SelectableButtonsViewOffset.ButtonValue = state.ToString();
+        }
+
+        /// <summary>
         /// Colour of a value of this switch point: changed (not yet written) or as on the device.
         /// </summary>
         private Color CheckAndAssignColorToDirtyChange(DirtyChangeType dirtyChangeType)

@@ -51,9 +51,9 @@ namespace DrateMex.POC_Area.Pages
         {
             AddQueueSubscription();
             CommandIdsToListen.Add(QueueCommand((int)CommandIds.DeviceSerialId, nameof(lblSerialNumber),
-                    $"/iolinkmaster/port[{POC_Area.App.SelectedPortNumber}]/iolinkdevice/serial/getdata"));
+                    $"/iolinkmaster/port[{App.SelectedPortNumber}]/iolinkdevice/serial/getdata"));
             CommandIdsToListen.Add(QueueCommand((int)CommandIds.DeviceVendorNameId, nameof(lblProductName),
-                $"/iolinkmaster/port[{POC_Area.App.SelectedPortNumber}]/iolinkdevice/productname/getdata"));
+                $"/iolinkmaster/port[{App.SelectedPortNumber}]/iolinkdevice/productname/getdata"));
             CommandIdsToListen.Add(QueueCommand((int)CommandIds.ProductCodeDecimalId, nameof(lblRevision), "", 22));
             CommandIdsToListen.Add(QueueCommand((int)CommandIds.FirmwareCodeDecimalId, nameof(lblRevision), "", 23));
             lblDeviceId.Text = ProcessValueParser.DeviceIDInDecimal + " d (" + ProcessValueParser.VendorIDInDecimal.ToString() + " d)";
@@ -127,7 +127,7 @@ namespace DrateMex.POC_Area.Pages
             }
             else
             {
-                request = new IoTCoreRequest().CreateIoLinkReadCommand((int)POC_Area.App.SelectedPortNumber, index, subIndex);
+                request = new IoTCoreRequest().CreateIoLinkReadCommand((int)App.SelectedPortNumber, index, subIndex);
             }
             request.CommandId = commandId;
             request.CommandName = commandName;

@@ -67,8 +67,8 @@ namespace DrateMex.POC_Area.Pages
             }
             ViewModel.HamburgerSlideMenu.SetSelectedSubMenu(0, pvrResource.TxtParameterization);
             ViewModel.CreateBindingModelForPages();
-            ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
-            ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange += OnResposeDataReceived;
+            DrateMex.Classes.ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
+            DrateMex.Classes.ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange += OnResposeDataReceived;
             try
             {
                 MessagingCenter.Send<ContentPage>(this, "DataLoaded");
@@ -197,7 +197,7 @@ namespace DrateMex.POC_Area.Pages
         void DeInit()
         {
             CloseDrawerMenu();
-            ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
+            DrateMex.Classes.ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
             ParameterConfigurationSingleton.GetInstance().ResetValues();
         }
         public void CloseDrawerMenu()
@@ -302,7 +302,7 @@ namespace DrateMex.POC_Area.Pages
 
         public void OnResposeDataReceived(object sender, EventArgs eventArgs)
         {
-            float processValue = float.Parse(((((ProcessValueProvider.ProcessValueEventArgs)eventArgs).PDList)[0]).Value.ToString());
+            float processValue = float.Parse(((((DrateMex.Classes.ProcessValueProvider.ProcessValueEventArgs)eventArgs).PDList)[0]).Value.ToString());
             POC_Area.PageModels.CockpitProcessValuePage.AddNewChartData(new UIComponent.Shared.Models.LineChartData(60, float.Parse(processValue.ToString()), 0));
         }
 

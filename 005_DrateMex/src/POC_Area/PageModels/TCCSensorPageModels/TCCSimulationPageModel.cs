@@ -373,7 +373,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
             if (error != null)
             {
-                if (error.ErrorCode == (int)ErrorCode.ERROR_DATASET_UP_TO_DATE)
+                if (error.ErrorCode == ErrorCodes.NO_COMMANDS_TO_WRITE)
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {

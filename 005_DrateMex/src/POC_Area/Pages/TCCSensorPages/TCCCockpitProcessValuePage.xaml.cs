@@ -783,9 +783,9 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             return more;
         }
 
-        private List<POC_Area.PageModels.LineChartData> CreateZonePoints(LineChartData pointOne, LineChartData pointTwo)
+        private List<UIComponent.Shared.Models.LineChartData> CreateZonePoints(LineChartData pointOne, LineChartData pointTwo)
         {
-            var zonePoints = new List<POC_Area.PageModels.LineChartData>();
+            var zonePoints = new List<UIComponent.Shared.Models.LineChartData>();
             float levelsInXAxis = 20;
             float xValue = pointOne.XValue;
 
@@ -805,7 +805,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 temperaturePoint1 += yStep;
                 temperaturePoint1Ref += yStepRef;
 
-                zonePoints.Add(new POC_Area.PageModels.LineChartData(xValue, temperaturePoint1, temperaturePoint1Ref));
+                zonePoints.Add(new UIComponent.Shared.Models.LineChartData(xValue, temperaturePoint1, temperaturePoint1Ref));
             }
             return zonePoints;
         }

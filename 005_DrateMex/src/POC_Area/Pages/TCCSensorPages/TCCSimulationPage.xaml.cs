@@ -228,7 +228,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         {
             IoTCoreRequest _command = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "B0");
             _command.CommandId = START_SIMULATION;
-            _command.SendCommand(callToBottomPriority: true);
+            _command.SendCommand(true);
             CommandIdsToListen.Add(_command.CommandId);
         }
 
@@ -236,7 +236,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         {
             IoTCoreRequest _command = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "B1");
             _command.CommandId = STOP_SIMULATION;
-            _command.SendCommand(callToBottomPriority: true);
+            _command.SendCommand(true);
             CommandIdsToListen.Add(_command.CommandId);
         }
 
@@ -340,7 +340,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
         public void OnCockpitScreenSelected()
         {
-            ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
+            DrateMex.Classes.ProcessValueProvider.ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
         }
 
         public void OnResposeDataReceived(object sender, EventArgs eventArgs)
@@ -366,7 +366,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
             if (ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count > 0)
             {
-                var configurtionCommand = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands[index] as ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>;
+                var configurtionCommand = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands[index] as ConfigurationCommand<DrateMex.Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>;
                 configurtionCommand.CommandType.NewValue = value;
                 if (inDeviceParameter)
                 {
@@ -470,7 +470,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             string value = string.Empty;
             if (ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count > 0)
             {
-                var configurtionCommand = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands[index] as ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>;
+                var configurtionCommand = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands[index] as ConfigurationCommand<DrateMex.Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>;
                 if (configurtionCommand.CommandType.CurrentValue != null)
                     value = configurtionCommand.CommandType.CurrentValue;
                 if (index == Temp_Index || index == Ref_Temp_Index)
