@@ -8,7 +8,6 @@ namespace DrateMex.POC_Area.PageModels
 {
     using System.Runtime.CompilerServices;
     using Xamarin.Forms;
-    using DrateMex.POC_Area.Views;
 
     public class ConfigureSSCPageModel : ConfigureParameterisationBasePageModel,
                                          IResponseDataListener

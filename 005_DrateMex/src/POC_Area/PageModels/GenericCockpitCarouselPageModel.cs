@@ -23,7 +23,6 @@ using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Resources.Localization.cmnLocalization;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using Rg.Plugins.Popup.Services;
-using static DrateMex.Services.GenericParameters.GenericParameterProvider;
 
 namespace DrateMex.POC_Area.PageModels
 {

@@ -2,7 +2,6 @@ namespace DrateMex.POC_Area.PageModels
 {
     using System.Runtime.CompilerServices;
 
-    using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesISDU;
 
     using DrateMex.Classes;
 

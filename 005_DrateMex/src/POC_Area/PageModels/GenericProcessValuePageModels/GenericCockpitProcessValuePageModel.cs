@@ -196,7 +196,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
                                 {
                                     if (pdata.Name.ToUpper().Equals("DEVICE STATUS") || pdata.Name.Equals("Gerätestatus"))
                                     {
-                                        pdValue.Value = pdValue.ConvertAndGetValue(pdata.Value.ToString());
+                                        pdValue.Value = Util.GetDeviceStatus(pdata.Value.ToString());
                                     }
                                     else
                                     {

@@ -8,6 +8,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
     using DrateMex.Classes.BTPlug.ProcessValueParser;
     using DrateMex.Classes.ParameterClasses.TCCParameterClasses;
     using DrateMex.Classes.ParameterizationConfiguration;
+    using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
     using DrateMex.Classes.ProcessValueProvider;
     using DrateMex.Models;
     using DrateMex.Pages.MultiAdapter.Common;
@@ -337,22 +338,22 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                     var stepSixConfig = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4];
                     if(stepSixConfig != null)
                     {
-                        var simulationConfig = stepSixConfig.ConfigurationCommands.Find(x => ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto.DeviceParameter.Parameter.Equals("TI_S-On_Name"));
+                        var simulationConfig = stepSixConfig.ConfigurationCommands.Find(x => ((ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto.DeviceParameter.Parameter.Equals("TI_S-On_Name"));
                         if (simulationConfig != null)
                         {
 
                             if (ViewModel.IsSimulationActive)
                             {
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "1";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "1";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "1";
 
                             }
                             else
                             {
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "0";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "0";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "0";
                             }
                         }
                     }                    
