@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.CrossBluetooth;
-using Plugin.CrossBluetooth.Constants;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
@@ -1022,7 +1021,7 @@ namespace DrateMex.POC_Area.PageModels
         {
             if (MultiAdapterName != null && MultiAdapterName.Length > 0)
             {
-                MultiAdapterName = CommonStates.ValidateString(MultiAdapterName);
+                MultiAdapterName = DrateMex.Models.CommonStates.ValidateString(MultiAdapterName);
                 IsNewPlugNameErrorVisible = false;
             }
         }

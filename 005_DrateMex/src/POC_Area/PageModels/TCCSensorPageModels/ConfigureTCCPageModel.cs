@@ -6,7 +6,6 @@ using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Pages;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Services;
-using DrateMex.Services.LocalStorage;
 using DrateMex.Services.TemplateParameters;
 using SkiaSharp;
 using System;
@@ -191,6 +190,44 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
                 ValidationLowerRange.TryGetValue(tccParamClass.CCLValue, out double CCLLowValue);
                 CCLLowValue = Convert.ToDouble(SetConverSionRule(tccParamClass.CCLValue, CCLLowValue.ToString()));
                 return CCLLowValue;
+            }
+        }
+
+        public double ASPHighValue
+        {
+            get
+            {
+                ValidationUpperRange.TryGetValue(tccParamClass.ASPTemperature, out double ASPHighValue);
+                ASPHighValue = Convert.ToDouble(SetConverSionRule(tccParamClass.ASPTemperature, ASPHighValue.ToString()));
+                return ASPHighValue;
+            }
+        }
+        public double ASPLowValue
+        {
+            get
+            {
+                ValidationLowerRange.TryGetValue(tccParamClass.ASPTemperature, out double ASPLowValue);
+                ASPLowValue = Convert.ToDouble(SetConverSionRule(tccParamClass.ASPTemperature, ASPLowValue.ToString()));
+                return ASPLowValue;
+            }
+        }
+
+        public double AEPHighValue
+        {
+            get
+            {
+                ValidationUpperRange.TryGetValue(tccParamClass.AEPTemperature, out double AEPHighValue);
+                AEPHighValue = Convert.ToDouble(SetConverSionRule(tccParamClass.AEPTemperature, AEPHighValue.ToString()));
+                return AEPHighValue;
+            }
+        }
+        public double AEPLowValue
+        {
+            get
+            {
+                ValidationLowerRange.TryGetValue(tccParamClass.AEPTemperature, out double AEPLowValue);
+                AEPLowValue = Convert.ToDouble(SetConverSionRule(tccParamClass.AEPTemperature, AEPLowValue.ToString()));
+                return AEPLowValue;
             }
         }
 

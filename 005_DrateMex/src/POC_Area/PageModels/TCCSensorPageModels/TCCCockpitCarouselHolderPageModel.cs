@@ -1,14 +1,10 @@
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.Classes.TCC_Unit;
 using DrateMex.Controls.HamburgerSlideMenu;
-using DrateMex.Enum;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.Pages.MultiAdapter.Common.Homescreen;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
-using DrateMex.PageModels.MasterDetailPageModel;
 using DrateMex.PageModels.MultiAdapter;
 using DrateMex.PageModels.MultiAdapter.Common;
 using DrateMex.POC_Area.Pages;
@@ -16,7 +12,6 @@ using DrateMex.POC_Area.Pages.TCCSensorPages;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;
-using DrateMex.Services.BluetoothConnectionService;
 using DrateMex.Services.TemplateParameters;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
@@ -27,25 +22,21 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
-using static DrateMex.Classes.DeviceCommands;
 using DrateMex.Classes.ProcessValueProvider;
 using System;
-using DrateMex.Classes.UCM;
-using DrateMex.Services.UCMProvider;
-using DrateMex.POC_Area.PageModels.UCMPageModels.UCMCockpitPagesPageModels;
 
 namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 {
     public class TCCCockpitCarouselHolderPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private IRightSideMasterDetailPage _rightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _rightSideMasterDetailPage;
 
-        private List<ProcessParameterModel> ProcessParameterModels;
+        private List<ProcessParameterModel> ProcessParameterModels = new List<ProcessParameterModel>();
         public bool ParameterNavigateLock;
         private View _diagnosisView;
         public int _currentPageIndex;
 
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return this._rightSideMasterDetailPage; }
             set
@@ -309,7 +300,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 
                 else
                 {
-                    await CoreMethods.PushPageModel<BTConnectionPageModel>(new Classes.ComingFromHome() { Flag = false });
+                    await CoreMethods.PushPageModel<BTConnectionPageModel>(new DrateMex.Classes.ComingFromHome() { Flag = false });
                 }
             }
 

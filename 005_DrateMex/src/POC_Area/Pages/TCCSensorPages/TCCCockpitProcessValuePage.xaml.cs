@@ -8,6 +8,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
     using DrateMex.Classes.BTPlug.ProcessValueParser;
     using DrateMex.Classes.ParameterClasses.TCCParameterClasses;
     using DrateMex.Classes.ParameterizationConfiguration;
+    using DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
     using DrateMex.Classes.ProcessValueProvider;
     using DrateMex.Models;
     using DrateMex.Pages.MultiAdapter.Common;
@@ -337,22 +338,22 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                     var stepSixConfig = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4];
                     if(stepSixConfig != null)
                     {
-                        var simulationConfig = stepSixConfig.ConfigurationCommands.Find(x => ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto.DeviceParameter.Parameter.Equals("TI_S-On_Name"));
+                        var simulationConfig = stepSixConfig.ConfigurationCommands.Find(x => ((ConfigurationCommand<SingleValueCommandType<object>>)x).CommandType.DeviceParameterDto.DeviceParameter.Parameter.Equals("TI_S-On_Name"));
                         if (simulationConfig != null)
                         {
 
                             if (ViewModel.IsSimulationActive)
                             {
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "1";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "1";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "1";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "1";
 
                             }
                             else
                             {
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "0";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "0";
-                                ((ConfigurationCommand<CommandTypes.SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.NewValue = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.Value = "0";
+                                ((ConfigurationCommand<SingleValueCommandType<object>>)simulationConfig).CommandType.DeviceParameterDto.DeviceParameter.Value = "0";
                             }
                         }
                     }                    
@@ -783,9 +784,9 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             return more;
         }
 
-        private List<POC_Area.PageModels.LineChartData> CreateZonePoints(LineChartData pointOne, LineChartData pointTwo)
+        private List<UIComponent.Shared.Models.LineChartData> CreateZonePoints(LineChartData pointOne, LineChartData pointTwo)
         {
-            var zonePoints = new List<POC_Area.PageModels.LineChartData>();
+            var zonePoints = new List<UIComponent.Shared.Models.LineChartData>();
             float levelsInXAxis = 20;
             float xValue = pointOne.XValue;
 
@@ -805,7 +806,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 temperaturePoint1 += yStep;
                 temperaturePoint1Ref += yStepRef;
 
-                zonePoints.Add(new POC_Area.PageModels.LineChartData(xValue, temperaturePoint1, temperaturePoint1Ref));
+                zonePoints.Add(new UIComponent.Shared.Models.LineChartData(xValue, temperaturePoint1, temperaturePoint1Ref));
             }
             return zonePoints;
         }
