@@ -26,7 +26,7 @@ namespace DrateMex.Models
         private string _subtitleNodeId;
         private string _selectedConnectionFullPlugName;
         private string _selectedConnectedIOLinkDeviceName;
-        private BluetoothConnection selectedConnection;
+        private Plugin.CrossBluetooth.BluetoothConnection selectedConnection;
         private bool _isBluetoothDeviceConnected;
         private bool _isConnectedToMultiAdapter;
         private SecurityLevel _security;
@@ -125,7 +125,7 @@ namespace DrateMex.Models
             }
         }
 
-        public BluetoothConnection SelectedConnection
+        public Plugin.CrossBluetooth.BluetoothConnection SelectedConnection
         {
             get
             {
@@ -140,7 +140,7 @@ namespace DrateMex.Models
                     return;
                 }
 
-                BluetoothConnection newValue = value;
+                Plugin.CrossBluetooth.BluetoothConnection newValue = value;
 
                 // Mutates the incoming connection object itself: PlugBox adapters are marked not
                 // inline and P2P adapters inline, while other adapter types keep their flag;
