@@ -267,7 +267,7 @@ namespace DrateMex.PageModels
             try
             {
                 base.Init(initData);
-                SelectedConnection = (DrateMex.Models.BluetoothConnection)initData;
+                SelectedConnection = initData as DrateMex.Models.BluetoothConnection;
                 GetInlineAdapterDetails();
             }
             catch (Exception e)
