@@ -128,7 +128,7 @@ namespace DrateMex.Pages
         /// Moves the bar to the given percentage; when the item counts are given (not -1) the text
         /// line names the item being worked on, e.g. "Loading 3/10".
         /// </summary>
-        public void SetProgress(int progress, int currentItem = -1, int totalItems = -1)
+        public void SetProgress(int progress, double currentItem = -1, double totalItems = -1)
         {
             DlgProgressBar.Progress = progress / 100.0;
             if (currentItem >= 0 && totalItems > 0)
