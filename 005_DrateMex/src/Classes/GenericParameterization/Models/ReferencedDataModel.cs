@@ -194,9 +194,15 @@ namespace DrateMex.Classes.GenericParameterization.Models
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// A copy without the original's listeners.
+        /// </summary>
         public object Clone()
         {
-            return MemberwiseClone();
+            var clone = (ReferencedDataModel)MemberwiseClone();
+            clone.PropertyChanged = null;
+            clone.ParameterValueChanged = null;
+            return clone;
         }
     }
 }
