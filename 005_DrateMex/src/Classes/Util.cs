@@ -1,7 +1,7 @@
 /*
  * The app's small shared helpers: theme colours and zone-colour codes, gauge angles of a valve
- * switching channel, conversion of parameter values between the device's raw form and the form
- * shown (gradient and offset of the IODD conversion rule), recording units and picker items, the
+ * switching channel, parameter values in the form shown (gradient and offset of the IODD
+ * conversion rule) and in the form the device takes, recording units and picker items, the
  * IODD folder of a device, which devices have a JSON template, hex and CRC helpers for the plug's
  * stored data, and the popups several pages share. The zone colours and the sweep angle come from
  * UIComponent's zennetraUtility, the start angle from PieDataPlottingLogic.
@@ -126,21 +126,19 @@ namespace DrateMex.Classes
         }
 
         /// <summary>
-        /// The reverse of GetParameterValue: a shown value back in the device's raw form, rounded for
-        /// integer parameters.
+        /// A value in the form the device parameter takes: numbers with a decimal point, whole
+        /// numbers for integer parameters; other values as they are. A device value stays the same.
         /// </summary>
         public static string GetNormalizedParameterValue(DeviceParameterEditEntryDto editEntry, string value)
         {
-            double? gradient = editEntry?.ConversationRule?.Gradient;
-            if (!gradient.HasValue || gradient.Value == 0 || !double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double shown))
+            string dataType = editEntry?.DeviceParameter?.DataType ?? string.Empty;
+            if (!(dataType.Contains("Integer") || dataType.Contains("Float"))
+                || !double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
             {
                 return value;
             }
 
-            double raw = (shown - (editEntry.ConversationRule.Offset ?? 0)) / gradient.Value;
-            return editEntry.DeviceParameter?.DataType?.Contains("Integer") == true
-                ? Math.Round(raw).ToString(CultureInfo.InvariantCulture)
-                : raw.ToString(CultureInfo.InvariantCulture);
+            return dataType.Contains("Integer") ? Math.Round(number).ToString(CultureInfo.InvariantCulture) : number.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
