@@ -4,6 +4,7 @@
  * app puts on screen (MainPage or navigation changes) is printed with its type and title.
  */
 using System;
+using System.IO;
 using DrateMex;
 using DrateMex.Platform;
 using Xamarin.Forms;
@@ -15,7 +16,8 @@ namespace DrateMex.Host
     {
         public static void Main(string[] args)
         {
-            Forms.Init();
+            // The platform's own files (Application.Properties) live with the app's data.
+            Forms.Init(Path.Combine(AppFolders.Root, "platform"));
             Forms.PageShown += page => Console.WriteLine($"Page: {page.GetType().Name} \"{page.Title}\"");
             Console.CancelKeyPress += (sender, e) =>
             {

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the platform head of Xamarin.Forms (Forms.Init and LoadApplication of the Android
- * activity). Init installs the platform services on a MainLoop owned by the calling thread;
+ * activity). Init installs the platform services on a MainLoop owned by the calling thread and the
+ * store of Application.Properties;
  * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
  * (and the one it replaces disappear) whenever MainPage, a navigation stack or the modal stack
  * changes, and tells PageShown which page is now on screen; a page that appears on its own (a
@@ -29,7 +30,7 @@ namespace Xamarin.Forms.Platform.Headless
     /// <summary>The page now on screen (the innermost page of containers), after each change.</summary>
     public static event Action<Page> PageShown;
 
-    /// <summary>Makes the calling thread the main thread. storageFolder holds the platform's own files (image cache).</summary>
+    /// <summary>Makes the calling thread the main thread. storageFolder holds the platform's own files (Application.Properties, image cache).</summary>
     public static void Init(string storageFolder = null)
     {
       storageFolder = storageFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
@@ -40,6 +41,8 @@ namespace Xamarin.Forms.Platform.Headless
       Device.SetIdiom(TargetIdiom.Phone);
       Device.SetFlags(new string[0]);
       DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+      PropertiesStore.FilePath = Path.Combine(storageFolder, "Properties.json");
+      DependencyService.Register<IDeserializer, PropertiesStore>();
       SynchronizationContext.SetSynchronizationContext(MainLoop.Context);
       watched.Clear();
       current = null;

@@ -27,7 +27,7 @@ namespace DrateMex.Tests
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
       var shown = new List<Page>();
-      Headless.Forms.Init();
+      Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
       Headless.Forms.PageShown += shown.Add;
       AppStartup.Init();
       Headless.Forms.LoadApplication(new App());

@@ -1,5 +1,4 @@
 using FreshMvvm;
-using iepl.PlugC.Com.CommandData;
 using DrateMex.Classes;
 using DrateMex.Classes.Messages;
 using DrateMex.Controls.HoverMenu;
