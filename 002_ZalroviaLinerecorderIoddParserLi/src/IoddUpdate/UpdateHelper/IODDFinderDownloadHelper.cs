@@ -128,7 +128,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                         IoddFinderJsonParser.DeviceListJSON.Clear();
                     }
 
-                    Parallel.ForEach(Directory.GetFiles(temp), currentFile =>
+                    // one thread: the caller (IoddOnlineUpdateHelper) holds the lock on DeviceListJSON while it waits here
+                    foreach (string currentFile in Directory.GetFiles(temp))
                     {
                         try
                         {
@@ -142,7 +143,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                             jsonArray.Clear();
                         }
                         catch (Exception) { }
-                    });
+                    }
                 }
                 catch (WebException exception)
                 {
