@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Text;
@@ -20,7 +21,6 @@ using DrateMex.Models;
 using DrateMex.Pages;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;
-using DrateMex.Services.Browser;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
@@ -496,7 +496,7 @@ namespace DrateMex.Classes.RecordingClasses
                 port.device_family = myDeviceVendrInggInformation.DeviceFamily;
                 port.vendor_url = myDeviceVendrInggInformation.VendorUrl;
 
-                port.processValueItems_in = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en", null);
+                port.processValueItems_in = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsIn = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
                 foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in port.processValueItems_in)
@@ -505,7 +505,7 @@ namespace DrateMex.Classes.RecordingClasses
                 }
                 port.ioddProcessDataConverter_in = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsIn, vendorId.ToString(), device_id.ToString());
 
-                port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en", null);
+                port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
 
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsOut = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
@@ -812,7 +812,7 @@ namespace DrateMex.Classes.RecordingClasses
             processDataItem.BitOffset = 0;
             foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in processValueItems_in)
             {
-                if (item.BitOffset >= processDataItem.BitOffset)
+                if (item.BitOffset.GetValueOrDefault() >= processDataItem.BitOffset)
                 {
                     processDataItem = item;
                 }
@@ -820,7 +820,7 @@ namespace DrateMex.Classes.RecordingClasses
             // Calculate total PDin length
             if (processValueItems_in.Count > 0)
             {
-                pd_end_offset = processDataItem.BitOffset.Value + processDataItem.BitLength;
+                pd_end_offset = processDataItem.BitOffset.GetValueOrDefault() + processDataItem.BitLength;
             }
             // return value in byte
             return ((pd_end_offset + 7) / 8);
@@ -835,7 +835,7 @@ namespace DrateMex.Classes.RecordingClasses
             processDataItem.BitOffset = 0;
             foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in processValueItems_out)
             {
-                if (item.BitOffset >= processDataItem.BitOffset)
+                if (item.BitOffset.GetValueOrDefault() >= processDataItem.BitOffset)
                 {
                     processDataItem = item;
                 }
@@ -844,7 +844,7 @@ namespace DrateMex.Classes.RecordingClasses
             // Calculate total PDout length
             if (processValueItems_out.Count > 0)
             {
-                pd_end_offset = processDataItem.BitOffset.Value + processDataItem.BitLength;
+                pd_end_offset = processDataItem.BitOffset.GetValueOrDefault() + processDataItem.BitLength;
             }
             // return value in byte
             return (pd_end_offset + 7) / 8;
@@ -1001,15 +1001,15 @@ namespace DrateMex.Classes.RecordingClasses
         private void WriteHeaderData(StreamWriter streamWriter, RecordedDataInfo record_information, RecordedPort record_port)
         {
             streamWriter.WriteLine("Plug Parameters" + "\r");
-            streamWriter.WriteLine("PlugName" + _seprator + _recordInformation.PlugParameters.PlugName + "\r");
-            streamWriter.WriteLine("VendorName"  + _seprator + _recordInformation.PlugParameters.VendorName + "\r");
-            streamWriter.WriteLine("VendorText" + _seprator + _recordInformation.PlugParameters.VendorText + "\r");
-            streamWriter.WriteLine("ProductName" + _seprator + _recordInformation.PlugParameters.ProductName + "\r");
-            streamWriter.WriteLine("ProductID" + _seprator + _recordInformation.PlugParameters.ProductName + "\r");
-            streamWriter.WriteLine("ProductText" + _seprator + _recordInformation.PlugParameters.ProductText + "\r");
-            streamWriter.WriteLine("SerialNumber" + _seprator + _recordInformation.PlugParameters.SerialNumber + "\r");
-            streamWriter.WriteLine("Hardware Revision" +  _seprator + _recordInformation.PlugParameters.Hardware_Revision + "\r");
-            streamWriter.WriteLine("Firmware Revision" + _seprator  + _recordInformation.PlugParameters.Firmware_Revision + "\r");
+            streamWriter.WriteLine("PlugName" + _seprator + record_information.PlugParameters.PlugName + "\r");
+            streamWriter.WriteLine("VendorName"  + _seprator + record_information.PlugParameters.VendorName + "\r");
+            streamWriter.WriteLine("VendorText" + _seprator + record_information.PlugParameters.VendorText + "\r");
+            streamWriter.WriteLine("ProductName" + _seprator + record_information.PlugParameters.ProductName + "\r");
+            streamWriter.WriteLine("ProductID" + _seprator + record_information.PlugParameters.ProductName + "\r");
+            streamWriter.WriteLine("ProductText" + _seprator + record_information.PlugParameters.ProductText + "\r");
+            streamWriter.WriteLine("SerialNumber" + _seprator + record_information.PlugParameters.SerialNumber + "\r");
+            streamWriter.WriteLine("Hardware Revision" +  _seprator + record_information.PlugParameters.Hardware_Revision + "\r");
+            streamWriter.WriteLine("Firmware Revision" + _seprator  + record_information.PlugParameters.Firmware_Revision + "\r");
             streamWriter.WriteLine("\r");
 
             streamWriter.WriteLine("Device parameters" + "\r");
