@@ -5,10 +5,8 @@ using DrateMex.Classes;
 using DrateMex.Classes.GenericParameterization.Models;
 using DrateMex.Classes.LRPExport;
 using DrateMex.Classes.ParameterizationConfiguration;
-using DrateMex.Classes.ProcessDataConverter;
 using DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Classes.Utility;
-using DrateMex.Common;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
@@ -16,8 +14,6 @@ using DrateMex.Pages.Common;
 using DrateMex.Pages.MultiAdapter;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.PageModels.MultiAdapter.Common;
-using DrateMex.Services.DialogService;
-using DrateMex.Services.DialogService.Settings;
 using DrateMex.Services.TemplateParameters;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
@@ -31,13 +27,7 @@ using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Classes.GenericParameterization;
 using static DrateMex.Pages.MultiAdapter.ParameterizationJSONUIPage;
 using Rg.Plugins.Popup.Pages;
-using Plugin.CrossBluetooth.Shared.Classes.IoTConnectionEvents.EventObject;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
-using Plugin.CrossBluetooth.Events;
-using Plugin.CrossBluetooth.Enums;
-using Plugin.CrossBluetooth.Exceptions;
-using Plugin.CrossBluetooth.Shared.Classes.Models.BLE._420;
-using IOTDescriptionParserLibrary;
 
 namespace DrateMex.PageModels.MultiAdapter
 {
@@ -95,8 +85,8 @@ namespace DrateMex.PageModels.MultiAdapter
             }
         }
 
-        private List<Menu> _menuSource = default;
-        public List<Menu> MenuSource
+        private List<Controls.HamburgerSlideMenu.Models.Menu> _menuSource = default;
+        public List<Controls.HamburgerSlideMenu.Models.Menu> MenuSource
         {
             get { return _menuSource; }
             set

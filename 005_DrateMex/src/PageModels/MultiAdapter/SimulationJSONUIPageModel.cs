@@ -5,9 +5,7 @@ using DrateMex.Controls.HamburgerSlideMenu.Models;
 using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
-using DrateMex.POC_CommunicationManager.Appliction.PDCommandBase;
-using DrateMex.POC_CommunicationManager.Appliction.RequestResponseManager;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Resources.Localization.cmnLocalization;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
@@ -51,9 +49,9 @@ namespace DrateMex.PageModels.MultiAdapter
         /// <summary>
         /// Slider Menu Items Source
         /// </summary>
-        private List<Menu> _menuSource;
+        private List<Controls.HamburgerSlideMenu.Models.Menu> _menuSource;
 
-        public List<Menu> MenuSource
+        public List<Controls.HamburgerSlideMenu.Models.Menu> MenuSource
         {
             get => _menuSource;
             set

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CarouselView.FormsPlugin.Abstractions;
-using CrossLogger;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.GenericParameterization.Models;
@@ -22,8 +21,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
-using static DrateMex.Classes.GenericParameterization.ParameterOperation.ParameterOperationService;
-using static DrateMex.Pages.MultiAdapter.GenericParameterizationPage;
+using static DrateMex.Pages.GenericParameterizationPage;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace DrateMex.Pages.MultiAdapter

@@ -14,7 +14,6 @@ using DrateMex.Classes;
 using DrateMex.Controls.FloatingButton;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;
-using DrateMex.Models.ParameterSimulation;
 using DrateMex.PageModels.MultiAdapter;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Services;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using DrateMex.Classes;
 using DrateMex.Helpers;
 using DrateMex.Resources.Localization;
-using DrateMex.POC_Area.Models;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Models;
@@ -97,7 +96,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
             HamburgerSlideMenu.SetSelectedMenu(cmnLocalization.pvrResource.LblManagePassword);
         }
 
-        private async void CrossBluetooth_DeviceDisconnected(object sender, Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<BluetoothConnection> e)
+        private async void CrossBluetooth_DeviceDisconnected(object sender, Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<Plugin.CrossBluetooth.BluetoothConnection> e)
         {
             await ShowDisconnectionPopup();
         }

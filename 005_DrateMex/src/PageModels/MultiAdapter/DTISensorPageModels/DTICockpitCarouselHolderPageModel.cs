@@ -10,7 +10,7 @@ using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.Pages.MultiAdapter.DTISensorPages;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Resources.Localization;
 using DrateMex.Services;
@@ -28,12 +28,12 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
 
         private readonly object _lockObject = new object();
 
-        private IRightSideMasterDetailPage _RightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _RightSideMasterDetailPage;
 
         private List<ProcessParameterModel> _processParameterModels;
         public bool ParameterNavigateLock;
 
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return _RightSideMasterDetailPage; }
             set

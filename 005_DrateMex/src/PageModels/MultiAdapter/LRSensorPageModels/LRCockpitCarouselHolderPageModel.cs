@@ -23,11 +23,10 @@ using UIComponent.Shared.Models;
 using Xamarin.Forms;
 using UIComponent.Shared.LR;
 using DrateMex.PageModels;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using System.Collections.ObjectModel;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using DrateMex.Classes.ProcessValueProvider;
-using DebugPage = DrateMex.PageModels.cmnPageModels.DebugPage;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 
 namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
@@ -36,12 +35,12 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
     {
         #region Data members.
 
-        private IRightSideMasterDetailPage _iRightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _iRightSideMasterDetailPage;
 
         /// <summary>
         /// Defines the right side master deatil page
         /// </summary>
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage {
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage {
 			get {
 				return _iRightSideMasterDetailPage;	
 			}

@@ -2,7 +2,7 @@ using DrateMex.Classes;
 using DrateMex.Classes.IoLinkEventLedger;
 using DrateMex.Classes.IoLinkEventLedger.Models;
 using DrateMex.Models;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.POC_Area;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Pages;
 using DrateMex.POC_Area.Pages;
 using DrateMex.PageModels;

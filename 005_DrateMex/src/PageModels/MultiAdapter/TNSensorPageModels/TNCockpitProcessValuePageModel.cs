@@ -7,7 +7,7 @@ using DrateMex.Classes.IoLinkEventLedger;
 using DrateMex.Classes.IoLinkEventLedger.Models;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Models;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using Xamarin.Forms;
 
 

@@ -15,9 +15,8 @@ using Plugin.CrossBluetooth;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Pages;
 
-using DrateMex.POC_Area.PageModels.CockpitEventValuePage;
 using DrateMex.POC_Area.Pages;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Resources.Localization;
 using DrateMex.Pages.MultiAdapter.VVBSensorPages;
 using DrateMex.PageModels.MultiAdapter.Common;
@@ -47,12 +46,12 @@ namespace DrateMex.PageModels.MultiAdapter.VVBSensorPageModels
         /// <summary>
         /// Gets or sets the right side master detail page.
         /// </summary>
-        private IRightSideMasterDetailPage irightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage irightSideMasterDetailPage;
 
         /// <summary>
         /// Gets or sets the right side master detail page.
         /// </summary>
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return irightSideMasterDetailPage; }
             set

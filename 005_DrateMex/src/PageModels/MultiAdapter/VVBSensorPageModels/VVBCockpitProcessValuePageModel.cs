@@ -5,8 +5,7 @@ using System.Linq;
 using FreshMvvm;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes;
-using DrateMex.Interface;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ namespace DrateMex.Pages.MultiAdapter.Common
     using System;
     using Xamarin.Forms;
     using DrateMex.Pages.MultiAdapter.Common;
-    using DrateMex.Resx;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
     using DrateMex.Controls.RightSideMasterDetailPage;
     using Page = Xamarin.Forms.Page;

@@ -8,7 +8,6 @@
  * navigation calls.
  */
 using DrateMex.Classes;
-using DrateMex.Classes.BTPlug.PD;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;

@@ -1,6 +1,4 @@
 using DrateMex.Controls.RightSideMasterDetailPage;
-using DrateMex.Pages.MultiAdapter.Parameterization;
-using DrateMex.Pages.MultiAdapter.TechnologyFunction.IODDParameterSimulation;
 using Xamarin.Forms;
 using System;
 using Xamarin.Forms.Xaml;
@@ -11,7 +9,6 @@ using DrateMex.Classes;
 using DrateMex.Classes.BTPlug;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Helpers;
-using static DrateMex.Configuration.UserSession;
 using DrateMex.Resources.Localization.cmnLocalization;
 
 namespace DrateMex.Pages.MultiAdapter.Common

@@ -4,11 +4,9 @@
  * IsPortConnected is a plain field, so changes to it never raise an event.
  */
 using System.ComponentModel;
-using PropertyChanged;
 
 namespace DrateMex.Pages.MultiAdapter.Common
 {
-    [AddINotifyPropertyChangedInterface]
     public class RecordingPortModel : INotifyPropertyChanged
     {
         private bool _isSelected;

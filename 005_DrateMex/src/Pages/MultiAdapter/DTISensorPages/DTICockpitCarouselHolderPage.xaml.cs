@@ -1,13 +1,10 @@
 using CarouselView.FormsPlugin.Abstractions;
-using DrateMex.Constant;
 using DrateMex.Controls;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.Helpers;
 using DrateMex.PageModels.MultiAdapter.DTISensorPageModels;
 using DrateMex.POC_Area.Pages;
-using PlugCommandApi.Responses.AdapterResponse.VdbResponse;
-using PlugCommandApi.WriteRequest;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +15,7 @@ using static DrateMex.Controls.RightSideMasterDetailPage.MenuContainerPage;
 namespace DrateMex.Pages.MultiAdapter.DTISensorPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DTICockpitCarouselHolderPage : MenuContainerPage, IRightSideMasterDetailPage
+    public partial class DTICockpitCarouselHolderPage : MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
     {
         public delegate void IsGraphViewSwitched(bool isgraphselected);
 

@@ -1,7 +1,7 @@
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.ProcessValueProvider;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.PageModels.MultiAdapter.DTISensorPageModels;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.Services;

@@ -13,7 +13,7 @@ using DrateMex.Models;
 
 namespace DrateMex.Pages.MultiAdapter.LRSensorPages
 {
-    public partial class LRCockpitCarouselHolderPage : MenuContainerPage, IRightSideMasterDetailPage
+    public partial class LRCockpitCarouselHolderPage : MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
     {
         bool _isContructureCalled;
         LRCockpitCarouselHolderPageModel fbb;

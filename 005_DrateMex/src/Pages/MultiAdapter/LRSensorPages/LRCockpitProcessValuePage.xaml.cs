@@ -2,18 +2,16 @@ using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.Classes.CommandEngine.Client;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;
 
 using DrateMex.Models;
 using DrateMex.PageModels.MultiAdapter.LRSensorPageModels;
 using DrateMex.Pages.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
 using Newtonsoft.Json.Linq;
-using PlugCommandApi.Classes.Interfaces.Events;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Queuing;
 

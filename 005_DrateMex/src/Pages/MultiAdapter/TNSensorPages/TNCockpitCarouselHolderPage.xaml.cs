@@ -14,7 +14,7 @@ namespace DrateMex.Pages.MultiAdapter.TNSensorPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 
-    public partial class TNCockpitCarouselHolderPage : Controls.RightSideMasterDetailPage.MenuContainerPage, IRightSideMasterDetailPage
+    public partial class TNCockpitCarouselHolderPage : Controls.RightSideMasterDetailPage.MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
     {
         private TNCockpitCarouselHolderPageModel fas;
         private TNCockpitCarouselHolderPageModel ViewModel

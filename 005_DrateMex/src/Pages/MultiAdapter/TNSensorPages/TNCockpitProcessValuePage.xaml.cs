@@ -6,7 +6,7 @@ using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;
 using DrateMex.PageModels.MultiAdapter.TNSensorPageModels;
-using DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
+using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Resources.Localization.cmnLocalization;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;

@@ -5,22 +5,16 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using DrateMex.Utility;
 using DrateMex.Controls.RightSideMasterDetailPage;
 using DrateMex.PageModels.MultiAdapter.VVBSensorPageModels;
-using DrateMex.Pages.MultiAdapter.WaterFlowPages;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Controls.HamburgerSlideMenu;
-using MockApiClientLib.Services.Graph;
-using DrateMex.Pages.WaterFlowPages;
 using DrateMex.Controls.FloatingButton;
-using DrateMex.Pages.MultiAdapter.SimulationPages;
-using DrateMex.Utility.MockData;
 
 namespace DrateMex.Pages.MultiAdapter.VVBSensorPages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class VVBCockpitCarouselHolderPage : MenuContainerPage, IRightSideMasterDetailPage
+	public partial class VVBCockpitCarouselHolderPage : MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
 	{
         public delegate void IsGraphViewSwitched(bool isgraphselected);
         
