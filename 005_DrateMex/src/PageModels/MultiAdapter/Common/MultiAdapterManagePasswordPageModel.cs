@@ -374,7 +374,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                 ioTCoreRequest.Data = new { value = MultiNewName };
             }
 
-            ioTCoreRequest.SendCommand();
+            ioTCoreRequest.SendCommand(false);
             return ioTCoreRequest.CommandId;
         }
     }
