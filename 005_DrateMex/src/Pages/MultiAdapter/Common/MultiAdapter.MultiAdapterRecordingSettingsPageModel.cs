@@ -1201,7 +1201,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 cmd.Data = new { value = data };
             }
-            cmd.SendCommand();
+            cmd.SendCommand(false);
 
             return cmd.CommandId;
         }

@@ -430,7 +430,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             iocoreRequest.CommandName = commandName;
             if (data != null)
                 iocoreRequest.Data = new { data };
-            iocoreRequest.SendCommand();
+            iocoreRequest.SendCommand(false);
             return iocoreRequest.CommandId;
         }
 
