@@ -207,7 +207,7 @@ namespace DrateMex.PageModels.MultiAdapter
             {
                 OverviewStackLayout = new StackLayout();
                 List<View> views = new List<View>();
-                views.AddRange(_templateParametersProvider.GetOverviewView().Children);
+                views.AddRange(((Layout<View>)_templateParametersProvider.GetOverviewView()).Children);
                 foreach (View view in views)
                 {
                     OverviewStackLayout.Children.Add(view);

@@ -11,6 +11,7 @@ using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
 using Plugin.CrossBluetooth;
 using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Queuing;
 using Rg.Plugins.Popup.Pages;

@@ -24,7 +24,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
     /// </summary>
     public class BLOBTransferPageModel : BasePageModel, IBLOBTransferServiceCallback
     {
-        private readonly IBLOBTransferService _blobTransferService = new BLOBTransferService();
+        private readonly BLOBTransferService _blobTransferService = new BLOBTransferService();
         private List<KeyValuePair<string, string>> _blobObjects = new List<KeyValuePair<string, string>>();
         private int _selectedBlobIndex = -1;
         private bool _isReading;

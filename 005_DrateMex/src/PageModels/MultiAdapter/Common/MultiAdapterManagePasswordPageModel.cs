@@ -174,7 +174,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
         {
             if (PasswordField != null && PasswordField.Length >= 4)
             {
-                PasswordField = CommonStates.ValidateString(PasswordField);
+                PasswordField = DrateMex.Models.CommonStates.ValidateString(PasswordField);
                 PasswordEntryError = false;
             }
             else

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
+using ProcessValueProvider = DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Pages;

@@ -8,10 +8,13 @@ using System.Reactive.Linq;
 using System.Text;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Models;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Services.GenericParameters;
 using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Queuing;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -183,6 +186,58 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
             Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
                 .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
                     .Select(x => x.EventArgs).ObserveOn(NewThreadScheduler.Default).Subscribe(observer);
+        }
+
+        private const int WRITE_PDOUT_COMMAND_ID = 301;
+
+        /// <summary>
+        /// Takes the process data just read: the input values into the list the page shows, the output values for the
+        /// next write.
+        /// </summary>
+        public void UpdatePVList(List<DeviceProcessValueDto> inputProcessValues, List<DeviceProcessValueDto> outputProcessValues)
+        {
+            PDOutList = outputProcessValues;
+            ProcessParameterModels = new ObservableCollection<ProcessParameterModel>(inputProcessValues.Select(x =>
+                new ProcessParameterModel { ParameterName = x.Name, ParameterValue = x.StringValue ?? x.Value?.ToString(), IsVisible = true }));
+            _readCompleted = true;
+        }
+
+        /// <summary>
+        /// Writes the chosen function to the head's process data out: the item at the function's first subindex
+        /// (GetIndexAsFunctionCommand) takes the picker key, the one at its last the entered hex data; the others keep
+        /// the values last read from the device.
+        /// </summary>
+        public void WriteFunction()
+        {
+            try
+            {
+                var vendorId = ProcessValueParser.VendorIDInDecimal.ToString();
+                var deviceId = ProcessValueParser.DeviceIDInDecimal.ToString();
+                var locale = DrateMex.Resources.Localization.cmnLocalization.pvrResource.Culture?.Name;
+                var items = ProcessValueParser.ServiceIoddProcessItems.GetProcessDataOutByDevice(vendorId, deviceId, "", locale);
+                var indexes = GetIndexAsFunctionCommand();
+                foreach (var item in items)
+                {
+                    var current = PDOutList?.FirstOrDefault(x => x.SubIndex == item.Subindex);
+                    if (item.Subindex == indexes[0])
+                        item.Value = SelectedActualItem;
+                    else if (item.Subindex == indexes[indexes.Length - 1] && !string.IsNullOrEmpty(HexValue))
+                        item.Value = HexValue.Replace(" ", "");
+                    else if (current != null)
+                        item.Value = current.StringValue ?? current.Value?.ToString();
+                }
+
+                var request = new IoTCoreRequest().CreateIoLinkWritePDOutCommand(App.SelectedPortNumber.Value,
+                    ProcessValueParser.ServiceIoddProcessItems.GetHexForProcessValues(vendorId, deviceId, locale, items));
+                request.CommandId = WRITE_PDOUT_COMMAND_ID;
+                request.CommandName = "WritePDOut";
+                _commandIdsToListen.Add(request.CommandId);
+                request.SendCommand();
+            }
+            catch (Exception ex)
+            {
+                ex.WriteExceptionToConsole(false, nameof(WriteFunction));
+            }
         }
 
         private void ParseWriteRequestResponse(IoTCommandResponseEventArgs responseData)

@@ -13,6 +13,7 @@ using Plugin.CrossLogger;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using PlugCommandApi.Classes.BTPlug;
 using DrateMex.Resources.Localization;
+using DrateMex.Resources.Localization.cmnLocalization;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
 using Plugin.CrossBluetooth;
@@ -29,6 +30,7 @@ using DrateMex.Services.GenericParameters;
 using PlugCommandApi.IoTCommandServices.Models;
 using PlugCommandApi.IoTCommandServices;
 using DrateMex.PageModels.MultiAdapter;
+using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.PlatformServices;
@@ -314,7 +316,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         public async void NavigateToManagePasswordPage()
         {
-            await CoreMethods.PushPageModel<MultiAdapterManagePasswordPageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterManagePasswordPageModel>(true);
         }
 
         private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
@@ -1208,7 +1210,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         public async void NavigateToAdaptorInfoPage()
         {
-            await CoreMethods.PushPageModel<MultiAdapterInfoPageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterInfoPageModel>(true);
         }
 
         public void OnMasterOverviewClicked()
@@ -1224,7 +1226,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         public async void NavigateToAdapterUpdate()
         {
-            await CoreMethods.PushPageModel<MultiAdapterUpdatePageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterUpdatePageModel>(true);
         }
 
         public void OnParameterizationSelected()
@@ -1288,7 +1290,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             if (Util.DoesSupportTemplateArchitecture(ProcessValueParser.DeviceIDInDecimal))
             {
                 ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationJSONUIPageModel>(Application.Current.MainPage.Navigation);
-                await CoreMethods.PushPageModel<ParameterizationJSONUIPageModel>(sendEvent: true);
+                await CoreMethods.PushPageModel<ParameterizationJSONUIPageModel>(true);
                 return;
             }
 
@@ -1298,19 +1300,19 @@ namespace DrateMex.Pages.MultiAdapter.Common
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                    await CoreMethods.PushPageModel<ParameterizationPageModel>(sendEvent: true);
+                    await CoreMethods.PushPageModel<ParameterizationPageModel>(true);
                 }
                 else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(1129.ToString()))
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                    await CoreMethods.PushPageModel<TCCParameterizationPageModel>(sendEvent: true);
+                    await CoreMethods.PushPageModel<TCCParameterizationPageModel>(true);
                 }
             }
             else
             {
                 ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<GenericParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                await CoreMethods.PushPageModel<GenericParameterizationPageModel>(sendEvent: true);
+                await CoreMethods.PushPageModel<GenericParameterizationPageModel>(true);
             }
         }
 

@@ -30,7 +30,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         public MultiAdapterManagePasswordPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
