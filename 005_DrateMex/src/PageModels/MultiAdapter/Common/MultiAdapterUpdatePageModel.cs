@@ -203,7 +203,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                     {
                         Finish(cmnLocalization.pvrResource.DlgFirmwareUploadErrorInStartingUpload);
                     }
-                    else if (_firmware.Length > (long)value)
+                    else if (_firmware.Length > ((long?)value ?? 0))
                     {
                         Finish(cmnLocalization.pvrResource.DlgFirmwareUploadUpdateLargeEntity);
                     }
@@ -214,7 +214,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                     break;
 
                 case FW_CHUNK_SIZE:
-                    if (result.ResponseCode != Success || (int)value <= 0)
+                    if (result.ResponseCode != Success || ((int?)value ?? 0) <= 0)
                     {
                         Finish(cmnLocalization.pvrResource.DlgFirmwareUploadErrorInStartingUpload);
                     }
