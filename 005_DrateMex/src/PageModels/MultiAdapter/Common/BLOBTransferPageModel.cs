@@ -191,12 +191,15 @@ namespace DrateMex.PageModels.MultiAdapter.Common
 
         public void FinishedReadingBlob(string blobData, int blobSize)
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 SetReading(false);
                 BlobSize = blobSize.ToString();
                 BlobData = blobData;
-                HideProgressDialog();
+            });
+            HideProgressDialog();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
                 string fileName = $"BLOB_{_blobObjects[SelectedBlobIndex].Key}_{DateTime.Now:yyyyMMdd_HHmmss}.bin";
                 string filePath = Path.Combine(App.DirectoryService.BLOBFilesPath(), fileName);
                 try
