@@ -1,0 +1,257 @@
+/*
+ * The multi adapter's own screens (005 Pages/MultiAdapter/Common and the adapter info page): each page model runs on
+ * its page on the stand-in platform against an adapter whose replies come in as CrossBluetooth.DataReceived.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using DrateMex.Classes;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.PageModels.MultiAdapter.Common;
+using DrateMex.Platform;
+using DrateMex.POC_Area.PageModels;
+using DrateMex.Resources.Themes.cmnThemes;
+using FreshMvvm;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using Plugin.CrossBluetooth;
+using Plugin.CrossBluetooth.Shared.Classes.Models;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
+
+namespace DrateMex.Tests
+{
+  public class MultiAdapterTests : IDisposable
+  {
+    // A multi adapter: every IoT-Core request written to it is kept, and Answer's reply (code, value) for it comes back
+    // through CrossBluetooth.DataReceived a moment later, as the Bluetooth read hands it on.
+    public class ScriptedAdapter : DispatchProxy
+    {
+      public static Func<JObject, (int code, object value)> Answer;
+      public static readonly List<JObject> Requests = new List<JObject>();
+
+      protected override object Invoke(MethodInfo method, object[] args)
+      {
+        var frame = Encoding.Latin1.GetString(((ApiRequest)args[0]).DataToWrite);
+        var request = JObject.Parse(frame.Substring(frame.IndexOf('{')));
+        lock (Requests)
+          Requests.Add(request);
+        var (code, value) = Answer(request);
+        var reply = new JObject { ["cid"] = request["cid"], ["adr"] = request["adr"], ["code"] = code };
+        if (value != null)
+          reply["data"] = value as JObject ?? new JObject { ["value"] = JToken.FromObject(value) };
+        var dataReceived = Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived");
+        System.Threading.Tasks.Task.Delay(20).ContinueWith(_ => typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static)
+          .Invoke(null, new object[] { dataReceived, Encoding.Latin1.GetBytes(reply.ToString(Formatting.None)), null, "", true }));
+        return System.Threading.Tasks.Task.FromResult(true);
+      }
+    }
+
+    static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexMultiAdapterTests-" + Environment.ProcessId);
+    readonly NavigationPage navigation;
+
+    public MultiAdapterTests()
+    {
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+      lock (ScriptedAdapter.Requests)
+        ScriptedAdapter.Requests.Clear();
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+    }
+
+    public void Dispose()
+    {
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+    }
+
+    T Show<T>(object data = null) where T : FreshBasePageModel
+    {
+      var page = FreshPageModelResolver.ResolvePageModel<T>(data);
+      Run(() => navigation.PushAsync(page));
+      return (T)page.BindingContext;
+    }
+
+    static void Run(Action action)
+    {
+      action();
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
+
+    static string Text(string key) =>
+      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BasePageModel).Assembly).GetString(key);
+
+    static List<JObject> Sent(string address)
+    {
+      lock (ScriptedAdapter.Requests)
+        return ScriptedAdapter.Requests.Where(r => ((string)r["adr"]).EndsWith(address)).ToList();
+    }
+
+    static Pages.zennetraDialogObject TopDialog() => PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject;
+
+    [Fact]
+    public void AdapterInfoIsFilledFromTheRepliesAndARenameSendsTheNewName()
+    {
+      var values = new Dictionary<string, object>
+      {
+        ["applicationtag/getdata"] = "Line 3", ["swrevision/getdata"] = "V1.5", ["serialnumber/getdata"] = "000123",
+        ["vendor/getdata"] = "Vendor", ["productname/getdata"] = "EIO330", ["hwrevision/getdata"] = "AB",
+      };
+      ScriptedAdapter.Answer = r => (200, values.FirstOrDefault(v => ((string)r["adr"]).EndsWith(v.Key)).Value ?? "");
+
+      var pageModel = Show<MultiAdapterInfoPageModel>();
+      Until(() => pageModel.SerialNumber == "000123" && pageModel.FirmwareVersion == "V1.5" && pageModel.MultiAdapterName == "Line 3");
+      Assert.Equal("EIO330", pageModel.ProductName);
+      Assert.Equal("AB", pageModel.Revision);
+
+      Run(() => pageModel.MultiAdapterName = "Line 4");
+      Run(() => navigation.PopAsync());
+      Until(() => Sent("bluetooth_name/applicationtag/setdata").Any());
+      Assert.Equal("Line 4", (string)Sent("bluetooth_name/applicationtag/setdata").Single()["data"]["value"]);
+    }
+
+    [Fact]
+    public void PasswordPageShowsTheAdapterModeAndSendsTheChosenModeAndPassword()
+    {
+      var identity = JObject.Parse("{\"security\":{\"securitymode\":\"enabled\",\"ispasswdset\":\"true\"}}");
+      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("GetIdentity") ? (200, identity) : (200, null);
+      var pageModel = Show<MultiAdapterManagePasswordPageModel>();
+      Until(() => pageModel.IsToggledSwitch);
+
+      Run(() => { pageModel.PasswordField = "s3cret"; pageModel.SetPasswordAndSecurityMode(); });
+      Until(() => Sent("password/setdata").Any());
+      Assert.Equal("1", (string)Sent("securitymode/setdata").Last()["data"]["value"]);
+      Assert.Equal("s3cret", Encoding.ASCII.GetString(Convert.FromBase64String((string)Sent("password/setdata").Single()["data"]["value"])));
+    }
+
+    [Fact]
+    public void FirmwareUpdateSendsTheFileInChunksAndInstallsIt()
+    {
+      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
+      var firmware = Enumerable.Range(0, 10).Select(i => (byte)(i * 7)).ToArray();
+      File.WriteAllBytes(file, firmware);
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+      ScriptedAdapter.Answer = r => ((string)r["adr"]) switch
+      {
+        var a when a.EndsWith("record/status/getdata") => (200, "stopped"),
+        var a when a.EndsWith("maxsize/getdata") => (200, 1000),
+        var a when a.EndsWith("chunksize/getdata") => (200, 4),
+        _ => (200, null),
+      };
+      var pageModel = Show<MultiAdapterUpdatePageModel>();
+
+      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
+      Until(() => pageModel.IsImportButtonEnabled);
+      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
+      Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Pages.FirmwareUpdatePopup);
+      Run(() => TopDialog().PosCommand.Execute(null));
+
+      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUploadSuccessMsg"));
+      var chunks = Sent("container/stream_set").Select(r => Convert.FromBase64String((string)r["data"]["value"])).ToList();
+      Assert.Equal(new[] { 4, 4, 2 }, chunks.Select(c => c.Length));
+      Assert.Equal(firmware, chunks.SelectMany(c => c));
+      Assert.Equal(10, (int)Sent("start_stream_set").Single()["data"]["size"]);
+      Assert.Single(Sent("firmware/install"));
+    }
+
+    [Fact]
+    public void FirmwareUpdateStopsWhileTheAdapterRecords()
+    {
+      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
+      File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+      Run(() => Application.Current.Properties[MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey] = "true");
+      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("record/status/getdata") ? (200, "running") : (200, null);
+      var pageModel = Show<MultiAdapterUpdatePageModel>();
+
+      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
+      Until(() => pageModel.IsImportButtonEnabled);
+      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
+
+      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUpdateStopRecordingMsg"));
+      Assert.Empty(Sent("firmware/preinstall"));
+      Run(() => Application.Current.Properties.Remove(MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey));
+    }
+
+    // The IODD library is opened as IoddParserTests do (test code only) on a folder with a device that has a BLOB.
+    static void OpenIoddWithBlob()
+    {
+      var protection = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.Utilities.LibraryProtection");
+      var instance = protection.GetMethod("getInstance").Invoke(null, null);
+      protection.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(instance, true);
+      var factoryField = typeof(IoddServiceFactory).GetField("mServiceFactory", BindingFlags.NonPublic | BindingFlags.Static);
+      if (factoryField.GetValue(null) == null)
+        factoryField.SetValue(null, Activator.CreateInstance(typeof(IoddServiceFactory), true));
+      IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "MultiAdapter"));
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1003;
+    }
+
+    // The device's side of a BLOB read on index 49/50: idle, then size, segments and CRC in turn, each write answered.
+    static void AnswerBlob(params string[] channelReads)
+    {
+      var reads = new Queue<string>(channelReads);
+      ScriptedAdapter.Answer = r =>
+      {
+        if (((string)r["adr"]).EndsWith("iolwriteacyclic"))
+          return (200, null);
+        return (int)r["data"]["index"] == 49 ? (200, "0000") : reads.Count > 0 ? (200, reads.Dequeue()) : (500, null);
+      };
+    }
+
+    static List<string> BlobWrites() => Sent("iolwriteacyclic").Select(r => (string)r["data"]["data"]).ToList();
+
+    [Fact]
+    public void BlobReadAssemblesTheSegmentsChecksTheCrcAndStoresTheBlob()
+    {
+      OpenIoddWithBlob();
+      AnswerBlob("1000000006", "00112233", "014455", "3066", "4037F62171");
+      var pageModel = Show<BLOBTransferPageModel>(true);
+      Assert.True(pageModel.IsExportEnabled);
+
+      Run(() => pageModel.ExportButtonCommand.Execute(null));
+
+      Until(() => pageModel.BlobData == "112233445566");
+      Assert.Equal("6", pageModel.BlobSize);
+      Assert.Equal(new[] { "F1F000", "F2" }, BlobWrites());
+      Until(() => TopDialog()?.Caption == Text("TxtShareBlobFileMessage"));
+      var stored = Directory.GetFiles(App.DirectoryService.BLOBFilesPath(), "BLOB_-4096_*.bin").Single();
+      Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66 }, File.ReadAllBytes(stored));
+    }
+
+    [Fact]
+    public void BlobReadWithAWrongCrcIsAbortedAndShowsTheError()
+    {
+      OpenIoddWithBlob();
+      AnswerBlob("1000000002", "30AABB", "4000000000");
+      var pageModel = Show<BLOBTransferPageModel>(true);
+
+      Run(() => pageModel.ExportButtonCommand.Execute(null));
+
+      Until(() => TopDialog()?.Caption == Text("TxtBlobCRCError"));
+      Assert.Equal(new[] { "F1F000", "F0" }, BlobWrites());
+      Assert.True(string.IsNullOrEmpty(pageModel.BlobData));
+      Assert.True(pageModel.IsExportEnabled);
+    }
+  }
+}
