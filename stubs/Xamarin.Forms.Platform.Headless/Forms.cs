@@ -1,9 +1,11 @@
 /*
  * Stand-in for the platform head of Xamarin.Forms (Forms.Init and LoadApplication of the Android
- * activity). Init installs the platform services on a MainLoop owned by the calling thread;
+ * activity). Init installs the platform services on a MainLoop owned by the calling thread and the
+ * store of Application.Properties;
  * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
  * (and the one it replaces disappear) whenever MainPage, a navigation stack or the modal stack
- * changes, and tells PageShown which page is now on screen.
+ * changes, and tells PageShown which page is now on screen; a page that appears on its own (a
+ * popup) is told too.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +21,7 @@ namespace Xamarin.Forms.Platform.Headless
   {
     static readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
     static Application application;
+    static Page current;
 
     public static MainLoop MainLoop { get; private set; }
 
@@ -27,7 +30,7 @@ namespace Xamarin.Forms.Platform.Headless
     /// <summary>The page now on screen (the innermost page of containers), after each change.</summary>
     public static event Action<Page> PageShown;
 
-    /// <summary>Makes the calling thread the main thread. storageFolder holds the platform's own files (image cache).</summary>
+    /// <summary>Makes the calling thread the main thread. storageFolder holds the platform's own files (Application.Properties, image cache).</summary>
     public static void Init(string storageFolder = null)
     {
       storageFolder = storageFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
@@ -38,8 +41,11 @@ namespace Xamarin.Forms.Platform.Headless
       Device.SetIdiom(TargetIdiom.Phone);
       Device.SetFlags(new string[0]);
       DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+      PropertiesStore.FilePath = Path.Combine(storageFolder, "Properties.json");
+      DependencyService.Register<IDeserializer, PropertiesStore>();
       SynchronizationContext.SetSynchronizationContext(MainLoop.Context);
       watched.Clear();
+      current = null;
       PageShown = null;
     }
 
@@ -57,6 +63,11 @@ namespace Xamarin.Forms.Platform.Headless
         if (e.PropertyName == nameof(Application.MainPage) && sender == application)
           Show(application.MainPage);
       };
+      app.PageAppearing += (sender, page) =>
+      {
+        if (sender == application && page != current && !(page is IPageContainer<Page>))
+          PageShown?.Invoke(page);
+      };
       app.ModalPushed += (sender, e) => Show(e.Modal);
       app.ModalPopped += (sender, e) =>
       {
@@ -72,8 +83,9 @@ namespace Xamarin.Forms.Platform.Headless
       if (page == null)
         return;
       Watch(page);
+      current = Innermost(page);
+      PageShown?.Invoke(current);
       page.SendAppearing();
-      PageShown?.Invoke(Innermost(page));
     }
 
     static Page Innermost(Page page)
