@@ -16,7 +16,6 @@ using System.Reactive.Subjects;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Services.GenericParameters;
 using System.Linq;
-using DrateMex.CommunicationAbstraction.Contracts;
 using DrateMex.Controls;
 using DrateMex.Helpers;
 using DrateMex.PageModels;
@@ -24,7 +23,6 @@ using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Resources.Localization.cmnLocalization;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using Rg.Plugins.Popup.Services;
-using static DrateMex.Services.GenericParameters.GenericParameterProvider;
 
 namespace DrateMex.POC_Area.PageModels
 {

@@ -11,20 +11,13 @@ using FreshMvvm;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Services;
 using DrateMex.Classes;
-using DrateMex.POC_Area.Pages.ProcessValueCockpitPages;
-using DrateMex.Services.DevicePermission;
 using DrateMex.Resources.Localization;
 using DrateMex.Classes.ProcessValueProvider;
 
-using SF.Core.IoLink.Iodd;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.POC_Area.PageModels.EventCockpitPageModels;
-using DrateMex.POC_Area.PageModels.GenericEventsPageModels.EventValueCockpitPageModels;
 using DrateMex.Services.GenericParameters;
 using DrateMex.Classes.IoLinkEventLedger.Models;
 using DrateMex.Classes.IoLinkEventLedger;
-using DrateMex.Services.BlueToothConnection;
-using TinyIoC;
 
 namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 {
@@ -203,7 +196,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
                                 {
                                     if (pdata.Name.ToUpper().Equals("DEVICE STATUS") || pdata.Name.Equals("Gerätestatus"))
                                     {
-                                        pdValue.Value = pdValue.ConvertAndGetValue(pdata.Value.ToString());
+                                        pdValue.Value = Util.GetDeviceStatus(pdata.Value.ToString());
                                     }
                                     else
                                     {

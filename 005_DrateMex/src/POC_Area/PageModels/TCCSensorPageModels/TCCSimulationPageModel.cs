@@ -22,7 +22,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
 {
     public class TCCSimulationPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private IRightSideMasterDetailPage iRightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage iRightSideMasterDetailPage;
         private double tempratureReading;
         private double referenceReading;
         private float tempratureHighRange = 10.0f;
@@ -126,7 +126,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
         #endregion
 
         #region PageLevel
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return iRightSideMasterDetailPage; }
 
@@ -373,7 +373,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
             if (error != null)
             {
-                if (error.ErrorCode == (int)ErrorCode.ERROR_DATASET_UP_TO_DATE)
+                if (error.ErrorCode == ErrorCodes.NO_COMMANDS_TO_WRITE)
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
