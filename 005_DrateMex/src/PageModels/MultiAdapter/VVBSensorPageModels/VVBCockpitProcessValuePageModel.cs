@@ -5,7 +5,6 @@ using System.Linq;
 using FreshMvvm;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using DrateMex.Classes;
-using DrateMex.Interface;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.Classes.CommandEngine.Client;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Classes.ProcessValueProvider;
 
@@ -13,7 +12,6 @@ using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
 using Newtonsoft.Json.Linq;
-using PlugCommandApi.Classes.Interfaces.Events;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Queuing;
 
