@@ -6,13 +6,12 @@ using DrateMex.Controls.Popup.PopupPages;
 using DrateMex.Pages;
 using DrateMex.Pages.MultiAdapter.Common;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
-using DrateMex.POC_CommunicationManager.Appliction.PDCommandBase;
-using DrateMex.POC_CommunicationManager.Appliction.RequestResponseManager;
 using DrateMex.Resources.Localization.cmnLocalization;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
 using Plugin.CrossBluetooth;
 using PlugCommandApi.Classes.BTPlug;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Queuing;
 using Rg.Plugins.Popup.Pages;
@@ -51,9 +50,9 @@ namespace DrateMex.PageModels.MultiAdapter
         /// <summary>
         /// Slider Menu Items Source
         /// </summary>
-        private List<Menu> _menuSource;
+        private List<Controls.HamburgerSlideMenu.Models.Menu> _menuSource;
 
-        public List<Menu> MenuSource
+        public List<Controls.HamburgerSlideMenu.Models.Menu> MenuSource
         {
             get => _menuSource;
             set

@@ -3,7 +3,6 @@ namespace DrateMex.Pages.MultiAdapter.Common
     using System;
     using Xamarin.Forms;
     using DrateMex.Pages.MultiAdapter.Common;
-    using DrateMex.Resx;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
     using DrateMex.Controls.RightSideMasterDetailPage;
     using Page = Xamarin.Forms.Page;
@@ -31,7 +30,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         public MultiAdapterManagePasswordPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
