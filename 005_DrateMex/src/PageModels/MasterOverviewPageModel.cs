@@ -115,8 +115,8 @@ namespace DrateMex.PageModels
         }
 
         /// <summary>
-        /// Turns the master's details into the overview model, one tile per port, and has the page
-        /// build its header and tiles.
+        /// Turns the master's details into the overview model, one tile per port in port order (the
+        /// page binds tile i to PortList[port - 1]), and has the page build its header and tiles.
         /// </summary>
         private void MasterDetailsUpdated(MasterDetailResult result)
         {
@@ -125,7 +125,7 @@ namespace DrateMex.PageModels
                 var master = result?.MasterDetail;
                 if (master != null)
                 {
-                    var tiles = (master.ConnectedDevices ?? new List<IoLinkDevice>()).Select(device => new MasterOverviewTile
+                    var tiles = (master.ConnectedDevices ?? new List<IoLinkDevice>()).OrderBy(device => device.PortNo).Select(device => new MasterOverviewTile
                     {
                         PortNo = device.PortNo,
                         PortNumber = $"Port {device.PortNo}",
@@ -178,7 +178,7 @@ namespace DrateMex.PageModels
                 Controls.HamburgerSlideMenu.HamburgerSlideMenu.SensorAppTag = tile.ApplicationTag;
 
                 List<ProcessParameterModel> cockpitParameters = null;
-                if (tile.DeviceId != Constants.DTI_DEVICE_ID && IsKnownSensor(tile.DeviceId))
+                if (IsKnownSensor(tile.DeviceId))
                 {
                     cockpitParameters = ServiceProvider.Resolve<ITemplateParametersProvider>()
                         .InitDeviceDetails(tile.VendorIdString, tile.DeviceIdString, tile.ArticleNumber, cmnLocalization.pvrResource.Culture?.Name)
