@@ -62,12 +62,18 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
 
         public List<DeviceEventsModel> GetAvailableEvents()
         {
-            return new List<DeviceEventsModel>(EventsAvailable);
+            lock (_lock)
+            {
+                return new List<DeviceEventsModel>(EventsAvailable);
+            }
         }
 
         public List<DeviceEventsModel> GetPastEvents()
         {
-            return new List<DeviceEventsModel>(PastEvents);
+            lock (_lock)
+            {
+                return new List<DeviceEventsModel>(PastEvents);
+            }
         }
 
         public bool IsIoddAvailable(int vendorId, int deviceId)
