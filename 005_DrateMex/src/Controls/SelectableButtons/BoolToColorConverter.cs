@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using DrateMex.Classes;
-using DrateMex.Manager;
 using Xamarin.Forms;
 
 namespace DrateMex.Controls.SelectableButtons

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
 using DrateMex.Classes.ParameterizationConfiguration;
+using CommandTypes = DrateMex.Classes.ParameterizationConfiguration.CommandTypes;
 using Xamarin.Forms;
 
 namespace DrateMex.Controls.SelectableButtons
