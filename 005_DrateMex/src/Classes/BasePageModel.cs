@@ -306,7 +306,7 @@ namespace DrateMex.Classes
             if (_isDisconnectionPopupShowed)
                 return;
 
-            await this.PopAllPopupAsync(true);
+            await CurrentPage.Navigation.PopAllPopupAsync(true);
             var dialog = new zennetraDialogObject
             {
                 Caption = DrateMex.Resources.Localization.cmnLocalization.pvrResource.DlgBluetoothDisconnected,
