@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DrateMex.Classes;
 using DrateMex.Classes.ParameterizationConfiguration;
+using ProcessValueProvider = DrateMex.Classes.ProcessValueProvider;
 using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Pages;
@@ -28,12 +29,12 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
 
         private readonly object _lockObject = new object();
 
-        private IRightSideMasterDetailPage _RightSideMasterDetailPage;
+        private POC_Area.Pages.IRightSideMasterDetailPage _RightSideMasterDetailPage;
 
         private List<ProcessParameterModel> _processParameterModels;
         public bool ParameterNavigateLock;
 
-        public IRightSideMasterDetailPage IRightSideMasterDetailPage
+        public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
             get { return _RightSideMasterDetailPage; }
             set

@@ -9,54 +9,39 @@ using PlugCommandApi.Constants;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
-using Plugin.CrossBluetooth.Shared.Interfaces;
 using Plugin.CrossLogger;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
-using Plugin.CrossLogger.Interfaces;
 using PlugCommandApi.Classes.BTPlug;
 using DrateMex.Resources.Localization;
+using DrateMex.Resources.Localization.cmnLocalization;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Extensions;
 using Plugin.CrossBluetooth;
 using System.Timers;
-using Plugin.CrossBluetooth.Shared.Status;
-using DrateMex.Pages.Dashboard;
 using PlugCommandApi.Classes.Models.IoTCore;
 using PlugCommandApi.Queuing;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
-using PlugCommandApi.Interface;
 using DrateMex.Interfaces;
 using DrateMex.PageModels;
 using DrateMex.Classes.Messages.BackButtonPressedMessages;
-using DrateMex.Pages.POC_Area;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.POC_Area.Pages;
 using DrateMex.Services.GenericParameters;
 using PlugCommandApi.IoTCommandServices.Models;
 using PlugCommandApi.IoTCommandServices;
 using DrateMex.PageModels.MultiAdapter;
+using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using PlugCommandApi.Constants.Errors;
-using PlugCommandApi.Constants.Commands;
 using System.Reactive.PlatformServices;
 using System.Reflection;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.PageModels.MultiAdapter.Common;
-using UIComponent.Behaviors;
 using UIComponent;
 using DrateMex.Pages.MultiAdapter;
-using DrateMex.Pages.POC_Area.TCCSensorPages.Parameterization;
-using ZennetraIoddParserLibrary;
-using ZennetraIoddParserLibrary.LogicController;
-using Plugin.CrossBluetooth.Shared.Constants.Error;
-using PlugCommandApi.Services;
 using Plugin.Connectivity;
 using DrateMex.Services;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
-using DrateMex.Classes.Constants;
-using UIComponent.Interface;
-using DrateMex.Services.ClassEventService;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 
 namespace DrateMex.Pages.MultiAdapter.Common
@@ -331,7 +316,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         public async void NavigateToManagePasswordPage()
         {
-            await CoreMethods.PushPageModel<MultiAdapterManagePasswordPageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterManagePasswordPageModel>(true);
         }
 
         private async void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
@@ -1218,14 +1203,14 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 cmd.Data = new { value = data };
             }
-            cmd.SendCommand();
+            cmd.SendCommand(false);
 
             return cmd.CommandId;
         }
 
         public async void NavigateToAdaptorInfoPage()
         {
-            await CoreMethods.PushPageModel<MultiAdapterInfoPageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterInfoPageModel>(true);
         }
 
         public void OnMasterOverviewClicked()
@@ -1241,7 +1226,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         public async void NavigateToAdapterUpdate()
         {
-            await CoreMethods.PushPageModel<MultiAdapterUpdatePageModel>(sendEvent: true);
+            await CoreMethods.PushPageModel<MultiAdapterUpdatePageModel>(true);
         }
 
         public void OnParameterizationSelected()
@@ -1305,7 +1290,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             if (Util.DoesSupportTemplateArchitecture(ProcessValueParser.DeviceIDInDecimal))
             {
                 ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationJSONUIPageModel>(Application.Current.MainPage.Navigation);
-                await CoreMethods.PushPageModel<ParameterizationJSONUIPageModel>(sendEvent: true);
+                await CoreMethods.PushPageModel<ParameterizationJSONUIPageModel>(true);
                 return;
             }
 
@@ -1315,19 +1300,19 @@ namespace DrateMex.Pages.MultiAdapter.Common
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                    await CoreMethods.PushPageModel<ParameterizationPageModel>(sendEvent: true);
+                    await CoreMethods.PushPageModel<ParameterizationPageModel>(true);
                 }
                 else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(1129.ToString()))
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                    await CoreMethods.PushPageModel<TCCParameterizationPageModel>(sendEvent: true);
+                    await CoreMethods.PushPageModel<TCCParameterizationPageModel>(true);
                 }
             }
             else
             {
                 ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<GenericParameterizationPageModel>(Application.Current.MainPage.Navigation);
-                await CoreMethods.PushPageModel<GenericParameterizationPageModel>(sendEvent: true);
+                await CoreMethods.PushPageModel<GenericParameterizationPageModel>(true);
             }
         }
 

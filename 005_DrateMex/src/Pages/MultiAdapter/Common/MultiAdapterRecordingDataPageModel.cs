@@ -2,7 +2,6 @@ using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.BTPlug.StorageParser;
 using DrateMex.Classes.Permission;
-using DrateMex.Classes.Recording;
 using DrateMex.Classes.RecordingClasses;
 using DrateMex.Classes;
 using DrateMex.Models;
@@ -12,18 +11,11 @@ using DrateMex.PageModels.MultiAdapter.Common;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Resources.Localization;
-using DrateMex.SensorSelection;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.BTPlug;
-using PlugCommandApi.Classes.Models.IoT;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Classes.Models.IoTCore.Response;
-using PlugCommandApi.Classes.Models.Links;
-using PlugCommandApi.Classes.Models.Links.Request;
-using PlugCommandApi.Classes.Models.Links.Response;
-using PlugCommandApi.Classes.Models.Nodes.Response;
-using PlugCommandApi.Classes.Models.PicoNet;
 using PlugCommandApi.Constants;
 using PlugCommandApi.IoTCommandServices;
 using PlugCommandApi.Queuing;
@@ -39,7 +31,6 @@ using Xamarin.Forms;
 using Plugin.CrossBluetooth;
 using Plugin.CrossLogger;
 using Xamarin.Essentials;
-using static DrateMex.Pages.MultiAdapter.Common.MultiAdapterWaitingPageModel;
 using System.Runtime.CompilerServices;
 using System.Reactive.Linq;
 
@@ -439,7 +430,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             iocoreRequest.CommandName = commandName;
             if (data != null)
                 iocoreRequest.Data = new { data };
-            iocoreRequest.SendCommand();
+            iocoreRequest.SendCommand(false);
             return iocoreRequest.CommandId;
         }
 
