@@ -6,7 +6,6 @@
  * repeat the names and values of enums in DrateMex.Models, so code importing both namespaces must
  * qualify them.
  */
-using PropertyChanged;
 using System;
 using System.Collections.Generic;
 

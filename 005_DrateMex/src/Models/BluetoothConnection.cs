@@ -1,7 +1,6 @@
 using System;
 using Plugin.CrossBluetooth;
 using Xamarin.Forms;
-using Plugin.CrossBluetooth.Service.Bluetooth.BluetoothDevice;
 
 namespace DrateMex.Models
 {

@@ -11,6 +11,7 @@ using DrateMex.Models;
 using DrateMex.Services;
 using DrateMex.Services.GenericParameters;
 using DrateMex.Services.TemplateParameters;
+using DeviceProcessValueDto = zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessValueDto;
 
 namespace DrateMex.Classes.ParameterizationConfiguration
 {

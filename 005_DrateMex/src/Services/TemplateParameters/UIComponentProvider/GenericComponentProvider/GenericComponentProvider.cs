@@ -1,20 +1,16 @@
 using FreshMvvm;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
 using DrateMex.Models;
-using DrateMex.Models.TemplateParameter;
 using DrateMex.Resources.Localization;
 using DrateMex.Services.GenericParameters;
 using Plugin.CrossLogger;
-using Plugin.CrossLogger.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UIComponent;
-using UIComponent.Popups;
-using UIComponent.Popups.OrientationSelectPopup;
-using UIComponent.Popups.PictureSelectPopup;
 using Xamarin.Forms;
+using ControlType = UIComponent.ControlType;
 
 namespace DrateMex.Services.TemplateParameters.UIComponentProvider.GenericComponentProvider
 {
