@@ -17,7 +17,7 @@ namespace DrateMex.Classes
             }
             catch(Exception ex) 
             {
-                ExtensionMethodHelper.WriteExceptionToConsole(ex, isShowAlert:false, nameof(ReadJson));
+                ExtensionMethodHelper.WriteExceptionToConsole(ex, false, nameof(ReadJson));
             }
             return new List<Content>();
             

@@ -248,6 +248,14 @@ namespace DrateMex.Classes
         }
 
         /// <summary>
+        /// A binding path from its parts (a.b.c).
+        /// </summary>
+        public static string GetReferencePath(params string[] parameters)
+        {
+            return string.Join(".", parameters);
+        }
+
+        /// <summary>
         /// Hex text (two digits a byte) to bytes.
         /// </summary>
         public static byte[] ToByteArray(this string hexString)

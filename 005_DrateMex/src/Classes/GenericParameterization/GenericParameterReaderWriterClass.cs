@@ -68,7 +68,6 @@ namespace DrateMex.Classes.GenericParameterization
         {
             _blockParameterizationCommandIds.Remove(responseData.CommandId);
             string strResponseCode = responseData.ResponseCode.ToString();
-            string data = responseData.ResponseDescription;
 
             switch (responseData.Command.CommandName)
             {

@@ -119,7 +119,7 @@ namespace DrateMex.Classes.IODDDownload
 			} 
 			catch (Exception e)
 			{
-				e.WriteExceptionToConsole(printStackTrace:false, message:"DownloadIoddReferenceFileAndGetItsDirectory");
+				e.WriteExceptionToConsole(false, "DownloadIoddReferenceFileAndGetItsDirectory");
 			}
 
 			return sourceDirectory;
@@ -220,7 +220,7 @@ namespace DrateMex.Classes.IODDDownload
 			}
 			catch(Exception e)
 			{
-				e.WriteExceptionToConsole(printStackTrace:false, message:"ExtractFileToDirectory");
+				e.WriteExceptionToConsole(false, "ExtractFileToDirectory");
 			}
 			return extractedFilePath;
 		}
@@ -243,8 +243,27 @@ namespace DrateMex.Classes.IODDDownload
 			}
 			catch(Exception e)
 			{
-				e.WriteExceptionToConsole(printStackTrace:false, message:"StoreLastUpdatedInfo");
+				e.WriteExceptionToConsole(false, "StoreLastUpdatedInfo");
 			}
+		}
+
+		// This function gives the date of the last download with the downloaded / available IODD count
+		// StoreLastUpdatedInfo keeps, read again from the database when asked
+		public string GetLastUpdatedInfo(bool reloadSettings)
+		{
+			if (reloadSettings || _appSettings == null)
+			{
+				_appSettings = App.Database.GetAppSettings();
+			}
+
+			LastUpdatedDate = ((_appSettings?.LastIODDUpdateDate ?? "") + " " + (_appSettings?.LastWLANConnectionName ?? "")).Trim();
+			return LastUpdatedDate;
+		}
+
+		// The percentage of the IODD catalogue the last download stored
+		public double GetLastUpdatedPercentage()
+		{
+			return _appSettings?.SuccessfulDownloadPercent ?? 0;
 		}
 
 		//This function gets a list of Content Object from the directory path for an IODD reference file
@@ -261,7 +280,7 @@ namespace DrateMex.Classes.IODDDownload
 			}
 			catch(Exception e)
 			{
-				e.WriteExceptionToConsole(printStackTrace:false, message:"GetZennetraDeviceInfoList");
+				e.WriteExceptionToConsole(false, "GetZennetraDeviceInfoList");
 				deviceList = new List<Content>();
 				return deviceList;
 			}
@@ -282,7 +301,7 @@ namespace DrateMex.Classes.IODDDownload
 			}
 			catch(Exception e)
 			{
-				e.WriteExceptionToConsole(printStackTrace:false, message:"CreateZennetraQuickLookFolder");
+				e.WriteExceptionToConsole(false, "CreateZennetraQuickLookFolder");
 			}
 		}
 

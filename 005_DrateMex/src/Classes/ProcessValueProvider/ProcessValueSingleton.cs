@@ -231,7 +231,7 @@ namespace DrateMex.Classes.ProcessValueProvider
                                                                                                                                       ProcessValueParser.VendorIDInDecimal.ToString(),
                                                                                                                                       ProcessValueParser.DeviceIDInDecimal.ToString(),
                                                                                                                                       "",
-                                                                                                                                      cmnLocalization.pvrResource.Culture.Name);
+                                                                                                                                      cmnLocalization.pvrResource.Culture.Name, null);
                                     if (pdlist != null && pdlist.Count > 0)
                                     {
                                         ProcessValueEventArgs args = new ProcessValueEventArgs { PDList = pdlist, ResponseData = PDin.ToString() };
@@ -267,7 +267,7 @@ namespace DrateMex.Classes.ProcessValueProvider
                                                                                                                                           ProcessValueParser.VendorIDInDecimal.ToString(),
                                                                                                                                           ProcessValueParser.DeviceIDInDecimal.ToString(),
                                                                                                                                           "",
-                                                                                                                                          cmnLocalization.pvrResource.Culture.Name);
+                                                                                                                                          cmnLocalization.pvrResource.Culture.Name, null);
                                     // Raised only when more than one output value is decoded, so
                                     // an empty or single-value list is not forwarded.
                                     if (pdOutlist != null && pdOutlist.Count > 1)

@@ -315,7 +315,7 @@ namespace DrateMex.Services.BLOBTransfer
             }
             else
             {
-                ioTCoreRequest = new IoTCoreRequest().CreateIoLinkReadCommand(portNumber: App.SelectedPortNumber.Value, index: index, subIndex: subIndex);
+                ioTCoreRequest = new IoTCoreRequest().CreateIoLinkReadCommand(portNumber: App.SelectedPortNumber.Value, index: index, subindex: subIndex);
             }
             ioTCoreRequest.CommandId = commandId;
             ioTCoreRequest.CommandName = commandName;
@@ -341,7 +341,7 @@ namespace DrateMex.Services.BLOBTransfer
             }
             else
             {
-                ioTCoreRequest = new IoTCoreRequest().CreateIoLinkWriteCommand(portNumber: App.SelectedPortNumber.Value, index: index, subIndex: 0, data: data as string);
+                ioTCoreRequest = new IoTCoreRequest().CreateIoLinkWriteCommand(portNumber: App.SelectedPortNumber.Value, index: index, subindex: 0, value: data as string);
             }
             ioTCoreRequest.CommandId = commandId;
             ioTCoreRequest.CommandName = commandName;

@@ -7,6 +7,7 @@ using System.Linq;
 using DrateMex.Resources.Localization;
 using DrateMex.Models;
 using static DrateMex.Classes.Util;
+using DeviceParameterCustomLabelEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
 
 namespace DrateMex.Services.GenericParameters
 {
@@ -229,9 +230,9 @@ namespace DrateMex.Services.GenericParameters
             overviewTile.Margin = new Thickness(10, 5, 10, 5);
             overviewTile.HeightRequest = 140;
             overviewTile.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
-            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTitleProperty, nameof(DeviceParameterCustomLabelEntryDto.MenuName));
-            overviewTile.SetBinding(zennetraParameterOverviewTile.TileClickCommandProperty, nameof(DeviceParameterCustomLabelEntryDto.OnClickedCommand));
-            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTileClickCommandParameterProperty, nameof(DeviceParameterCustomLabelEntryDto.ID));
+            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTitleProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.MenuName));
+            overviewTile.SetBinding(zennetraParameterOverviewTile.TileClickCommandProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.OnClickedCommand));
+            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTileClickCommandParameterProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.ID));
             overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
 
             if (commands != null)

@@ -92,7 +92,7 @@ public class TemplateParametersProvider : ITemplateParametersProvider, IGenericP
             _parameterValuesReaderWriterCallBack.OnErrorOcurred(new ErrorCodes()
             {
                 ErroMessage = "Error occurred while loading parameters from IODD",
-                ErrorCode = (int)showSnackbarStyle.error
+                ErrorCode = ErrorCodes.ERROR_OCCURRED_WHILE_PARSING_IODD
             });
             return;
         }
@@ -145,7 +145,7 @@ public class TemplateParametersProvider : ITemplateParametersProvider, IGenericP
                 _parameterValuesReaderWriterCallBack.OnErrorOcurred(new ErrorCodes()
                 {
                     ErroMessage = "Error occurred while converting the data received from sensor",
-                    ErrorCode = (int)showSnackbarStyle.error
+                    ErrorCode = ErrorCodes.ERROR_OCCURRED_WHILE_PARSING_IODD
                 });
                 return;
             }

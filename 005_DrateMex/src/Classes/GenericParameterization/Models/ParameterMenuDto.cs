@@ -1,11 +1,13 @@
 /*
  * One parameter menu of a device's JSON template: its parameters (or, with referenceMenuId, those
- * of an IODD menu), an optional custom control, and the dirty and invalid flags its overview tile
- * binds to. The name is looked up in DeviceDto.Locale like ParameterDto's.
+ * of an IODD menu), an optional custom control, the dirty and invalid flags its overview tile
+ * binds to and the command the tile runs when tapped. The name is looked up in DeviceDto.Locale
+ * like ParameterDto's.
  */
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Input;
 using Newtonsoft.Json;
 
 namespace DrateMex.Classes.GenericParameterization.Models
@@ -14,6 +16,7 @@ namespace DrateMex.Classes.GenericParameterization.Models
     {
         private bool _isDirty;
         private bool _isInvalid;
+        private ICommand _onClickedCommand;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -56,6 +59,17 @@ namespace DrateMex.Classes.GenericParameterization.Models
             {
                 _isDirty = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDirty)));
+            }
+        }
+
+        [JsonIgnore]
+        public ICommand OnClickedCommand
+        {
+            get => _onClickedCommand;
+            set
+            {
+                _onClickedCommand = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OnClickedCommand)));
             }
         }
 
