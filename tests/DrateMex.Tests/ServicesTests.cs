@@ -1,15 +1,26 @@
 /*
  * The app core's services (005 Services, Classes/ParameterizationConfiguration): template validation rules and the set
- * of parameters a write sends, on the small test IODD of IoddParserTests (its licence gate opened there, in test code).
+ * of parameters a write sends, on the small test IODD of IoddParserTests (its licence gate opened there, in test code);
+ * a BLOB read on the scripted adapter of MultiAdapterTests (whose page tests cover the read itself and its CRC check).
  */
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DrateMex.Classes.GenericParameterization.Models;
 using DrateMex.Classes.GenericParameterization.Models.JSONTemplate;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.Models;
+using DrateMex.Services.BLOBTransfer;
 using DrateMex.Services.ValidationRuleParser;
+using Newtonsoft.Json.Linq;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using Plugin.CrossBluetooth;
 using Xunit;
+using Adapter = DrateMex.Tests.MultiAdapterTests.ScriptedAdapter;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
 
 namespace DrateMex.Tests
 {
@@ -44,6 +55,43 @@ namespace DrateMex.Tests
       var exchange = configuration.GetParameterExchangeDtos("4711", "1001", "TS-100");
 
       Assert.Equal(("65", "0114"), exchange.Select(x => (x.ParamIndex.ToString(), x.HexValue)).Single());
+    }
+  
+    class BlobCallback : IBLOBTransferServiceCallback
+    {
+      public bool Started;
+      public List<string> Errors;
+      public void FinishedReadingBlob(string blobData, int blobSize) { }
+      public void StartedReadingBlob() => Started = true;
+      public void BlobReadingAborted(List<string> errors) => Errors = errors;
+      public void OnProgressUpdated(int progress) { }
+    }
+
+    [Fact]
+    public void ABlobReadWhoseSizeReadIsRefusedIsAbortedAndHandsOnTheError()
+    {
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrateMexServicesTests-" + Environment.ProcessId));
+      Headless.Forms.Init();
+      DrateMex.Platform.AppStartup.Init();
+      lock (Adapter.Requests)
+        Adapter.Requests.Clear();
+      Adapter.Answer = r => ((string)r["adr"]).EndsWith("iolwriteacyclic") ? (200, null) : (int)r["data"]["index"] == 49 ? (200, "0000") : (500, null);
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, Adapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+      var callback = new BlobCallback();
+      try
+      {
+        new BLOBTransferService().ReadBlob("F000", callback);
+
+        Assert.True(Headless.Forms.MainLoop.RunUntil(() => callback.Errors != null, TimeSpan.FromSeconds(20)));
+      }
+      finally
+      {
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+      }
+      Assert.True(callback.Started);
+      Assert.Equal(new[] { new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BLOBTransferService).Assembly).GetString("TxtBlobReadBlobSizeError") }, callback.Errors);
+      lock (Adapter.Requests)
+        Assert.Equal(new[] { "F1F000", "F0" }, Adapter.Requests.Where(r => ((string)r["adr"]).EndsWith("iolwriteacyclic")).Select(r => (string)r["data"]["data"]));
     }
   }
 }
