@@ -15,7 +15,6 @@ namespace DrateMex.Tests
   public class IoddParserTests
   {
     const string Vendor = "4711", Device11 = "1001", Device101 = "1002";
-    static bool folderSet;
 
     internal static IoddServiceFactory Open()
     {
@@ -25,12 +24,9 @@ namespace DrateMex.Tests
       var factoryField = typeof(IoddServiceFactory).GetField("mServiceFactory", BindingFlags.NonPublic | BindingFlags.Static);
       if (factoryField.GetValue(null) == null)
         factoryField.SetValue(null, Activator.CreateInstance(typeof(IoddServiceFactory), true));
+      // Set on every call: other tests (MultiAdapterTests) point the library at their own folder.
       var factory = IoddServiceFactory.GetInstance();
-      if (!folderSet)
-      {
-        factory.GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
-        folderSet = true;
-      }
+      factory.GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
       return factory;
     }
 

@@ -78,14 +78,16 @@ namespace DrateMex.Tests
       Adapter.Answer = r => ((string)r["adr"]).EndsWith("iolwriteacyclic") ? (200, null) : (int)r["data"]["index"] == 49 ? (200, "0000") : (500, null);
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, Adapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
       var callback = new BlobCallback();
+      var service = new BLOBTransferService();
       try
       {
-        new BLOBTransferService().ReadBlob("F000", callback);
+        service.ReadBlob("F000", callback);
 
         Assert.True(Headless.Forms.MainLoop.RunUntil(() => callback.Errors != null, TimeSpan.FromSeconds(20)));
       }
       finally
       {
+        service.Dispose();
         Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
       }
       Assert.True(callback.Started);
