@@ -18,11 +18,13 @@ using PlugCommandApi.Enums;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Localization = DrateMex.Resources.Localization;
 using ProcessValueParser = DrateMex.Classes.BTPlug.ProcessValueParser;
 
 namespace DrateMex.Classes.RecordingClasses
 {
+    // Inside the namespace, so that it wins over the DrateMex.Classes.Localization namespace.
+    using Localization = DrateMex.Resources.Localization;
+
     public class FetchingRecordedDataHelper
     {
         private static BtPlugFileParser _btPlugFileParser;
