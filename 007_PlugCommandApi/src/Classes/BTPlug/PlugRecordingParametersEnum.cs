@@ -16,5 +16,12 @@ namespace PlugCommandApi.Classes.BTPlug
         DataIsAvailable=RecordAvailable,
         PlugHasData=RecordAvailable,
         NoDataAvailable=Off,
+        // The recording settings page names the states it reacts to; the status decoder
+        // (BtCommandDispatcher) has no codes of its own for a stop on full memory or on a pulled cable.
+        RecordingOn=Recording,
+        StoppedByRecordingStopped=RecordAvailable,
+        StoppedByPowerOff=Off,
+        StoppedOnMemoryFull=9,
+        StoppedOnCableDisconnected=10,
         }
 }
