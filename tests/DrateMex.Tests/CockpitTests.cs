@@ -44,6 +44,7 @@ namespace DrateMex.Tests
     {
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
     }
 
@@ -67,6 +68,38 @@ namespace DrateMex.Tests
       Run(() => typeof(ProcessValueSingleton).GetMethod("OnProcessValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ProcessValueSingleton.Instance, new object[] { update }));
 
       Assert.Equal(42.5f, ParameterConfigurationSingleton.CurrentProcessValue);
+    }
+
+    [Fact]
+    public void TccSimulationSendsStartAndStop()
+    {
+      // The simulation step (the fifth) as a read of the device leaves it: start/stop, time, temperature and reference modes.
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      for (int i = 0; i < 5; i++)
+        ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Add(new ConfigurationStep());
+      for (int i = 0; i < 4; i++)
+        ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands.Add(new ConfigurationCommand<Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>
+        {
+          CommandType = new Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object> { Value = "0", DeviceParameterDto = new Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceParameterEditEntryDto { Name = "P" + i, MinValue = -50, MaxValue = 150, DeviceParameter = new Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceParameterDto() } }
+        });
+      App.SelectedPortNumber = 1;
+      var page = (POC_Area.Pages.TCCSensorPages.TCCSimulationPage)FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.TCCSensorPageModels.TCCSimulationPageModel>();
+      Run(() => navigation.PushAsync(page));
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+        MultiAdapterTests.ScriptedAdapter.Requests.Clear();
+
+      Run(() => page.OnStartStopButtonSelectedCommand.Execute(new Controls.SelectableButtons.SelectableButtons.SelectableButton { State = 1 }));
+      Run(() => page.OnStartStopButtonSelectedCommand.Execute(new Controls.SelectableButtons.SelectableButtons.SelectableButton { State = 0 }));
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => { lock (MultiAdapterTests.ScriptedAdapter.Requests) return MultiAdapterTests.ScriptedAdapter.Requests.Count >= 2; }, TimeSpan.FromSeconds(10)));
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+      {
+        var writes = MultiAdapterTests.ScriptedAdapter.Requests.Where(r => ((string)r["adr"]).EndsWith("/iolinkmaster/port[1]/iolinkdevice/iolwriteacyclic")).ToList();
+        Assert.Equal(new[] { "B0", "B1" }, writes.Select(r => (string)r["data"]["data"]));
+        Assert.All(writes, r => Assert.Equal(2, (int)r["data"]["index"]));
+      }
+      var startStop = (ConfigurationCommand<Classes.ParameterizationConfiguration.CommandTypes.SingleValueCommandType<object>>)ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[4].ConfigurationCommands[0];
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => startStop.CommandType.DeviceParameterDto.DeviceParameter.Value as string == "0", TimeSpan.FromSeconds(10)));
     }
   }
 }
