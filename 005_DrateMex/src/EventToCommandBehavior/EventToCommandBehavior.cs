@@ -1,6 +1,7 @@
 /*
  * Runs a page model command when an event of a view fires (e.g. ItemTapped of a list). The
- * command gets CommandParameter when one is bound, else the event's arguments. The behaviour takes
+ * command gets CommandParameter when it has a value, else the event's arguments (a binding whose
+ * path the page model lacks leaves it null). The behaviour takes
  * the binding context of its view so that its bindings reach the page model.
  */
 using System;
@@ -72,7 +73,7 @@ namespace DrateMex.EventToCommandBehavior
 
         private void OnEvent(object sender, object eventArgs)
         {
-            var parameter = IsSet(CommandParameterProperty) ? CommandParameter : eventArgs;
+            var parameter = CommandParameter ?? eventArgs;
             if (Command != null && Command.CanExecute(parameter))
             {
                 Command.Execute(parameter);

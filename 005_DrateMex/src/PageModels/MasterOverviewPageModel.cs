@@ -1,6 +1,7 @@
 /*
  * Page model of the master overview of a multi adapter: reads the IO-Link master's details, turns
- * them into one tile per port and has the page build its tiles; blinks the master's LED; a tapped
+ * them into one tile per port and has the page build its tiles, then subscribes to the ports' change
+ * events (PortChangeListener shows them); blinks the master's LED; a tapped
  * port with a device opens the cockpit for that device's sensor type, with the cockpit parameters
  * of the device; the master tile opens the master's parameters.
  */
@@ -10,6 +11,7 @@ using System.Linq;
 using System.Timers;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.PageModels.Common;
 using DrateMex.PageModels.MultiAdapter.DTISensorPageModels;
 using DrateMex.PageModels.MultiAdapter.LRSensorPageModels;
 using DrateMex.PageModels.MultiAdapter.TNSensorPageModels;
@@ -155,6 +157,7 @@ namespace DrateMex.PageModels
                     };
                     MasterOverviewPage.generateTiles?.Invoke();
                     MasterOverviewPage.dataLoaded?.Invoke();
+                    IoTPortEventService.Instance.SubscribeToPortChangeEvents(tiles.Count, new List<int>(), PortChangeListener.PortChangeEventCallback);
                 }
                 await HideWaitPopup();
             });

@@ -55,6 +55,8 @@ namespace PlugCommandApi.IoTCommandServices
 
         private void CrossBluetooth_DeviceDisconnected(object sender, ApiResponse<BluetoothConnection> e)
         {
+            CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
+            commandSubscription?.Dispose();
             _instance = null; 
         }
 

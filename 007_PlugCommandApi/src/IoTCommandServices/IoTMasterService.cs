@@ -72,6 +72,8 @@ namespace PlugCommandApi.IoTCommandServices
         private void CrossBluetooth_DeviceDisconnected(object sender, Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<BluetoothConnection> e)
         {
             CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
+            commandSubscription?.Dispose();
+            _commandSubscription?.Dispose();
             _instance = null;
         }
 

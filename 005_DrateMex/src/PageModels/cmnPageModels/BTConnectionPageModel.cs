@@ -50,6 +50,7 @@ namespace DrateMex.PageModels.cmnPageModels
             }
         }
 
+        /// <summary>The page hides its adapter list while this is true (it binds it inverted, as IsVisibleImage).</summary>
         public bool IsListViewVisible
         {
             get => _isListViewVisible;
@@ -132,7 +133,6 @@ namespace DrateMex.PageModels.cmnPageModels
                 device.FadeByValue = 1.0;
                 AvailableBluetoothConnections.Add(device);
                 IsVisibleImage = true;
-                IsListViewVisible = true;
             });
         }
 

@@ -1,7 +1,8 @@
 /*
  * Handles the start page's own events: each time the page appears it loads the themed product
  * image, a back press closes an open popup instead of leaving the page, and taps on the main
- * layout are counted so that every sixth tap toggles mocked Bluetooth. The menu and connect
+ * layout are counted so that every sixth tap toggles mocked Bluetooth (and with it the mock
+ * configuration of the scan page and the mock client). The menu and connect
  * actions run through bound commands.
  */
 using System;
@@ -66,6 +67,11 @@ namespace DrateMex.Pages.cmnPages
             if (_tapcount == 6)
             {
                 CrossBluetooth.UseMock = !CrossBluetooth.UseMock;
+                // Mock mode shows the mock configuration on the scan page and starts the mock
+                // client, as the configuration's switch does.
+                App.ShowMockApiSettings = CrossBluetooth.UseMock;
+                if (CrossBluetooth.UseMock)
+                    System.Threading.Tasks.Task.Run(() => MockApiClientLib.MockApiClient.Instance.Initialize());
                 _tapcount = 0;
             }
         }

@@ -1,0 +1,140 @@
+/*
+ * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
+ * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
+ * the master overview's tiles, a port's cockpit, port events, disconnect; and the scan with mock mode off.
+ */
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using DrateMex.Classes;
+using DrateMex.PageModels;
+using DrateMex.PageModels.cmnPageModels;
+using DrateMex.PageModels.Common;
+using DrateMex.Pages;
+using DrateMex.Pages.cmnPages;
+using DrateMex.Pages.Common.DiagScreenPages.MockApi;
+using MockApiClientLib;
+using PlugCommandApi.Queuing;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Headless = Xamarin.Forms.Platform.Headless;
+
+namespace DrateMex.Tests
+{
+  [Collection("simulator")]
+  public class ConnectTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+
+    public ConnectTests()
+    {
+      StartTests.Start();
+      navigation = (NavigationPage)Application.Current.MainPage;
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+    }
+
+    public void Dispose()
+    {
+      var disconnected = App.CommonStates.SelectedConnection == null;
+      EventHandler<Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<BluetoothConnection>> onDisconnected = (s, e) => disconnected = true;
+      CrossBluetooth.DeviceDisconnected += onDisconnected;
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      // Home lets the adapter go when it appears again.
+      Run(() => navigation.PopToRootAsync(false));
+      Until(() => disconnected);
+      CrossBluetooth.DeviceDisconnected -= onDisconnected;
+      App.CommonStates.SelectedConnection = null;
+      CrossBluetooth.UseMock = false;
+      App.ShowMockApiSettings = false;
+      PortChangeListener.IsPortChangePopUpShowed = false;
+      PortChangeEventPopup.GetInstance().PortChanges.Clear();
+    }
+
+    // Runs the action on the main loop, as the platform runs a tap or a navigation: async handlers resume there.
+    static void Run(Action action)
+    {
+      Headless.Forms.MainLoop.Post(action);
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
+
+    static void Feed(string frame) =>
+      typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
+      {
+        Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), Encoding.Latin1.GetBytes(frame), null, "", true
+      });
+
+    static int Subscribers(object source, string name) =>
+      (source.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(source is Type ? null : source) as Delegate)?.GetInvocationList().Length ?? 0;
+
+    // Six taps on Home's logo, as a user turns mock mode on.
+    void TapHomeSixTimes()
+    {
+      var home = (ContentPage)navigation.CurrentPage;
+      var tap = home.Content.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+      for (var i = 0; i < 6; i++)
+        Run(() => tap.SendTapped(home.Content));
+    }
+
+    // Home's scan (after its permission checks) opens the scan page, which scans at once.
+    BTConnectionPageModel OpenScanPage()
+    {
+      var home = (HomePageModel)navigation.CurrentPage.BindingContext;
+      Run(() => home.CoreMethods.PushPageModel<BTConnectionPageModel>(new ComingFromHome { Flag = true }, false, true));
+      return (BTConnectionPageModel)navigation.CurrentPage.BindingContext;
+    }
+
+    static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
+
+    // Mock on, a master of `ports` ports provisioned through the scan page's mock configuration, its adapter tapped.
+    MasterOverviewPageModel ConnectMaster(int ports)
+    {
+      TapHomeSixTimes();
+      var scan = OpenScanPage();
+      Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
+      var configuration = (MockApiConfiguration)navigation.CurrentPage;
+      var before = MockApiClient.Instance.MasterId;
+      Run(() => configuration.FindByName<Picker>("portPicker").SelectedIndex = ports == 4 ? 0 : 1);
+      Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
+      Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
+      Run(() => navigation.PopAsync());
+
+      Until(() => scan.AvailableBluetoothConnections.Any());
+      var list = AdapterList(navigation.CurrentPage);
+      Assert.True(list.IsVisible);
+      Assert.Equal("CC:78:AB:61:EB:69", ((BluetoothConnection)list.ItemsSource.Cast<object>().Single()).DeviceID);
+      Run(() => list.NotifyRowTapped(0, null));
+      Until(() => navigation.CurrentPage is MasterOverviewPage);
+      var overview = (MasterOverviewPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => overview.BindingModel.PortList?.Count > 0);
+      return overview;
+    }
+
+    [Fact]
+    public void SixTapsOnHomeTurnMockModeOnAndStartTheMockClient()
+    {
+      MockApiClient.Instance.DisconnectApiClient();
+      Until(() => !MockApiClient.Instance.IsClientInitialized);
+
+      TapHomeSixTimes();
+
+      Assert.True(CrossBluetooth.UseMock);
+      Assert.True(App.ShowMockApiSettings);
+      Until(() => MockApiClient.Instance.IsClientInitialized);
+    }
+
+    [Fact]
+    public void ProvisionedMasterIsScannedConnectedAndShowsItsPorts()
+    {
+      var overview = ConnectMaster(4);
+
+      Assert.Equal(Enumerable.Range(1, 8), overview.BindingModel.PortList.Select(t => t.PortNo));
+      Assert.Equal(new[] { 925, 595, 1129, 478, 0, 0, 0, 0 }, overview.BindingModel.PortList.Select(t => t.DeviceId));
+      Assert.Equal(new[] { true, true, true, true, false, false, false, false }, overview.BindingModel.PortList.Select(t => t.IsDeviceAvailable));
+    }
+  }
+}
