@@ -58,7 +58,7 @@ namespace DrateMex.PageModels.cmnPageModels
                 Xamarin.Forms.Device.StartTimer(new TimeSpan(0, 0, 0, 0, App.BouncePreventionTime), TimerElapsed);
                 if (value.Title == pvrResource.DlgStorageDataTitle)
                 {
-                    this.CoreMethods.PushPageModel<LocalStoragePageModel>(true);
+                    this.CoreMethods.PushPageModel<StorageDataPageModel>(true);
                 }
                 else if (value.Title == pvrResource.DlgUpdateIODDTitle)
                 {

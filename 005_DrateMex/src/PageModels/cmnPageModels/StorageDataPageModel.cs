@@ -1,6 +1,7 @@
 /*
- * Page model of the storage data page (Home menu "Storage data"): a menu of the stored data; its
- * entry opens the local storage of recorded files. The three-dot icon opens the message settings.
+ * Page model of the storage data page (Home menu and Files tab "Storage data"): a menu of the kinds of
+ * stored files (recordings, parametrization files, BLOB files); an entry opens the local storage
+ * listing the files of its kind. The three-dot icon opens the message settings.
  */
 using System;
 using System.Collections.Generic;
@@ -39,10 +40,7 @@ namespace DrateMex.PageModels.cmnPageModels
                 }
                 _lockCommand = true;
                 Xamarin.Forms.Device.StartTimer(new TimeSpan(0, 0, 0, 0, App.BouncePreventionTime), () => _lockCommand = false);
-                if (value.Title == pvrResource.CmnDlgLocalStorageHeader)
-                {
-                    CoreMethods.PushPageModel<LocalStoragePageModel>(true);
-                }
+                CoreMethods.PushPageModel<LocalStoragePageModel>(value.Title);
                 RaisePropertyChanged(nameof(SelectedMenuItem));
             }
         }
@@ -52,7 +50,12 @@ namespace DrateMex.PageModels.cmnPageModels
         public override void Init(object initData)
         {
             base.Init(initData);
-            MenuItemList = new List<MenuItem> { new MenuItem(pvrResource.CmnDlgLocalStorageHeader, pvrResource.CmnDlgLocalStorageDesc) };
+            MenuItemList = new List<MenuItem>
+            {
+                new MenuItem(pvrResource.TxtRecordings, null),
+                new MenuItem(pvrResource.TxtParametrizationFiles, null),
+                new MenuItem(pvrResource.TxtBlobFiles, null)
+            };
         }
     }
 }
