@@ -30,7 +30,7 @@ namespace DrateMex.Tests
     // As at the app's start: the services log their errors.
     public PlugCommandMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
 
-    static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
+    internal static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;
@@ -41,7 +41,7 @@ namespace DrateMex.Tests
         await Task.Delay(20);
     }
 
-    static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)
+    internal static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)
     {
       request.CommandId = Util.GetCommandId();
       var replied = new TaskCompletionSource<IoTCommandResponseEventArgs>();

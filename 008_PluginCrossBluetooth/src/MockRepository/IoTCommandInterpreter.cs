@@ -110,7 +110,7 @@ namespace Plugin.CrossBluetooth.MockRepository
 
                         DataResponse dr = new DataResponse();
                         dr.data = new Data();
-                        dr.code = 200;
+                        dr.code = result.HasError ? 531 : 200;
                         dr.adr = jsonObj.Value<string>("adr");
                         dr.cid = jsonObj.Value<int>("cid");
                         dr.data.value = result.Value;

@@ -673,7 +673,7 @@ namespace DrateMex.POC_Area.PageModels
                     OldMultiAdapterName = MultiAdapterName;
                     Application.Current.Properties["LastNameChangedBTDevice"] = MultiAdapterName;
                     CrossBluetooth.Current.GetBluetoothConnection().DeviceName = MultiAdapterName;
-                    MessagingCenter.Send(new PlugNamePageBackPressedMessage(), "PlugNameReceivedMessage");
+                    MessagingCenter.Send(new PlugNameReceivedMessage(), "PlugNameReceivedMessage");
                 }
                 if (!string.IsNullOrEmpty(AppSpecificTag) && OldAppSpecificTag != AppSpecificTag)
                 {

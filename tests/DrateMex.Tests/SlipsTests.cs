@@ -1,0 +1,89 @@
+/*
+ * Plain slips mended in place: each test fails with the slip back in.
+ */
+using System;
+using System.Linq;
+using System.Reflection;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ProcessValueProvider;
+using DrateMex.Platform;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Models.IoTCore.Request;
+using PlugCommandApi.Enums;
+using Plugin.CrossBluetooth;
+using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
+using Adapter = DrateMex.Tests.MultiAdapterTests.ScriptedAdapter;
+
+namespace DrateMex.Tests
+{
+  public class SlipsTests : IDisposable
+  {
+    readonly int? port;
+
+    public SlipsTests()
+    {
+      Headless.Forms.Init();
+      AppStartup.Init();
+      port = App.SelectedPortNumber;
+      Adapter.Answer = r => (200, null);
+      lock (Adapter.Requests)
+        Adapter.Requests.Clear();
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, Adapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+    }
+
+    public void Dispose()
+    {
+      ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      ProcessValueParser.DeviceIDInDecimal = 0;
+      App.SelectedPortNumber = port;
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    // The cockpits of MVQ (595) and TCC (1129) read input data only; DTI (967) reads its output data too.
+    [Theory]
+    [InlineData(595, false)]
+    [InlineData(1129, false)]
+    [InlineData(967, true)]
+    public void ProcessDataSubscriptionWatchesOutputDataOnlyForCockpitsThatReadIt(int deviceId, bool pdout)
+    {
+      ProcessValueParser.DeviceIDInDecimal = deviceId;
+      App.SelectedPortNumber = 2;
+
+      ProcessValueSingleton.Instance.SubscribeToIoTEvents();
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => { lock (Adapter.Requests) return Adapter.Requests.Any(r => ((string)r["adr"]).EndsWith("iolinklbevent/datachanged/subscribe")); }, TimeSpan.FromSeconds(10)));
+      lock (Adapter.Requests)
+      {
+        var paths = Adapter.Requests.First(r => ((string)r["adr"]).EndsWith("iolinklbevent/datachanged/subscribe"))["data"]["paths"].Select(p => (string)p).ToList();
+        Assert.Contains("/iolinkmaster/port[2]/iolinkdevice/pdin", paths);
+        Assert.Equal(pdout, paths.Contains("/iolinkmaster/port[2]/iolinkdevice/pdout"));
+      }
+    }
+  }
+
+  [Collection("simulator")]
+  public class SlipsMockTests
+  {
+    public SlipsMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+
+    // A device's refusal of an ISDU read reaches the app as an IO-Link error, not as a 200 with no value.
+    [Fact]
+    public async System.Threading.Tasks.Task RefusedReadThroughTheMockComesBackAsAnError()
+    {
+      await PlugCommandMockTests.ProvisionTwoPortMaster();
+      CrossBluetooth.UseMock = true;
+      try
+      {
+        var reply = await PlugCommandMockTests.Send(new IoTCoreRequest().CreateIoLinkReadCommand(1, 99, 0));
+
+        Assert.NotEqual(200, reply.ResponseCode);
+      }
+      finally
+      {
+        CrossBluetooth.UseMock = false;
+      }
+    }
+  }
+}
