@@ -24,6 +24,8 @@ namespace DrateMex.Tests
 
     public SlipsTests()
     {
+      // App's statics (read by the process-value subscription) take their folders from here on first use.
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrateMexSlipsTests-" + Environment.ProcessId));
       Headless.Forms.Init();
       AppStartup.Init();
       port = App.SelectedPortNumber;

@@ -37,7 +37,14 @@ namespace DrateMex.Tests
 
     static void ClearStore()
     {
+      // App keeps the store of the first class that used it (its statics): that store goes too.
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
+      Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
+      AppStartup.Init();
+      var store = (string)typeof(DrateMex.Classes.Sqlite.Sqlite).GetProperty("DatabasePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.Database);
       SqliteConnection.ClearAllPools();
+      foreach (var file in new[] { store, store + "-wal", store + "-shm" })
+        File.Delete(file);
       if (Directory.Exists(dataRoot))
         Directory.Delete(dataRoot, true);
     }
