@@ -37,6 +37,9 @@ namespace DrateMex.Tests
 
     static void ClearStore()
     {
+      SqliteConnection.ClearAllPools();
+      if (Directory.Exists(dataRoot))
+        Directory.Delete(dataRoot, true);
       // App keeps the store of the first class that used it (its statics): that store goes too.
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
       Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
@@ -45,8 +48,6 @@ namespace DrateMex.Tests
       SqliteConnection.ClearAllPools();
       foreach (var file in new[] { store, store + "-wal", store + "-shm" })
         File.Delete(file);
-      if (Directory.Exists(dataRoot))
-        Directory.Delete(dataRoot, true);
     }
 
     [Fact]
