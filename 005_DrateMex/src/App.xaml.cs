@@ -11,6 +11,7 @@
 using System;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using FreshMvvm;
 using DrateMex.Classes;
@@ -63,6 +64,7 @@ namespace DrateMex
         public static string requestHeaderKey = "YOUR_API_KEY";
         public static bool isCatalogueDownloadDialoguePushed = false;
         private AppSettings _appSettings;
+        private CancellationTokenSource _downloadCancellation;
         public static int?   SelectedPortNumber= 0;
         /// <summary>
         /// Yields null when CommonStates or its SelectedConnection is null. It does not throw.
@@ -284,6 +286,17 @@ namespace DrateMex
 
                 MessagingCenter.Unsubscribe<SwitchToFilesTabMessage>(this, "SwitchToFilesTab");
                 MessagingCenter.Subscribe<SwitchToFilesTabMessage>(this, "SwitchToFilesTab", SwitchToFilesTabMessageReceived);
+
+                // The IODD catalogue download the pages ask for where they do not run it themselves.
+                MessagingCenter.Unsubscribe<StartDownloadingTaskMessage>(this, Constants.MessagingkeyStartDownloadingTaskMessage);
+                MessagingCenter.Subscribe<StartDownloadingTaskMessage>(this, Constants.MessagingkeyStartDownloadingTaskMessage, async message =>
+                {
+                    _downloadCancellation = new CancellationTokenSource();
+                    await new Classes.IODDDownload.IODDCatalogueDownloadHelper().DownloadIODDs(_downloadCancellation.Token, message.iODDCatalogueUpdater);
+                });
+
+                MessagingCenter.Unsubscribe<StopDownloadingTaskMessage>(this, Constants.MessagingKeyStopDownloadingTaskMessage);
+                MessagingCenter.Subscribe<StopDownloadingTaskMessage>(this, Constants.MessagingKeyStopDownloadingTaskMessage, message => _downloadCancellation?.Cancel());
             }
             catch (Exception ex)
             {

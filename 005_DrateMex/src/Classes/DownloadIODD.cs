@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using DrateMex.Pages;
 using DrateMex.Resources.Localization;
 using Rg.Plugins.Popup.Services;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 
 namespace DrateMex.Classes
 {
@@ -59,6 +60,7 @@ namespace DrateMex.Classes
                     FileName = ioddName.Replace("-de.xml", ".xml"),
                     DownloadDate = DateTime.Now
                 });
+                IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Util.GetIODDFolderPath(vendorId.ToString(), deviceId.ToString(), false));
                 return true;
             }
             catch (Exception exception)

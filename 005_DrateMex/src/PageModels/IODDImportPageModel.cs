@@ -18,6 +18,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Globalization;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 
 using CommonStates = DrateMex.Models.CommonStates;
 
@@ -418,6 +419,7 @@ namespace DrateMex.PageModels
                                                 }
                                             }
                                         }
+                                        IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Util.GetIODDFolderPath(vendorId.ToString(), deviceId.ToString(), false));
                                     }
                                 }
                             }
@@ -470,6 +472,7 @@ namespace DrateMex.PageModels
                             {
                                 ex.WriteExceptionToConsole(false, "ImportIoddFromPhone");
                             }
+                            IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Util.GetIODDFolderPath(vendorId.ToString(), deviceId.ToString(), false));
                             if (isIoddImportedFromPhoneSuccessfully)
                             {
                                 await ShowMessage(cmnLocalization.pvrResource.DlgIoddImportedSuccessfullyFromPhone);
@@ -666,6 +669,7 @@ namespace DrateMex.PageModels
                 {
                     ex.WriteExceptionToConsole(false, "ImportIoddOnline");
                 }
+                IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Util.GetIODDFolderPath(content.VendorId.ToString(), content.DeviceId.ToString(), false));
                     return cmnLocalization.pvrResource.DlgIODDDownloaded;
                 
             }

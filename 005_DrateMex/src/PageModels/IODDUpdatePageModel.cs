@@ -362,7 +362,6 @@ namespace DrateMex.PageModels
                 {
                     IODDCatalogueDownloadHelper downloadHelper = new IODDCatalogueDownloadHelper();
                     await downloadHelper.DownloadIODDs(new CancellationTokenSource().Token, _iODDCatalogueUpdater).ConfigureAwait(true);
-                    CloseProgress();
                     LastUpdatedDate = _iODDCatalogueUpdater.GetLastUpdatedInfo(true);
                 }
                 else if (Device.RuntimePlatform == "iOS")
