@@ -14,6 +14,7 @@ using DrateMex.Classes.Messages;
 using DrateMex.Classes.Sqlite;
 using DrateMex.Models;
 using DrateMex.PageModels;
+using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Platform;
 using DrateMex.Resources.Themes.cmnThemes;
 using FreshMvvm;
@@ -32,7 +33,7 @@ namespace DrateMex.Tests
     readonly string finderUrl = Constants.IoddFinderUrl;
     readonly NavigationPage navigation;
     readonly IServiceIoddFiles library;
-    readonly bool settingsAdded;
+    readonly bool settingsAdded, promptPushed;
     WebApplication finder;
     int archiveRequests;
     readonly ManualResetEventSlim archiveReleased = new ManualResetEventSlim(true);
@@ -49,6 +50,7 @@ namespace DrateMex.Tests
       Headless.Forms.LoadApplication(app);
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       ClearCatalogue();
+      promptPushed = App.isCatalogueDownloadDialoguePushed;
       // The app's start stores its settings; where no start has, one record stands in for them until Dispose.
       settingsAdded = App.Database.GetAppSettings() == null;
       if (settingsAdded)
@@ -70,6 +72,7 @@ namespace DrateMex.Tests
       ClearCatalogue();
       library.SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
       IODDCatalogueUpdater.Instance._isDownloadingCancellationRequested = IODDCatalogueUpdater.Instance._isDownloadingInProgress = false;
+      App.isCatalogueDownloadDialoguePushed = promptPushed;
       if (settingsAdded)
       {
         using var db = new DatabaseContext((string)typeof(Sqlite).GetProperty("DatabasePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.Database));
@@ -179,12 +182,22 @@ namespace DrateMex.Tests
       Assert.Empty(Recorded());
     }
 
-    [Fact]
-    public void AVendorWithNoDevicesEndsInTheDeviceListFailure()
+    // From the update page's button, and from the catalogue prompt Home shows while no catalogue was loaded.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AVendorWithNoDevicesEndsInTheDeviceListFailure(bool fromHome)
     {
       StartFinder("Iodd");
-      var pageModel = Show<IODDUpdatePageModel>();
-      Run(() => pageModel.UpdateIoddCommand.Execute(null));
+      if (fromHome)
+      {
+        App.isCatalogueDownloadDialoguePushed = false;
+        Show<HomePageModel>();
+        Until(() => TopDialog()?.Caption == Text("DlgLoadIODDCatalogue"));
+        Run(() => TopDialog().PosCommand.Execute(null));
+      }
+      else
+        Run(() => Show<IODDUpdatePageModel>().UpdateIoddCommand.Execute(null));
 
       Until(() => TopDialog()?.Caption == Text("DlgDeviceListFailed"));
       Assert.Empty(Catalogue());

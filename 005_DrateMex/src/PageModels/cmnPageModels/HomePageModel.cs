@@ -237,7 +237,6 @@ namespace DrateMex.PageModels.cmnPageModels
                     CancellationTokenSource ts = new CancellationTokenSource();
                     CancellationToken ct = ts.Token;
                     await helper.DownloadIODDs(ct, iODDCatalogueUpdater);
-                    CloseProgress();
                 }
                 else if (Device.RuntimePlatform == Device.iOS)
                 {
@@ -300,7 +299,7 @@ namespace DrateMex.PageModels.cmnPageModels
             try
             {
                 CloseProgress();
-                await ShowMessage(title, text);
+                Device.BeginInvokeOnMainThread(async () => await ShowMessage(title, text));
             }
             catch(Exception ex)
             {
