@@ -32,6 +32,8 @@ namespace DrateMex.Tests
     public ConnectTests()
     {
       StartTests.Start();
+      // The cockpits read their devices' parameters through the IODD library: the tests begin behind its gate.
+      IoddParserTests.Open();
       navigation = (NavigationPage)Application.Current.MainPage;
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
     }
@@ -135,6 +137,33 @@ namespace DrateMex.Tests
       Assert.Equal(Enumerable.Range(1, 8), overview.BindingModel.PortList.Select(t => t.PortNo));
       Assert.Equal(new[] { 925, 595, 1129, 478, 0, 0, 0, 0 }, overview.BindingModel.PortList.Select(t => t.DeviceId));
       Assert.Equal(new[] { true, true, true, true, false, false, false, false }, overview.BindingModel.PortList.Select(t => t.IsDeviceAvailable));
+    }
+  
+    [Fact]
+    public void TappedPortOpensTheCockpitOfItsSensorType()
+    {
+      var overview = ConnectMaster(8);
+      var opened = new System.Collections.Generic.List<Type>();
+
+      foreach (var tile in overview.BindingModel.PortList)
+      {
+        Run(() => overview.NavigateToCockpitScreenCommand.Execute(tile));
+        Headless.Forms.MainLoop.RunUntil(() => !(navigation.CurrentPage is MasterOverviewPage), TimeSpan.FromSeconds(10));
+        opened.Add(navigation.CurrentPage.BindingContext.GetType());
+        while (!(navigation.CurrentPage is MasterOverviewPage))
+          Run(() => navigation.PopAsync(false));
+        // A second tap within App.BouncePreventionTime is ignored.
+        Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(App.BouncePreventionTime));
+      }
+
+      // Provisioned devices 925, 595, 1129, 478, 706, 1028, 967, 1367.
+      Assert.Equal(new[]
+      {
+        typeof(POC_Area.PageModels.GenericCockpitCarouselPageModel), typeof(POC_Area.PageModels.CockpitCarouselPageModel),
+        typeof(POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.LRSensorPageModels.LRCockpitCarouselHolderPageModel),
+        typeof(PageModels.MultiAdapter.TNSensorPageModels.TNCockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel),
+        typeof(PageModels.MultiAdapter.DTISensorPageModels.DTICockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel),
+      }, opened);
     }
   }
 }

@@ -180,10 +180,12 @@ namespace DrateMex.PageModels
                 ProcessValueParser.VendorIDInDecimal = tile.VendorId;
                 Controls.HamburgerSlideMenu.HamburgerSlideMenu.SensorAppTag = tile.ApplicationTag;
 
+                // Resolving through ServiceProvider registers the services every cockpit's page model is built with.
+                var templateParametersProvider = ServiceProvider.Resolve<ITemplateParametersProvider>();
                 List<ProcessParameterModel> cockpitParameters = null;
                 if (IsKnownSensor(tile.DeviceId))
                 {
-                    cockpitParameters = ServiceProvider.Resolve<ITemplateParametersProvider>()
+                    cockpitParameters = templateParametersProvider
                         .InitDeviceDetails(tile.VendorIdString, tile.DeviceIdString, tile.ArticleNumber, cmnLocalization.pvrResource.Culture?.Name)
                         .GetCockpitParameters();
                 }
