@@ -93,10 +93,13 @@ namespace DrateMex.Tests
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
     // Mock on, a master of `ports` ports provisioned through the scan page's mock configuration, its adapter tapped.
-    MasterOverviewPageModel ConnectMaster(int ports)
+    MasterOverviewPageModel ConnectMaster(int ports, BTConnectionPageModel scan = null)
     {
-      TapHomeSixTimes();
-      var scan = OpenScanPage();
+      if (scan == null)
+      {
+        TapHomeSixTimes();
+        scan = OpenScanPage();
+      }
       Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
       var configuration = (MockApiConfiguration)navigation.CurrentPage;
       var before = MockApiClient.Instance.MasterId;
@@ -142,28 +145,68 @@ namespace DrateMex.Tests
     [Fact]
     public void TappedPortOpensTheCockpitOfItsSensorType()
     {
-      var overview = ConnectMaster(8);
-      var opened = new System.Collections.Generic.List<Type>();
+      var overview = ConnectMaster(4);
 
-      foreach (var tile in overview.BindingModel.PortList)
+      // Port 1 holds device 925, a sensor of no known type (the known types' holders: CockpitTests, LiveTests).
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => !(navigation.CurrentPage is MasterOverviewPage));
+
+      Assert.IsType<POC_Area.PageModels.GenericCockpitCarouselPageModel>(navigation.CurrentPage.BindingContext);
+      Assert.Equal(1, App.SelectedPortNumber);
+    }
+
+    [Fact]
+    public void PortEventFromTheAdapterReachesThePortChangePopup()
+    {
+      ConnectMaster(4);
+
+      // The adapter's event for port 2's subscription (command id 4): the device was removed.
+      Feed("{\"code\":80,\"cid\":4,\"adr\":\"/p_2_e\",\"data\":{\"cnt\":1,\"payload\":{\"/iolinkmaster/port[2]/portevent\":{\"code\":200,\"data\":\"0001\"}}}}");
+      Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is PortChangeEventPopup popup && popup.PortChanges.Any());
+
+      var change = PortChangeEventPopup.GetInstance().PortChanges.Single();
+      Assert.Equal(("2", "Device 595", PlugCommandApi.Constants.PortEventType.DeviceRemoved), (change.PortNo, change.ProductName, change.PortEventType));
+    }
+
+    [Fact]
+    public void DisconnectReturnsToTheScanPageAndAReconnectDoesNotDoubleTheSubscriptions()
+    {
+      var handlers = new System.Collections.Generic.List<int>();
+      for (var i = 0; i < 2; i++)
       {
-        Run(() => overview.NavigateToCockpitScreenCommand.Execute(tile));
-        Headless.Forms.MainLoop.RunUntil(() => !(navigation.CurrentPage is MasterOverviewPage), TimeSpan.FromSeconds(10));
-        opened.Add(navigation.CurrentPage.BindingContext.GetType());
-        while (!(navigation.CurrentPage is MasterOverviewPage))
-          Run(() => navigation.PopAsync(false));
-        // A second tap within App.BouncePreventionTime is ignored.
-        Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(App.BouncePreventionTime));
+        var overview = ConnectMaster(4, i == 0 ? null : (BTConnectionPageModel)navigation.CurrentPage.BindingContext);
+        var disconnected = false;
+        EventHandler<Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<BluetoothConnection>> onDisconnected = (s, e) => disconnected = true;
+        CrossBluetooth.DeviceDisconnected += onDisconnected;
+        Run(() => overview.OnDisconnectClicked());
+        Run(() => ((Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).PosCommand.Execute(null));
+        Until(() => disconnected && navigation.CurrentPage is BTConnectionPage);
+        CrossBluetooth.DeviceDisconnected -= onDisconnected;
+        handlers.Add(Subscribers(QueueProcessor.Instance, "CommandResponseReceived"));
       }
 
-      // Provisioned devices 925, 595, 1129, 478, 706, 1028, 967, 1367.
-      Assert.Equal(new[]
+      Assert.Equal(handlers[0], handlers[1]);
+    }
+
+    [Fact]
+    public void ScanWithMockModeOffFindsNoAdapter()
+    {
+      var stopped = false;
+      var receiver = new object();
+      MessagingCenter.Subscribe<BTConnectionPageModel, bool>(receiver, "BluetoothScanning", (sender, scanning) => stopped |= !scanning);
+      try
       {
-        typeof(POC_Area.PageModels.GenericCockpitCarouselPageModel), typeof(POC_Area.PageModels.CockpitCarouselPageModel),
-        typeof(POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.LRSensorPageModels.LRCockpitCarouselHolderPageModel),
-        typeof(PageModels.MultiAdapter.TNSensorPageModels.TNCockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel),
-        typeof(PageModels.MultiAdapter.DTISensorPageModels.DTICockpitCarouselHolderPageModel), typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel),
-      }, opened);
+        var scan = OpenScanPage();
+        Until(() => stopped);
+
+        Assert.False(CrossBluetooth.UseMock);
+        Assert.Empty(scan.AvailableBluetoothConnections);
+        Assert.False(scan.IsVisibleImage);
+      }
+      finally
+      {
+        MessagingCenter.Unsubscribe<BTConnectionPageModel, bool>(receiver, "BluetoothScanning");
+      }
     }
   }
 }
