@@ -70,8 +70,8 @@ namespace DrateMex.Tests
         Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), Encoding.Latin1.GetBytes(frame), null, "", true
       });
 
-    static int Subscribers(object source, string name) =>
-      (source.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(source is Type ? null : source) as Delegate)?.GetInvocationList().Length ?? 0;
+    static int ResponseHandlers() =>
+      (typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) as Delegate)?.GetInvocationList().Length ?? 0;
 
     // Six taps on Home's logo, as a user turns mock mode on.
     void TapHomeSixTimes()
@@ -182,7 +182,9 @@ namespace DrateMex.Tests
         Run(() => ((Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).PosCommand.Execute(null));
         Until(() => disconnected && navigation.CurrentPage is BTConnectionPage);
         CrossBluetooth.DeviceDisconnected -= onDisconnected;
-        handlers.Add(Subscribers(QueueProcessor.Instance, "CommandResponseReceived"));
+        // Rx lets go of an event handler a moment after its subscription is disposed.
+        Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromSeconds(1));
+        handlers.Add(ResponseHandlers());
       }
 
       Assert.Equal(handlers[0], handlers[1]);

@@ -147,12 +147,13 @@ namespace MockApiClientLib
         }
 
         /// <summary>
-        /// Stops the current connection, if one was built. The method is async void, so callers
-        /// cannot await it or observe when it finishes.
+        /// Stops the current connection, if one was built and is not closed already (a closed one
+        /// is disposed by Connection_Closed). The method is async void, so callers cannot await it
+        /// or observe when it finishes.
         /// </summary>
         public async void DisconnectApiClient()
         {
-            if (Connection != null)
+            if (Connection != null && Connection.State != HubConnectionState.Disconnected)
                 await Connection.StopAsync();
         }
 

@@ -108,6 +108,12 @@ namespace DrateMex.PageModels.cmnPageModels
                 AvailableBluetoothConnections.Clear();
                 IsVisibleImage = false;
                 IsListViewVisible = false;
+                // As the other page models do before Bluetooth work; the check also fetches the phone's adapter.
+                if (!CrossBluetooth.Current.IsBluetoothEnabled())
+                {
+                    Util.ShowBluetoothOffError(this, pvrResource.DlgBluetoothError);
+                    return;
+                }
                 MessagingCenter.Send(this, "BluetoothScanning", true);
                 await CrossBluetooth.Current.ScanBluetoothDevicesAsync(ScanTimeout);
             }
