@@ -4,6 +4,9 @@
  * requests for the multi adapter are handed to the QueueProcessor; their replies arrive later
  * through QueueProcessor.CommandResponseReceived.
  */
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.BTPlug;
 using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Classes.Exceptions;
@@ -73,14 +76,24 @@ namespace PlugCommandApi
             if (command == null)
                 throw new CommandNotFoundException();
 
-            // The data objects the callers pass already have the shape of the request's data field.
+            // The data objects the callers pass have the shape of the request's data field, except the
+            // index of an acyclic read (Index/SubIndex in either case) and a hex string to set (newvalue).
+            var value = data == null ? null : JObject.FromObject(data);
+            var index = value?.GetValue("index", StringComparison.OrdinalIgnoreCase);
             ICommandRequest request = data == null
                 ? (ICommandRequest)new JsonRequestNoData { adr = command.Url }
+                : btPlugCommand == BtPlugCommandEnum.IOLinkReadAcyclic && index != null
+                ? new JsonRequestWithIndexData { adr = command.Url, data = new JsonIndexData { index = (ushort)index, subindex = (byte)(value.GetValue("subindex", StringComparison.OrdinalIgnoreCase) ?? 0) } }
+                : value["HexString"] != null
+                ? new JsonRequestWithData { adr = command.Url, data = new JsonData { newvalue = (string)value["HexString"] } }
                 : new JsonRequestWithData { adr = command.Url, data = data };
             var result = BtCommandDispatcher.Instance.SendCommandToPlug(request, btPlugCommand).Result;
 
             if (returnBytesOnly)
                 return new CommandResponseEventArgs { Command = btPlugCommand, Content = result?.ResponseBytes, HasError = result == null || !result.IsSuccess };
+            // A read by index answers with the index it was for, as the device information pages step through them.
+            if (request is JsonRequestWithIndexData indexRequest && result?.ResponseBytes != null)
+                return BtCommandDispatcher.Instance.ParseJsonResponseForDeviceInformation(BtCommandDispatcher.Instance.DecodeJson(result.ResponseBytes.ToList()), indexRequest.data.index);
             return BtCommandDispatcher.ExtractResponseResult(result, btPlugCommand);
         }
 

@@ -101,7 +101,8 @@ namespace DrateMex.Pages
 
             // Page content
             var mainLayout = new StackLayout();
-            mainLayout.SetDynamicResource(VisualElement.StyleProperty, "MainGridWithActionBarSubtitle");
+            // MainGridWithActionBarSubtitle is a Grid style; a StackLayout takes its background.
+            mainLayout.SetDynamicResource(VisualElement.BackgroundColorProperty, "DialogBackgroundColor");
             mainLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             mainLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             mainLayout.Margin = new Thickness(0, 0, 0, 0);

@@ -226,7 +226,8 @@ namespace DrateMex.Classes.RecordingClasses
                                 DataSizeInBytes = 0,
                                 DisplayPlugName = BtPlugFileParser.HeaderData.PlugParameters.PlugName,
                                 IsSelected = false,
-                                Name = fileName
+                                Name = fileName,
+                                FilePath = Path.Combine(App.DirectoryService.RecordedDataPath(), fileName + "_port_" + BtPlugFileParser.HeaderData.ports[0].port) + ".csv"
                             };
 
                             await SaveAdaptorFileCsvToDownloads(File).ConfigureAwait(true);

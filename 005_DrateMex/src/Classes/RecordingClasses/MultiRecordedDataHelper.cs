@@ -98,7 +98,8 @@ namespace DrateMex.Classes.RecordingClasses
                             DataSizeInBytes = filesize,
                             DisplayPlugName = _recordInformation.AdaptorName,
                             IsSelected = false,
-                            Name = filenam
+                            Name = filenam,
+                            FilePath = Path.Combine(App.DirectoryService.RecordedDataPath(), filenam) + ".csv"
                         };
                         filelist.Add(details);
                         filesCount++;
