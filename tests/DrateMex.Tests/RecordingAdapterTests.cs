@@ -83,10 +83,8 @@ namespace DrateMex.Tests
 
     public void Dispose()
     {
-      Console.WriteLine("DBG dispose " + string.Join(",", navigation.Navigation.NavigationStack.Select(p => p.GetType().Name)));
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
-      Console.WriteLine("DBG disposed");
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
       ProcessValueParser.VendorIDInDecimal = 0;
@@ -111,8 +109,12 @@ namespace DrateMex.Tests
     static string[] Csv(string port) =>
       File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single()).Select(l => l.TrimEnd('\r')).ToArray();
 
-    static bool CsvWritten(string port) =>
-      Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Length == 1;
+    // The recording is stored once the app offers to share it; the test declines, which ends the download.
+    static void SkipSharing()
+    {
+      Until(() => (PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject)?.Caption == Text("DlgRecordedDataShareCaption"));
+      Run(() => ((Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).NegCommand.Execute(null));
+    }
 
     // A recording of the TS-100 (4711/1001: PDout 1 byte, PDin temperature/level/switch) on port 1: the start time
     // stamp 2026-01-02 03:04:05 for all ports, then one process data object.
@@ -150,7 +152,7 @@ namespace DrateMex.Tests
 
       Run(() => pageModel.LoadPlugFileCommand.Execute(null));
 
-      Until(() => CsvWritten("1") && CsvWritten("2") && PopupNavigation.Instance.PopupStack.Any(p => p is Pages.zennetraPopupPage));
+      SkipSharing();
       var port1 = Csv("1");
       Assert.Contains("SerialNumber;S-1", port1);
       Assert.Contains("Start time;" + new DateTime(2026, 1, 2, 3, 4, 5), port1);
@@ -176,7 +178,8 @@ namespace DrateMex.Tests
 
       Run(() => pageModel.LoadPlugFileCommand.Execute(null));
 
-      Until(() => { Console.WriteLine("DBG tick " + Environment.CurrentManagedThreadId); return CsvWritten("1") && Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Any(); });
+      SkipSharing();
+      Assert.Single(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip"));
       Assert.Equal(0, (int)Plug.Sent("get_stored_data").Single()["data"]["newvalue"]);
       Assert.Contains("02/01/2026 03:04:05.000;25;50;1;7;1;0;;;1", Csv("1"));
     }
