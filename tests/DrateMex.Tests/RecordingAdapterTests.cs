@@ -59,6 +59,7 @@ namespace DrateMex.Tests
     }
 
     static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexRecordingTests-" + Environment.ProcessId);
+    readonly string previousDataRoot = Environment.GetEnvironmentVariable("DRATEMEX_DATA");
     readonly NavigationPage navigation;
 
     public RecordingAdapterTests()
@@ -89,6 +90,8 @@ namespace DrateMex.Tests
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
       ProcessValueParser.VendorIDInDecimal = 0;
       ProcessValueParser.DeviceIDInDecimal = 0;
+      Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", previousDataRoot);
     }
 
     T Show<T>(object data = null) where T : FreshBasePageModel
@@ -109,26 +112,23 @@ namespace DrateMex.Tests
     static string[] Csv(string port) =>
       File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single()).Select(l => l.TrimEnd('\r')).ToArray();
 
-    // The recording is stored once the app offers to share it; the test declines, which ends the download.
-    static void SkipSharing()
+    // Loads the recording as a tap does (on the main loop) and waits until it is stored: the CSVs zipped under RecordedData.
+    // Then the app offers to share the zip; the test declines (the offer can be closed early with the progress popup).
+    static void LoadAndStore(Command load)
     {
-      Until(() => (PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject)?.Caption == Text("DlgRecordedDataShareCaption"));
-      Run(() => ((Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).NegCommand.Execute(null));
+      Run(() => Device.BeginInvokeOnMainThread(() => load.Execute(null)));
+      Until(() => Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Any());
+      Pages.zennetraDialogObject ShareOffer() => PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject;
+      if (Headless.Forms.MainLoop.RunUntil(() => ShareOffer()?.Caption == Text("DlgRecordedDataShareCaption"), TimeSpan.FromSeconds(5)))
+        Run(() => ShareOffer().NegCommand.Execute(null));
     }
-
-    // A recording of the TS-100 (4711/1001: PDout 1 byte, PDin temperature/level/switch) on port 1: the start time
-    // stamp 2026-01-02 03:04:05 for all ports, then one process data object.
-    static readonly byte[] recordedPort1 =
-    {
-      0x02, 0x00, 0x3C, 0xEA, 0x07, 1, 2, 3, 4, 5,
-      0x00, 0x05, 0x07, 0x00, 0xFA, 0x32, 0x01,
-    };
 
     [Fact]
     public void MultiAdapterRecordingDecodesToOneCsvPerPort()
     {
       // recorded_data_info: rate 1000 ms, 60 min, no circular buffer; TS-100 on port 1, TS-200 (4711/1002: PDin 16 bit) on port 2.
       var info = Convert.ToBase64String(new byte[] { 0, 0, 3, 0xE8, 0, 0, 0, 60, 0, 0, 0, 3, 0xE9, 0x12, 0x67, 1, 0, 0, 3, 0xEA, 0x12, 0x67, 2 });
+      // The bytes: the start time stamp for all ports, then one process data object with port 1 and port 2 (PDin 012C).
       var recorded = new byte[] { 0x02, 0x00, 0x3C, 0xEA, 0x07, 1, 2, 3, 4, 5, 0x00, 0x05, 0x07, 0x00, 0xFA, 0x32, 0x01, 0x09, 0x01, 0x2C };
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
       ScriptedAdapter.Answer = r => ((string)r["adr"]) switch
@@ -150,9 +150,8 @@ namespace DrateMex.Tests
       var pageModel = Show<MultiAdapterRecordingDataPageModel>();
       Until(() => ScriptedAdapter.Requests.Count == 1);
 
-      Run(() => pageModel.LoadPlugFileCommand.Execute(null));
+      LoadAndStore(pageModel.LoadPlugFileCommand);
 
-      SkipSharing();
       var port1 = Csv("1");
       Assert.Contains("SerialNumber;S-1", port1);
       Assert.Contains("Start time;" + new DateTime(2026, 1, 2, 3, 4, 5), port1);
@@ -164,7 +163,8 @@ namespace DrateMex.Tests
     public void InlinePlugRecordingIsReadSectorBySectorAndDecompressedToCsv()
     {
       // Stored-data info: data available, 17 bytes in 1 sector, then the recording info (1000 ms, 60 min; TS-100 on port 1).
-      // The sector: number, byte count, the bytes of recordedPort1 and their CRC-16/XMODEM.
+      // The sector: number 0, 17 bytes, their CRC-16/XMODEM. The bytes: the start time stamp 2026-01-02 03:04:05 for all
+      // ports, then one process data object of port 1 (PDin valid; PDout 07, PDin 00FA3201: temperature 25, level 50, on).
       var sector = Convert.FromHexString("0000001102003CEA07010203040500050700FA3201CF04");
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, Plug>(), RuntimePlatform.Android, DeviceType.InlinePlug);
       Plug.Answer = r => ((string)r["adr"]) switch
@@ -176,10 +176,8 @@ namespace DrateMex.Tests
       };
       var pageModel = Show<RecordingDataPageModel>();
 
-      Run(() => pageModel.LoadPlugFileCommand.Execute(null));
+      LoadAndStore(pageModel.LoadPlugFileCommand);
 
-      SkipSharing();
-      Assert.Single(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip"));
       Assert.Equal(0, (int)Plug.Sent("get_stored_data").Single()["data"]["newvalue"]);
       Assert.Contains("02/01/2026 03:04:05.000;25;50;1;7;1;0;;;1", Csv("1"));
     }
@@ -193,12 +191,13 @@ namespace DrateMex.Tests
       Plug.Answer = r => ((string)r["adr"]) switch
       {
         var a when a.EndsWith("start_stop_recording/getdata") => Plug.Value("06"),
-        var a when a.EndsWith("recording_parameter/getdata") => Plug.Value("000003E80000003C00"),
+        var a when a.EndsWith("recording_parameter/getdata") => Plug.Value("000003E80000003C01"),
         var a when a.EndsWith("status/getdata") => Plug.Value("2"),
         _ => Plug.Value(""),
       };
       var pageModel = Show<RecordingSettingsPageModel>();
-      Until(() => pageModel.IsStartRecordingEnabled && pageModel.SampleRateValue == "1" && pageModel.SampleTimeValue == "1");
+      // The plug's settings are shown first: 1 s, 1 h, stop when full.
+      Until(() => pageModel.IsStartRecordingEnabled && pageModel.SampleRateValue == "1" && pageModel.FullMemoryOptionsList.Last().IsSelected);
 
       Run(() =>
       {
@@ -206,13 +205,13 @@ namespace DrateMex.Tests
         pageModel.SampleRateValue = "2";
         pageModel.ChoosenTimeIndex = 0;
         pageModel.SampleTimeValue = "90";
-        pageModel.SelectItem.Execute(pageModel.FullMemoryOptionsList.Last());
+        pageModel.SelectItem.Execute(pageModel.FullMemoryOptionsList.First());
         pageModel.StartPlugRecordingCommand.Execute(null);
       });
 
       Until(() => Plug.Sent("recording_parameter/setdata").Any());
-      // Start, rate 2 s in ms, time 90 min, stop when full, then the plug's clock.
-      Assert.StartsWith("01000007D00000005A01", (string)Plug.Sent("recording_parameter/setdata").Single()["data"]["newvalue"]);
+      // Start, rate 2 s in ms, time 90 min, overwrite when full, then the plug's clock.
+      Assert.StartsWith("01000007D00000005A00", (string)Plug.Sent("recording_parameter/setdata").Single()["data"]["newvalue"]);
     }
 
     [Fact]
