@@ -141,7 +141,7 @@ namespace DrateMex.Tests
         {
           ["data"] = Convert.ToBase64String(recorded.Skip((int)r["data"]["data"]["pos"]).Take((int)r["data"]["data"]["length"]).ToArray()),
         }),
-        var a when a.EndsWith("record/time/getdata") => (200, "2026-01-02 03.04.05"),
+        var a when a.EndsWith("record/time/getdata") => (200, "2026.01.02 03.04.05"), // as record/time/setdata has it
         var a when a.EndsWith("applicationtag/getdata") => (200, "Line 3"),
         var a when a.EndsWith("serial/getdata") => (200, "S-" + a[a.IndexOf('[') + 1]),
         var a when a.EndsWith("iolreadacyclic") => (200, "4142"),
