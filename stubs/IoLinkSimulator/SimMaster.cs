@@ -22,12 +22,17 @@ namespace IoLinkSimulator
         public string ProcessValueOverride { get; set; }
         public DateTime NextProcessValue { get; set; }
         public DateTime NextEvent { get; set; }
+        /// <summary>
+        /// Whether the timed event last sent appeared (the next one disappears).
+        /// </summary>
+        public bool TimedEventActive { get; set; }
     }
 
     public class SimMaster
     {
         /// <summary>
-        /// IO-Link event code 0x8C10 (process variable range overrun), sent on a port's events timer.
+        /// IO-Link event code 0x8C10 (process variable range overrun), sent on a port's events timer,
+        /// appearing and disappearing in turn.
         /// </summary>
         public const int TimedEventCode = 0x8C10;
 

@@ -68,13 +68,21 @@ namespace IoLinkSimulator
             foreach (var port in master.Ports.Values.Where(x => x.Config.EventsTimerInterval > 0 && x.NextEvent <= now))
             {
                 port.NextEvent = now + TimeSpan.FromMilliseconds(port.Config.EventsTimerInterval);
-                await SendEvent(hub.Clients, state, master.Id, port.Config.PortNo, SimMaster.TimedEventCode);
+                port.TimedEventActive = !port.TimedEventActive;
+                await SendEvent(hub.Clients, state, master.Id, port.Config.PortNo, SimMaster.TimedEventCode, port.TimedEventActive);
             }
         }
 
-        public static async Task SendEvent(IHubClients<IClientProxy> clients, SimState state, string masterId, int portNo, int eventCode)
+        /// <summary>
+        /// Sends an IO-Link event as the master's iolinkevent data that the app reads: byte 1 the
+        /// qualifier's mode (appears or disappears) and byte 2 its type (warning), bytes 5 and 6
+        /// the event code, low byte first.
+        /// </summary>
+        public static async Task SendEvent(IHubClients<IClientProxy> clients, SimState state, string masterId, int portNo, int eventCode, bool appears = true)
         {
-            var ioLinkEvent = new IoLinkEvent { PortNo = portNo, EventCode = eventCode.ToString("X4") };
+            var qualifier = (appears ? 0xC0 : 0x80) | 0x20;
+            var data = new byte[] { 0, (byte)qualifier, (byte)qualifier, 0, 0, (byte)eventCode, (byte)(eventCode >> 8) };
+            var ioLinkEvent = new IoLinkEvent { PortNo = portNo, EventCode = Convert.ToHexString(data) };
             foreach (var key in state.EventSubscribers.Keys.Where(x => x.MasterId == masterId && x.PortNo == portNo))
             {
                 await clients.Client(key.ConnectionId).SendAsync("IoLinkEventUpdate", ioLinkEvent);

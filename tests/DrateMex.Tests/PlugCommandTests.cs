@@ -129,7 +129,7 @@ namespace DrateMex.Tests
         var received = await ioLinkEvent.Task.WaitAsync(TimeSpan.FromSeconds(10));
         IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(2);
 
-        Assert.Equal((2, "8C10"), (received.PortNo, received.EventValueInHex));
+        Assert.Equal((2, "00E0E00000108C"), (received.PortNo, received.EventValueInHex));
       }
       finally
       {

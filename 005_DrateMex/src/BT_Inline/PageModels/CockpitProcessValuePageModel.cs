@@ -16,6 +16,7 @@ using DrateMex.Resources.Localization;
 using Newtonsoft.Json;
 using Plugin.CrossBluetooth;
 using Xamarin.Forms;
+using Rg.Plugins.Popup.Services;
 using Command = Xamarin.Forms.Command;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
@@ -423,6 +424,7 @@ namespace DrateMex.BT_Inline.PageModels
                 {
                     CloseWaitingPopup();
                     await Task.Delay(1000);
+                    await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(popup));
                 });
             }
             catch (Exception exception)

@@ -1,11 +1,12 @@
 /*
  * Keeps one shared instance that subscribes to the selected port's process-data changes and raises
  * decoded results. SubscribeToIoTEvents must run first. It hooks the queue processor's response
- * stream, sends a subscribe request under subscription id /pdval1 with command id 1, and registers
- * that id so the stream lets its responses through. Each response with id 1 has its hex input and
+ * stream, sends a subscribe request under subscription id /pdval1 with command id 1 and one for the
+ * port's IO-Link events under the port's event command id, and registers both ids so the stream
+ * lets their responses through. Each response with id 1 has its hex input and
  * output data decoded with the device's description. Input updates are raised at most once per 900
  * ms, while output updates are raised every time. Responses for any other listened id are
- * forwarded as device events. UnsubscribeFromIoTCoreEvents sends the matching unsubscribe request
+ * forwarded as device events. UnsubscribeFromIoTCoreEvents sends the matching unsubscribe requests
  * and disposes the stream subscriptions.
  */
 using PlugCommandApi.Classes.BTPlug;
@@ -108,6 +109,7 @@ namespace DrateMex.Classes.ProcessValueProvider
             AddIoTCoreEventSubscriber();
 
             SubscribeToPdinEvent();
+            SubscribeToIoLinkEvents();
         }
 
         /// <summary>
@@ -169,6 +171,7 @@ namespace DrateMex.Classes.ProcessValueProvider
             // Sends the unsubscribe request for /pdval1 first, then detaches the local stream
             // subscriptions.
             UnsubscribedPdinEvent();
+            UnsubscribedIoLinkEvent();
 
             DisposeOffSubscriptions();
         }

@@ -17,6 +17,7 @@ using PlugCommandApi.Enums;
 using Xamarin.Forms;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
+using Zalrovia.Linerecorder.IoddParserLibrary.Exceptions;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 
 namespace DrateMex.Classes.BTPlug.ProcessValueParser
@@ -76,9 +77,20 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
             }
         }
 
+        /// <summary>
+        /// False also when the IODD library refuses to serve (its licence gate): no IODD can be read then.
+        /// </summary>
         public bool IsIoddAvailable(int vendorId, int deviceId)
         {
-            return IoddServiceFactory.GetInstance().GetIoddServiceFiles().IsIoddInstalled(vendorId.ToString(), deviceId.ToString());
+            try
+            {
+                return IoddServiceFactory.GetInstance().GetIoddServiceFiles().IsIoddInstalled(vendorId.ToString(), deviceId.ToString());
+            }
+            catch (ZennetraDefaultException exception)
+            {
+                exception.WriteExceptionToConsole(false, nameof(IsIoddAvailable));
+                return false;
+            }
         }
 
         /// <summary>

@@ -1,0 +1,157 @@
+/*
+ * Inside an opened cockpit: live process values and IO-Link events of a port of a simulated master
+ * (mock mode), the licence gate's refusal and the inline plug's process data command.
+ */
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ParameterizationConfiguration;
+using DrateMex.Classes.ProcessValueProvider;
+using DrateMex.Pages;
+using DrateMex.Platform;
+using DrateMex.Resources.Themes.cmnThemes;
+using DrateMex.Services;
+using DrateMex.Services.TemplateParameters;
+using FreshMvvm;
+using MockApiClientLib;
+using MockApiClientLib.ClientMasterConfig;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
+using InlinePlug = DrateMex.Tests.PlugCommandTests.InlinePlug;
+
+namespace DrateMex.Tests
+{
+  [Collection("simulator")]
+  public class LiveTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+    // The UI language App sets at its start (pvrResource.Culture), by whose name the IODD texts are chosen.
+    static readonly PropertyInfo culture = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+
+    public LiveTests()
+    {
+      IoddParserTests.Open();
+      culture.SetValue(null, new System.Globalization.CultureInfo("en"));
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+    }
+
+    public void Dispose()
+    {
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      ProcessValueParser.Instance.CleanUpResources();
+      CrossBluetooth.UseMock = false;
+      App.CommonStates.SelectedConnection = null;
+      App.SelectedPortNumber = 0;
+      ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
+      IoddParserTests.Open();
+      culture.SetValue(null, null);
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    static void Run(Action action)
+    {
+      action();
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
+
+    // A two-port simulated master, connected through the mock; its port 2 (vendor 310, device 595)
+    // opened as the master overview does: the SSC cockpit with the device's cockpit parameters.
+    POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      CrossBluetooth.UseMock = true;
+      Assert.True(CrossBluetooth.Current.ConnectDeviceAsync(new BluetoothConnection { AdapterType = PlugType.Multi }).Wait(TimeSpan.FromSeconds(10)));
+      var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
+      configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
+      var before = MockApiClient.Instance.MasterId;
+      MockApiClient.Instance.ProvisionMaster(configuration);
+      Assert.True(Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _)));
+
+      App.SelectedPortNumber = 2;
+      ProcessValueParser.VendorIDInDecimal = 310;
+      ProcessValueParser.DeviceIDInDecimal = 595;
+      var parameters = ServiceProvider.Resolve<ITemplateParametersProvider>().InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters();
+      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(parameters);
+      Run(() => navigation.PushAsync(page));
+      return (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
+    }
+
+    // The inline plug's cockpit, its plug answering every command with the given value.
+    DrateMex.PageModels.CockpitCarouselPageModel OpenInlineCockpit(string value)
+    {
+      InlinePlug.Reply = Encoding.Latin1.GetBytes("{\"adr\":\"/iolink_device/live_process_data/getdata\",\"code\":200,\"cid\":1,\"data\":{\"value\":\"" + value + "\"}}");
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, InlinePlug>(), RuntimePlatform.Android, DeviceType.InlinePlug);
+      App.CommonStates.SelectedConnection = new BluetoothConnection { AdapterType = PlugType.BtInline };
+      var page = FreshPageModelResolver.ResolvePageModel<DrateMex.PageModels.CockpitCarouselPageModel>();
+      Run(() => navigation.PushAsync(page));
+      return (DrateMex.PageModels.CockpitCarouselPageModel)page.BindingContext;
+    }
+
+    [Fact]
+    public void SimulatedProcessValueReachesTheSscCockpit()
+    {
+      ParameterConfigurationSingleton.CurrentProcessValue = -1;
+      OpenSscCockpitOfPort2(0);
+
+      Assert.True(Until(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0));
+    }
+
+    [Fact]
+    public void SimulatedEventReachesTheEventsList()
+    {
+      var cockpit = OpenSscCockpitOfPort2(300);
+      var events = cockpit.CarouselPages[1].BindingContext;
+      var active = (IList)events.GetType().GetProperty("ActiveEvents").GetValue(events);
+
+      Assert.True(Until(() => active.Count > 0));
+      var shown = (Models.DeviceEventsModel)active[0];
+      Assert.Equal("0x8C10", shown.EventCode);
+      Assert.StartsWith("Process data uncertain", shown.EventDescription);
+    }
+
+    [Fact]
+    public void GateRefusalShowsTheNoIoddError()
+    {
+      IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+      OpenInlineCockpit("0C800000");
+
+      Assert.True(Until(() => PopupNavigation.Instance.PopupStack.OfType<zennetraPopupPage>().Any(p => (p.BindingContext as zennetraDialogObject)?.Caption == "No IODD")));
+    }
+
+    [Fact]
+    public void InlineCockpitShowsTheProcessDataItsCommandReads()
+    {
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      var cockpit = OpenInlineCockpit("0C800000");
+      var values = (BT_Inline.PageModels.CockpitProcessValuePageModel)cockpit.CarouselPages[0].BindingContext;
+
+      Assert.True(Until(() => values.ProcessValueList?.Count > 0));
+      Assert.Contains("/iolink_device/", Encoding.Latin1.GetString(InlinePlug.Written.DataToWrite));
+      Assert.Contains(values.ProcessValueList, v => (v.Desc, v.Value) == ("Temperature", "320"));
+    }
+  }
+}
