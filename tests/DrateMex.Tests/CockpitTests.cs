@@ -58,6 +58,7 @@ namespace DrateMex.Tests
     public void SscCockpitPieTakesAProcessValueUpdate()
     {
       var parameters = new List<CockpitProcessValuePage.ProcessParameterModel> { new CockpitProcessValuePage.ProcessParameterModel { ParameterName = "SP1", IsVisible = true } };
+      App.SelectedPortNumber = 1;
       // A device whose template has no diagnosis menu: the carousel holds the process value and event pages.
       Services.ServiceProvider.Resolve<Services.TemplateParameters.ITemplateParametersProvider>().SetDeviceDto(new Classes.GenericParameterization.Models.DeviceDto { ParametersMenuDtos = new() });
       var page = FreshPageModelResolver.ResolvePageModel<CockpitCarouselPageModel>(parameters);

@@ -133,6 +133,16 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void GateRefusalInTheSscCockpitDropsTheValuesItCannotDecode()
+    {
+      ParameterConfigurationSingleton.CurrentProcessValue = -1;
+      OpenSscCockpitOfPort2(0);
+      IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+
+      Assert.False(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0, TimeSpan.FromSeconds(3)));
+    }
+
+    [Fact]
     public void GateRefusalShowsTheNoIoddError()
     {
       IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");

@@ -310,7 +310,20 @@ namespace DrateMex.Classes.ProcessValueProvider
                                       .Where(x => EventIdsToListen.Contains(((CommandResponseEventArgs)x.EventArgs).CommandId))
                                       .Select(x => x.EventArgs)
                                       .ObserveOn(NewThreadScheduler.Default)
-                                      .Subscribe(Observer);
+                                      .Subscribe(response =>
+                                      {
+                                          // A response that cannot be decoded (no IODD of the device, or the IODD
+                                          // library refusing) is dropped, as the observer drops its errors, not
+                                          // thrown on the scheduler's thread.
+                                          try
+                                          {
+                                              Observer.OnNext(response);
+                                          }
+                                          catch (Exception exception)
+                                          {
+                                              exception.WriteExceptionToConsole(false, nameof(AddIoTCoreEventSubscriber));
+                                          }
+                                      });
             SubscriptionList.Add(subscriptionProcessSubscribe);
         }
 
