@@ -60,6 +60,11 @@ namespace DrateMex.Tests
         Run(() => navigation.PopAsync());
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       ProcessValueParser.Instance.CleanUpResources();
+      if (CrossBluetooth.UseMock)
+      {
+        MockApiClient.Instance.DisconnectApiClient();
+        Until(() => !MockApiClient.Instance.IsClientInitialized);
+      }
       CrossBluetooth.UseMock = false;
       App.CommonStates.SelectedConnection = null;
       App.SelectedPortNumber = 0;
