@@ -140,9 +140,9 @@ namespace DrateMex.Tests
     [Fact]
     public void GateRefusalInTheSscCockpitDropsTheValuesItCannotDecode()
     {
-      ParameterConfigurationSingleton.CurrentProcessValue = -1;
       OpenSscCockpitOfPort2(0);
       IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+      Run(() => ParameterConfigurationSingleton.CurrentProcessValue = -1);
 
       Assert.False(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0, TimeSpan.FromSeconds(3)));
     }
