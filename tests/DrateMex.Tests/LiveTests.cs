@@ -60,6 +60,8 @@ namespace DrateMex.Tests
         Run(() => navigation.PopAsync());
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       ProcessValueParser.Instance.CleanUpResources();
+      ProcessValueParser.Instance.EventsAvailable = new();
+      ProcessValueParser.Instance.PastEvents = new();
       if (CrossBluetooth.UseMock)
       {
         MockApiClient.Instance.DisconnectApiClient();
@@ -82,22 +84,30 @@ namespace DrateMex.Tests
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
 
-    // A two-port simulated master, connected through the mock; its port 2 (vendor 310, device 595)
-    // opened as the master overview does: the SSC cockpit with the device's cockpit parameters.
-    POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
+    // A two-port simulated master (310/595 on both ports), connected through the mock, the port
+    // chosen as the master overview does.
+    void ConnectAndChoosePort(int port, Action<DeviceProvisioningConfiguration> device)
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
       CrossBluetooth.UseMock = true;
       Assert.True(CrossBluetooth.Current.ConnectDeviceAsync(new BluetoothConnection { AdapterType = PlugType.Multi }).Wait(TimeSpan.FromSeconds(10)));
       var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
-      configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
+      device(configuration.DeviceProvisioningConfigurations[port - 1]);
       var before = MockApiClient.Instance.MasterId;
       MockApiClient.Instance.ProvisionMaster(configuration);
       Assert.True(Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _)));
 
-      App.SelectedPortNumber = 2;
-      ProcessValueParser.VendorIDInDecimal = 310;
-      ProcessValueParser.DeviceIDInDecimal = 595;
+      App.CommonStates.SelectedConnection = new BluetoothConnection { AdapterType = PlugType.Multi };
+      App.SelectedPortNumber = port;
+      ProcessValueParser.VendorIDInDecimal = int.Parse(configuration.DeviceProvisioningConfigurations[port - 1].VendorId);
+      ProcessValueParser.DeviceIDInDecimal = int.Parse(configuration.DeviceProvisioningConfigurations[port - 1].DeviceId);
+    }
+
+    // Port 2 (vendor 310, device 595) opened as the master overview does: the SSC cockpit with the
+    // device's cockpit parameters.
+    POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      ConnectAndChoosePort(2, d => d.EventsTimerInterval = eventsTimerInterval);
       var parameters = ServiceProvider.Resolve<ITemplateParametersProvider>().InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters();
       var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(parameters);
       Run(() => navigation.PushAsync(page));
@@ -135,6 +145,20 @@ namespace DrateMex.Tests
       var shown = (Models.DeviceEventsModel)active[0];
       Assert.Equal("0x8C10", shown.EventCode);
       Assert.StartsWith("Process data uncertain", shown.EventDescription);
+    }
+
+    [Fact]
+    public void GenericCockpitShowsTheSimulatedValuesAndLastEvent()
+    {
+      ConnectAndChoosePort(1, d => (d.VendorId, d.DeviceId, d.EventsTimerInterval) = ("4711", "1001", 300));
+      // The generic cockpit is made with the generic parameters provider, which ServiceProvider registers at its first use.
+      ServiceProvider.Resolve<ITemplateParametersProvider>();
+      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.GenericCockpitCarouselPageModel>(1);
+      Run(() => navigation.PushAsync(page));
+      var values = (POC_Area.PageModels.GenericProcessValuePageModels.GenericCockpitProcessValuePageModel)((POC_Area.PageModels.GenericCockpitCarouselPageModel)page.BindingContext).CarouselPages[0].BindingContext;
+
+      Assert.True(Until(() => values.ProcessValueList?.Any(v => v.Desc == "Temperature") == true));
+      Assert.True(Until(() => values.LastEvent?.EventCode == "0x8C10"));
     }
 
     [Fact]

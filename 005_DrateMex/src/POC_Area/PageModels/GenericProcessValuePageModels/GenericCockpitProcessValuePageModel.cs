@@ -63,6 +63,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
             LastEvent = new DeviceEventsModel();
 
             ProcessValueSingleton.Instance.OnProcessValueChange += Instance_OnProcessValueChange;
+            ProcessValueSingleton.Instance.OnEventReceived += Instance_OnEventReceived;
             IoLinkEventLedger.Instance.EventUpdateReceived += Instance_EventUpdateReceived;
 
             //Initialize the Communication with the Device and Events
