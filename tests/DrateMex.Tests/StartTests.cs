@@ -30,8 +30,6 @@ namespace DrateMex.Tests
       Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
       Headless.Forms.PageShown += shown.Add;
       AppStartup.Init();
-      // App's database is a static made at App's first use, maybe under another test's data root.
-      App.Database = new Classes.Sqlite.Sqlite();
       Headless.Forms.LoadApplication(new App());
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => shown.Any(page => page is HomePage), TimeSpan.FromSeconds(20)));
       return shown;
