@@ -171,13 +171,18 @@ namespace DrateMex.Tests
       Assert.False(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0, TimeSpan.FromSeconds(3)));
     }
 
-    [Fact]
-    public void GateRefusalShowsTheNoIoddError()
+    [Theory]
+    [InlineData(true, "0C800000", "No IODD")]
+    [InlineData(false, "", "IO-Link error")]
+    public void InlineCockpitShowsItsErrorWhenTheGateRefusesOrNoDataComes(bool gateRefuses, string value, string caption)
     {
-      IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
-      OpenInlineCockpit("0C800000");
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      if (gateRefuses)
+        IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+      OpenInlineCockpit(value);
 
-      Assert.True(Until(() => PopupNavigation.Instance.PopupStack.OfType<zennetraPopupPage>().Any(p => (p.BindingContext as zennetraDialogObject)?.Caption == "No IODD")));
+      Assert.True(Until(() => PopupNavigation.Instance.PopupStack.OfType<zennetraPopupPage>().Any(p => (p.BindingContext as zennetraDialogObject)?.Caption == caption)));
     }
 
     [Fact]

@@ -584,6 +584,7 @@ namespace DrateMex.BT_Inline.PageModels
                 {
                     CloseWaitingPopup();
                     await Task.Delay(1000);
+                    await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(popup));
                 });
             }
             catch (Exception exception)
