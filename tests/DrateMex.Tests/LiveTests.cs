@@ -22,6 +22,7 @@ using MockApiClientLib;
 using MockApiClientLib.ClientMasterConfig;
 using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Enums;
+using PlugCommandApi.Queuing;
 using IoLinkSimulator.Models.ClientMasterConfig;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
@@ -64,6 +65,9 @@ namespace DrateMex.Tests
       ProcessValueParser.Instance.PastEvents = new();
       if (CrossBluetooth.UseMock)
       {
+        // The unsubscriptions the cockpit sent as it closed are answered before the mock goes.
+        var inFlight = typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance);
+        Until(() => inFlight.GetValue(QueueProcessor.Instance) == null);
         MockApiClient.Instance.DisconnectApiClient();
         Until(() => !MockApiClient.Instance.IsClientInitialized);
       }

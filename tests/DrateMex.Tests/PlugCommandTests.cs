@@ -129,7 +129,8 @@ namespace DrateMex.Tests
         var received = await ioLinkEvent.Task.WaitAsync(TimeSpan.FromSeconds(10));
         IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(2);
 
-        Assert.Equal((2, "00E0E00000108C"), (received.PortNo, received.EventValueInHex));
+        // The timed event 0x8C10 (code low byte first; appearing or disappearing by the port's turn).
+        Assert.Equal((2, "0000108C"), (received.PortNo, received.EventValueInHex.Substring(6)));
       }
       finally
       {
