@@ -289,6 +289,9 @@ namespace DrateMex.POC_Area.PageModels
                 portNo = (int)initData;
             }
 
+            // The device on the chosen port, for the parameters read from it.
+            _genericParametersProvider.InitDeviceDetails(DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal.ToString(), DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal.ToString(), null, cmnLocalization.pvrResource.Culture?.Name);
+
             if (App.CommonStates.SelectedConnection.AdapterType == PlugType.BT)
             {
                 InitializeMultiHamburgerMenu(portNo);

@@ -1,0 +1,136 @@
+/*
+ * Device info and parameterization of a connected port: the test IODD's device (TS-100) on port 1 of a master the
+ * simulation service provisions, reached through the mock adapter; the IODD library is opened behind its gate.
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ParameterizationConfiguration;
+using CustomDeviceParameterEditEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
+using DrateMex.PageModels;
+using DrateMex.Platform;
+using DrateMex.POC_Area.PageModels;
+using DrateMex.Resources.Themes.cmnThemes;
+using FreshMvvm;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using MockApiClientLib;
+using MockApiClientLib.ClientMasterConfig;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Headless = Xamarin.Forms.Platform.Headless;
+
+namespace DrateMex.Tests
+{
+  [Collection("simulator")]
+  public class ParameterizationTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+    readonly BluetoothConnection connection = new BluetoothConnection { DeviceID = "00:11:22:33:44:55", DeviceName = "Mock master", AdapterType = PlugType.Multi };
+
+    public ParameterizationTests()
+    {
+      IoddParserTests.Open();
+      // The UI language, as the app's start sets it.
+      SetCulture(new CultureInfo("en"));
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+
+      // The TS-100 of the test IODDs on port 1, connected as the scan page connects the tapped adapter.
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = "4711", DeviceId = "1001", PortNo = 1 } } });
+      Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
+      CrossBluetooth.UseMock = true;
+      App.CommonStates.SelectedConnection = connection;
+      Run(() => CrossBluetooth.Current.ConnectDeviceAsync(connection).Wait());
+      // The port as the master overview's tile tap chooses it.
+      App.SelectedPortNumber = 1;
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      // The parameter services, as the master overview's tile tap first resolves them.
+      Services.ServiceProvider.Resolve<Services.GenericParameters.IGenericParametersProvider>();
+    }
+
+    public void Dispose()
+    {
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      CrossBluetooth.UseMock = false;
+      App.CommonStates.SelectedConnection = null;
+      SetCulture(null);
+    }
+
+    static void SetCulture(CultureInfo culture) =>
+      typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, culture);
+
+    static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
+
+    static void Run(Action action)
+    {
+      action();
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    // The generic cockpit of the port reads the device's parameters; the parameterization page shows them.
+    GenericParameterizationPageModel OpenGenericParameterization()
+    {
+      var cockpit = FreshPageModelResolver.ResolvePageModel<GenericCockpitCarouselPageModel>(1);
+      Run(() => navigation.PushAsync(cockpit));
+      var cockpitModel = (GenericCockpitCarouselPageModel)cockpit.BindingContext;
+      Run(() => cockpitModel.OnReadFromDeviceClicked());
+      Assert.True(Until(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0));
+      var page = FreshPageModelResolver.ResolvePageModel<GenericParameterizationPageModel>(true);
+      Run(() => navigation.PushAsync(page));
+      return (GenericParameterizationPageModel)page.BindingContext;
+    }
+
+    static CustomDeviceParameterEditEntryDto Parameter(string dataId) =>
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.SelectMany(s => s.Parameters).First(p => p.DeviceParameterDto.DeviceParameter.DataId == dataId);
+
+    // A request to the simulation service itself, answered while the main loop runs.
+    static T Reply<T>(Action<Action<T>> request)
+    {
+      var reply = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+      request(x => reply.TrySetResult(x));
+      Assert.True(Until(() => reply.Task.IsCompleted));
+      return reply.Task.Result;
+    }
+
+    [Fact]
+    public void ParameterReadFromTheDeviceShowsInTheGenericPage()
+    {
+      // The simulated device's setpoint (index 64, 16 bit) is 500.
+      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(64, 0, "01F4", 1, cb)));
+
+      var model = OpenGenericParameterization();
+
+      Assert.Equal("500", Parameter("V_Setpoint").NewValue);
+      Assert.NotEmpty(model.CarouselPages);
+    }
+
+    [Fact]
+    public void WrittenParameterReachesTheDeviceAndReadsBack()
+    {
+      var model = OpenGenericParameterization();
+      Parameter("V_Setpoint").NewValue = "250";
+
+      Run(() => model.OnWriteToDeviceClicked());
+
+      Assert.True(Until(() => Parameter("V_Setpoint").DeviceParameterDto.DeviceParameter.Value == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
+      Assert.Equal("00FA", (Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb))).Value);
+    }
+  }
+}
