@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -12,6 +13,7 @@ using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.ParameterizationConfiguration;
 using CustomDeviceParameterEditEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
 using DrateMex.PageModels;
+using DrateMex.Pages;
 using DrateMex.Platform;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.Resources.Themes.cmnThemes;
@@ -35,6 +37,7 @@ namespace DrateMex.Tests
 
     public ParameterizationTests()
     {
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", Path.Combine(Path.GetTempPath(), "DrateMexParameterizationTests-" + Environment.ProcessId));
       IoddParserTests.Open();
       // The UI language, as the app's start sets it.
       SetCulture(new CultureInfo("en"));
@@ -131,6 +134,41 @@ namespace DrateMex.Tests
 
       Assert.True(Until(() => Parameter("V_Setpoint").DeviceParameterDto.DeviceParameter.Value == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
       Assert.Equal("00FA", (Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb))).Value);
+    }
+
+    [Fact]
+    public void LrpExportWritesItsFileAndFileDetailsRowAndOffersItForSharing()
+    {
+      var model = OpenGenericParameterization();
+      Parameter("V_Setpoint").NewValue = "250";
+      var console = new StringWriter();
+      var stdout = Console.Out;
+      Console.SetOut(console);
+      try
+      {
+        Run(() => model.ExportLRPFilesClicked());
+        Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage));
+        Run(() => ((zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).PosCommand.Execute(null));
+        Assert.True(Until(() => console.ToString().Contains("Share: ")));
+      }
+      finally
+      {
+        Console.SetOut(stdout);
+      }
+
+      var row = App.Database.GetAllStoredFiles().First();
+      var path = Path.Combine(App.DirectoryService.LRPFilesPath(), row.Name);
+      try
+      {
+        Assert.EndsWith(".lrp", row.Name);
+        Assert.Contains(path, console.ToString());
+        Assert.Contains("250", File.ReadAllText(path));
+      }
+      finally
+      {
+        File.Delete(path);
+        App.Database.RemoveFileData(row);
+      }
     }
   }
 }
