@@ -70,12 +70,17 @@ namespace IoLinkSimulator
             {
                 var port = new SimPort { Config = device, SerialNumber = $"{master.SerialNumber}{device.PortNo}" };
                 // Identification parameters of IO-Link: vendor name, product name, product id,
-                // serial number and application-specific tag.
+                // serial number, hardware and firmware revision, application-specific, function
+                // and location tag.
                 port.Parameters[(16, 0)] = Hex($"Vendor {device.VendorId}");
                 port.Parameters[(18, 0)] = Hex(ProductName(device));
                 port.Parameters[(19, 0)] = Hex(device.DeviceId);
                 port.Parameters[(21, 0)] = Hex(port.SerialNumber);
+                port.Parameters[(22, 0)] = Hex("1.0");
+                port.Parameters[(23, 0)] = Hex("1.0");
                 port.Parameters[(24, 0)] = Hex("***");
+                port.Parameters[(25, 0)] = Hex("***");
+                port.Parameters[(26, 0)] = Hex("***");
                 master.Ports[device.PortNo] = port;
             }
             return null;

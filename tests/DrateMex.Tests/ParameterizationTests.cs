@@ -21,6 +21,7 @@ using FreshMvvm;
 using IoLinkSimulator.Models.ClientMasterConfig;
 using MockApiClientLib;
 using MockApiClientLib.ClientMasterConfig;
+using PlugCommandApi.IoTCommandServices;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -57,7 +58,10 @@ namespace DrateMex.Tests
       CrossBluetooth.UseMock = true;
       App.CommonStates.SelectedConnection = connection;
       Run(() => CrossBluetooth.Current.ConnectDeviceAsync(connection).Wait());
-      // The port as the master overview's tile tap chooses it.
+      // The master's details as the master overview reads them, then its port as the tile tap chooses it.
+      var details = false;
+      Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => details = true));
+      Assert.True(Until(() => details));
       App.SelectedPortNumber = 1;
       ProcessValueParser.VendorIDInDecimal = 4711;
       ProcessValueParser.DeviceIDInDecimal = 1001;
@@ -81,9 +85,10 @@ namespace DrateMex.Tests
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
 
+    // Runs the action on the main loop, so that what it starts resumes there, then lets the loop run a moment.
     static void Run(Action action)
     {
-      action();
+      Headless.Forms.MainLoop.Post(action);
       Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
     }
 
@@ -101,7 +106,7 @@ namespace DrateMex.Tests
     }
 
     static CustomDeviceParameterEditEntryDto Parameter(string dataId) =>
-      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.SelectMany(s => s.Parameters).First(p => p.DeviceParameterDto.DeviceParameter.DataId == dataId);
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.SelectMany(s => s.Parameters).FirstOrDefault(p => p.DeviceParameterDto.DeviceParameter.DataId == dataId);
 
     // A request to the simulation service itself, answered while the main loop runs.
     static T Reply<T>(Action<Action<T>> request)
@@ -128,11 +133,13 @@ namespace DrateMex.Tests
     public void WrittenParameterReachesTheDeviceAndReadsBack()
     {
       var model = OpenGenericParameterization();
-      Parameter("V_Setpoint").NewValue = "250";
+      var edited = Parameter("V_Setpoint");
+      edited.NewValue = "250";
 
       Run(() => model.OnWriteToDeviceClicked());
 
-      Assert.True(Until(() => Parameter("V_Setpoint").DeviceParameterDto.DeviceParameter.Value == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
+      // After the write the page reads the device again: the setpoint comes back in a new entry.
+      Assert.True(Until(() => Parameter("V_Setpoint") is { } read && read != edited && read.NewValue == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
       Assert.Equal("00FA", (Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb))).Value);
     }
 
@@ -169,6 +176,20 @@ namespace DrateMex.Tests
         File.Delete(path);
         App.Database.RemoveFileData(row);
       }
+    }
+
+    [Fact]
+    public void DeviceInfoShowsTheIdentificationReadFromTheDeviceNamedFromItsIodd()
+    {
+      var page = FreshPageModelResolver.ResolvePageModel<DeviceInfoPageModel>("true");
+      Run(() => navigation.PushAsync(page));
+      var model = (DeviceInfoPageModel)page.BindingContext;
+
+      // Read from the device: its identification and the revisions and tags by acyclic reads; named from the IODD: family and description.
+      Assert.True(Until(() => model.Revision == "1.0 / 1.0" && model.LocationTag == "***" && !string.IsNullOrEmpty(model.AppSpecTag)));
+      Assert.Equal(("Device 1001", "1001 d (4711 d)", "***", "***"), (model.ProductName, model.DeviceId, model.FunctionTag, model.AppSpecTag));
+      Assert.Equal("Temperature test sensor", model.DeviceDescription);
+      Assert.Equal("Test sensors", model.ProductFamily);
     }
   }
 }

@@ -622,12 +622,13 @@ namespace Plugin.CrossBluetooth.MockRepository
                     return;
                 }
 
-                if (!(json.ToLower().Contains("getdatamulti")) && json.ToLower().Contains("iolinkdevice/serial/getdata"))
+                if (!(json.ToLower().Contains("getdatamulti")) && (json.ToLower().Contains("iolinkdevice/serial/getdata") || json.ToLower().Contains("iolinkdevice/applicationspecifictag/getdata")))
                 {
                     JObject jsonRequest = JsonConvert.DeserializeObject<JObject>(json);
                     var portNo = Convert.ToInt32(json.Substring(json.IndexOf('[') + 1, 1));
                     var statusCode = 200;
-                    var deviceId = MockApiClient.Instance.ConnectedMaster?.DevicesDetails.FirstOrDefault(x => x.PortNo == portNo)?.SerialNumber;
+                    var device = MockApiClient.Instance.ConnectedMaster?.DevicesDetails.FirstOrDefault(x => x.PortNo == portNo);
+                    var deviceId = json.ToLower().Contains("iolinkdevice/serial/getdata") ? device?.SerialNumber : device?.ApplicationTag;
                     JObject obj = new JObject();
                     if (!string.IsNullOrEmpty(deviceId))
                     {
