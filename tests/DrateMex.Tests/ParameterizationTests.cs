@@ -15,6 +15,7 @@ using CustomDeviceParameterEditEntryDto = DrateMex.Models.CustomDeviceParameterE
 using DrateMex.PageModels;
 using DrateMex.Pages;
 using DrateMex.Platform;
+using DrateMex.POC_Area.Classes.IoTCoreClasses.Models;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.Resources.Themes.cmnThemes;
 using FreshMvvm;
@@ -22,10 +23,14 @@ using IoLinkSimulator.Models.ClientMasterConfig;
 using MockApiClientLib;
 using MockApiClientLib.ClientMasterConfig;
 using PlugCommandApi.IoTCommandServices;
+using Newtonsoft.Json.Linq;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
 using Headless = Xamarin.Forms.Platform.Headless;
 
 namespace DrateMex.Tests
@@ -190,6 +195,65 @@ namespace DrateMex.Tests
       Assert.Equal(("Device 1001", "1001 d (4711 d)", "***", "***"), (model.ProductName, model.DeviceId, model.FunctionTag, model.AppSpecTag));
       Assert.Equal("Temperature test sensor", model.DeviceDescription);
       Assert.Equal("Test sensors", model.ProductFamily);
+    }
+  }
+
+  // The master's network parameters, reached from the master overview's header, on a scripted multi adapter.
+  public class MasterParameterTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+
+    public MasterParameterTests()
+    {
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+        MultiAdapterTests.ScriptedAdapter.Requests.Clear();
+      MultiAdapterTests.ScriptedAdapter.Answer = r => (200, ((string)r["adr"]).EndsWith("getdatamulti") ? new JObject() : null);
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, MultiAdapterTests.ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+    }
+
+    public void Dispose()
+    {
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    static void Run(Action action)
+    {
+      Headless.Forms.MainLoop.Post(action);
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    [Fact]
+    public void MasterParametersAreReachedFromTheOverviewAndWrittenToTheAdapter()
+    {
+      var overview = FreshPageModelResolver.ResolvePageModel<MasterOverviewPageModel>();
+      Run(() => navigation.PushAsync(overview));
+      var overviewModel = (MasterOverviewPageModel)overview.BindingContext;
+      // The master's network settings as the overview has read them from the adapter.
+      overviewModel.BindingModel = new MasterOverviewModel { IpAddress = "192.168.0.10", SubnetMask = "255.255.255.0", DefaultGateway = "192.168.0.1", MacAddress = "00:02:01:AA:BB:CC", DHCP = "0" };
+
+      Run(() => overviewModel.NavigateToMasterParamterPageCommand.Execute(null));
+      var model = Assert.IsType<MasterParameterPageModel>(navigation.CurrentPage.BindingContext);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => model.IPAddress == "192.168.0.10", TimeSpan.FromSeconds(5)));
+      Assert.Equal(("255.255.255.0", "192.168.0.1"), (model.SubnetMask, model.DefaultGateway));
+
+      Run(() => { model.IPAddress = "192.168.0.20"; model.IPAddressCommand.Execute(null); model.WriteToDeviceCommand.Execute(null); });
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage, TimeSpan.FromSeconds(10)));
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+      {
+        var set = MultiAdapterTests.ScriptedAdapter.Requests.Single(r => (string)r["adr"] == "/iotsetup/network/setblock");
+        Assert.Equal(("192.168.0.20", "255.255.255.0", "192.168.0.1"), ((string)set["data"]["datatoset"]["ipaddress"], (string)set["data"]["datatoset"]["subnetmask"], (string)set["data"]["datatoset"]["ipdefaultgateway"]));
+      }
     }
   }
 }
