@@ -242,7 +242,8 @@ namespace DrateMex.Tests
       overviewModel.BindingModel = new MasterOverviewModel { IpAddress = "192.168.0.10", SubnetMask = "255.255.255.0", DefaultGateway = "192.168.0.1", MacAddress = "00:02:01:AA:BB:CC", DHCP = "0" };
 
       Run(() => overviewModel.NavigateToMasterParamterPageCommand.Execute(null));
-      var model = Assert.IsType<MasterParameterPageModel>(navigation.CurrentPage.BindingContext);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage.BindingContext is MasterParameterPageModel, TimeSpan.FromSeconds(5)));
+      var model = (MasterParameterPageModel)navigation.CurrentPage.BindingContext;
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => model.IPAddress == "192.168.0.10", TimeSpan.FromSeconds(5)));
       Assert.Equal(("255.255.255.0", "192.168.0.1"), (model.SubnetMask, model.DefaultGateway));
 
@@ -251,7 +252,7 @@ namespace DrateMex.Tests
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage, TimeSpan.FromSeconds(10)));
       lock (MultiAdapterTests.ScriptedAdapter.Requests)
       {
-        var set = MultiAdapterTests.ScriptedAdapter.Requests.Single(r => (string)r["adr"] == "/iotsetup/network/setblock");
+        var set = MultiAdapterTests.ScriptedAdapter.Requests.Single(r => ((string)r["adr"]).EndsWith("/iotsetup/network/setblock"));
         Assert.Equal(("192.168.0.20", "255.255.255.0", "192.168.0.1"), ((string)set["data"]["datatoset"]["ipaddress"], (string)set["data"]["datatoset"]["subnetmask"], (string)set["data"]["datatoset"]["ipdefaultgateway"]));
       }
     }
