@@ -82,6 +82,8 @@ namespace DrateMex.Tests
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
       CrossBluetooth.UseMock = false;
       App.CommonStates.SelectedConnection = null;
+      App.SelectedPortNumber = 0;
+      ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
       SetCulture(null);
     }
 
