@@ -3,8 +3,8 @@
  * activity). Init installs the platform services on a MainLoop owned by the calling thread and the
  * store of Application.Properties;
  * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
- * (and the one it replaces disappear) whenever MainPage, a navigation stack or the modal stack
- * changes, and tells PageShown which page is now on screen; a page that appears on its own (a
+ * (and the one it replaces disappear) whenever MainPage, a navigation stack, the modal stack or the
+ * selected tab changes, and tells PageShown which page is now on screen; a page that appears on its own (a
  * popup) is told too.
  */
 using System;
@@ -20,6 +20,7 @@ namespace Xamarin.Forms.Platform.Headless
   public static class Forms
   {
     static readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
+    static readonly HashSet<MultiPage<Page>> watchedTabs = new HashSet<MultiPage<Page>>();
     static Application application;
     static Page current;
 
@@ -45,6 +46,7 @@ namespace Xamarin.Forms.Platform.Headless
       DependencyService.Register<IDeserializer, PropertiesStore>();
       SynchronizationContext.SetSynchronizationContext(MainLoop.Context);
       watched.Clear();
+      watchedTabs.Clear();
       current = null;
       PageShown = null;
     }
@@ -99,6 +101,15 @@ namespace Xamarin.Forms.Platform.Headless
     {
       if (page is IPageContainer<Page> container && container.CurrentPage != null && container.CurrentPage != page)
         Watch(container.CurrentPage);
+      if (page is MultiPage<Page> tabs && watchedTabs.Add(tabs))
+      {
+        var selected = tabs.CurrentPage;
+        tabs.CurrentPageChanged += (sender, e) =>
+        {
+          selected?.SendDisappearing();
+          Show(selected = tabs.CurrentPage);
+        };
+      }
       if (!(page is NavigationPage navigation) || !watched.Add(navigation))
         return;
       navigation.Pushed += (sender, e) =>
@@ -113,7 +124,12 @@ namespace Xamarin.Forms.Platform.Headless
         e.Page.SendDisappearing();
         Show(navigation.CurrentPage);
       };
-      navigation.PoppedToRoot += (sender, e) => Show(navigation.CurrentPage);
+      navigation.PoppedToRoot += (sender, e) =>
+      {
+        if (((PoppedToRootEventArgs)e).PoppedPages.Contains(current))
+          current.SendDisappearing();
+        Show(navigation.CurrentPage);
+      };
     }
   }
 }

@@ -30,7 +30,7 @@ namespace DrateMex.Tests
     // As at the app's start: the services log their errors.
     public PlugCommandMockTests() => Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
 
-    static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
+    internal static async Task ProvisionTwoPortMaster(uint eventsTimerInterval = 0)
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;

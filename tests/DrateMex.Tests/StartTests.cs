@@ -23,7 +23,7 @@ namespace DrateMex.Tests
     // App keeps its database and folders in statics, so one data root serves every start of this run.
     static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexStartTests-" + Environment.ProcessId);
 
-    static List<Page> Start()
+    internal static List<Page> Start()
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
       var shown = new List<Page>();
@@ -35,7 +35,7 @@ namespace DrateMex.Tests
       return shown;
     }
 
-    static void ClearStore()
+    internal static void ClearStore()
     {
       SqliteConnection.ClearAllPools();
       if (Directory.Exists(dataRoot))

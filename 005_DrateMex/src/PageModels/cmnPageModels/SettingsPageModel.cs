@@ -1,7 +1,7 @@
 /*
  * Page model of the settings page (Home menu "Settings"): the colour scheme and the language of the
  * app. A choice is sent to the App ("ChangeTheme" with the theme number, "ChangeLanguage" with the
- * culture name), which applies and stores it.
+ * culture name), which applies and stores it. Its "Message" entry opens the message settings.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,8 @@ namespace DrateMex.PageModels.cmnPageModels
     {
         private int _selectedThemeIndex = GlobalSettings.UIThemeCollection.Keys.ToList().IndexOf(GlobalSettings.CurrentTheme);
         private int _selectedLanguageIndex = GlobalSettings.UILanguageCollection.Keys.ToList().IndexOf(Resources.Localization.cmnLocalization.pvrResource.Culture?.Name);
+
+        public Command MessageSettingsCommand => new Command(async () => await CoreMethods.PushPageModel<MessagePageModel>());
 
         public List<string> Themes => GlobalSettings.UIThemeCollection.Values.ToList();
 

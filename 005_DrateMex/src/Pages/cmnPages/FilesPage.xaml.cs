@@ -1,6 +1,7 @@
 /*
- * Code-behind for the files list page: it hides the built-in back button so that tapping the arrow
- * in the custom title bar pops this page off the navigation stack.
+ * Code-behind for the files list page (the files tab): it hides the built-in back button so that
+ * tapping the arrow in the custom title bar pops this page off the navigation stack, or at the root
+ * of the tab goes back to the home tab.
  */
 using System;
 using Xamarin.Forms;
@@ -28,7 +29,11 @@ namespace DrateMex.Pages.cmnPages
         /// </summary>
         public async void CustomBackButtonPressed(object sender, EventArgs e)
         {
-            await Navigation.PopAsync();
+            // At the root of its tab there is nothing to pop: the app goes back to the home tab.
+            if (Navigation.NavigationStack.Count == 1)
+                MessagingCenter.Send(new Classes.Messages.FilesTabBackPressedMessage(), "FilesTabBackPressedMessage");
+            else
+                await Navigation.PopAsync();
         }
 
         

@@ -1,6 +1,7 @@
 /*
  * Page model of the contact page: opens the mail and web addresses the page names; a tap on the
- * company name switches the diagnostics on and opens the diagnostic screens.
+ * company name switches the diagnostics on (and with them the mock configuration behind the scan
+ * page's three-dot icon) and opens the diagnostic screens.
  */
 using System;
 using DrateMex.Pages.Common.DiagScreenPages;
@@ -18,6 +19,7 @@ namespace DrateMex.PageModels.cmnPageModels.cmnInfoPageModels
         public Command EnableDianostics => new Command(async () =>
         {
             App.EnableDianostics = true;
+            App.ShowMockApiSettings = true;
             await CurrentPage.Navigation.PushAsync(new DiagScreenTabbedPage());
         });
     }
