@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using DrateMex.Classes.Messages;
 using DrateMex.Controls.HoverMenu;
 using DrateMex.Extensions;
+using DrateMex.Models;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.PageModels.cmnPageModels.cmnInfoPageModels;
 using DrateMex.Pages;
@@ -81,26 +82,28 @@ namespace DrateMex.Tests
     [Fact]
     public void ThemeChosenInSettingsIsTheThemeOfTheNextStart()
     {
-      // The first start comes up dark (1).
-      ((SettingsPageModel)Open(HoverMenuItem.MenuItems.SETTINGS)).SelectedThemeIndex = 0;
-      Assert.IsType<cmnLightTheme>(Application.Current.Resources);
-      Until(() => App.Database.GetAppSettings().LastUITheme == 0);
+      var settings = (SettingsPageModel)Open(HoverMenuItem.MenuItems.SETTINGS);
+      var chosen = 1 - settings.SelectedThemeIndex;
+      settings.SelectedThemeIndex = chosen;
+      Until(() => App.Database.GetAppSettings().LastUITheme == chosen);
 
       Start();
-      Assert.IsType<cmnLightTheme>(Application.Current.Resources);
+      Assert.Equal(chosen, GlobalSettings.CurrentTheme);
+      Assert.IsType(chosen == 0 ? typeof(cmnLightTheme) : typeof(cmnDarkTheme), Application.Current.Resources);
     }
 
     [Fact]
     public void LanguageChosenInSettingsSwitchesTheTexts()
     {
-      var settings = ((SettingsPageModel)Open(HoverMenuItem.MenuItems.SETTINGS));
+      var settings = (SettingsPageModel)Open(HoverMenuItem.MenuItems.SETTINGS);
       var settingsText = new TranslateExtension { CurrentCulture = "DlgSettings" };
-      Assert.Equal("Settings", settingsText.ProvideValue(null));
-
       settings.SelectedLanguageIndex = 0; // de-DE
       Assert.Equal("Einstellungen", settingsText.ProvideValue(null));
       Until(() => App.Database.GetAppSettings().LastUILanguage == "de-DE");
-      settings.SelectedLanguageIndex = 1;
+
+      settings.SelectedLanguageIndex = 1; // en-US
+      Assert.Equal("Settings", settingsText.ProvideValue(null));
+      Until(() => App.Database.GetAppSettings().LastUILanguage == "en-US");
     }
 
     [Fact]
