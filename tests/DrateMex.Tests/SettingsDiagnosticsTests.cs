@@ -18,6 +18,7 @@ using DrateMex.Pages.cmnPages.cmnInfoPages;
 using DrateMex.Pages.Common.DiagScreenPages;
 using DrateMex.Resources.Themes.cmnThemes;
 using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using Headless = Xamarin.Forms.Platform.Headless;
@@ -120,6 +121,17 @@ namespace DrateMex.Tests
       var stored = new MessagePageModel();
       Assert.False(stored.IODDCatalogueCurrentValue);
       Assert.False(stored.NewFirmwareCurrentValue);
+    }
+
+    [Fact]
+    public void LicenceInfoShowsTheLicenceTextOfTheTheme()
+    {
+      var info = (InfoPageModel)Open(HoverMenuItem.MenuItems.INFO);
+      info.SelectedMenuItem = info.MenuItemList[1];
+      Until(() => navigation.CurrentPage is LicenseInfoPage);
+
+      var text = (HtmlWebViewSource)navigation.CurrentPage.FindByName<WebView>("webView").Source;
+      Until(() => text.Html.Contains("the Android application") && !PopupNavigation.Instance.PopupStack.OfType<zennetraPopupWaitPage>().Any());
     }
 
     [Fact]
