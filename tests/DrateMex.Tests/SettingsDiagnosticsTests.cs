@@ -12,10 +12,10 @@ using DrateMex.Models;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.PageModels.cmnPageModels.cmnInfoPageModels;
 using DrateMex.Pages;
-using DrateMex.Platform;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Pages.cmnPages.cmnInfoPages;
 using DrateMex.Pages.Common.DiagScreenPages;
+using DrateMex.Platform;
 using DrateMex.Resources.Themes.cmnThemes;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
@@ -29,11 +29,11 @@ namespace DrateMex.Tests
   {
     NavigationPage navigation;
 
-    NavigationPage Start()
+    void Start()
     {
       CultureInfo.CurrentUICulture = new CultureInfo("en-US");
       StartTests.Start();
-      return navigation = (NavigationPage)Application.Current.MainPage;
+      navigation = (NavigationPage)Application.Current.MainPage;
     }
 
     public SettingsDiagnosticsTests()
@@ -147,7 +147,6 @@ namespace DrateMex.Tests
       Assert.True(App.EnableDianostics && App.ShowMockApiSettings);
     }
   }
-
 
   // The Requests tab sends its request through PlugCommandApi to the mock; the Console tab shows the reply.
   [Collection("simulator")]
