@@ -22,12 +22,17 @@ namespace IoLinkSimulator
         public string ProcessValueOverride { get; set; }
         public DateTime NextProcessValue { get; set; }
         public DateTime NextEvent { get; set; }
+        /// <summary>
+        /// Whether the timed event last sent appeared (the next one disappears).
+        /// </summary>
+        public bool TimedEventActive { get; set; }
     }
 
     public class SimMaster
     {
         /// <summary>
-        /// IO-Link event code 0x8C10 (process variable range overrun), sent on a port's events timer.
+        /// IO-Link event code 0x8C10 (process variable range overrun), sent on a port's events timer,
+        /// appearing and disappearing in turn.
         /// </summary>
         public const int TimedEventCode = 0x8C10;
 
@@ -70,12 +75,17 @@ namespace IoLinkSimulator
             {
                 var port = new SimPort { Config = device, SerialNumber = $"{master.SerialNumber}{device.PortNo}" };
                 // Identification parameters of IO-Link: vendor name, product name, product id,
-                // serial number and application-specific tag.
+                // serial number, hardware and firmware revision, application-specific, function
+                // and location tag.
                 port.Parameters[(16, 0)] = Hex($"Vendor {device.VendorId}");
                 port.Parameters[(18, 0)] = Hex(ProductName(device));
                 port.Parameters[(19, 0)] = Hex(device.DeviceId);
                 port.Parameters[(21, 0)] = Hex(port.SerialNumber);
+                port.Parameters[(22, 0)] = Hex("1.0");
+                port.Parameters[(23, 0)] = Hex("1.0");
                 port.Parameters[(24, 0)] = Hex("***");
+                port.Parameters[(25, 0)] = Hex("***");
+                port.Parameters[(26, 0)] = Hex("***");
                 master.Ports[device.PortNo] = port;
             }
             return null;

@@ -35,7 +35,7 @@ namespace DrateMex.Tests
       return shown;
     }
 
-    static void ClearStore()
+    internal static void ClearStore()
     {
       SqliteConnection.ClearAllPools();
       if (Directory.Exists(dataRoot))

@@ -69,9 +69,11 @@ namespace DrateMex.Pages.cmnPages
                 CrossBluetooth.UseMock = !CrossBluetooth.UseMock;
                 // Mock mode shows the mock configuration on the scan page and starts the mock
                 // client, as the configuration's switch does.
-                App.ShowMockApiSettings = CrossBluetooth.UseMock;
                 if (CrossBluetooth.UseMock)
+                {
+                    App.ShowMockApiSettings = true;
                     System.Threading.Tasks.Task.Run(() => MockApiClientLib.MockApiClient.Instance.Initialize());
+                }
                 _tapcount = 0;
             }
         }

@@ -1,0 +1,205 @@
+/*
+ * Inside an opened cockpit: live process values and IO-Link events of a port of a simulated master
+ * (mock mode), the licence gate's refusal and the inline plug's process data command.
+ */
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ParameterizationConfiguration;
+using DrateMex.Classes.ProcessValueProvider;
+using DrateMex.Pages;
+using DrateMex.Platform;
+using DrateMex.Resources.Themes.cmnThemes;
+using DrateMex.Services;
+using DrateMex.Services.TemplateParameters;
+using FreshMvvm;
+using MockApiClientLib;
+using MockApiClientLib.ClientMasterConfig;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using PlugCommandApi.Queuing;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Zalrovia.Linerecorder.IoddParserLibrary;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
+using InlinePlug = DrateMex.Tests.PlugCommandTests.InlinePlug;
+
+namespace DrateMex.Tests
+{
+  [Collection("simulator")]
+  public class LiveTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+    // The UI language App sets at its start (pvrResource.Culture), by whose name the IODD texts are chosen.
+    static readonly PropertyInfo culture = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+
+    public LiveTests()
+    {
+      IoddParserTests.Open();
+      culture.SetValue(null, new System.Globalization.CultureInfo("en"));
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+    }
+
+    public void Dispose()
+    {
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      ProcessValueParser.Instance.CleanUpResources();
+      ProcessValueParser.Instance.EventsAvailable = new();
+      ProcessValueParser.Instance.PastEvents = new();
+      if (CrossBluetooth.UseMock)
+      {
+        // The unsubscriptions the cockpit sent as it closed are answered before the mock goes.
+        var inFlight = typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance);
+        Until(() => inFlight.GetValue(QueueProcessor.Instance) == null);
+        MockApiClient.Instance.DisconnectApiClient();
+        Until(() => !MockApiClient.Instance.IsClientInitialized);
+      }
+      CrossBluetooth.UseMock = false;
+      App.CommonStates.SelectedConnection = null;
+      App.SelectedPortNumber = 0;
+      ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
+      IoddParserTests.Open();
+      culture.SetValue(null, null);
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    static void Run(Action action)
+    {
+      action();
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
+
+    // A two-port simulated master (310/595 on both ports), connected through the mock, the port
+    // chosen as the master overview does.
+    void ConnectAndChoosePort(int port, Action<DeviceProvisioningConfiguration> device)
+    {
+      CrossBluetooth.UseMock = true;
+      Assert.True(CrossBluetooth.Current.ConnectDeviceAsync(new BluetoothConnection { AdapterType = PlugType.Multi }).Wait(TimeSpan.FromSeconds(10)));
+      var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
+      device(configuration.DeviceProvisioningConfigurations[port - 1]);
+      var before = MockApiClient.Instance.MasterId;
+      MockApiClient.Instance.ProvisionMaster(configuration);
+      Assert.True(Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _)));
+
+      App.CommonStates.SelectedConnection = new BluetoothConnection { AdapterType = PlugType.Multi };
+      App.SelectedPortNumber = port;
+      ProcessValueParser.VendorIDInDecimal = int.Parse(configuration.DeviceProvisioningConfigurations[port - 1].VendorId);
+      ProcessValueParser.DeviceIDInDecimal = int.Parse(configuration.DeviceProvisioningConfigurations[port - 1].DeviceId);
+    }
+
+    // Port 2 (vendor 310, device 595) opened as the master overview does: the SSC cockpit with the
+    // device's cockpit parameters.
+    POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      ConnectAndChoosePort(2, d => d.EventsTimerInterval = eventsTimerInterval);
+      var parameters = ServiceProvider.Resolve<ITemplateParametersProvider>().InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters();
+      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(parameters);
+      Run(() => navigation.PushAsync(page));
+      return (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
+    }
+
+    // The inline plug's cockpit, its plug answering every command with the given value.
+    DrateMex.PageModels.CockpitCarouselPageModel OpenInlineCockpit(string value)
+    {
+      InlinePlug.Reply = Encoding.Latin1.GetBytes("{\"adr\":\"/iolink_device/live_process_data/getdata\",\"code\":200,\"cid\":1,\"data\":{\"value\":\"" + value + "\"}}");
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, InlinePlug>(), RuntimePlatform.Android, DeviceType.InlinePlug);
+      App.CommonStates.SelectedConnection = new BluetoothConnection { AdapterType = PlugType.BtInline };
+      var page = FreshPageModelResolver.ResolvePageModel<DrateMex.PageModels.CockpitCarouselPageModel>();
+      Run(() => navigation.PushAsync(page));
+      return (DrateMex.PageModels.CockpitCarouselPageModel)page.BindingContext;
+    }
+
+    [Fact]
+    public void SimulatedProcessValueReachesTheSscCockpit()
+    {
+      ParameterConfigurationSingleton.CurrentProcessValue = -1;
+      OpenSscCockpitOfPort2(0);
+
+      Assert.True(Until(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0));
+    }
+
+    [Fact]
+    public void SimulatedEventReachesTheEventsList()
+    {
+      var cockpit = OpenSscCockpitOfPort2(300);
+      var events = cockpit.CarouselPages[1].BindingContext;
+      var active = (IList)events.GetType().GetProperty("ActiveEvents").GetValue(events);
+
+      Assert.True(Until(() => active.Count > 0));
+      var shown = (Models.DeviceEventsModel)active[0];
+      Assert.Equal("0x8C10", shown.EventCode);
+      Assert.StartsWith("Process data uncertain", shown.EventDescription);
+    }
+
+    [Fact]
+    public void GenericCockpitShowsTheSimulatedValuesAndLastEvent()
+    {
+      ConnectAndChoosePort(1, d => (d.VendorId, d.DeviceId, d.EventsTimerInterval) = ("4711", "1001", 300));
+      // The generic cockpit is made with the generic parameters provider, which ServiceProvider registers at its first use.
+      ServiceProvider.Resolve<ITemplateParametersProvider>();
+      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.GenericCockpitCarouselPageModel>(1);
+      Run(() => navigation.PushAsync(page));
+      var values = (POC_Area.PageModels.GenericProcessValuePageModels.GenericCockpitProcessValuePageModel)((POC_Area.PageModels.GenericCockpitCarouselPageModel)page.BindingContext).CarouselPages[0].BindingContext;
+
+      Assert.True(Until(() => values.ProcessValueList?.Any(v => v.Desc == "Temperature") == true));
+      Assert.True(Until(() => values.LastEvent?.EventCode == "0x8C10"));
+    }
+
+    [Fact]
+    public void GateRefusalInTheSscCockpitDropsTheValuesItCannotDecode()
+    {
+      OpenSscCockpitOfPort2(0);
+      IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+      Run(() => ParameterConfigurationSingleton.CurrentProcessValue = -1);
+
+      Assert.False(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.CurrentProcessValue >= 0, TimeSpan.FromSeconds(3)));
+    }
+
+    [Theory]
+    [InlineData(true, "0C800000", "No IODD")]
+    [InlineData(false, "", "IO-Link error")]
+    public void InlineCockpitShowsItsErrorWhenTheGateRefusesOrNoDataComes(bool gateRefuses, string value, string caption)
+    {
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      if (gateRefuses)
+        IoddServiceFactory.Init("YOUR_APP_ID", "YOUR_APP_SECRET");
+      OpenInlineCockpit(value);
+
+      Assert.True(Until(() => PopupNavigation.Instance.PopupStack.OfType<zennetraPopupPage>().Any(p => (p.BindingContext as zennetraDialogObject)?.Caption == caption)));
+    }
+
+    [Fact]
+    public void InlineCockpitShowsTheProcessDataItsCommandReads()
+    {
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      var cockpit = OpenInlineCockpit("0C800000");
+      var values = (BT_Inline.PageModels.CockpitProcessValuePageModel)cockpit.CarouselPages[0].BindingContext;
+
+      Assert.True(Until(() => values.ProcessValueList?.Count > 0));
+      Assert.Contains("/iolink_device/", Encoding.Latin1.GetString(InlinePlug.Written.DataToWrite));
+      Assert.Contains(values.ProcessValueList, v => (v.Desc, v.Value) == ("Temperature", "320"));
+    }
+  }
+}

@@ -1,0 +1,262 @@
+/*
+ * Device info and parameterization of a connected port: the test IODD's device (TS-100) on port 1 of a master the
+ * simulation service provisions, reached through the mock adapter; the IODD library is opened behind its gate.
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ParameterizationConfiguration;
+using CustomDeviceParameterEditEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
+using DrateMex.PageModels;
+using DrateMex.Pages;
+using DrateMex.Platform;
+using DrateMex.POC_Area.Classes.IoTCoreClasses.Models;
+using DrateMex.POC_Area.PageModels;
+using DrateMex.Resources.Themes.cmnThemes;
+using FreshMvvm;
+using IoLinkSimulator.Models.ClientMasterConfig;
+using MockApiClientLib;
+using MockApiClientLib.ClientMasterConfig;
+using PlugCommandApi.IoTCommandServices;
+using Newtonsoft.Json.Linq;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
+
+namespace DrateMex.Tests
+{
+  [Collection("simulator")]
+  public class ParameterizationTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+    readonly BluetoothConnection connection = new BluetoothConnection { DeviceID = "00:11:22:33:44:55", DeviceName = "Mock master", AdapterType = PlugType.Multi };
+
+    public ParameterizationTests()
+    {
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", Path.Combine(Path.GetTempPath(), "DrateMexParameterizationTests-" + Environment.ProcessId));
+      IoddParserTests.Open();
+      // The UI language, as the app's start sets it.
+      SetCulture(new CultureInfo("en"));
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+
+      // The TS-100 of the test IODDs on port 1, connected as the scan page connects the tapped adapter.
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = "4711", DeviceId = "1001", PortNo = 1 } } });
+      Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
+      CrossBluetooth.UseMock = true;
+      App.CommonStates.SelectedConnection = connection;
+      Run(() => CrossBluetooth.Current.ConnectDeviceAsync(connection).Wait());
+      // The master's details as the master overview reads them, then its port as the tile tap chooses it.
+      var details = false;
+      Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => details = true));
+      Assert.True(Until(() => details));
+      App.SelectedPortNumber = 1;
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      // The parameter services, as the master overview's tile tap first resolves them.
+      Services.ServiceProvider.Resolve<Services.GenericParameters.IGenericParametersProvider>();
+    }
+
+    public void Dispose()
+    {
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      CrossBluetooth.UseMock = false;
+      App.CommonStates.SelectedConnection = null;
+      App.SelectedPortNumber = 0;
+      ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
+      SetCulture(null);
+    }
+
+    static void SetCulture(CultureInfo culture) =>
+      typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, culture);
+
+    static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
+
+    // Runs the action on the main loop, so that what it starts resumes there, then lets the loop run a moment.
+    static void Run(Action action)
+    {
+      Headless.Forms.MainLoop.Post(action);
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    // The generic cockpit of the port reads the device's parameters; the parameterization page shows them.
+    GenericParameterizationPageModel OpenGenericParameterization()
+    {
+      var cockpit = FreshPageModelResolver.ResolvePageModel<GenericCockpitCarouselPageModel>(1);
+      Run(() => navigation.PushAsync(cockpit));
+      var cockpitModel = (GenericCockpitCarouselPageModel)cockpit.BindingContext;
+      Run(() => cockpitModel.OnReadFromDeviceClicked());
+      Assert.True(Until(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0));
+      var page = FreshPageModelResolver.ResolvePageModel<GenericParameterizationPageModel>(true);
+      Run(() => navigation.PushAsync(page));
+      return (GenericParameterizationPageModel)page.BindingContext;
+    }
+
+    static CustomDeviceParameterEditEntryDto Parameter(string dataId) =>
+      ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.SelectMany(s => s.Parameters).FirstOrDefault(p => p.DeviceParameterDto.DeviceParameter.DataId == dataId);
+
+    // A request to the simulation service itself, answered while the main loop runs.
+    static T Reply<T>(Action<Action<T>> request)
+    {
+      var reply = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+      request(x => reply.TrySetResult(x));
+      Assert.True(Until(() => reply.Task.IsCompleted));
+      return reply.Task.Result;
+    }
+
+    [Fact]
+    public void ParameterReadFromTheDeviceShowsInTheGenericPage()
+    {
+      // The simulated device's setpoint (index 64, 16 bit) is 500.
+      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(64, 0, "01F4", 1, cb)));
+
+      var model = OpenGenericParameterization();
+
+      Assert.Equal("500", Parameter("V_Setpoint").NewValue);
+      Assert.NotEmpty(model.CarouselPages);
+    }
+
+    [Fact]
+    public void WrittenParameterReachesTheDeviceAndReadsBack()
+    {
+      var model = OpenGenericParameterization();
+      var edited = Parameter("V_Setpoint");
+      edited.NewValue = "250";
+
+      Run(() => model.OnWriteToDeviceClicked());
+
+      // After the write the page reads the device again: the setpoint comes back in a new entry.
+      Assert.True(Until(() => Parameter("V_Setpoint") is { } read && read != edited && read.NewValue == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
+      Assert.Equal("00FA", (Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb))).Value);
+    }
+
+    [Fact]
+    public void LrpExportWritesItsFileAndFileDetailsRowAndOffersItForSharing()
+    {
+      var model = OpenGenericParameterization();
+      Parameter("V_Setpoint").NewValue = "250";
+      var console = new StringWriter();
+      var stdout = Console.Out;
+      Console.SetOut(console);
+      try
+      {
+        Run(() => model.ExportLRPFilesClicked());
+        Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage));
+        Run(() => ((zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).PosCommand.Execute(null));
+        Assert.True(Until(() => console.ToString().Contains("Share: ")));
+      }
+      finally
+      {
+        Console.SetOut(stdout);
+      }
+
+      var row = App.Database.GetAllStoredFiles().First();
+      var path = Path.Combine(App.DirectoryService.LRPFilesPath(), row.Name);
+      try
+      {
+        Assert.EndsWith(".lrp", row.Name);
+        Assert.Contains(path, console.ToString());
+        Assert.Contains("250", File.ReadAllText(path));
+      }
+      finally
+      {
+        File.Delete(path);
+        App.Database.RemoveFileData(row);
+      }
+    }
+
+    [Fact]
+    public void DeviceInfoShowsTheIdentificationReadFromTheDeviceNamedFromItsIodd()
+    {
+      var page = FreshPageModelResolver.ResolvePageModel<DeviceInfoPageModel>("true");
+      Run(() => navigation.PushAsync(page));
+      var model = (DeviceInfoPageModel)page.BindingContext;
+
+      // Read from the device: its identification and the revisions and tags by acyclic reads; named from the IODD: family and description.
+      Assert.True(Until(() => model.Revision == "1.0 / 1.0" && model.LocationTag == "***" && !string.IsNullOrEmpty(model.AppSpecTag)));
+      Assert.Equal(("Device 1001", "1001 d (4711 d)", "***", "***"), (model.ProductName, model.DeviceId, model.FunctionTag, model.AppSpecTag));
+      Assert.Equal("Temperature test sensor", model.DeviceDescription);
+      Assert.Equal("Test sensors", model.ProductFamily);
+    }
+  }
+
+  // The master's network parameters, reached from the master overview's header, on a scripted multi adapter.
+  public class MasterParameterTests : IDisposable
+  {
+    readonly NavigationPage navigation;
+
+    public MasterParameterTests()
+    {
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      app.MainPage = navigation = new NavigationPage(new ContentPage());
+      Headless.Forms.LoadApplication(app);
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+        MultiAdapterTests.ScriptedAdapter.Requests.Clear();
+      MultiAdapterTests.ScriptedAdapter.Answer = r => (200, ((string)r["adr"]).EndsWith("getdatamulti") ? new JObject() : null);
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, MultiAdapterTests.ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+    }
+
+    public void Dispose()
+    {
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    static void Run(Action action)
+    {
+      Headless.Forms.MainLoop.Post(action);
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    [Fact]
+    public void MasterParametersAreReachedFromTheOverviewAndWrittenToTheAdapter()
+    {
+      var overview = FreshPageModelResolver.ResolvePageModel<MasterOverviewPageModel>();
+      Run(() => navigation.PushAsync(overview));
+      var overviewModel = (MasterOverviewPageModel)overview.BindingContext;
+      // The master's network settings as the overview has read them from the adapter.
+      overviewModel.BindingModel = new MasterOverviewModel { IpAddress = "192.168.0.10", SubnetMask = "255.255.255.0", DefaultGateway = "192.168.0.1", MacAddress = "00:02:01:AA:BB:CC", DHCP = "0" };
+
+      Run(() => overviewModel.NavigateToMasterParamterPageCommand.Execute(null));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage.BindingContext is MasterParameterPageModel, TimeSpan.FromSeconds(5)));
+      var model = (MasterParameterPageModel)navigation.CurrentPage.BindingContext;
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => model.IPAddress == "192.168.0.10", TimeSpan.FromSeconds(5)));
+      Assert.Equal(("255.255.255.0", "192.168.0.1"), (model.SubnetMask, model.DefaultGateway));
+
+      Run(() => { model.IPAddress = "192.168.0.20"; model.IPAddressCommand.Execute(null); model.WriteToDeviceCommand.Execute(null); });
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage, TimeSpan.FromSeconds(10)));
+      lock (MultiAdapterTests.ScriptedAdapter.Requests)
+      {
+        var set = MultiAdapterTests.ScriptedAdapter.Requests.Single(r => ((string)r["adr"]).EndsWith("/iotsetup/network/setblock"));
+        Assert.Equal(("192.168.0.20", "255.255.255.0", "192.168.0.1"), ((string)set["data"]["datatoset"]["ipaddress"], (string)set["data"]["datatoset"]["subnetmask"], (string)set["data"]["datatoset"]["ipdefaultgateway"]));
+      }
+    }
+  }
+}
