@@ -92,8 +92,8 @@ namespace DrateMex.Tests
 
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
-    // Mock on, a master of `ports` ports provisioned through the scan page's mock configuration, its adapter tapped.
-    MasterOverviewPageModel ConnectMaster(int ports, BTConnectionPageModel scan = null)
+    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports), its adapter tapped.
+    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null)
     {
       if (scan == null)
       {
@@ -103,7 +103,6 @@ namespace DrateMex.Tests
       Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
       var configuration = (MockApiConfiguration)navigation.CurrentPage;
       var before = MockApiClient.Instance.MasterId;
-      Run(() => configuration.FindByName<Picker>("portPicker").SelectedIndex = ports == 4 ? 0 : 1);
       Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
       Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
       Run(() => navigation.PopAsync());
@@ -122,7 +121,7 @@ namespace DrateMex.Tests
     [Fact]
     public void SixTapsOnHomeTurnMockModeOnAndStartTheMockClient()
     {
-      MockApiClient.Instance.DisconnectApiClient();
+      Run(() => MockApiClient.Instance.DisconnectApiClient());
       Until(() => !MockApiClient.Instance.IsClientInitialized);
 
       TapHomeSixTimes();
@@ -135,17 +134,17 @@ namespace DrateMex.Tests
     [Fact]
     public void ProvisionedMasterIsScannedConnectedAndShowsItsPorts()
     {
-      var overview = ConnectMaster(4);
+      var overview = ConnectMaster();
 
       Assert.Equal(Enumerable.Range(1, 8), overview.BindingModel.PortList.Select(t => t.PortNo));
       Assert.Equal(new[] { 925, 595, 1129, 478, 0, 0, 0, 0 }, overview.BindingModel.PortList.Select(t => t.DeviceId));
       Assert.Equal(new[] { true, true, true, true, false, false, false, false }, overview.BindingModel.PortList.Select(t => t.IsDeviceAvailable));
     }
-  
+
     [Fact]
     public void TappedPortOpensTheCockpitOfItsSensorType()
     {
-      var overview = ConnectMaster(4);
+      var overview = ConnectMaster();
 
       // Port 1 holds device 925, a sensor of no known type (the known types' holders: CockpitTests, LiveTests).
       Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
@@ -158,7 +157,7 @@ namespace DrateMex.Tests
     [Fact]
     public void PortEventFromTheAdapterReachesThePortChangePopup()
     {
-      ConnectMaster(4);
+      ConnectMaster();
 
       // The adapter's event for port 2's subscription (command id 4): the device was removed.
       Feed("{\"code\":80,\"cid\":4,\"adr\":\"/p_2_e\",\"data\":{\"cnt\":1,\"payload\":{\"/iolinkmaster/port[2]/portevent\":{\"code\":200,\"data\":\"0001\"}}}}");
@@ -174,7 +173,7 @@ namespace DrateMex.Tests
       var handlers = new System.Collections.Generic.List<int>();
       for (var i = 0; i < 2; i++)
       {
-        var overview = ConnectMaster(4, i == 0 ? null : (BTConnectionPageModel)navigation.CurrentPage.BindingContext);
+        var overview = ConnectMaster(i == 0 ? null : (BTConnectionPageModel)navigation.CurrentPage.BindingContext);
         var disconnected = false;
         EventHandler<Plugin.CrossBluetooth.Shared.Classes.Models.ApiResponse<BluetoothConnection>> onDisconnected = (s, e) => disconnected = true;
         CrossBluetooth.DeviceDisconnected += onDisconnected;
