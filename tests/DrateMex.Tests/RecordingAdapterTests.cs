@@ -113,14 +113,14 @@ namespace DrateMex.Tests
       File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single()).Select(l => l.TrimEnd('\r')).ToArray();
 
     // Loads the recording as a tap does (on the main loop) and waits until it is stored: the CSVs zipped under RecordedData.
-    // Then the app offers to share the zip; the test declines (the offer can be closed early with the progress popup).
+    // Then the app offers to share the zip, alone on the popup stack once the progress popup is closed; the test declines.
     static void LoadAndStore(Command load)
     {
       Run(() => Device.BeginInvokeOnMainThread(() => load.Execute(null)));
       Until(() => Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Any());
-      Pages.zennetraDialogObject ShareOffer() => PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject;
-      if (Headless.Forms.MainLoop.RunUntil(() => ShareOffer()?.Caption == Text("DlgRecordedDataShareCaption"), TimeSpan.FromSeconds(5)))
-        Run(() => ShareOffer().NegCommand.Execute(null));
+      Pages.zennetraDialogObject ShareOffer() => (PopupNavigation.Instance.PopupStack is var s && s.Count == 1 ? s[0] : null)?.BindingContext as Pages.zennetraDialogObject;
+      Until(() => ShareOffer()?.Caption == Text("DlgRecordedDataShareCaption"));
+      Run(() => ShareOffer().NegCommand.Execute(null));
     }
 
     [Fact]

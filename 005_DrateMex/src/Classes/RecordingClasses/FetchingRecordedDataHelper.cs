@@ -254,7 +254,7 @@ namespace DrateMex.Classes.RecordingClasses
                                 NegButtonText = Localization.cmnLocalization.pvrResource.DlgSkip,
                                 IsCancelAvailable = true
                             };
-                            await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(dialog));
+                            Device.BeginInvokeOnMainThread(async () => { await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(dialog)); });
                             await dialog.WaitForUserInput();
                             if (dialog.PosResult)
                             {

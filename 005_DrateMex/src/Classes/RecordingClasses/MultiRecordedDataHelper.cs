@@ -132,7 +132,7 @@ namespace DrateMex.Classes.RecordingClasses
                         NegButtonText = cmnLocalization.pvrResource.DlgSkip,
                         IsCancelAvailable = true
                     };
-                    await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(dialog));
+                    Device.BeginInvokeOnMainThread(async () => { await PopupNavigation.Instance.PushAsync(new zennetraPopupPage(dialog)); });
                     await dialog.WaitForUserInput();
                     if (dialog.PosResult)
                     {
