@@ -182,6 +182,23 @@ namespace DrateMex.Tests
       Assert.Empty(Recorded());
     }
 
+    // The finder goes away after the first IODD: the app asks for a connection, and the end of the download leaves that up.
+    [Fact]
+    public void AFailedDownloadLeavesItsMessageUp()
+    {
+      StartFinder("IoddUpdate");
+      archiveReleased.Reset();
+      var pageModel = Show<IODDUpdatePageModel>();
+      Run(() => pageModel.UpdateIoddCommand.Execute(null));
+      Until(() => archiveRequests == 1);
+      Constants.IoddFinderUrl = "http://127.0.0.1:1";
+      archiveReleased.Set();
+
+      Until(() => !IODDCatalogueUpdater.Instance._isDownloadingInProgress && TopDialog()?.Caption == Text("DlgConnectInternet"));
+      Run(() => { });
+      Assert.Equal(Text("DlgConnectInternet"), TopDialog()?.Caption);
+    }
+
     // From the update page's button, and from the catalogue prompt Home shows while no catalogue was loaded.
     [Theory]
     [InlineData(false)]

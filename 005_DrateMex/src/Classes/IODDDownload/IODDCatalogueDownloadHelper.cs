@@ -122,7 +122,7 @@ namespace DrateMex.Classes.IODDDownload
                        {
                            e.WriteExceptionToConsole(false, nameof(DownloadIODDs));
                            MessagingCenter.Send(new ShowFailedMessageAndCloseProgressBarMessage(), Constants.MessagingKeyShowFailedMessageAndCloseProgressBarMessage);
-                           return;
+                           throw;
                        }
 
                        //Download stage ends
