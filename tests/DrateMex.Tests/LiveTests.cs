@@ -129,6 +129,31 @@ namespace DrateMex.Tests
       return (DrateMex.PageModels.CockpitCarouselPageModel)page.BindingContext;
     }
 
+    // The master overview of the simulated master as the app opens it after connecting; port 1 is tapped.
+    void TapPort1(string deviceId)
+    {
+      ConnectAndChoosePort(1, d => d.DeviceId = deviceId);
+      var page = FreshPageModelResolver.ResolvePageModel<PageModels.MasterOverviewPageModel>();
+      Run(() => navigation.PushAsync(page));
+      var overview = (PageModels.MasterOverviewPageModel)page.BindingContext;
+      Assert.True(Until(() => overview.BindingModel.PortList?.Count > 0));
+      overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]);
+    }
+
+    [Theory]
+    [InlineData("706", typeof(PageModels.MultiAdapter.TNSensorPageModels.TNCockpitCarouselHolderPageModel))]
+    [InlineData("478", typeof(PageModels.MultiAdapter.LRSensorPageModels.LRCockpitCarouselHolderPageModel))]
+    [InlineData("479", typeof(PageModels.MultiAdapter.LRSensorPageModels.LRCockpitCarouselHolderPageModel))]
+    [InlineData("595", typeof(POC_Area.PageModels.CockpitCarouselPageModel))]
+    [InlineData("967", typeof(PageModels.MultiAdapter.DTISensorPageModels.DTICockpitCarouselHolderPageModel))]
+    [InlineData("1001", typeof(POC_Area.PageModels.GenericCockpitCarouselPageModel))]
+    public void PortTapOpensTheHolderForItsSensorType(string deviceId, Type holder)
+    {
+      TapPort1(deviceId);
+
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
+    }
+
     [Fact]
     public void SimulatedProcessValueReachesTheSscCockpit()
     {

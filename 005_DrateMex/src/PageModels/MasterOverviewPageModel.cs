@@ -40,6 +40,7 @@ namespace DrateMex.PageModels
         private bool _isRecordingInProgress;
         private int _blinkCount;
         private Timer _startStopBlinkTimer;
+        private int? _eventsPortNo;
 
         public MasterOverviewModel BindingModel
         {
@@ -86,6 +87,12 @@ namespace DrateMex.PageModels
         {
             base.ViewIsAppearing(sender, e);
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
+            if (_eventsPortNo != null)
+            {
+                // Back from the cockpit: the port's IO-Link events are no longer listened to.
+                Classes.IoLinkEventLedger.IoLinkEventLedger.Instance.StopisteningToIoLinkEvents(_eventsPortNo.Value);
+                _eventsPortNo = null;
+            }
             LoadMasterDetails();
         }
 
@@ -162,7 +169,9 @@ namespace DrateMex.PageModels
 
         /// <summary>
         /// Opens the cockpit of the device on the tapped port: the holder of its sensor type gets the
-        /// cockpit parameters of the device; a device of no known type gets the generic cockpit.
+        /// cockpit parameters of the device; a device of no known type gets the generic cockpit. The
+        /// port's IO-Link events are listened to until the overview shows again; a cockpit that cannot
+        /// be opened (the IODD library refusing) shows the app's "No IODD" message.
         /// </summary>
         private async void NavigateToCockpitScreen(MasterOverviewTile tile)
         {
@@ -173,14 +182,18 @@ namespace DrateMex.PageModels
             try
             {
                 App.SelectedPortNumber = tile.PortNo;
+                Classes.IoLinkEventLedger.IoLinkEventLedger.Instance.StartListeningToIoLinkEvents(tile.PortNo);
+                _eventsPortNo = tile.PortNo;
                 ProcessValueParser.DeviceIDInDecimal = tile.DeviceId;
                 ProcessValueParser.VendorIDInDecimal = tile.VendorId;
                 Controls.HamburgerSlideMenu.HamburgerSlideMenu.SensorAppTag = tile.ApplicationTag;
 
+                // Resolving through ServiceProvider registers the services every cockpit's page model is built with.
+                var templateParametersProvider = ServiceProvider.Resolve<ITemplateParametersProvider>();
                 List<ProcessParameterModel> cockpitParameters = null;
                 if (IsKnownSensor(tile.DeviceId))
                 {
-                    cockpitParameters = ServiceProvider.Resolve<ITemplateParametersProvider>()
+                    cockpitParameters = templateParametersProvider
                         .InitDeviceDetails(tile.VendorIdString, tile.DeviceIdString, tile.ArticleNumber, cmnLocalization.pvrResource.Culture?.Name)
                         .GetCockpitParameters();
                 }
@@ -205,6 +218,7 @@ namespace DrateMex.PageModels
                         await CoreMethods.PushPageModel<POC_Area.PageModels.CockpitCarouselPageModel>(cockpitParameters);
                         break;
                     case Constants.DTI_DEVICE_ID:
+                        templateParametersProvider.InitDeviceDetails(tile.VendorIdString, tile.DeviceIdString, tile.ArticleNumber, cmnLocalization.pvrResource.Culture?.Name);
                         await CoreMethods.PushPageModel<DTICockpitCarouselHolderPageModel>(new List<ProcessParameterModel>());
                         break;
                     default:
@@ -215,6 +229,7 @@ namespace DrateMex.PageModels
             catch (Exception ex)
             {
                 ex.WriteExceptionToConsole(false, nameof(NavigateToCockpitScreen));
+                ShowErrorDialog(cmnLocalization.pvrResource.DlgNoIODD);
             }
         }
 
