@@ -22,6 +22,7 @@ using Headless = Xamarin.Forms.Platform.Headless;
 
 namespace DrateMex.Tests
 {
+  [Collection("simulator")]
   public class CockpitTests : IDisposable
   {
     readonly NavigationPage navigation;
@@ -45,8 +46,73 @@ namespace DrateMex.Tests
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      CrossBluetooth.UseMock = false;
+      Strings.SetValue(null, null);
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
     }
+
+    // A master on the simulation service whose port holds the device of the given id (310/595 on port 2,
+    // 310/1129 on port 3), the device's IODD behind the gate and the mock as the adapter; the device's
+    // parameters hold the given values.
+    static void ConnectSimulatedDevice(int port, int deviceId, params (int Index, string Value)[] parameters)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      var client = MockApiClientLib.MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.GetDefaultConfiguration(3).Item1);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => client.MasterId != before, TimeSpan.FromSeconds(10)));
+      foreach (var (index, value) in parameters)
+      {
+        var written = false;
+        client.WriteAcyclicDataToDevice(index, 0, value, port, ok => written = ok);
+        Assert.True(Headless.Forms.MainLoop.RunUntil(() => written, TimeSpan.FromSeconds(10)));
+      }
+      CrossBluetooth.UseMock = true;
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.MultiPlug);
+      App.SelectedPortNumber = port;
+      // As the app's start sets it (App.SetUILanguage); the resource class is internal.
+      Strings.SetValue(null, new System.Globalization.CultureInfo("en"));
+      Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal = 310;
+      Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = deviceId;
+    }
+
+    static string ReadFromSimulatedDevice(int port, int index)
+    {
+      string value = null;
+      MockApiClientLib.MockApiClient.Instance.ReadAcyclicDataFromDevice(index, 0, port, r => value = r.Value);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => value != null, TimeSpan.FromSeconds(10)));
+      return value;
+    }
+
+    static void Tap(Controls.HamburgerSlideMenu.HamburgerSlideMenu menu, string icon)
+    {
+      var image = ((Layout<View>)((Layout<View>)menu.Content).Children[2]).Children.Single(v => v.AutomationId == icon);
+      image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
+    }
+
+    [Fact]
+    public void TccCarouselWritesAnEditedSetPointThatReadsBack()
+    {
+      // Function and location tag, installation date; unit °C, OUT2 on, ASP (index 82) 20, AEP 150, colour limit 0.
+      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"));
+      var overview = (POC_Area.Pages.TCCSensorPages.TCCParameterizationPage)FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel>();
+      var overviewModel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel)overview.BindingContext;
+      overviewModel.StartReadingParameterValues();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 5, TimeSpan.FromSeconds(20)));
+      Run(() => navigation.PushAsync(overview));
+      Assert.Equal("20.00", overviewModel.OutputConfigPageModel.ASPTemprature);
+
+      Run(() => overviewModel.NavigateToOutputConfigCommand.Execute(null));
+      var carousel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
+      POC_Area.PageModels.ParameterizationBasePageModel.TCCBindingModels[1].ASPTemprature = "80";
+      Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && overviewModel.OutputConfigPageModel?.ASPTemprature == "80.00", TimeSpan.FromSeconds(30)));
+      Assert.Equal("0050", ReadFromSimulatedDevice(3, 82));
+    }
+
+    static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
 
     static void Run(Action action)
     {
