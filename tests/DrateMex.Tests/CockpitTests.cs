@@ -137,6 +137,36 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void SscCarouselWritesAnEditedSwitchPointThatReadsBack()
+    {
+      // Locks, tags, status; SSC 1-3 at 10, 90 and -90 degrees (index 64, 66, 68) with their configuration, tolerance 5,
+      // seal 3, colours, offset 0, opening and closing times, timeout 5 s, setup and the diagnosis counters.
+      ConnectSimulatedDevice(2, 595, (12, "0000"), (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (64, "000A0000"), (65, "000002"), (66, "005A0000"),
+        (67, "000002"), (68, "FFA60000"), (69, "000002"), (70, "05"), (71, "05"), (72, "05"), (73, "03"), (74, "010203"), (75, "0000"),
+        (76, "0064"), (77, "07D0"), (78, "0064"), (79, "07D0"), (80, "0005"), (81, "00"), (82, "00"), (83, "0000000A"), (84, "00000064"),
+        (85, "0064"), (86, "0064"), (87, "0064"), (88, "0064"), (89, "0064"), (90, "0064"), (91, "0001"), (92, "0001"), (93, "0001"));
+      var overview = (POC_Area.Pages.ParameterizationPage)FreshPageModelResolver.ResolvePageModel<ParameterizationPageModel>();
+      var overviewModel = (ParameterizationPageModel)overview.BindingContext;
+      overviewModel.StartReadingParameterValues();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 8, TimeSpan.FromSeconds(20)));
+      Run(() => navigation.PushAsync(overview));
+      Assert.Equal("10", ParameterizationBasePageModel.BindingModels[1].SSCValue);
+
+      Run(() => overviewModel.NavigateToConfigureCommand.Execute(overviewModel.ParamMockDataModels[0]));
+      var carousel = (ParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
+      var ssc1 = (POC_Area.Pages.ConfigureSSCPage)carousel.ParameterizationPages[1];
+      var name = ssc1.FindByName<Label>("NameValue");
+      Run(() => name.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(name));
+      var dialog = (Pages.zennetraDialogObject)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last().BindingContext;
+      dialog.Caption = "20";
+      Run(() => dialog.PosCommand.Execute(null));
+      Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && ParameterizationBasePageModel.BindingModels[1].SSCValue == "20", TimeSpan.FromSeconds(30)));
+      Assert.Equal("00140000", ReadFromSimulatedDevice(2, 64));
+    }
+
+    [Fact]
     public void TccSimulationSendsStartAndStop()
     {
       // The simulation step (the fifth) as a read of the device leaves it: start/stop, time, temperature and reference modes.
