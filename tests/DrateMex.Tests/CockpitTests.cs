@@ -12,6 +12,7 @@ using DrateMex.POC_Area.PageModels;
 using DrateMex.Resources.Themes.cmnThemes;
 using FreshMvvm;
 using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Enums;
 using Plugin.CrossBluetooth;
 using Xamarin.Forms;
@@ -43,10 +44,23 @@ namespace DrateMex.Tests
 
     public void Dispose()
     {
+      Run(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync());
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      ParameterConfigurationSingleton.CurrentProcessValue = 0;
+      POC_Area.Pages.ConfigureSSCPage._ChartData?.Clear();
       ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      // One more request after all the pages sent: its reply means the queue has done theirs, so no call to the
+      // simulation service is left open when the service stops.
+      var last = new PlugCommandApi.Classes.Models.IoTCore.Request.IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber ?? 1, 16, 0);
+      last.CommandId = PlugCommandApi.Classes.Util.GetCommandId();
+      var done = false;
+      EventHandler<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs> replied = (s, e) => done |= e.CommandId == last.CommandId;
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived += replied;
+      last.SendCommand();
+      Headless.Forms.MainLoop.RunUntil(() => done, TimeSpan.FromSeconds(10));
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived -= replied;
       CrossBluetooth.UseMock = false;
       Strings.SetValue(null, null);
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
@@ -108,7 +122,11 @@ namespace DrateMex.Tests
       POC_Area.PageModels.ParameterizationBasePageModel.TCCBindingModels[1].ASPTemprature = "80";
       Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
 
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && overviewModel.OutputConfigPageModel?.ASPTemprature == "80.00", TimeSpan.FromSeconds(30)));
+      // The carousel goes back to the overview, which reads the device again: the edit is then the value read.
+      var step = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[1];
+      Assert.True(step.ContainsDirtyChange);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && !step.ContainsDirtyChange, TimeSpan.FromSeconds(30)));
+      Assert.Equal("80.00", overviewModel.OutputConfigPageModel.ASPTemprature);
       Assert.Equal("0050", ReadFromSimulatedDevice(3, 82));
     }
 
@@ -136,8 +154,8 @@ namespace DrateMex.Tests
       Assert.Equal(42.5f, ParameterConfigurationSingleton.CurrentProcessValue);
     }
 
-    [Fact]
-    public void SscCarouselWritesAnEditedSwitchPointThatReadsBack()
+    // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
+    (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
     {
       // Locks, tags, status; SSC 1-3 at 10, 90 and -90 degrees (index 64, 66, 68) with their configuration, tolerance 5,
       // seal 3, colours, offset 0, opening and closing times, timeout 5 s, setup and the diagnosis counters.
@@ -151,19 +169,40 @@ namespace DrateMex.Tests
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 8, TimeSpan.FromSeconds(20)));
       Run(() => navigation.PushAsync(overview));
       Assert.Equal("10", ParameterizationBasePageModel.BindingModels[1].SSCValue);
-
       Run(() => overviewModel.NavigateToConfigureCommand.Execute(overviewModel.ParamMockDataModels[0]));
       var carousel = (ParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
-      var ssc1 = (POC_Area.Pages.ConfigureSSCPage)carousel.ParameterizationPages[1];
+      return (overview, carousel, (POC_Area.Pages.ConfigureSSCPage)carousel.ParameterizationPages[1]);
+    }
+
+    [Fact]
+    public void SscCarouselWritesAnEditedSwitchPointThatReadsBack()
+    {
+      var (overview, carousel, ssc1) = OpenSscCarousel();
       var name = ssc1.FindByName<Label>("NameValue");
       Run(() => name.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(name));
       var dialog = (Pages.zennetraDialogObject)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last().BindingContext;
       dialog.Caption = "20";
       Run(() => dialog.PosCommand.Execute(null));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => name.Text == "20.0º", TimeSpan.FromSeconds(5)));
       Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
 
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && ParameterizationBasePageModel.BindingModels[1].SSCValue == "20", TimeSpan.FromSeconds(30)));
+      // The carousel goes back to the overview, which reads the device again: the edit is then the value read.
+      var step = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[1];
+      Assert.True(step.ContainsDirtyChange);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && !step.ContainsDirtyChange, TimeSpan.FromSeconds(30)));
+      Assert.Equal("20", ParameterizationBasePageModel.BindingModels[1].SSCValue);
       Assert.Equal("00140000", ReadFromSimulatedDevice(2, 64));
+    }
+
+    [Fact]
+    public void SscTeachTakesTheCurrentAngleAsSwitchPoint()
+    {
+      var (_, _, ssc1) = OpenSscCarousel();
+      ParameterConfigurationSingleton.CurrentProcessValue = 30;
+      Run(() => ssc1.FindByName<Button>("TeachButton").SendClicked());
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterizationBasePageModel.BindingModels[1].SSCValue == "30", TimeSpan.FromSeconds(10)));
+      Assert.Equal(("01", "41"), (ReadFromSimulatedDevice(2, 58), ReadFromSimulatedDevice(2, 2)));
     }
 
     [Fact]
