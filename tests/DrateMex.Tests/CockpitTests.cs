@@ -24,7 +24,7 @@ using Headless = Xamarin.Forms.Platform.Headless;
 namespace DrateMex.Tests
 {
   [Collection("simulator")]
-  public class CockpitTests : IDisposable
+  public partial class CockpitTests : IDisposable
   {
     readonly NavigationPage navigation;
 
@@ -203,6 +203,28 @@ namespace DrateMex.Tests
 
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterizationBasePageModel.BindingModels[1].SSCValue == "30", TimeSpan.FromSeconds(10)));
       Assert.Equal(("01", "41"), (ReadFromSimulatedDevice(2, 58), ReadFromSimulatedDevice(2, 2)));
+    }
+
+    [Fact]
+    public void SimulationPageSwitchesTheDeviceSimulationOn()
+    {
+      // The TCC's parameters as above, its status and its simulation switch (index 570) off.
+      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"), (570, "00"));
+      var provider = Services.ServiceProvider.Resolve<Services.TemplateParameters.ITemplateParametersProvider>().InitDeviceDetails("310", "1129", "TT-1129", "en");
+      var page = FreshPageModelResolver.ResolvePageModel<PageModels.MultiAdapter.SimulationJSONUIPageModel>();
+      var model = (PageModels.MultiAdapter.SimulationJSONUIPageModel)page.BindingContext;
+      Run(() => navigation.PushAsync(page));
+      Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
+      model.OnReadFromDeviceClicked();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0", TimeSpan.FromSeconds(20)), $"DBG {provider.GetDeviceDto() == null} {provider.GetDeviceDto()?.SimulationMenu == null} {string.Join(",", provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Select(p => p.Id + "=" + p.ReferencedDataModel?.CurrentValue) ?? new string[0])} {string.Join(",", Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name))}");
+
+      var read = provider.GetDeviceDto();
+      OnOff().NewValue = "1";
+      model.OnWriteToDeviceClicked();
+
+      // After the write the page reads the device again.
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != read && OnOff()?.CurrentValue == "1", TimeSpan.FromSeconds(30)));
+      Assert.Equal("01", ReadFromSimulatedDevice(3, 570));
     }
 
     [Fact]
