@@ -24,7 +24,7 @@ using Headless = Xamarin.Forms.Platform.Headless;
 namespace DrateMex.Tests
 {
   [Collection("simulator")]
-  public partial class CockpitTests : IDisposable
+  public class CockpitTests : IDisposable
   {
     readonly NavigationPage navigation;
 
@@ -51,8 +51,16 @@ namespace DrateMex.Tests
       ParameterConfigurationSingleton.CurrentProcessValue = 0;
       POC_Area.Pages.ConfigureSSCPage._ChartData?.Clear();
       ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
-      // One more request after all the pages sent: its reply means the queue has done theirs, so no call to the
-      // simulation service is left open when the service stops.
+      Drain();
+      CrossBluetooth.UseMock = false;
+      Strings.SetValue(null, null);
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+    }
+
+    // One more request after all sent before: its reply means the queue has done theirs (so no call to the
+    // simulation service is left open when the service stops).
+    static void Drain()
+    {
       var last = new PlugCommandApi.Classes.Models.IoTCore.Request.IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber ?? 1, 16, 0);
       last.CommandId = PlugCommandApi.Classes.Util.GetCommandId();
       var done = false;
@@ -61,9 +69,6 @@ namespace DrateMex.Tests
       last.SendCommand();
       Headless.Forms.MainLoop.RunUntil(() => done, TimeSpan.FromSeconds(10));
       PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived -= replied;
-      CrossBluetooth.UseMock = false;
-      Strings.SetValue(null, null);
-      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
     }
 
     // A master on the simulation service whose port holds the device of the given id (310/595 on port 2,
@@ -198,6 +203,9 @@ namespace DrateMex.Tests
     public void SscTeachTakesTheCurrentAngleAsSwitchPoint()
     {
       var (_, _, ssc1) = OpenSscCarousel();
+      // The valve stands at 30 degrees (the live process values stopped, so none moves it).
+      ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      Drain();
       ParameterConfigurationSingleton.CurrentProcessValue = 30;
       Run(() => ssc1.FindByName<Button>("TeachButton").SendClicked());
 
@@ -216,7 +224,7 @@ namespace DrateMex.Tests
       Run(() => navigation.PushAsync(page));
       Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
       model.OnReadFromDeviceClicked();
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0", TimeSpan.FromSeconds(20)), $"DBG {provider.GetDeviceDto() == null} {provider.GetDeviceDto()?.SimulationMenu == null} {string.Join(",", provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Select(p => p.Id + "=" + p.ReferencedDataModel?.CurrentValue) ?? new string[0])} {string.Join(",", Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name))}");
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0", TimeSpan.FromSeconds(20)));
 
       var read = provider.GetDeviceDto();
       OnOff().NewValue = "1";

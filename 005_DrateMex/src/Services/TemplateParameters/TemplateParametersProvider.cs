@@ -66,7 +66,8 @@ public class TemplateParametersProvider : ITemplateParametersProvider, IGenericP
         this._deviceId = deviceId;
         this._productId = productId;
         this._locale = locale;
-        
+        InitializeDeviceDto();
+
         return this;
     }
 
