@@ -368,8 +368,7 @@ namespace DrateMex.POC_Area.PageModels
         public void StartReadingParameterValues()
         {
             ParameterValuesReaderAndWriter.Instance.IsFor = string.Empty;
-            ProcessValuesReaderWriter.Instance.GetParameterValues(DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal.ToString(),
-                DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal.ToString(), null, cmnLocalization.pvrResource.Culture?.Name, this);
+            ProcessValuesReaderWriter.Instance.ReadParametersValues(this);
         }
 
         public void CloseDrawerMenu()
