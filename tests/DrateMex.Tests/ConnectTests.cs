@@ -21,6 +21,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using Headless = Xamarin.Forms.Platform.Headless;
+using static DrateMex.Tests.MainLoop;
 
 namespace DrateMex.Tests
 {
@@ -56,13 +57,7 @@ namespace DrateMex.Tests
     }
 
     // Runs the action on the main loop, as the platform runs a tap or a navigation: async handlers resume there.
-    static void Run(Action action)
-    {
-      Headless.Forms.MainLoop.Post(action);
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
-
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
+    static void Run(Action action) => MainLoop.Run(() => Headless.Forms.MainLoop.Post(action));
 
     static void Feed(string frame) =>
       typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]

@@ -15,15 +15,13 @@ using DrateMex.Classes.Sqlite;
 using DrateMex.Models;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
-using DrateMex.Platform;
-using DrateMex.Resources.Themes.cmnThemes;
-using FreshMvvm;
 using Microsoft.AspNetCore.Builder;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using Zalrovia.Linerecorder.IoddParserLibrary.Interfaces;
 using Headless = Xamarin.Forms.Platform.Headless;
+using static DrateMex.Tests.MainLoop;
 
 namespace DrateMex.Tests
 {
@@ -41,13 +39,7 @@ namespace DrateMex.Tests
     public IoddUpdateTests()
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       ClearCatalogue();
       promptPushed = App.isCatalogueDownloadDialoguePushed;
@@ -103,21 +95,6 @@ namespace DrateMex.Tests
       finder.StartAsync().Wait();
       Constants.IoddFinderUrl = finder.Urls.First();
     }
-
-    T Show<T>() where T : FreshBasePageModel
-    {
-      var page = FreshPageModelResolver.ResolvePageModel<T>(null);
-      Run(() => navigation.PushAsync(page));
-      return (T)page.BindingContext;
-    }
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
-
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
 
     static string Text(string key) =>
       new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BasePageModel).Assembly).GetString(key);

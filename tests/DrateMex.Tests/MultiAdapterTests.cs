@@ -11,10 +11,7 @@ using System.Text;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.PageModels.MultiAdapter.Common;
-using DrateMex.Platform;
 using DrateMex.POC_Area.PageModels;
-using DrateMex.Resources.Themes.cmnThemes;
-using FreshMvvm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.Enums;
@@ -26,7 +23,7 @@ using Xamarin.Forms;
 using Xunit;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using Api = PlugCommandApi.PlugCommandApi;
-using Headless = Xamarin.Forms.Platform.Headless;
+using static DrateMex.Tests.MainLoop;
 
 namespace DrateMex.Tests
 {
@@ -62,13 +59,7 @@ namespace DrateMex.Tests
     public MultiAdapterTests()
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
       lock (ScriptedAdapter.Requests)
         ScriptedAdapter.Requests.Clear();
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
@@ -82,21 +73,6 @@ namespace DrateMex.Tests
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
       Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
     }
-
-    T Show<T>(object data = null) where T : FreshBasePageModel
-    {
-      var page = FreshPageModelResolver.ResolvePageModel<T>(data);
-      Run(() => navigation.PushAsync(page));
-      return (T)page.BindingContext;
-    }
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
-
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
 
     static string Text(string key) =>
       new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BasePageModel).Assembly).GetString(key);

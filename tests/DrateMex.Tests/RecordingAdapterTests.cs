@@ -15,9 +15,6 @@ using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Classes.BTPlug.StorageParser;
 using DrateMex.Pages.MultiAdapter.Common;
 using DrateMex.PageModels;
-using DrateMex.Platform;
-using DrateMex.Resources.Themes.cmnThemes;
-using FreshMvvm;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Enums;
@@ -27,7 +24,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using Api = PlugCommandApi.PlugCommandApi;
-using Headless = Xamarin.Forms.Platform.Headless;
+using static DrateMex.Tests.MainLoop;
 using ScriptedAdapter = DrateMex.Tests.MultiAdapterTests.ScriptedAdapter;
 
 namespace DrateMex.Tests
@@ -65,13 +62,7 @@ namespace DrateMex.Tests
     public RecordingAdapterTests()
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
         Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
@@ -93,21 +84,6 @@ namespace DrateMex.Tests
       Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", previousDataRoot);
     }
-
-    T Show<T>(object data = null) where T : FreshBasePageModel
-    {
-      var page = FreshPageModelResolver.ResolvePageModel<T>(data);
-      Run(() => navigation.PushAsync(page));
-      return (T)page.BindingContext;
-    }
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
-
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
 
     static string[] Csv(string port) =>
       File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single()).Select(l => l.TrimEnd('\r')).ToArray();

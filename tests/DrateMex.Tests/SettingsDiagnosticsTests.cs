@@ -15,13 +15,11 @@ using DrateMex.Pages;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Pages.cmnPages.cmnInfoPages;
 using DrateMex.Pages.Common.DiagScreenPages;
-using DrateMex.Platform;
 using DrateMex.Resources.Themes.cmnThemes;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
-using Headless = Xamarin.Forms.Platform.Headless;
 
 namespace DrateMex.Tests
 {
@@ -49,7 +47,7 @@ namespace DrateMex.Tests
       StartTests.ClearStore();
     }
 
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(10)));
+    static void Until(Func<bool> done) => MainLoop.Until(done, 10);
 
     object Open(HoverMenuItem.MenuItems item)
     {
@@ -156,13 +154,7 @@ namespace DrateMex.Tests
 
     public DiagnosticsRequestTests()
     {
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = new NavigationPage(diagnostics = new DiagScreenTabbedPage());
-      Headless.Forms.LoadApplication(app);
+      MainLoop.Load(diagnostics = new DiagScreenTabbedPage());
     }
 
     public void Dispose()
@@ -188,7 +180,7 @@ namespace DrateMex.Tests
       ((Button)read.Children[3]).SendClicked();
 
       var console = (StackLayout)((ScrollView)diagnostics.Children[2].FindByName("scrollviewer")).Content;
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => console.Children.OfType<Label>().Any(l => l.Text.Contains("2A2A2A")), TimeSpan.FromSeconds(10)));
+      MainLoop.Until(() => console.Children.OfType<Label>().Any(l => l.Text.Contains("2A2A2A")), 10);
     }
   }
 }

@@ -10,6 +10,8 @@ using System.Linq;
 using DrateMex;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Platform;
+using DrateMex.Resources.Themes.cmnThemes;
+using FreshMvvm;
 using Microsoft.Data.Sqlite;
 using UIComponent.Shared;
 using Xamarin.Forms;
@@ -23,15 +25,17 @@ namespace DrateMex.Tests
     // App keeps its database and folders in statics, so one data root serves every start of this run.
     static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexStartTests-" + Environment.ProcessId);
 
-    internal static List<Page> Start()
+    // The pages shown, in order, from the start on (the list grows while the app runs); root: a class's own data root.
+    internal static List<Page> Start(string root = null)
     {
-      Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
+      root = root ?? dataRoot;
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", root);
       var shown = new List<Page>();
-      Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
+      Headless.Forms.Init(Path.Combine(root, "platform"));
       Headless.Forms.PageShown += shown.Add;
       AppStartup.Init();
       Headless.Forms.LoadApplication(new App());
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => shown.Any(page => page is HomePage), TimeSpan.FromSeconds(20)));
+      MainLoop.Until(() => shown.Any(page => page is HomePage));
       return shown;
     }
 
@@ -66,10 +70,45 @@ namespace DrateMex.Tests
       CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
       Start();
       // The first start stored the device's language and set the UI thread to en-US.
+      MainLoop.Until(() => App.Database.GetAppSettings()?.LastUILanguage == "de-DE");
       CultureInfo.CurrentUICulture = new CultureInfo("en-US");
       Start();
       Assert.Equal("de-DE", zennetraResourcesManager.zennetraCultureInfo.Name);
       Assert.Equal("de-DE", App.Database.GetAppSettings().LastUILanguage);
+    }
+  }
+
+  // The main loop as the tests drive it (it runs only while a test waits in Run or Until), and a bare application
+  // with the app's themes and a NavigationPage for tests that show the pages they test without the app's start.
+  internal static class MainLoop
+  {
+    internal static NavigationPage Load(Page root = null)
+    {
+      Headless.Forms.Init();
+      AppStartup.Init();
+      var app = new Application();
+      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
+      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
+      var navigation = new NavigationPage(root ?? new ContentPage());
+      app.MainPage = navigation;
+      Headless.Forms.LoadApplication(app);
+      return navigation;
+    }
+
+    internal static void Run(Action action)
+    {
+      action();
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+    }
+
+    internal static void Until(Func<bool> done, int seconds = 20) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(seconds)));
+
+    // Resolves the page model with its page and pushes the page onto the application's NavigationPage.
+    internal static T Show<T>(object data = null) where T : FreshBasePageModel
+    {
+      var page = FreshPageModelResolver.ResolvePageModel<T>(data);
+      Run(() => ((NavigationPage)Application.Current.MainPage).PushAsync(page));
+      return (T)page.BindingContext;
     }
   }
 }

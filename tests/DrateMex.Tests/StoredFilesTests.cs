@@ -12,11 +12,10 @@ using DrateMex.Models;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.Pages.cmnPages;
-using DrateMex.Platform;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
-using Headless = Xamarin.Forms.Platform.Headless;
+using static DrateMex.Tests.MainLoop;
 
 namespace DrateMex.Tests
 {
@@ -25,16 +24,14 @@ namespace DrateMex.Tests
     static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexStoredFilesTests-" + Environment.ProcessId);
     readonly string tag = Guid.NewGuid().ToString("N");
     readonly List<(FileDetails row, string file)> kept = new List<(FileDetails, string)>();
-    Page home, shown;
+    readonly List<Page> pages;
+    readonly Page home;
+    Page shown => pages.Last();
 
     public StoredFilesTests()
     {
-      Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
-      Headless.Forms.Init(Path.Combine(dataRoot, "platform"));
-      Headless.Forms.PageShown += page => { shown = page; if (page is HomePage) home = page; };
-      AppStartup.Init();
-      Headless.Forms.LoadApplication(new App());
-      Until(() => home != null);
+      pages = StartTests.Start(dataRoot);
+      home = pages.OfType<HomePage>().First();
     }
 
     public void Dispose()
@@ -49,14 +46,6 @@ namespace DrateMex.Tests
         File.Delete(file);
       }
     }
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
-
-    static void Until(Func<bool> done) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(20)));
 
     static string Text(string key) =>
       new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(App).Assembly).GetString(key);
