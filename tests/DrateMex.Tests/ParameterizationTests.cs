@@ -1,6 +1,7 @@
 /*
  * Device info and parameterization of a connected port: the test IODD's device (TS-100) on port 1 of a master the
- * simulation service provisions, reached through the mock adapter; the IODD library is opened behind its gate.
+ * simulation service provisions, reached through the mock adapter; an MVQ's template parameterization on that port;
+ * the IODD library is opened behind its gate.
  */
 using System;
 using System.Collections.Generic;
@@ -10,14 +11,18 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.GenericParameterization.Models;
+using DrateMex.Controls.HamburgerSlideMenu;
 using DrateMex.Classes.ParameterizationConfiguration;
 using CustomDeviceParameterEditEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
 using DrateMex.PageModels;
+using DrateMex.PageModels.MultiAdapter;
 using DrateMex.Pages;
 using DrateMex.Platform;
 using DrateMex.POC_Area.Classes.IoTCoreClasses.Models;
 using DrateMex.POC_Area.PageModels;
 using DrateMex.Resources.Themes.cmnThemes;
+using DrateMex.Services.TemplateParameters;
 using FreshMvvm;
 using IoLinkSimulator.Models.ClientMasterConfig;
 using MockApiClientLib;
@@ -28,6 +33,7 @@ using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Enums;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
+using UIComponent;
 using Xamarin.Forms;
 using Xunit;
 using Api = PlugCommandApi.PlugCommandApi;
@@ -56,10 +62,7 @@ namespace DrateMex.Tests
       Headless.Forms.LoadApplication(app);
 
       // The TS-100 of the test IODDs on port 1, connected as the scan page connects the tapped adapter.
-      var client = MockApiClient.Instance;
-      var before = client.MasterId;
-      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = "4711", DeviceId = "1001", PortNo = 1 } } });
-      Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
+      Provision("4711", "1001");
       CrossBluetooth.UseMock = true;
       App.CommonStates.SelectedConnection = connection;
       Run(() => CrossBluetooth.Current.ConnectDeviceAsync(connection).Wait());
@@ -80,6 +83,8 @@ namespace DrateMex.Tests
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      // The template read's parameters, from which the next SSC cockpit would take its own.
+      Template.Clean();
       CrossBluetooth.UseMock = false;
       App.CommonStates.SelectedConnection = null;
       App.SelectedPortNumber = 0;
@@ -91,6 +96,15 @@ namespace DrateMex.Tests
       typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, culture);
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
+
+    // A master with the device on port 1, provisioned by the simulation service.
+    static void Provision(string vendorId, string deviceId)
+    {
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = vendorId, DeviceId = deviceId, PortNo = 1 } } });
+      Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
+    }
 
     // Runs the action on the main loop, so that what it starts resumes there, then lets the loop run a moment.
     static void Run(Action action)
@@ -122,6 +136,68 @@ namespace DrateMex.Tests
       request(x => reply.TrySetResult(x));
       Assert.True(Until(() => reply.Task.IsCompleted));
       return reply.Task.Result;
+    }
+
+    static ITemplateParametersProvider Template => Services.ServiceProvider.Resolve<ITemplateParametersProvider>();
+
+    // SSC 1's SP1 as the MVQ template's switch points menu holds it.
+    static ReferencedDataModel Sp1 => Template.GetDeviceDto().ParametersMenuDtos.Single(m => m.Id == "switchpoints").ParameterDtos[0].ReferencedDataModel;
+
+    // An MVQ (310/595: the tests' IODD of Data/Live) on port 1, its SSC 1 switch points SP1 200 and SP2 400. Its SSC cockpit,
+    // opened as the port tap opens it, reads the device's parameters by the device's template; the menu's
+    // "parameterization" opens the template's parameterization page.
+    ParameterizationJSONUIPageModel OpenTemplateParameterization()
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      Provision("310", "595");
+      ProcessValueParser.VendorIDInDecimal = 310;
+      ProcessValueParser.DeviceIDInDecimal = 595;
+      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(60, 0, "00C80190", 1, cb)));
+      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(Template.InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters());
+      Run(() => navigation.PushAsync(page));
+      var cockpit = (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
+      Run(() => cockpit.OnReadFromDeviceClicked());
+      Assert.True(Until(() => Template.GetParameterMenus().Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0));
+      Run(() => typeof(POC_Area.PageModels.CockpitCarouselPageModel).GetMethod("OnMenuTappedEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cockpit, new object[] { null, new HamburgerEventArgs<string>("parameterization") }));
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is ParameterizationJSONUIPageModel));
+      return (ParameterizationJSONUIPageModel)navigation.CurrentPage.BindingContext;
+    }
+
+    static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+    static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view);
+
+    [Fact]
+    public void TemplateParameterizationShowsTheDeviceValueAndWritesAnEditThatReadsBack()
+    {
+      var model = OpenTemplateParameterization();
+      var edited = Sp1;
+      Assert.Equal(("200", "200"), (edited.CurrentValue, edited.NewValue));
+      Assert.Contains(model.CarouselPages, p => Tree(p).Any(e => e.BindingContext is ParameterDto d && d.ReferencedDataModel == edited));
+
+      Run(() => edited.NewValue = "250");
+      Run(() => model.OnWriteToDeviceClicked());
+
+      // After the write the page reads the device again: SP1 comes back in a new model; SP2, which the template does not show, kept its value.
+      Assert.True(Until(() => Sp1 != edited && Sp1.CurrentValue == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
+      Assert.Equal("00FA0190", Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(60, 0, 1, cb)).Value);
+    }
+
+    [Fact]
+    public void TemplateRuleFlagsAnEditBeyondItWithItsTextAndThePageWarning()
+    {
+      var model = OpenTemplateParameterization();
+      var control = model.CarouselPages.SelectMany(Tree).OfType<zennetraGenericParameterControl>().Single(c => ((ParameterDto)c.BindingContext).ReferencedDataModel == Sp1);
+
+      // The value typed into SP1's entry popup (within the IODD's range) breaks the template's rule "[ref#Current] <= 1000".
+      Run(() => Tap((View)control.Content));
+      var popup = Assert.IsType<zennetraEntryPopUp>(PopupNavigation.Instance.PopupStack.Last());
+      Run(() => popup.FindByName<zennetraEntryParameterControl>("InputValue").FindByName<Entry>("InputValue").Text = "1200");
+      Run(() => Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
+
+      Assert.True(Until(() => control.zennetraIsErrValue && model.IsWarningVisible));
+      Assert.Equal("1200", Sp1.NewValue);
+      Assert.Equal("SP1 must not exceed 1000", control.zennetraErrorMessage);
     }
 
     [Fact]

@@ -318,6 +318,15 @@ namespace DrateMex.Classes.ParameterizationConfiguration
                 }
             }
 
+            // Record items the template does not show go along with the values read from the device (else they are written as 0).
+            foreach (var read in templateProvider?.GetDeviceParametersDtos() ?? new List<DeviceParameterDto>())
+            {
+                if (dirtyParams.Any(x => x.ParamIndex == read.ParamIndex) && !dirtyParams.Any(x => x.ParamIndex == read.ParamIndex && x.ParamSubIndex == read.ParamSubIndex))
+                {
+                    dirtyParams.Add(read);
+                }
+            }
+
             List<DeviceParameterExchangeDto> exchangeDtos = new List<DeviceParameterExchangeDto>();
             if (dirtyParams.Count > 0)
             {
