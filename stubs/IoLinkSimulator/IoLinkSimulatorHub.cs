@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using IoLinkSimulator.Models;
 using IoLinkSimulator.Models.ClientMasterConfig;
@@ -36,6 +38,7 @@ namespace IoLinkSimulator
                 var error = SimMaster.TryCreate(configuration, out var master);
                 if (error == null)
                 {
+                    master.JoinNetwork(Context.GetHttpContext()?.Connection.LocalIpAddress);
                     state.Masters[master.Id] = master;
                     response = new ApiResponse { MasterId = master.Id, HasError = false, Value = master.Ports.Count.ToString() };
                 }
@@ -57,7 +60,11 @@ namespace IoLinkSimulator
             var master = state.Master(masterId);
             if (master != null)
             {
-                details.IpAddress = Context.GetHttpContext()?.Connection.LocalIpAddress?.ToString();
+                lock (master)
+                {
+                    (details.IpAddress, details.SubnetMask, details.DefaultGateway, details.Dhcp) = (master.IpAddress, master.SubnetMask, master.DefaultGateway, master.Dhcp);
+                }
+                details.MacAddress = master.MacAddress;
                 details.SerialNumber = master.SerialNumber;
                 details.ProductCode = master.Config.ProductCode;
                 details.AppSpecTag = master.Config.AppSpecTag;
@@ -80,6 +87,31 @@ namespace IoLinkSimulator
                 }
             }
             await Reply("getMasterDetails", details);
+        }
+
+        /// <summary>
+        /// The master's /iotsetup/network/setblock: refused unless the three are IPv4 addresses.
+        /// </summary>
+        public async Task SetNetworkSettings(string masterId, string ipAddress, string subnetMask, string defaultGateway, int dhcp)
+        {
+            var master = state.Master(masterId);
+            var ok = master != null && new[] { ipAddress, subnetMask, defaultGateway }.All(x => IPAddress.TryParse(x, out var address) && address.AddressFamily == AddressFamily.InterNetwork);
+            if (ok)
+            {
+                lock (master)
+                {
+                    (master.IpAddress, master.SubnetMask, master.DefaultGateway, master.Dhcp) = (ipAddress, subnetMask, defaultGateway, dhcp);
+                }
+            }
+            await Reply("SetNetworkSettings", ok);
+        }
+
+        /// <summary>
+        /// The master's /firmware/signal (one blink of its LEDs): acknowledged for a provisioned master.
+        /// </summary>
+        public async Task SignalMaster(string masterId)
+        {
+            await Reply("SignalMaster", state.Master(masterId) != null);
         }
 
         public async Task SubscribeToProcessValues(string masterId)

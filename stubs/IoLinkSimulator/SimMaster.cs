@@ -1,8 +1,11 @@
-// Part of the IO-Link simulation stand-in (see Program.cs): one provisioned master, its ports, their
-// parameter stores and the process values computed from each port's pattern.
+// Part of the IO-Link simulation stand-in (see Program.cs): one provisioned master, its network
+// settings, its ports, their parameter stores and the process values computed from each port's pattern.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using IoLinkSimulator.Models.ClientMasterConfig;
 
@@ -41,6 +44,18 @@ namespace IoLinkSimulator
         public MasterConfiguration Config { get; set; }
         public DateTime Started { get; set; }
         public Dictionary<int, SimPort> Ports { get; } = new Dictionary<int, SimPort>();
+        /// <summary>
+        /// The master's network settings (IoT-Core /iotsetup/network); setblock changes address, mask,
+        /// gateway and DHCP mode. Read and written under lock (master).
+        /// </summary>
+        public string IpAddress { get; set; }
+        public string SubnetMask { get; set; }
+        public string DefaultGateway { get; set; }
+        public int Dhcp { get; set; }
+        /// <summary>
+        /// Locally administered (02:…) and unique per master: the rest is the serial number's.
+        /// </summary>
+        public string MacAddress => "02:" + string.Join(":", Enumerable.Range(1, 5).Select(i => SerialNumber.Substring(2 * i, 2)));
 
         /// <summary>
         /// Checks the configuration and builds the master from it, or returns the reason it cannot.
@@ -89,6 +104,27 @@ namespace IoLinkSimulator
                 master.Ports[device.PortNo] = port;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Starts the master on the network the service was reached through: that address, the mask and
+        /// IPv4 gateway of its interface (unknown: 0.0.0.0).
+        /// </summary>
+        public void JoinNetwork(IPAddress address)
+        {
+            address = address?.IsIPv4MappedToIPv6 == true ? address.MapToIPv4() : address ?? IPAddress.Loopback;
+            IpAddress = address.ToString();
+            SubnetMask = "0.0.0.0";
+            DefaultGateway = "0.0.0.0";
+            foreach (var properties in NetworkInterface.GetAllNetworkInterfaces().Select(x => x.GetIPProperties()))
+            {
+                var unicast = properties.UnicastAddresses.FirstOrDefault(x => x.Address.Equals(address));
+                if (unicast != null)
+                {
+                    SubnetMask = unicast.IPv4Mask.ToString();
+                    DefaultGateway = properties.GatewayAddresses.FirstOrDefault(x => x.Address.AddressFamily == AddressFamily.InterNetwork)?.Address.ToString() ?? DefaultGateway;
+                }
+            }
         }
 
         public static string ProductName(DeviceProvisioningConfiguration device)

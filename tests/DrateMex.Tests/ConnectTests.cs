@@ -168,6 +168,29 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void BlinkOnTheOverviewIsAcknowledgedByTheMaster()
+    {
+      var overview = ConnectMaster();
+      var replies = new System.Collections.Concurrent.ConcurrentQueue<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs>();
+      EventHandler<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs> onReply = (s, e) => { if (e.CommandId == 102) replies.Enqueue(e); };
+      QueueProcessor.Instance.CommandResponseReceived += onReply;
+      try
+      {
+        // The first signal goes out after 2.1 s; a timed-out one would bring no reply.
+        Run(() => overview.StartBlinkingCommand.Execute(null));
+        Until(() => replies.Any());
+      }
+      finally
+      {
+        Run(() => overview.StopBlinkingCommand.Execute(null));
+        QueueProcessor.Instance.CommandResponseReceived -= onReply;
+      }
+
+      var reply = replies.First();
+      Assert.Equal(("BlinkLEDOnMaster", 200, false), (reply.Command?.CommandName, reply.ResponseCode, reply.HasError));
+    }
+
+    [Fact]
     public void DisconnectReturnsToTheScanPageAndAReconnectDoesNotDoubleTheSubscriptions()
     {
       var handlers = new System.Collections.Generic.List<int>();

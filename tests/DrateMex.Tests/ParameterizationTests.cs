@@ -200,10 +200,12 @@ namespace DrateMex.Tests
     }
   }
 
-  // The master's network parameters, reached from the master overview's header, on a scripted multi adapter.
+  // The master's network parameters, reached from the master overview's header, on a master the simulation service provisions.
+  [Collection("simulator")]
   public class MasterParameterTests : IDisposable
   {
     readonly NavigationPage navigation;
+    readonly BluetoothConnection connection = new BluetoothConnection { DeviceID = "00:11:22:33:44:55", DeviceName = "Mock master", AdapterType = PlugType.Multi };
 
     public MasterParameterTests()
     {
@@ -214,10 +216,13 @@ namespace DrateMex.Tests
       app.Resources.MergedDictionaries.Add(new cmnLightTheme());
       app.MainPage = navigation = new NavigationPage(new ContentPage());
       Headless.Forms.LoadApplication(app);
-      lock (MultiAdapterTests.ScriptedAdapter.Requests)
-        MultiAdapterTests.ScriptedAdapter.Requests.Clear();
-      MultiAdapterTests.ScriptedAdapter.Answer = r => (200, ((string)r["adr"]).EndsWith("getdatamulti") ? new JObject() : null);
-      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, MultiAdapterTests.ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+      var client = MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = "4711", DeviceId = "1001", PortNo = 1 } } });
+      Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
+      CrossBluetooth.UseMock = true;
+      App.CommonStates.SelectedConnection = connection;
+      Run(() => CrossBluetooth.Current.ConnectDeviceAsync(connection).Wait());
     }
 
     public void Dispose()
@@ -225,8 +230,11 @@ namespace DrateMex.Tests
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
-      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+      CrossBluetooth.UseMock = false;
+      App.CommonStates.SelectedConnection = null;
     }
+
+    static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
 
     static void Run(Action action)
     {
@@ -235,28 +243,30 @@ namespace DrateMex.Tests
     }
 
     [Fact]
-    public void MasterParametersAreReachedFromTheOverviewAndWrittenToTheAdapter()
+    public void MasterParametersShowTheSimulatedMasterAndAWrittenAddressReadsBack()
     {
       var overview = FreshPageModelResolver.ResolvePageModel<MasterOverviewPageModel>();
       Run(() => navigation.PushAsync(overview));
       var overviewModel = (MasterOverviewPageModel)overview.BindingContext;
-      // The master's network settings as the overview has read them from the adapter.
-      overviewModel.BindingModel = new MasterOverviewModel { IpAddress = "192.168.0.10", SubnetMask = "255.255.255.0", DefaultGateway = "192.168.0.1", MacAddress = "00:02:01:AA:BB:CC", DHCP = "0" };
+      Assert.True(Until(() => overviewModel.BindingModel.PortList?.Count > 0));
+      var read = overviewModel.BindingModel;
 
       Run(() => overviewModel.NavigateToMasterParamterPageCommand.Execute(null));
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage.BindingContext is MasterParameterPageModel, TimeSpan.FromSeconds(5)));
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is MasterParameterPageModel));
       var model = (MasterParameterPageModel)navigation.CurrentPage.BindingContext;
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => model.IPAddress == "192.168.0.10", TimeSpan.FromSeconds(5)));
-      Assert.Equal(("255.255.255.0", "192.168.0.1"), (model.SubnetMask, model.DefaultGateway));
+      // The master on the loopback network the service was reached through, with a MAC address of its own.
+      Assert.True(Until(() => model.IPAddress == "127.0.0.1"));
+      Assert.Equal(("255.0.0.0", "0.0.0.0"), (model.SubnetMask, model.DefaultGateway));
+      Assert.Matches("^02(:[0-9A-F]{2}){5}$", model.MacAddress);
 
-      Run(() => { model.IPAddress = "192.168.0.20"; model.IPAddressCommand.Execute(null); model.WriteToDeviceCommand.Execute(null); });
+      Run(() => { model.IPAddress = "127.0.0.2"; model.IPAddressCommand.Execute(null); model.WriteToDeviceCommand.Execute(null); });
+      Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage));
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      Run(() => navigation.PopAsync());
 
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is zennetraPopupPage, TimeSpan.FromSeconds(10)));
-      lock (MultiAdapterTests.ScriptedAdapter.Requests)
-      {
-        var set = MultiAdapterTests.ScriptedAdapter.Requests.Single(r => ((string)r["adr"]).EndsWith("/iotsetup/network/setblock"));
-        Assert.Equal(("192.168.0.20", "255.255.255.0", "192.168.0.1"), ((string)set["data"]["datatoset"]["ipaddress"], (string)set["data"]["datatoset"]["subnetmask"], (string)set["data"]["datatoset"]["ipdefaultgateway"]));
-      }
+      // The overview reads the master again on its return: the written address, the rest as it was.
+      Assert.True(Until(() => overviewModel.BindingModel != read && overviewModel.BindingModel.IpAddress == "127.0.0.2"));
+      Assert.Equal((read.SubnetMask, read.DefaultGateway, read.MacAddress), (overviewModel.BindingModel.SubnetMask, overviewModel.BindingModel.DefaultGateway, overviewModel.BindingModel.MacAddress));
     }
   }
 }

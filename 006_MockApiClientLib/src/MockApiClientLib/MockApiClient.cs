@@ -66,6 +66,8 @@ namespace MockApiClientLib
         private Action<bool> WriteAcyclicDataToDeviceCallback { get; set; }
         private Action<ReadAcyclicDataResponse> ReadAcyclicDataFromDeviceCallback { get; set; }
         private Action<IoLinkMaster> GetMasterDetailsCallback { get; set; }
+        private Action<bool> SetNetworkSettingsCallback { get; set; }
+        private Action<bool> SignalMasterCallback { get; set; }
         public static MockApiClient Instance
         {
             get
@@ -120,6 +122,9 @@ namespace MockApiClientLib
             Connection.On<(bool result, string Message)>("SubscribeToIoLinkEvent", IoLinkEventSubscriptionResponseHandler);
             Connection.On<(bool result, string Message)>("UnsubscribeFromIoLinkEvent", IoLinkEventUnsubscriptionResponseHandler);
             Connection.On<IoLinkEvent>("IoLinkEventUpdate", IoLinkEventUpdate);
+            // Delivered off the connection's handler, as the write result is.
+            Connection.On<bool>("SetNetworkSettings", result => { Task.Run(() => SetNetworkSettingsCallback?.Invoke(result)); });
+            Connection.On<bool>("SignalMaster", result => { Task.Run(() => SignalMasterCallback?.Invoke(result)); });
             await ConnectionStartAsync();
             Connection.Closed += Connection_Closed;
         }
@@ -370,6 +375,38 @@ namespace MockApiClientLib
             if (Connection?.State == HubConnectionState.Connected)
                 await Connection.InvokeAsync("ReadAcyclicDataFromDevice", parameter);
         }
+        /// <summary>
+        /// The master's network settings block (IoT-Core /iotsetup/network/setblock); the callback gets
+        /// whether the master took them.
+        /// </summary>
+        public async void SetNetworkSettings(string ipAddress, string subnetMask, string defaultGateway, int dhcp, Action<bool> callback)
+        {
+            if (!IsClientInitialized)
+            {
+                await Initialize();
+            }
+
+            SetNetworkSettingsCallback = callback;
+            if (Connection?.State == HubConnectionState.Connected)
+                await Connection.InvokeAsync("SetNetworkSettings", MasterId, ipAddress, subnetMask, defaultGateway, dhcp);
+        }
+
+        /// <summary>
+        /// One blink of the master's LEDs (IoT-Core /firmware/signal); the callback gets whether the
+        /// master acknowledged it.
+        /// </summary>
+        public async void SignalMaster(Action<bool> callback)
+        {
+            if (!IsClientInitialized)
+            {
+                await Initialize();
+            }
+
+            SignalMasterCallback = callback;
+            if (Connection?.State == HubConnectionState.Connected)
+                await Connection.InvokeAsync("SignalMaster", MasterId);
+        }
+
         /// <summary>
         /// Runs when the connection closes. It clears MasterId, so provisioning must run again
         /// before any calls that send it. A stop asked for by DisconnectApiClient closes without an

@@ -294,6 +294,21 @@ namespace Plugin.CrossBluetooth.MockRepository
                     return;
                 }
 
+                // The master's network settings block; a refused one is a bad request.
+                if (json.ToLower().Contains("/iotsetup/network/setblock"))
+                {
+                    var settings = JsonConvert.DeserializeObject<JObject>(json)["data"]?["datatoset"];
+                    MockApiClient.Instance.SetNetworkSettings(settings?.Value<string>("ipaddress"), settings?.Value<string>("subnetmask"), settings?.Value<string>("ipdefaultgateway"), settings?.Value<int?>("dhcp") ?? 0,
+                        (result) => Acknowledge(json, result ? 200 : 400));
+                    return;
+                }
+
+                if (json.ToLower().Contains("/firmware/signal"))
+                {
+                    MockApiClient.Instance.SignalMaster((result) => Acknowledge(json, result ? 200 : 500));
+                    return;
+                }
+
                 if ((json.ToLower().Contains("getdatamulti")
                     && json.ToLower().Contains("/devicetag/applicationtag")
                     && json.ToLower().Contains("/deviceinfo/productcode")
@@ -319,6 +334,11 @@ namespace Plugin.CrossBluetooth.MockRepository
                         obj["/deviceinfo/swrevision"] = new JObject(
                             new JProperty("code", 200),
                             new JProperty("data", masterdetails.FirmwareVersion));
+
+                        foreach (var (key, value) in new (string, object)[] { ("/iotsetup/network/subnetmask", masterdetails.SubnetMask), ("/iotsetup/network/ipdefaultgateway", masterdetails.DefaultGateway), ("/iotsetup/network/macaddress", masterdetails.MacAddress), ("/iotsetup/network/dhcp", masterdetails.Dhcp) })
+                        {
+                            obj[key] = new JObject(new JProperty("code", 200), new JProperty("data", value));
+                        }
 
                         var result = new
                         {
@@ -653,6 +673,16 @@ namespace Plugin.CrossBluetooth.MockRepository
                     return;
                 }
             
+        }
+
+        /// <summary>
+        /// Answers the request with the code alone, under its address and command id.
+        /// </summary>
+        void Acknowledge(string json, int code)
+        {
+            var request = JsonConvert.DeserializeObject<JObject>(json);
+            var reply = JsonConvert.SerializeObject(new { code, adr = request.Value<string>("adr"), cid = request.Value<int>("cid") });
+            CrossBluetooth.RaiseBluetoothEvent(CrossBluetooth.BluetoothEvent.DataReceived, Encoding.GetEncoding("iso-8859-1").GetBytes(reply), null, string.Empty, true);
         }
 
         void ProcessValueUpdateHandler(List<MasterProcessValueResponse> processValueResponse)

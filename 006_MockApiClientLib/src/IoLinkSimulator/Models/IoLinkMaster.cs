@@ -7,6 +7,10 @@ namespace IoLinkSimulator.Models
     {
         public string IoLinkMasterId { get; set; }
         public string IpAddress { get; set; }
+        public string SubnetMask { get; set; }
+        public string DefaultGateway { get; set; }
+        public string MacAddress { get; set; }
+        public int Dhcp { get; set; }
         public string SerialNumber { get; set; }
 
         public string ProductCode { get; set; }
