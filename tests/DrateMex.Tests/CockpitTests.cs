@@ -12,6 +12,7 @@ using DrateMex.POC_Area.PageModels;
 using DrateMex.Resources.Themes.cmnThemes;
 using FreshMvvm;
 using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Enums;
 using Plugin.CrossBluetooth;
 using Xamarin.Forms;
@@ -22,6 +23,7 @@ using Headless = Xamarin.Forms.Platform.Headless;
 
 namespace DrateMex.Tests
 {
+  [Collection("simulator")]
   public class CockpitTests : IDisposable
   {
     readonly NavigationPage navigation;
@@ -42,11 +44,98 @@ namespace DrateMex.Tests
 
     public void Dispose()
     {
+      Run(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync());
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
+      ParameterConfigurationSingleton.CurrentProcessValue = 0;
+      POC_Area.Pages.ConfigureSSCPage._ChartData?.Clear();
+      ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      Drain();
+      CrossBluetooth.UseMock = false;
+      Strings.SetValue(null, null);
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
     }
+
+    // One more request after all sent before: its reply means the queue has done theirs (so no call to the
+    // simulation service is left open when the service stops).
+    static void Drain()
+    {
+      var last = new PlugCommandApi.Classes.Models.IoTCore.Request.IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber ?? 1, 16, 0);
+      last.CommandId = PlugCommandApi.Classes.Util.GetCommandId();
+      var done = false;
+      EventHandler<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs> replied = (s, e) => done |= e.CommandId == last.CommandId;
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived += replied;
+      last.SendCommand();
+      Headless.Forms.MainLoop.RunUntil(() => done, TimeSpan.FromSeconds(10));
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived -= replied;
+    }
+
+    // A master on the simulation service whose port holds the device of the given id (310/595 on port 2,
+    // 310/1129 on port 3), the device's IODD behind the gate and the mock as the adapter; the device's
+    // parameters hold the given values.
+    static void ConnectSimulatedDevice(int port, int deviceId, params (int Index, string Value)[] parameters)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      var client = MockApiClientLib.MockApiClient.Instance;
+      var before = client.MasterId;
+      client.ProvisionMaster(IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.GetDefaultConfiguration(3).Item1);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => client.MasterId != before, TimeSpan.FromSeconds(10)));
+      foreach (var (index, value) in parameters)
+      {
+        var written = false;
+        client.WriteAcyclicDataToDevice(index, 0, value, port, ok => written = ok);
+        Assert.True(Headless.Forms.MainLoop.RunUntil(() => written, TimeSpan.FromSeconds(10)));
+      }
+      CrossBluetooth.UseMock = true;
+      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.MultiPlug);
+      App.SelectedPortNumber = port;
+      // As the app's start sets it (App.SetUILanguage); the resource class is internal.
+      Strings.SetValue(null, new System.Globalization.CultureInfo("en"));
+      Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal = 310;
+      Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = deviceId;
+    }
+
+    static string ReadFromSimulatedDevice(int port, int index)
+    {
+      string value = null;
+      MockApiClientLib.MockApiClient.Instance.ReadAcyclicDataFromDevice(index, 0, port, r => value = r.Value);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => value != null, TimeSpan.FromSeconds(10)));
+      return value;
+    }
+
+    static void Tap(Controls.HamburgerSlideMenu.HamburgerSlideMenu menu, string icon)
+    {
+      var image = ((Layout<View>)((Layout<View>)menu.Content).Children[2]).Children.Single(v => v.AutomationId == icon);
+      image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
+    }
+
+    [Fact]
+    public void TccCarouselWritesAnEditedSetPointThatReadsBack()
+    {
+      // Function and location tag, installation date; unit °C, OUT2 on, ASP (index 82) 20, AEP 150, colour limit 0.
+      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"));
+      var overview = (POC_Area.Pages.TCCSensorPages.TCCParameterizationPage)FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel>();
+      var overviewModel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel)overview.BindingContext;
+      overviewModel.StartReadingParameterValues();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 5, TimeSpan.FromSeconds(20)));
+      Run(() => navigation.PushAsync(overview));
+      Assert.Equal("20.00", overviewModel.OutputConfigPageModel.ASPTemprature);
+
+      Run(() => overviewModel.NavigateToOutputConfigCommand.Execute(null));
+      var carousel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
+      POC_Area.PageModels.ParameterizationBasePageModel.TCCBindingModels[1].ASPTemprature = "80";
+      Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
+
+      // The carousel goes back to the overview, which reads the device again: the edit is then the value read.
+      var step = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[1];
+      Assert.True(step.ContainsDirtyChange);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && !step.ContainsDirtyChange, TimeSpan.FromSeconds(30)));
+      Assert.Equal("80.00", overviewModel.OutputConfigPageModel.ASPTemprature);
+      Assert.Equal("0050", ReadFromSimulatedDevice(3, 82));
+    }
+
+    static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
 
     static void Run(Action action)
     {
@@ -69,6 +158,82 @@ namespace DrateMex.Tests
       Run(() => typeof(ProcessValueSingleton).GetMethod("OnProcessValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ProcessValueSingleton.Instance, new object[] { update }));
 
       Assert.Equal(42.5f, ParameterConfigurationSingleton.CurrentProcessValue);
+    }
+
+    // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
+    (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
+    {
+      // Locks, tags, status; SSC 1-3 at 10, 90 and -90 degrees (index 64, 66, 68) with their configuration, tolerance 5,
+      // seal 3, colours, offset 0, opening and closing times, timeout 5 s, setup and the diagnosis counters.
+      ConnectSimulatedDevice(2, 595, (12, "0000"), (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (64, "000A0000"), (65, "000002"), (66, "005A0000"),
+        (67, "000002"), (68, "FFA60000"), (69, "000002"), (70, "05"), (71, "05"), (72, "05"), (73, "03"), (74, "010203"), (75, "0000"),
+        (76, "0064"), (77, "07D0"), (78, "0064"), (79, "07D0"), (80, "0005"), (81, "00"), (82, "00"), (83, "0000000A"), (84, "00000064"),
+        (85, "0064"), (86, "0064"), (87, "0064"), (88, "0064"), (89, "0064"), (90, "0064"), (91, "0001"), (92, "0001"), (93, "0001"));
+      var overview = (POC_Area.Pages.ParameterizationPage)FreshPageModelResolver.ResolvePageModel<ParameterizationPageModel>();
+      var overviewModel = (ParameterizationPageModel)overview.BindingContext;
+      overviewModel.StartReadingParameterValues();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 8, TimeSpan.FromSeconds(20)));
+      Run(() => navigation.PushAsync(overview));
+      Assert.Equal("10", ParameterizationBasePageModel.BindingModels[1].SSCValue);
+      Run(() => overviewModel.NavigateToConfigureCommand.Execute(overviewModel.ParamMockDataModels[0]));
+      var carousel = (ParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
+      return (overview, carousel, (POC_Area.Pages.ConfigureSSCPage)carousel.ParameterizationPages[1]);
+    }
+
+    [Fact]
+    public void SscCarouselWritesAnEditedSwitchPointThatReadsBack()
+    {
+      var (overview, carousel, ssc1) = OpenSscCarousel();
+      var name = ssc1.FindByName<Label>("NameValue");
+      Run(() => name.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(name));
+      var dialog = (Pages.zennetraDialogObject)Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last().BindingContext;
+      dialog.Caption = "20";
+      Run(() => dialog.PosCommand.Execute(null));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => name.Text == "20.0º", TimeSpan.FromSeconds(5)));
+      Run(() => Tap(carousel.HamburgerSlideMenu, "write_from_device.png"));
+
+      // The carousel goes back to the overview, which reads the device again: the edit is then the value read.
+      var step = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[1];
+      Assert.True(step.ContainsDirtyChange);
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage == overview && !step.ContainsDirtyChange, TimeSpan.FromSeconds(30)));
+      Assert.Equal("20", ParameterizationBasePageModel.BindingModels[1].SSCValue);
+      Assert.Equal("00140000", ReadFromSimulatedDevice(2, 64));
+    }
+
+    [Fact]
+    public void SscTeachTakesTheCurrentAngleAsSwitchPoint()
+    {
+      var (_, _, ssc1) = OpenSscCarousel();
+      // The valve stands at 30 degrees (the live process values stopped, so none moves it).
+      ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
+      Drain();
+      ParameterConfigurationSingleton.CurrentProcessValue = 30;
+      Run(() => ssc1.FindByName<Button>("TeachButton").SendClicked());
+
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterizationBasePageModel.BindingModels[1].SSCValue == "30", TimeSpan.FromSeconds(10)));
+      Assert.Equal(("01", "41"), (ReadFromSimulatedDevice(2, 58), ReadFromSimulatedDevice(2, 2)));
+    }
+
+    [Fact]
+    public void SimulationPageSwitchesTheDeviceSimulationOn()
+    {
+      // The TCC's parameters as above, its status and its simulation switch (index 570) off.
+      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"), (570, "00"));
+      var provider = Services.ServiceProvider.Resolve<Services.TemplateParameters.ITemplateParametersProvider>().InitDeviceDetails("310", "1129", "TT-1129", "en");
+      var page = FreshPageModelResolver.ResolvePageModel<PageModels.MultiAdapter.SimulationJSONUIPageModel>();
+      var model = (PageModels.MultiAdapter.SimulationJSONUIPageModel)page.BindingContext;
+      Run(() => navigation.PushAsync(page));
+      Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
+      model.OnReadFromDeviceClicked();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0", TimeSpan.FromSeconds(20)));
+
+      var read = provider.GetDeviceDto();
+      OnOff().NewValue = "1";
+      model.OnWriteToDeviceClicked();
+
+      // After the write the page reads the device again.
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != read && OnOff()?.CurrentValue == "1", TimeSpan.FromSeconds(30)));
+      Assert.Equal("01", ReadFromSimulatedDevice(3, 570));
     }
 
     [Fact]

@@ -368,7 +368,8 @@ namespace DrateMex.POC_Area.PageModels
         public void StartReadingParameterValues()
         {
             ParameterValuesReaderAndWriter.Instance.IsFor = string.Empty;
-            ProcessValuesReaderWriter.Instance.ReadParametersValues(this);
+            ProcessValuesReaderWriter.Instance.GetParameterValues(DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal.ToString(),
+                DrateMex.Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal.ToString(), null, cmnLocalization.pvrResource.Culture?.Name, this);
         }
 
         public void CloseDrawerMenu()
