@@ -54,6 +54,12 @@ namespace DrateMex.Tests
       Drain();
       CrossBluetooth.UseMock = false;
       Strings.SetValue(null, null);
+      ParameterizationBasePageModel.BindingModels = null;
+      ParameterizationBasePageModel.TCCBindingModels = null;
+      ParameterizationBasePageModel.ProcessValueForParameterModel = null;
+      Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal = Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = 0;
+      App.SelectedPortNumber = 0;
+      IoddParserTests.Open();
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
     }
 
@@ -79,12 +85,12 @@ namespace DrateMex.Tests
       IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
       var client = MockApiClientLib.MockApiClient.Instance;
       var before = client.MasterId;
-      client.ProvisionMaster(IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.GetDefaultConfiguration(3).Item1);
+      OnMainLoop(() => client.ProvisionMaster(IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.GetDefaultConfiguration(3).Item1));
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => client.MasterId != before, TimeSpan.FromSeconds(10)));
       foreach (var (index, value) in parameters)
       {
         var written = false;
-        client.WriteAcyclicDataToDevice(index, 0, value, port, ok => written = ok);
+        OnMainLoop(() => client.WriteAcyclicDataToDevice(index, 0, value, port, ok => written = ok));
         Assert.True(Headless.Forms.MainLoop.RunUntil(() => written, TimeSpan.FromSeconds(10)));
       }
       CrossBluetooth.UseMock = true;
@@ -96,10 +102,15 @@ namespace DrateMex.Tests
       Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = deviceId;
     }
 
+    // The mock client's calls are async void: made on the main loop as the app makes them, they resume there. Made from
+    // the test's own thread, xunit waits for their last resume after the test, which is queued on the main loop that no
+    // one runs any more: the run hangs.
+    static void OnMainLoop(Action call) => Headless.Forms.MainLoop.Post(call);
+
     static string ReadFromSimulatedDevice(int port, int index)
     {
       string value = null;
-      MockApiClientLib.MockApiClient.Instance.ReadAcyclicDataFromDevice(index, 0, port, r => value = r.Value);
+      OnMainLoop(() => MockApiClientLib.MockApiClient.Instance.ReadAcyclicDataFromDevice(index, 0, port, r => value = r.Value));
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => value != null, TimeSpan.FromSeconds(10)));
       return value;
     }

@@ -110,7 +110,7 @@ namespace DrateMex.Tests
     // device's cockpit parameters.
     POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
       ConnectAndChoosePort(2, d => d.EventsTimerInterval = eventsTimerInterval);
       var parameters = ServiceProvider.Resolve<ITemplateParametersProvider>().InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters();
       var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(parameters);
