@@ -143,16 +143,16 @@ namespace DrateMex.Tests
     // SSC 1's SP1 as the MVQ template's switch points menu holds it.
     static ReferencedDataModel Sp1 => Template.GetDeviceDto().ParametersMenuDtos.Single(m => m.Id == "switchpoints").ParameterDtos[0].ReferencedDataModel;
 
-    // An MVQ (310/595: the tests' IODD of Data/Live) on port 1, its SSC 1 switch points SP1 200 and SP2 400. Its SSC cockpit,
+    // An MVQ (310/595: the tests' IODD of Data/Poc) on port 1, its SSC 1 switch points SP1 20 and SP2 40. Its SSC cockpit,
     // opened as the port tap opens it, reads the device's parameters by the device's template; the menu's
     // "parameterization" opens the template's parameterization page.
     ParameterizationJSONUIPageModel OpenTemplateParameterization()
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Live"));
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
       Provision("310", "595");
       ProcessValueParser.VendorIDInDecimal = 310;
       ProcessValueParser.DeviceIDInDecimal = 595;
-      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(60, 0, "00C80190", 1, cb)));
+      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(64, 0, "00140028", 1, cb)));
       var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(Template.InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters());
       Run(() => navigation.PushAsync(page));
       var cockpit = (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
@@ -172,15 +172,15 @@ namespace DrateMex.Tests
     {
       var model = OpenTemplateParameterization();
       var edited = Sp1;
-      Assert.Equal(("200", "200"), (edited.CurrentValue, edited.NewValue));
+      Assert.Equal(("20", "20"), (edited.CurrentValue, edited.NewValue));
       Assert.Contains(model.CarouselPages, p => Tree(p).Any(e => e.BindingContext is ParameterDto d && d.ReferencedDataModel == edited));
 
-      Run(() => edited.NewValue = "250");
+      Run(() => edited.NewValue = "25");
       Run(() => model.OnWriteToDeviceClicked());
 
       // After the write the page reads the device again: SP1 comes back in a new model; SP2, which the template does not show, kept its value.
-      Assert.True(Until(() => Sp1 != edited && Sp1.CurrentValue == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
-      Assert.Equal("00FA0190", Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(60, 0, 1, cb)).Value);
+      Assert.True(Until(() => Sp1 != edited && Sp1.CurrentValue == "25" && PopupNavigation.Instance.PopupStack.Count == 0));
+      Assert.Equal("00190028", Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb)).Value);
     }
 
     [Fact]
@@ -189,15 +189,15 @@ namespace DrateMex.Tests
       var model = OpenTemplateParameterization();
       var control = model.CarouselPages.SelectMany(Tree).OfType<zennetraGenericParameterControl>().Single(c => ((ParameterDto)c.BindingContext).ReferencedDataModel == Sp1);
 
-      // The value typed into SP1's entry popup (within the IODD's range) breaks the template's rule "[ref#Current] <= 1000".
+      // The value typed into SP1's entry popup (within the IODD's range) breaks the template's rule "[ref#Current] <= 90".
       Run(() => Tap((View)control.Content));
       var popup = Assert.IsType<zennetraEntryPopUp>(PopupNavigation.Instance.PopupStack.Last());
-      Run(() => popup.FindByName<zennetraEntryParameterControl>("InputValue").FindByName<Entry>("InputValue").Text = "1200");
+      Run(() => popup.FindByName<zennetraEntryParameterControl>("InputValue").FindByName<Entry>("InputValue").Text = "120");
       Run(() => Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
 
       Assert.True(Until(() => control.zennetraIsErrValue && model.IsWarningVisible));
-      Assert.Equal("1200", Sp1.NewValue);
-      Assert.Equal("SP1 must not exceed 1000", control.zennetraErrorMessage);
+      Assert.Equal("120", Sp1.NewValue);
+      Assert.Equal("SP1 must not exceed 90", control.zennetraErrorMessage);
     }
 
     [Fact]
