@@ -129,10 +129,17 @@ namespace DrateMex.Tests
       return (DrateMex.PageModels.CockpitCarouselPageModel)page.BindingContext;
     }
 
-    // The master overview of the simulated master as the app opens it after connecting; port 1 is tapped.
-    void TapPort1(string deviceId)
+    // The master overview of the simulated master as the app opens it after connecting; port 1, its device
+    // holding the given parameter values ("index=hex"), is tapped.
+    void TapPort1(string deviceId, params string[] parameters)
     {
       ConnectAndChoosePort(1, d => d.DeviceId = deviceId);
+      foreach (var parameter in parameters.Select(p => p.Split('=')))
+      {
+        var written = false;
+        MockApiClient.Instance.WriteAcyclicDataToDevice(int.Parse(parameter[0]), 0, parameter[1], 1, ok => written = ok);
+        Assert.True(Until(() => written));
+      }
       var page = FreshPageModelResolver.ResolvePageModel<PageModels.MasterOverviewPageModel>();
       Run(() => navigation.PushAsync(page));
       var overview = (PageModels.MasterOverviewPageModel)page.BindingContext;
@@ -150,6 +157,21 @@ namespace DrateMex.Tests
     public void PortTapOpensTheHolderForItsSensorType(string deviceId, Type holder)
     {
       TapPort1(deviceId);
+
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
+    }
+
+    // The TCC and VVB holders open with the cockpit parameters read from the device (IODDs in Data/Poc).
+    [Theory]
+    // Unit °C, OUT2 on, ASP 20, AEP 150, colour limit 0.
+    [InlineData("1129", typeof(POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel), "80=00", "81=01", "82=0014", "83=0096", "84=00")]
+    // v-RMS switch points 20 and 30 (OUT1, OUT2), both outputs on v-RMS.
+    [InlineData("1028", typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel), "100=0014", "102=001E", "122=01", "123=01")]
+    [InlineData("1367", typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel), "100=0014", "102=001E", "122=01", "123=01")]
+    public void PortTapReadsTheDeviceBeforeOpeningTheTccOrVvbHolder(string deviceId, Type holder, params string[] parameters)
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      TapPort1(deviceId, parameters);
 
       Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
     }

@@ -3,7 +3,7 @@
  * them into one tile per port and has the page build its tiles, then subscribes to the ports' change
  * events (PortChangeListener shows them); blinks the master's LED; a tapped
  * port with a device opens the cockpit for that device's sensor type, with the cockpit parameters
- * of the device; the master tile opens the master's parameters.
+ * of the device (for VVB and TCC read from the device first); the master tile opens the master's parameters.
  */
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,7 @@ using System.Linq;
 using System.Timers;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.PageModels.Common;
 using DrateMex.PageModels.MultiAdapter.DTISensorPageModels;
 using DrateMex.PageModels.MultiAdapter.LRSensorPageModels;
@@ -33,7 +34,7 @@ using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 
 namespace DrateMex.PageModels
 {
-    public class MasterOverviewPageModel : BasePageModel
+    public class MasterOverviewPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
         private const int BlinkCommandId = 102;
 
@@ -172,7 +173,8 @@ namespace DrateMex.PageModels
 
         /// <summary>
         /// Opens the cockpit of the device on the tapped port: the holder of its sensor type gets the
-        /// cockpit parameters of the device; a device of no known type gets the generic cockpit. The
+        /// cockpit parameters of the device (VVB and TCC holders get them once read from the device,
+        /// in FinishedReadingParameterValues); a device of no known type gets the generic cockpit. The
         /// port's IO-Link events are listened to until the overview shows again; a cockpit that cannot
         /// be opened (the IODD library refusing) shows the app's "No IODD" message.
         /// </summary>
@@ -212,10 +214,9 @@ namespace DrateMex.PageModels
                         break;
                     case Constants.VVB_DEVICE_ID:
                     case Constants.VVB_STATUSA_DEVICE_ID:
-                        await CoreMethods.PushPageModel<VVBCockpitCarouselHolderPageModel>(cockpitParameters);
-                        break;
                     case Constants.TCC_DEVICE_ID:
-                        await CoreMethods.PushPageModel<TCCCockpitCarouselHolderPageModel>(cockpitParameters);
+                        templateParametersProvider.InitDeviceDetails(tile.VendorIdString, tile.DeviceIdString, tile.ArticleNumber, cmnLocalization.pvrResource.Culture?.Name);
+                        templateParametersProvider.ReadParameterValues(this);
                         break;
                     case Constants.MVQ_DEVICE_ID:
                         await CoreMethods.PushPageModel<POC_Area.PageModels.CockpitCarouselPageModel>(cockpitParameters);
@@ -239,9 +240,45 @@ namespace DrateMex.PageModels
         private static bool IsKnownSensor(int deviceId)
         {
             return deviceId == Constants.TN_DEVICE_ID || deviceId == Constants.LR_2050_DEVICE_ID || deviceId == Constants.LR_2750_DEVICE_ID
-                || deviceId == Constants.VVB_DEVICE_ID || deviceId == Constants.VVB_STATUSA_DEVICE_ID || deviceId == Constants.TCC_DEVICE_ID
                 || deviceId == Constants.MVQ_DEVICE_ID;
         }
+
+        public void StartedReadingParameterValues() => ShowReadParametersDialog(true);
+
+        public void StartedWritingParameterValues()
+        {
+        }
+
+        /// <summary>
+        /// The parameters of the tapped VVB or TCC device are read: its holder opens with them.
+        /// </summary>
+        public void FinishedReadingParameterValues(string isFor, List<ProcessParameterModel> processParameterModels)
+        {
+            HideProgressDialog();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    if (ProcessValueParser.DeviceIDInDecimal == Constants.TCC_DEVICE_ID)
+                        await CoreMethods.PushPageModel<TCCCockpitCarouselHolderPageModel>(processParameterModels);
+                    else
+                        await CoreMethods.PushPageModel<VVBCockpitCarouselHolderPageModel>(processParameterModels);
+                }
+                catch (Exception ex)
+                {
+                    ex.WriteExceptionToConsole(false, nameof(FinishedReadingParameterValues));
+                    ShowErrorDialog(cmnLocalization.pvrResource.DlgNoIODD);
+                }
+            });
+        }
+
+        public void FinsihedWritingParameterValues()
+        {
+        }
+
+        public void OnProgressUpdated(int progress) => SetProgressOfProgressDialog(progress);
+
+        public void OnErrorOcurred(ErrorCodes error) => ShowErrorDialog(cmnLocalization.pvrResource.DlgNoIODD);
 
         /// <summary>
         /// Blinking sends the master's signal command every 2.1 s, 30 times at most, as the master
