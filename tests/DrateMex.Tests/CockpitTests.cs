@@ -17,6 +17,7 @@ using PlugCommandApi.Enums;
 using Plugin.CrossBluetooth;
 using Xamarin.Forms;
 using Xunit;
+using static DrateMex.Tests.MainLoop;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntriesSensor;
 using Api = PlugCommandApi.PlugCommandApi;
 using Headless = Xamarin.Forms.Platform.Headless;
@@ -31,13 +32,7 @@ namespace DrateMex.Tests
     public CockpitTests()
     {
       IoddParserTests.Open();
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
       MultiAdapterTests.ScriptedAdapter.Answer = r => (200, null);
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, MultiAdapterTests.ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
     }
@@ -147,12 +142,6 @@ namespace DrateMex.Tests
     }
 
     static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
 
     [Fact]
     public void SscCockpitPieTakesAProcessValueUpdate()

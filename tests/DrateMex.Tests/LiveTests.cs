@@ -28,6 +28,7 @@ using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using static DrateMex.Tests.MainLoop;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using Api = PlugCommandApi.PlugCommandApi;
 using Headless = Xamarin.Forms.Platform.Headless;
@@ -46,13 +47,7 @@ namespace DrateMex.Tests
     {
       IoddParserTests.Open();
       culture.SetValue(null, new System.Globalization.CultureInfo("en"));
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
     }
 
     public void Dispose()
@@ -78,12 +73,6 @@ namespace DrateMex.Tests
       IoddParserTests.Open();
       culture.SetValue(null, null);
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
-    }
-
-    static void Run(Action action)
-    {
-      action();
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
     }
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));

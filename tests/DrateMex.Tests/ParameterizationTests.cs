@@ -36,6 +36,7 @@ using Rg.Plugins.Popup.Services;
 using UIComponent;
 using Xamarin.Forms;
 using Xunit;
+using static DrateMex.Tests.MainLoop;
 using Api = PlugCommandApi.PlugCommandApi;
 using Headless = Xamarin.Forms.Platform.Headless;
 
@@ -53,13 +54,7 @@ namespace DrateMex.Tests
       IoddParserTests.Open();
       // The UI language, as the app's start sets it.
       SetCulture(new CultureInfo("en"));
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
 
       // The TS-100 of the test IODDs on port 1, connected as the scan page connects the tapped adapter.
       Provision("4711", "1001");
@@ -107,11 +102,7 @@ namespace DrateMex.Tests
     }
 
     // Runs the action on the main loop, so that what it starts resumes there, then lets the loop run a moment.
-    static void Run(Action action)
-    {
-      Headless.Forms.MainLoop.Post(action);
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
+    static void Run(Action action) => MainLoop.Run(() => Headless.Forms.MainLoop.Post(action));
 
     // The generic cockpit of the port reads the device's parameters; the parameterization page shows them.
     GenericParameterizationPageModel OpenGenericParameterization()
@@ -285,13 +276,7 @@ namespace DrateMex.Tests
 
     public MasterParameterTests()
     {
-      Headless.Forms.Init();
-      AppStartup.Init();
-      var app = new Application();
-      app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
-      app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      app.MainPage = navigation = new NavigationPage(new ContentPage());
-      Headless.Forms.LoadApplication(app);
+      navigation = MainLoop.Load();
       var client = MockApiClient.Instance;
       var before = client.MasterId;
       client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = "4711", DeviceId = "1001", PortNo = 1 } } });
@@ -312,11 +297,7 @@ namespace DrateMex.Tests
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
 
-    static void Run(Action action)
-    {
-      Headless.Forms.MainLoop.Post(action);
-      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
-    }
+    static void Run(Action action) => MainLoop.Run(() => Headless.Forms.MainLoop.Post(action));
 
     [Fact]
     public void MasterParametersShowTheSimulatedMasterAndAWrittenAddressReadsBack()

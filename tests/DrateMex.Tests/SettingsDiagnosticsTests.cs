@@ -154,7 +154,7 @@ namespace DrateMex.Tests
 
     public DiagnosticsRequestTests()
     {
-      MainLoop.Load(diagnostics = new DiagScreenTabbedPage());
+      diagnostics = (DiagScreenTabbedPage)MainLoop.Load(() => new DiagScreenTabbedPage()).RootPage;
     }
 
     public void Dispose()

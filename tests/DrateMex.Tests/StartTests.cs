@@ -82,14 +82,14 @@ namespace DrateMex.Tests
   // with the app's themes and a NavigationPage for tests that show the pages they test without the app's start.
   internal static class MainLoop
   {
-    internal static NavigationPage Load(Page root = null)
+    internal static NavigationPage Load(Func<Page> root = null)
     {
       Headless.Forms.Init();
       AppStartup.Init();
       var app = new Application();
       app.Resources.MergedDictionaries.Add(new cmnBaseTheme());
       app.Resources.MergedDictionaries.Add(new cmnLightTheme());
-      var navigation = new NavigationPage(root ?? new ContentPage());
+      var navigation = new NavigationPage(root?.Invoke() ?? new ContentPage());
       app.MainPage = navigation;
       Headless.Forms.LoadApplication(app);
       return navigation;
