@@ -86,7 +86,9 @@ namespace DrateMex.Tests
       var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
       device(configuration.DeviceProvisioningConfigurations[port - 1]);
       var before = MockApiClient.Instance.MasterId;
-      MockApiClient.Instance.ProvisionMaster(configuration);
+      // The mock client's async void calls are made on the main loop, as the app makes them (else xunit waits after the test
+      // for a resume queued on a loop no one runs).
+      Headless.Forms.MainLoop.Post(() => MockApiClient.Instance.ProvisionMaster(configuration));
       Assert.True(Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _)));
 
       App.CommonStates.SelectedConnection = new BluetoothConnection { AdapterType = PlugType.Multi };
@@ -126,7 +128,7 @@ namespace DrateMex.Tests
       foreach (var parameter in parameters.Select(p => p.Split('=')))
       {
         var written = false;
-        MockApiClient.Instance.WriteAcyclicDataToDevice(int.Parse(parameter[0]), 0, parameter[1], 1, ok => written = ok);
+        Headless.Forms.MainLoop.Post(() => MockApiClient.Instance.WriteAcyclicDataToDevice(int.Parse(parameter[0]), 0, parameter[1], 1, ok => written = ok));
         Assert.True(Until(() => written));
       }
       var page = FreshPageModelResolver.ResolvePageModel<PageModels.MasterOverviewPageModel>();

@@ -97,7 +97,7 @@ namespace DrateMex.Tests
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;
-      client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = vendorId, DeviceId = deviceId, PortNo = 1 } } });
+      Headless.Forms.MainLoop.Post(() => client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = vendorId, DeviceId = deviceId, PortNo = 1 } } }));
       Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
     }
 
@@ -120,11 +120,11 @@ namespace DrateMex.Tests
     static CustomDeviceParameterEditEntryDto Parameter(string dataId) =>
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.SelectMany(s => s.Parameters).FirstOrDefault(p => p.DeviceParameterDto.DeviceParameter.DataId == dataId);
 
-    // A request to the simulation service itself, answered while the main loop runs.
+    // A request to the simulation service itself, made and answered on the main loop.
     static T Reply<T>(Action<Action<T>> request)
     {
       var reply = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-      request(x => reply.TrySetResult(x));
+      Headless.Forms.MainLoop.Post(() => request(x => reply.TrySetResult(x)));
       Assert.True(Until(() => reply.Task.IsCompleted));
       return reply.Task.Result;
     }
@@ -175,15 +175,24 @@ namespace DrateMex.Tests
     }
 
     [Fact]
-    public void TemplateRuleFlagsAnEditBeyondItWithItsTextAndThePageWarning()
+    public void EditBeyondTheIoddRangeIsRefusedAndOneBeyondTheTemplateRuleFlagged()
     {
       var model = OpenTemplateParameterization();
       var control = model.CarouselPages.SelectMany(Tree).OfType<zennetraGenericParameterControl>().Single(c => ((ParameterDto)c.BindingContext).ReferencedDataModel == Sp1);
 
-      // The value typed into SP1's entry popup (within the IODD's range) breaks the template's rule "[ref#Current] <= 90".
+      // SP1's entry popup, opened by a tap on its control.
       Run(() => Tap((View)control.Content));
       var popup = Assert.IsType<zennetraEntryPopUp>(PopupNavigation.Instance.PopupStack.Last());
-      Run(() => popup.FindByName<zennetraEntryParameterControl>("InputValue").FindByName<Entry>("InputValue").Text = "120");
+      var entry = popup.FindByName<zennetraEntryParameterControl>("InputValue");
+      // Beyond the IODD's range (-180..180) the popup refuses the value with its range text and stays open.
+      Run(() => entry.FindByName<Entry>("InputValue").Text = "500");
+      Run(() => Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
+      Assert.Equal("Upper range value error", entry.FindByName<Label>("ValidationLabel").Text);
+      Assert.Same(popup, PopupNavigation.Instance.PopupStack.Last());
+      Assert.Equal("20", Sp1.NewValue);
+
+      // Within it, 120 is taken, but breaks the template's rule "[ref#Current] <= 90".
+      Run(() => entry.FindByName<Entry>("InputValue").Text = "120");
       Run(() => Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
 
       Assert.True(Until(() => control.zennetraIsErrValue && model.IsWarningVisible));
