@@ -96,11 +96,6 @@ namespace DrateMex.Tests
       Constants.IoddFinderUrl = finder.Urls.First();
     }
 
-    static string Text(string key) =>
-      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BasePageModel).Assembly).GetString(key);
-
-    static Pages.zennetraDialogObject TopDialog() => PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject;
-
     static string[] Catalogue() => Directory.Exists(App.IODDCataloguePath)
       ? Directory.GetFiles(App.IODDCataloguePath, "*.xml", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(App.IODDCataloguePath, f)).OrderBy(f => f).ToArray()
       : new string[0];

@@ -74,16 +74,11 @@ namespace DrateMex.Tests
       Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
     }
 
-    static string Text(string key) =>
-      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BasePageModel).Assembly).GetString(key);
-
     static List<JObject> Sent(string address)
     {
       lock (ScriptedAdapter.Requests)
         return ScriptedAdapter.Requests.Where(r => ((string)r["adr"]).EndsWith(address)).ToList();
     }
-
-    static Pages.zennetraDialogObject TopDialog() => PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as Pages.zennetraDialogObject;
 
     [Fact]
     public void AdapterInfoIsFilledFromTheRepliesAndARenameSendsTheNewName()

@@ -224,7 +224,5 @@ namespace DrateMex.Tests
       Assert.Equal(("I16", "I21", "I26"), (shown[Text("DlgManufacturername")], shown[Text("DlgSerialNumber")], shown[Text("DlgLocationTag")]));
     }
 
-    static string Text(string key) =>
-      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(App).Assembly).GetString(key);
   }
 }

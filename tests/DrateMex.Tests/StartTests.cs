@@ -103,6 +103,12 @@ namespace DrateMex.Tests
 
     internal static void Until(Func<bool> done, int seconds = 20) => Assert.True(Headless.Forms.MainLoop.RunUntil(done, TimeSpan.FromSeconds(seconds)));
 
+    // A text of the app's resources (pvrResource, internal) in the current UI language.
+    internal static string Text(string key) =>
+      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(App).Assembly).GetString(key);
+
+    internal static DrateMex.Pages.zennetraDialogObject TopDialog() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as DrateMex.Pages.zennetraDialogObject;
+
     // Resolves the page model with its page and pushes the page onto the application's NavigationPage.
     internal static T Show<T>(object data = null) where T : FreshBasePageModel
     {

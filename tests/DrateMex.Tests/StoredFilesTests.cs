@@ -47,9 +47,6 @@ namespace DrateMex.Tests
       }
     }
 
-    static string Text(string key) =>
-      new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(App).Assembly).GetString(key);
-
     // A recording is stored under its name without extension as <name>.zip in the recorded-data folder,
     // a parameter file (.lrp) in the LRP folder and a BLOB file (.bin) in the BLOB folder.
     (FileDetails row, string file) Store(string kind)
