@@ -35,7 +35,7 @@ namespace IoLinkSimulator
             ApiResponse response;
             try
             {
-                var error = SimMaster.TryCreate(configuration, out var master);
+                var error = SimMaster.TryCreate(configuration, state.IoddFolder, out var master);
                 if (error == null)
                 {
                     master.JoinNetwork(Context.GetHttpContext()?.Connection.LocalIpAddress);
@@ -69,7 +69,7 @@ namespace IoLinkSimulator
                 details.ProductCode = master.Config.ProductCode;
                 details.AppSpecTag = master.Config.AppSpecTag;
                 details.FirmwareVersion = string.Empty;
-                for (var portNo = 1; portNo <= 8; portNo++)
+                for (var portNo = 1; portNo <= master.Ports.Keys.Max(); portNo++)
                 {
                     var device = new IoLinkDevice { PortNo = portNo, DeviceId = string.Empty, VendorId = string.Empty };
                     if (master.Ports.TryGetValue(portNo, out var port))

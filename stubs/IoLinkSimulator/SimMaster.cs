@@ -23,6 +23,10 @@ namespace IoLinkSimulator
         /// Set by a ProcessValue dependency rule; replaces the computed PDIN.
         /// </summary>
         public string ProcessValueOverride { get; set; }
+        /// <summary>
+        /// Octets of the PDIN: the device's IODD's, else 4.
+        /// </summary>
+        public int ProcessDataBytes { get; set; } = 4;
         public DateTime NextProcessValue { get; set; }
         public DateTime NextEvent { get; set; }
         /// <summary>
@@ -58,9 +62,10 @@ namespace IoLinkSimulator
         public string MacAddress => "02:" + string.Join(":", Enumerable.Range(1, 5).Select(i => SerialNumber.Substring(2 * i, 2)));
 
         /// <summary>
-        /// Checks the configuration and builds the master from it, or returns the reason it cannot.
+        /// Checks the configuration and builds the master from it, or returns the reason it cannot. A device
+        /// whose IODD lies in the IODD folder holds its IODD's default values and sends its process data length.
         /// </summary>
-        public static string TryCreate(MasterConfiguration config, out SimMaster master)
+        public static string TryCreate(MasterConfiguration config, string ioddFolder, out SimMaster master)
         {
             master = null;
             var devices = config?.DeviceProvisioningConfigurations;
@@ -101,6 +106,12 @@ namespace IoLinkSimulator
                 port.Parameters[(24, 0)] = Hex("***");
                 port.Parameters[(25, 0)] = Hex("***");
                 port.Parameters[(26, 0)] = Hex("***");
+                var iodd = SimIodd.Find(ioddFolder, int.Parse(device.VendorId), int.Parse(device.DeviceId));
+                foreach (var value in iodd?.Defaults ?? new Dictionary<int, string>())
+                {
+                    port.Parameters.TryAdd((value.Key, 0), value.Value);
+                }
+                port.ProcessDataBytes = iodd?.ProcessDataBytes ?? port.ProcessDataBytes;
                 master.Ports[device.PortNo] = port;
             }
             return null;
@@ -150,7 +161,7 @@ namespace IoLinkSimulator
         }
 
         /// <summary>
-        /// PDIN of a port at a moment: the pattern's 16-bit value in the upper word of 4 bytes.
+        /// PDIN of a port at a moment: the pattern's 16-bit value in the upper word of its process data.
         /// Sine and square have a 10 s period; Default is a ramp over the same period.
         /// </summary>
         public string ProcessValue(SimPort port, DateTime now)
@@ -173,7 +184,7 @@ namespace IoLinkSimulator
                     value = (int)(t * 3200);
                     break;
             }
-            return ((uint)value << 16).ToString("X8");
+            return (value.ToString("X4") + new string('0', 2 * port.ProcessDataBytes)).Substring(0, 2 * port.ProcessDataBytes);
         }
 
         /// <summary>

@@ -6,6 +6,10 @@ namespace IoLinkSimulator
 {
     public class SimState
     {
+        /// <summary>
+        /// The folder of the devices' IODD files (none: no device has one).
+        /// </summary>
+        public string IoddFolder { get; set; }
         public ConcurrentDictionary<string, SimMaster> Masters { get; } = new ConcurrentDictionary<string, SimMaster>();
         /// <summary>
         /// Connection id → id of the master whose process values it receives.

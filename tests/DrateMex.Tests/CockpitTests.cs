@@ -74,7 +74,7 @@ namespace DrateMex.Tests
 
     // A master on the simulation service whose port holds the device of the given id (310/595 on port 2,
     // 310/1129 on port 3), the device's IODD behind the gate and the mock as the adapter; the device's
-    // parameters hold the given values.
+    // parameters hold its IODD's defaults and the given values.
     static void ConnectSimulatedDevice(int port, int deviceId, params (int Index, string Value)[] parameters)
     {
       IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
@@ -119,14 +119,14 @@ namespace DrateMex.Tests
     [Fact]
     public void TccCarouselWritesAnEditedSetPointThatReadsBack()
     {
-      // Function and location tag, installation date; unit °C, OUT2 on, ASP (index 82) 20, AEP 150, colour limit 0.
-      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"));
+      // The device's parameters as its IODD gives them: ASP (index 82) -25.
+      ConnectSimulatedDevice(3, 1129);
       var overview = (POC_Area.Pages.TCCSensorPages.TCCParameterizationPage)FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel>();
       var overviewModel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel)overview.BindingContext;
       overviewModel.StartReadingParameterValues();
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 5, TimeSpan.FromSeconds(20)));
       Run(() => navigation.PushAsync(overview));
-      Assert.Equal("20.00", overviewModel.OutputConfigPageModel.ASPTemprature);
+      Assert.Equal("-25.00", overviewModel.OutputConfigPageModel.ASPTemprature);
 
       Run(() => overviewModel.NavigateToOutputConfigCommand.Execute(null));
       var carousel = (POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
@@ -163,12 +163,9 @@ namespace DrateMex.Tests
     // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
     (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
     {
-      // Locks, tags, status; SSC 1-3 at 10, 90 and -90 degrees (index 64, 66, 68) with their configuration, tolerance 5,
-      // seal 3, colours, offset 0, opening and closing times, timeout 5 s, setup and the diagnosis counters.
-      ConnectSimulatedDevice(2, 595, (12, "0000"), (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (64, "000A0000"), (65, "000002"), (66, "005A0000"),
-        (67, "000002"), (68, "FFA60000"), (69, "000002"), (70, "05"), (71, "05"), (72, "05"), (73, "03"), (74, "010203"), (75, "0000"),
-        (76, "0064"), (77, "07D0"), (78, "0064"), (79, "07D0"), (80, "0005"), (81, "00"), (82, "00"), (83, "0000000A"), (84, "00000064"),
-        (85, "0064"), (86, "0064"), (87, "0064"), (88, "0064"), (89, "0064"), (90, "0064"), (91, "0001"), (92, "0001"), (93, "0001"));
+      // The status (index 36: a standard variable, which the IODD only refers to) and SSC 1 at 10 degrees (index 64); the rest
+      // as the device's IODD gives it.
+      ConnectSimulatedDevice(2, 595, (36, "00"), (64, "000A0000"));
       var overview = (POC_Area.Pages.ParameterizationPage)FreshPageModelResolver.ResolvePageModel<ParameterizationPageModel>();
       var overviewModel = (ParameterizationPageModel)overview.BindingContext;
       overviewModel.StartReadingParameterValues();
@@ -217,8 +214,8 @@ namespace DrateMex.Tests
     [Fact]
     public void SimulationPageSwitchesTheDeviceSimulationOn()
     {
-      // The TCC's parameters as above, its status and its simulation switch (index 570) off.
-      ConnectSimulatedDevice(3, 1129, (25, "2A2A2A"), (26, "2A2A2A"), (36, "00"), (90, "323032342D30312D3031"), (80, "00"), (81, "01"), (82, "0014"), (83, "0096"), (84, "00"), (570, "00"));
+      // The TCC's parameters as its IODD gives them: the simulation switch (index 570) off.
+      ConnectSimulatedDevice(3, 1129);
       var provider = Services.ServiceProvider.Resolve<Services.TemplateParameters.ITemplateParametersProvider>().InitDeviceDetails("310", "1129", "TT-1129", "en");
       var page = FreshPageModelResolver.ResolvePageModel<PageModels.MultiAdapter.SimulationJSONUIPageModel>();
       var model = (PageModels.MultiAdapter.SimulationJSONUIPageModel)page.BindingContext;

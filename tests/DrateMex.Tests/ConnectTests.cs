@@ -131,9 +131,10 @@ namespace DrateMex.Tests
     {
       var overview = ConnectMaster();
 
-      Assert.Equal(Enumerable.Range(1, 8), overview.BindingModel.PortList.Select(t => t.PortNo));
-      Assert.Equal(new[] { 925, 595, 1129, 478, 0, 0, 0, 0 }, overview.BindingModel.PortList.Select(t => t.DeviceId));
-      Assert.Equal(new[] { true, true, true, true, false, false, false, false }, overview.BindingModel.PortList.Select(t => t.IsDeviceAvailable));
+      // A 4-port master: 4 tiles.
+      Assert.Equal(Enumerable.Range(1, 4), overview.BindingModel.PortList.Select(t => t.PortNo));
+      Assert.Equal(new[] { 925, 595, 1129, 478 }, overview.BindingModel.PortList.Select(t => t.DeviceId));
+      Assert.All(overview.BindingModel.PortList, t => Assert.True(t.IsDeviceAvailable));
     }
 
     [Fact]

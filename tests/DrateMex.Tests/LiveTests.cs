@@ -120,17 +120,10 @@ namespace DrateMex.Tests
       return (DrateMex.PageModels.CockpitCarouselPageModel)page.BindingContext;
     }
 
-    // The master overview of the simulated master as the app opens it after connecting; port 1, its device
-    // holding the given parameter values ("index=hex"), is tapped.
-    void TapPort1(string deviceId, params string[] parameters)
+    // The master overview of the simulated master as the app opens it after connecting; port 1, holding the given device, is tapped.
+    void TapPort1(string deviceId)
     {
       ConnectAndChoosePort(1, d => d.DeviceId = deviceId);
-      foreach (var parameter in parameters.Select(p => p.Split('=')))
-      {
-        var written = false;
-        Headless.Forms.MainLoop.Post(() => MockApiClient.Instance.WriteAcyclicDataToDevice(int.Parse(parameter[0]), 0, parameter[1], 1, ok => written = ok));
-        Assert.True(Until(() => written));
-      }
       var page = FreshPageModelResolver.ResolvePageModel<PageModels.MasterOverviewPageModel>();
       Run(() => navigation.PushAsync(page));
       var overview = (PageModels.MasterOverviewPageModel)page.BindingContext;
@@ -152,19 +145,31 @@ namespace DrateMex.Tests
       Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
     }
 
-    // The TCC and VVB holders open with the cockpit parameters read from the device (IODDs in Data/Poc).
+    // The VVB holders open with the cockpit parameters read from the device (IODDs in Data/Poc, also the simulation service's).
     [Theory]
-    // Unit °C, OUT2 on, ASP 20, AEP 150, colour limit 0.
-    [InlineData("1129", typeof(POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel), "80=00", "81=01", "82=0014", "83=0096", "84=00")]
-    // v-RMS switch points 20 and 30 (OUT1, OUT2), both outputs on v-RMS.
-    [InlineData("1028", typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel), "100=0014", "102=001E", "122=01", "123=01")]
-    [InlineData("1367", typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel), "100=0014", "102=001E", "122=01", "123=01")]
-    public void PortTapReadsTheDeviceBeforeOpeningTheTccOrVvbHolder(string deviceId, Type holder, params string[] parameters)
+    [InlineData("1028")]
+    [InlineData("1367")]
+    public void PortTapReadsTheDeviceBeforeOpeningTheVvbHolder(string deviceId)
     {
       IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
-      TapPort1(deviceId, parameters);
+      TapPort1(deviceId);
 
-      Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel));
+    }
+
+    // A TCC provisioned with its IODD in the simulation service's folder: the tap reads its parameters, which hold the
+    // IODD's defaults (unit °C, ASP -25, AEP 150), and the TCC holder opens with them.
+    [Fact]
+    public void PortTapOpensTheTccHolderWithTheValuesItsIoddGivesTheDevice()
+    {
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      TapPort1("1129");
+
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel));
+      var holder = (POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel)navigation.CurrentPage.BindingContext;
+      var read = ((POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage)holder.CarouselPages[0])._ProcessParameterModels;
+      Assert.Equal(("0", "-25", "150"), (Value("UNIT"), Value("ASP"), Value("AEP")));
+      string Value(string name) => read.Single(p => p.ParameterName == name).ParameterValue;
     }
 
     [Fact]

@@ -14,15 +14,15 @@ using Xunit;
 
 namespace DrateMex.Tests
 {
-  // Starts the IO-Link simulation service (stubs/IoLinkSimulator) in-process on a free loopback port
-  // and points MockApiClient at it.
+  // Starts the IO-Link simulation service (stubs/IoLinkSimulator) in-process on a free loopback port, over the
+  // test IODDs of Data (a device provisioned with one answers as it describes), and points MockApiClient at it.
   public sealed class SimulatorFixture : IAsyncLifetime
   {
     WebApplication app;
 
     public async Task InitializeAsync()
     {
-      app = sim::IoLinkSimulator.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      app = sim::IoLinkSimulator.Program.Build(new[] { System.IO.Path.Combine(AppContext.BaseDirectory, "Data"), "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
       await app.StartAsync();
       MockApiClient.ServiceUrl = app.Urls.First() + "/device/provision";
     }
@@ -63,15 +63,14 @@ namespace DrateMex.Tests
     static Task Provision(int ports) => Provision(MasterConfiguration.GetDefaultConfiguration(ports).Item1);
 
     [Fact]
-    public async Task ProvisionedTwoPortMasterDetailsListAllEightPorts()
+    public async Task ProvisionedTwoPortMasterDetailsListItsTwoPorts()
     {
       await Provision(2);
       var master = await Reply<IoLinkMaster>(cb => Client.GetMasterDetails(cb));
 
       Assert.Equal(Client.MasterId, master.IoLinkMasterId);
-      Assert.Equal(Enumerable.Range(1, 8), master.DevicesDetails.Select(d => d.PortNo));
+      Assert.Equal(Enumerable.Range(1, 2), master.DevicesDetails.Select(d => d.PortNo));
       Assert.Equal(("310", "595"), (master.DevicesDetails[1].VendorId, master.DevicesDetails[1].DeviceId));
-      Assert.Equal("", master.DevicesDetails[2].DeviceId);
       Assert.Same(master, Client.ConnectedMaster);
     }
 

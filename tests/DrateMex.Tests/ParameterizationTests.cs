@@ -203,12 +203,10 @@ namespace DrateMex.Tests
     [Fact]
     public void ParameterReadFromTheDeviceShowsInTheGenericPage()
     {
-      // The simulated device's setpoint (index 64, 16 bit) is 500.
-      Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(64, 0, "01F4", 1, cb)));
-
       var model = OpenGenericParameterization();
 
-      Assert.Equal("500", Parameter("V_Setpoint").NewValue);
+      // The simulated device's setpoint (index 64) as its IODD gives it.
+      Assert.Equal("100", Parameter("V_Setpoint").NewValue);
       Assert.NotEmpty(model.CarouselPages);
     }
 
