@@ -21,6 +21,7 @@ namespace PlugCommandApi
     public class PlugCommandApi : IPlugCommandApi
     {
         private static readonly object _lock = new object();
+        private static readonly object _plugLock = new object();
         private static PlugCommandApi _instance;
         private static ICrossBluetooth _bluetooth;
         private DeviceType _deviceType = DeviceType.InlinePlug;
@@ -87,7 +88,10 @@ namespace PlugCommandApi
                 : value["HexString"] != null
                 ? new JsonRequestWithData { adr = command.Url, data = new JsonData { newvalue = (string)value["HexString"] } }
                 : new JsonRequestWithData { adr = command.Url, data = data };
-            var result = BtCommandDispatcher.Instance.SendCommandToPlug(request, btPlugCommand).Result;
+            // One command at a time: the plug's replies come back on one stream, each read by the command that waits for it.
+            CommandResult result;
+            lock (_plugLock)
+                result = BtCommandDispatcher.Instance.SendCommandToPlug(request, btPlugCommand).Result;
 
             if (returnBytesOnly)
                 return new CommandResponseEventArgs { Command = btPlugCommand, Content = result?.ResponseBytes, HasError = result == null || !result.IsSuccess };

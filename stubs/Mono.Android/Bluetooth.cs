@@ -2,7 +2,10 @@
  * Stand-in for the Android Bluetooth API (part of Mono.Android, which is not served here).
  * This machine has a radio but no Bluetooth adapter is in reach: discovery starts, finds no
  * device and finishes, broadcasting the same intents Android does; no device is bonded, and
- * connecting a socket fails as it does when the remote device does not answer.
+ * connecting a socket fails as it does when the remote device does not answer. The one
+ * exception is the inline plug stand-in (InlinePlug.cs) while its setting puts it in reach:
+ * discovery finds it, a socket connect first asks to pair with it (the pairing request
+ * intent; the PIN set then bonds it), and a connected socket's streams reach the plug.
  */
 using System;
 using System.Collections.Generic;
@@ -26,7 +29,7 @@ namespace Android.Bluetooth
 
     public bool IsDiscovering { get; private set; }
 
-    public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice>();
+    public ICollection<BluetoothDevice> BondedDevices => InlinePlug.InReach?.Device.IsBonded == true ? new List<BluetoothDevice> { InlinePlug.InReach.Device } : new List<BluetoothDevice>();
 
     public bool Enable()
     {
@@ -42,7 +45,10 @@ namespace Android.Bluetooth
       Task.Run(() =>
       {
         ManifestReceivers.Send(new Intent(ActionDiscoveryStarted));
-        // The inquiry finds no device in reach, so no ActionFound is sent before it ends.
+        // The inquiry finds the inline plug if one is in reach, else no device, before it ends.
+        var plug = InlinePlug.InReach;
+        if (plug != null)
+          ManifestReceivers.Send(new Intent(BluetoothDevice.ActionFound).PutExtra(BluetoothDevice.ExtraDevice, plug.Device));
         CancelDiscovery();
       });
       return true;
@@ -57,7 +63,7 @@ namespace Android.Bluetooth
       return true;
     }
 
-    public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address);
+    public BluetoothDevice GetRemoteDevice(string address) => InlinePlug.InReach?.Device.Address == address ? InlinePlug.InReach.Device : new BluetoothDevice(address);
 
     public void Dispose()
     {
@@ -73,33 +79,75 @@ namespace Android.Bluetooth
     public const string ActionPairingRequest = "android.bluetooth.device.action.PAIRING_REQUEST";
     public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
 
-    internal BluetoothDevice(string address) => Address = address;
+    byte[] pin;
+
+    internal BluetoothDevice(string address, string name = null)
+    {
+      Address = address;
+      Name = name;
+    }
 
     public string Address { get; }
 
-    /// <summary>The name is only known once the device has answered, which none does here.</summary>
-    public string Name => null;
+    /// <summary>The name is only known once the device has answered: only the inline plug in reach does.</summary>
+    public string Name { get; }
+
+    internal bool IsBonded { get; private set; }
 
     public Java.Lang.Class Class => new Java.Lang.Class();
 
-    public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket();
+    public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this, uuid);
 
-    public bool SetPin(byte[] pin) => false;
+    public bool SetPin(byte[] pin)
+    {
+      this.pin = pin;
+      return true;
+    }
 
-    public bool CreateBond() => false;
+    /// <summary>Bonds with the inline plug in reach when the PIN set is its own.</summary>
+    public bool CreateBond() => IsBonded = InlinePlug.InReach?.Device == this && pin != null && pin.AsSpan().SequenceEqual(InlinePlug.Pin);
   }
 
   public class BluetoothSocket
   {
+    readonly BluetoothDevice device;
+    readonly Java.Util.UUID uuid;
+    Stream stream = Stream.Null;
+
+    internal BluetoothSocket(BluetoothDevice device, Java.Util.UUID uuid)
+    {
+      this.device = device;
+      this.uuid = uuid;
+    }
+
     public bool IsConnected { get; private set; }
 
-    public Stream InputStream => Stream.Null;
+    public Stream InputStream => stream;
 
-    public Stream OutputStream => Stream.Null;
+    public Stream OutputStream => stream;
 
-    public void Connect() => throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
+    public void Connect()
+    {
+      var plug = InlinePlug.InReach;
+      if (plug?.Device == device && uuid.ToString() == InlinePlug.SerialPortProfile)
+      {
+        if (!device.IsBonded)
+          ManifestReceivers.Send(new Intent(BluetoothDevice.ActionPairingRequest).PutExtra(BluetoothDevice.ExtraDevice, device));
+        if (device.IsBonded)
+        {
+          stream = plug.Open();
+          IsConnected = true;
+          return;
+        }
+      }
+      throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
+    }
 
-    public void Close() => IsConnected = false;
+    public void Close()
+    {
+      IsConnected = false;
+      stream.Close();
+    }
   }
 }
 

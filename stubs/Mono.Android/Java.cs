@@ -38,7 +38,7 @@ namespace Java.Lang
 
 namespace Java.Lang.Reflect
 {
-  /// <summary>A hidden Java method; the stand-in device keeps no state for it to change.</summary>
+  /// <summary>A hidden Java method; the stand-in runs none (a bond made stays).</summary>
   public class Method
   {
     public object Invoke(object obj, params object[] args) => null;
@@ -49,6 +49,6 @@ namespace System.IO
 {
   public static class AndroidExtensions
   {
-    public static bool IsDataAvailable(this Stream stream) => stream.CanSeek && stream.Position < stream.Length;
+    public static bool IsDataAvailable(this Stream stream) => stream is Android.Bluetooth.SocketStream link ? link.Available > 0 : stream.CanSeek && stream.Position < stream.Length;
   }
 }

@@ -64,7 +64,7 @@ namespace DrateMex.Tests
       }
     }
 
-    static void Tap(View root, string automationId)
+    internal static void Tap(View root, string automationId)
     {
       var view = Descendants(root).First(x => x.AutomationId == automationId);
       var tap = (TapGestureRecognizer)view.GestureRecognizers.Single();

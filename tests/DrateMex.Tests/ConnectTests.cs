@@ -1,7 +1,8 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, port events, disconnect; and the scan with mock mode off.
+ * the master overview's tiles, a port's cockpit, port events, disconnect; the scan with mock mode off; and
+ * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info.
  */
 using System;
 using System.Linq;
@@ -50,6 +51,7 @@ namespace DrateMex.Tests
       Until(() => disconnected);
       CrossBluetooth.DeviceDisconnected -= onDisconnected;
       App.CommonStates.SelectedConnection = null;
+      Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", null);
       CrossBluetooth.UseMock = false;
       App.ShowMockApiSettings = false;
       PortChangeListener.IsPortChangePopUpShowed = false;
@@ -111,6 +113,21 @@ namespace DrateMex.Tests
       var overview = (MasterOverviewPageModel)navigation.CurrentPage.BindingContext;
       Until(() => overview.BindingModel.PortList?.Count > 0);
       return overview;
+    }
+
+    // The inline plug in reach, carrying the test IODD's TS-100 (4711/1001), found by the scan and tapped: its cockpit opens.
+    CockpitCarouselPageModel ConnectInlinePlug()
+    {
+      // IoT-Core requests an earlier test queued for its master would go out to the plug.
+      QueueProcessor.Instance.ClearCommandQueue();
+      Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", "4711:1001");
+      var scan = OpenScanPage();
+      Until(() => scan.AvailableBluetoothConnections.Any());
+      var list = AdapterList(navigation.CurrentPage);
+      Assert.StartsWith(Constants.InlinePlugPrefix, ((BluetoothConnection)list.ItemsSource.Cast<object>().Single()).DeviceName);
+      Run(() => list.NotifyRowTapped(0, null));
+      Until(() => navigation.CurrentPage is CockpitCarouselPage);
+      return (CockpitCarouselPageModel)navigation.CurrentPage.BindingContext;
     }
 
     [Fact]
@@ -226,6 +243,39 @@ namespace DrateMex.Tests
       {
         MessagingCenter.Unsubscribe<BTConnectionPageModel, bool>(receiver, "BluetoothScanning");
       }
+    }
+
+    [Fact]
+    public void InlinePlugCockpitShowsTheLiveProcessValuesOfItsDevice()
+    {
+      var values = (BT_Inline.PageModels.CockpitProcessValuePageModel)ConnectInlinePlug().CarouselPages[0].BindingContext;
+
+      Until(() => values.ProcessValueList.Any(v => v.Desc == "Temperature" && v.Value != ""));
+      var first = values.ProcessValueList.Single(v => v.Desc == "Temperature").Value;
+      Until(() => values.ProcessValueList.Single(v => v.Desc == "Temperature").Value != first);
+    }
+
+    [Fact]
+    public void InlinePlugEventsPageShowsTheActiveEventsOfItsDevice()
+    {
+      var events = (AvailableEventsPageModel)ConnectInlinePlug().CarouselPages[1].BindingContext;
+
+      Until(() => events.AvailableEventList?.Any() == true);
+      Assert.Equal(("0x8C10", true), (events.AvailableEventList[0].EventCode, events.AvailableEventList[0].IsActive));
+    }
+
+    [Fact]
+    public void InlineDeviceInfoShowsTheIdentificationOfThePlugsDevice()
+    {
+      var cockpit = ConnectInlinePlug();
+      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Controls.HamburgerSlideMenu.HamburgerSlideMenu.DeviceInfo));
+      Until(() => navigation.CurrentPage is InlineDeviceInfoPage);
+      var info = (InlineDeviceInfoPageModel)navigation.CurrentPage.BindingContext;
+
+      Until(() => info.DeviceInfoList.Count == 11);
+      Assert.Equal(new[] { "***", "***", "***", "Devices of vendor 4711", "Vendor 4711", "047110001001", "1.0", "1.0", "Device 1001", "IO-Link device 1001", "1001" },
+        info.DeviceInfoList.Select(i => i.SubTitle));
+      Assert.Equal("IO-Link Device Device 1001", info.IOLinkDeviceName);
     }
   }
 }

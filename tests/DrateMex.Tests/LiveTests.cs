@@ -1,6 +1,6 @@
 /*
  * Inside an opened cockpit: live process values and IO-Link events of a port of a simulated master
- * (mock mode), the licence gate's refusal and the inline plug's process data command.
+ * (mock mode), the licence gate's refusal and the inline cockpit's errors (its values and events: ConnectTests).
  */
 using System;
 using System.Collections;
@@ -225,19 +225,6 @@ namespace DrateMex.Tests
       OpenInlineCockpit(value);
 
       Assert.True(Until(() => PopupNavigation.Instance.PopupStack.OfType<zennetraPopupPage>().Any(p => (p.BindingContext as zennetraDialogObject)?.Caption == caption)));
-    }
-
-    [Fact]
-    public void InlineCockpitShowsTheProcessDataItsCommandReads()
-    {
-      ProcessValueParser.VendorIDInDecimal = 4711;
-      ProcessValueParser.DeviceIDInDecimal = 1001;
-      var cockpit = OpenInlineCockpit("0C800000");
-      var values = (BT_Inline.PageModels.CockpitProcessValuePageModel)cockpit.CarouselPages[0].BindingContext;
-
-      Assert.True(Until(() => values.ProcessValueList?.Count > 0));
-      Assert.Contains("/iolink_device/", Encoding.Latin1.GetString(InlinePlug.Written.DataToWrite));
-      Assert.Contains(values.ProcessValueList, v => (v.Desc, v.Value) == ("Temperature", "320"));
     }
   }
 }

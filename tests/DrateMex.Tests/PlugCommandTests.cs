@@ -190,6 +190,38 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void InlineCommandsSentAtOnceEachGetTheirOwnReply()
+    {
+      // The app's start code readies Bluetooth and the commands (no IoT-Core request of an earlier test left to go out
+      // to the plug); the plug stand-in in reach is connected through the Android backend as the scan page connects it.
+      DrateMex.Platform.AppStartup.Init();
+      QueueProcessor.Instance.ClearCommandQueue();
+      Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", "4711:1001");
+      var connected = new TaskCompletionSource<bool>();
+      EventHandler<ApiResponse<BluetoothConnection>> onConnected = (s, e) => connected.TrySetResult(true);
+      CrossBluetooth.SocketConnectionSuccess += onConnected;
+      try
+      {
+        Assert.True(CrossBluetooth.Current.IsBluetoothEnabled());
+        CrossBluetooth.Current.ConnectDeviceAsync(new BluetoothConnection { DeviceID = "00:02:01:00:00:01" }).Wait();
+        Assert.True(connected.Task.Wait(10000));
+
+        // A command that read another's reply would leave that one waiting on the stream.
+        var replies = Task.Run(() => Enumerable.Range(16, 11).AsParallel().AsOrdered().WithDegreeOfParallelism(11)
+          .Select(index => Api.GetInstance().SendCommand(BtPlugCommandEnum.IOL_ReadAcyclic, new { Index = index, SubIndex = 0 })?.Content).ToList());
+
+        Assert.True(replies.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal(new object[] { "Vendor 4711", "Devices of vendor 4711", "Device 1001", "1001", "IO-Link device 1001", "047110001001", "1.0", "1.0", "***", "***", "***" }, replies.Result);
+      }
+      finally
+      {
+        CrossBluetooth.SocketConnectionSuccess -= onConnected;
+        CrossBluetooth.Current.DisconnectDeviceAsync(null).Wait();
+        Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", null);
+      }
+    }
+
+    [Fact]
     public void QueueSendsOneRequestAtATimeHoldsWhilePausedAndDropsClearedOnes()
     {
       var adapter = DispatchProxy.Create<ICrossBluetooth, SilentAdapter>();

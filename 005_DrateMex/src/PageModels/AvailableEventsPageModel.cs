@@ -185,6 +185,11 @@ namespace DrateMex.PageModels
 
             ListItemTapCommand = new Command(ListItemTappedHandler);
             ActiveEventsRow1Height = new GridLength(0);
+
+            // The inline cockpit shows this page as a view of its carousel, which no Init or appearing
+            // reaches: it follows the events of the plug's process value parser from the start.
+            _processValueParser = ProcessValueParser.Instance;
+            MessagingCenter.Subscribe<EventsProcessedMessage>(this, "EventProcessed", EventsProcessedMessageReceived);
         }
         #endregion
 

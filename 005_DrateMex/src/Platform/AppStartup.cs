@@ -36,7 +36,7 @@ namespace DrateMex.Platform
                 FilterScannedDeviceBy = new[] { Constants.InlinePlugPrefix }.Concat(Constants.SupportedMultiPlugPrefixes).ToArray()
             });
             // No fixed backend: the command API follows CrossBluetooth.UseMock at each command.
-            PlugCommandApi.PlugCommandApi.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+            PlugCommandApi.PlugCommandApi.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
         }
     }
 }

@@ -3,7 +3,8 @@
  * decodes its process data through the IODD library and keeps its IO-Link events: an event that
  * appears is active, its disappearing moves it to the past events, and a single-shot event moves
  * there after two seconds. For an inline plug it also polls the live process data and the active
- * events once a second while IsTimerActive, and reports them through MessagingCenter.
+ * events once a second while IsTimerActive, and reports them through MessagingCenter; the ids of the
+ * plug's device it reads first, from the device's direct parameter page.
  */
 using System;
 using System.Collections.Generic;
@@ -162,6 +163,10 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
 
         private void FetchProcessValues(bool firstFetch)
         {
+            if (firstFetch)
+            {
+                ReadInlineDeviceIds();
+            }
             if (!IsIoddAvailable(VendorIDInDecimal, DeviceIDInDecimal))
             {
                 IsTimerActive = false;
@@ -184,6 +189,20 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
         }
 
         /// <summary>
+        /// The direct parameter page 1 (index 0) holds the vendor id in bytes 7-8 and the device id in bytes 9-11.
+        /// </summary>
+        private static void ReadInlineDeviceIds()
+        {
+            string page = PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(BtPlugCommandEnum.IOLinkReadAcyclic, new { index = 0, subindex = 0 })?.Content?.ToString();
+            byte[] bytes = Convert.FromHexString(page ?? string.Empty);
+            if (bytes.Length >= 12)
+            {
+                VendorIDInDecimal = (bytes[7] << 8) | bytes[8];
+                DeviceIDInDecimal = (bytes[9] << 16) | (bytes[10] << 8) | bytes[11];
+            }
+        }
+
+        /// <summary>
         /// The plug answers its active events as a hex string of three bytes per event, the
         /// qualifier and then the event code, low byte first, as in its recordings.
         /// </summary>
@@ -200,6 +219,7 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
                 }
             }
             MessagingCenter.Send(new EventsProcessedMessage2(), "EventProcessed");
+            MessagingCenter.Send(new EventsProcessedMessage(), "EventProcessed");
         }
 
         private void AddEvent(int eventCode, byte modeByte, byte typeByte, string vendorId, string deviceId, string locale)
