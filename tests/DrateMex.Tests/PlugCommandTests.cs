@@ -142,6 +142,9 @@ namespace DrateMex.Tests
   // 007/008: commands to the adapter and replies back.
   public class PlugCommandTests
   {
+    // IoT-Core requests an earlier test left queued would go out to this class's test adapters.
+    public PlugCommandTests() => QueueProcessor.Instance.ClearCommandQueue();
+
     [Fact]
     public void InlineReplyFrameIsParsedToItsValue()
     {
@@ -239,6 +242,8 @@ namespace DrateMex.Tests
 
         queue.ShouldProcessCommands = true;
         send(1004);
+        // A request an earlier test left in flight holds the queue until its reply time is over.
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => SilentAdapter.Written.Count == 1, 12000));
         Assert.Equal(new[] { "1002" }, SilentAdapter.Written);
 
         SilentAdapter.FailLastWrite();
