@@ -2,9 +2,12 @@
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
  * the master overview's tiles, a port's cockpit, port events, disconnect; the scan with mock mode off; and
- * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info.
+ * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
+ * a recording on the plug fetched to the stored recordings, its adapter info.
  */
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -23,6 +26,7 @@ using Xamarin.Forms;
 using Xunit;
 using Headless = Xamarin.Forms.Platform.Headless;
 using static DrateMex.Tests.MainLoop;
+using Menu = DrateMex.Controls.HamburgerSlideMenu.HamburgerSlideMenu;
 
 namespace DrateMex.Tests
 {
@@ -269,7 +273,7 @@ namespace DrateMex.Tests
     public void InlineDeviceInfoShowsTheIdentificationOfThePlugsDevice()
     {
       var cockpit = ConnectInlinePlug();
-      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Controls.HamburgerSlideMenu.HamburgerSlideMenu.DeviceInfo));
+      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Menu.DeviceInfo));
       Until(() => navigation.CurrentPage is InlineDeviceInfoPage);
       var info = (InlineDeviceInfoPageModel)navigation.CurrentPage.BindingContext;
 
@@ -277,6 +281,87 @@ namespace DrateMex.Tests
       Assert.Equal(new[] { "***", "***", "***", "Devices of vendor 4711", "Vendor 4711", "047110001001", "1.0", "1.0", "Device 1001", "IO-Link device 1001", "1001" },
         info.DeviceInfoList.Select(i => i.SubTitle));
       Assert.Equal("IO-Link Device Device 1001", info.IOLinkDeviceName);
+    }
+
+    [Fact]
+    public void InlinePlugRecordsUntilStoppedAndItsRecordingIsStoredAndListedUnderRecordings()
+    {
+      if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
+        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+      var cockpit = ConnectInlinePlug();
+      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Menu.RecordingSettings));
+      Until(() => navigation.CurrentPage is RecordingSettingsPage);
+      var settings = (RecordingSettingsPageModel)navigation.CurrentPage.BindingContext;
+      // The plug's recording parameters as they left the factory: every 1 s for 1 h.
+      Until(() => settings.IsStartRecordingEnabled && (settings.SampleRateValue, settings.SampleTimeValue, settings.ChoosenTimeIndex) == ("1", "1", 1));
+
+      // The smallest rate and time the page takes, 1 ms for 1 min; a time of 0 it refuses with its message.
+      Run(() =>
+      {
+        settings.ChoosenRateIndex = 0;
+        settings.SampleRateValue = "1";
+        settings.ChoosenTimeIndex = 0;
+        settings.SampleTimeValue = "0";
+      });
+      Assert.Equal((true, Text("DlgEnterValidTimeValue")), (settings.SampleTimeHasError, settings.SampleTimeErrorMessage));
+      Run(() => settings.SampleTimeValue = "1");
+      Assert.False(settings.SampleTimeHasError);
+      var started = Stopwatch.StartNew();
+      Run(() => settings.StartPlugRecordingCommand.Execute(null));
+      // The page polls the plug: running. Over 5 s of recording (half the period of the device's value) hold its event.
+      Until(() => !settings.IsStartRecordingEnabled && settings.IsStopRecordingEnabled && started.Elapsed > TimeSpan.FromSeconds(5));
+      Run(() => settings.StopPlugRecordingCommand.Execute(null));
+      Run(() => TopDialog().PosCommand.Execute(null));
+      Until(() => settings.IsStartRecordingEnabled);
+
+      Run(() => AppUiTests.Tap(settings.HamburgerSlideMenu, Menu.RecordingData));
+      Until(() => navigation.CurrentPage is RecordingDataPage);
+      RecordingAdapterTests.LoadAndStore(((RecordingDataPageModel)navigation.CurrentPage.BindingContext).LoadPlugFileCommand);
+
+      // <plug name>_<time>_port_1.csv: the plug's recording every 1 ms for over 5 s, stopped before its minute was up, with its
+      // device's process data (temperature, level, switch, out) and event; zipped as <plug name>_<time>.zip and stored as a recording.
+      var csv = File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "E30446 000100001_*_port_1.csv").Single());
+      Assert.Equal(new[] { "PlugName;E30446 000100001", "Rate;1;ms", "Run time;1;min" }, csv.Where(line => line.StartsWith("PlugName") || line.StartsWith("Rate") || line.StartsWith("Run time")));
+      Assert.InRange(csv.Count(line => line.EndsWith(";0;0;0;1;1;;;1")), 5000, 59999);
+      Assert.Contains(csv, line => line.EndsWith(";IO-Link Event;0x8C10 IODD Event Name ToDO Appears "));
+      var name = Path.GetFileNameWithoutExtension(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Single());
+      var row = App.Database.GetAllStoredFiles().Single(stored => stored.Name == name);
+      var recordings = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtRecordings");
+      Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
+      App.Database.RemoveFileData(row);
+      Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+    }
+
+    [Fact]
+    public void InlineAdapterInfoRefusesAnEmptyNameRenamesThePlugAndAFactoryResetBringsItsFirstNameBack()
+    {
+      var cockpit = ConnectInlinePlug();
+      AdapterInfoPageModel OpenAdapterInfo(string name)
+      {
+        Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Menu.AdapterInfo));
+        Until(() => navigation.CurrentPage is AdapterInfoPage);
+        var info = (AdapterInfoPageModel)navigation.CurrentPage.BindingContext;
+        Until(() => info.SerialNumber == "000100001" && info.NewPlugName == name);
+        return info;
+      }
+
+      var info = OpenAdapterInfo("E30446 000100001");
+      Assert.Equal(("1.0.0", "Plug Vendor", "www.vendor.example", "E30446", "IO-Link Bluetooth inline adapter", "AA"),
+        (info.PlugFirmwareVersion, info.Vendor, info.VendorText, info.ProductName, info.ProductText, info.Revision));
+      // An empty name shows the page's message and is not sent when the page is left.
+      Run(() => info.NewPlugName = "");
+      Assert.True(info.IsNewPlugNameErrorVisible);
+      Run(() => navigation.PopAsync());
+
+      info = OpenAdapterInfo("E30446 000100001");
+      Run(() => info.NewPlugName = "Line 7");
+      Assert.False(info.IsNewPlugNameErrorVisible);
+      Run(() => navigation.PopAsync());
+
+      info = OpenAdapterInfo("Line 7");
+      Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
+      Run(() => TopDialog().PosCommand.Execute(null));
+      Until(() => info.NewPlugName == "E30446 000100001");
     }
   }
 }

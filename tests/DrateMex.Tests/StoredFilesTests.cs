@@ -64,13 +64,19 @@ namespace DrateMex.Tests
       return (row, file);
     }
 
-    // Home → Storage data → the kind's entry: the local storage list of that kind, with the stored file selected.
-    LocalStoragePageModel Open(string kind, FileDetails select = null)
+    // Home → Storage data → the kind's entry: the local storage list of that kind (shown: the page on screen).
+    internal static LocalStoragePageModel Open(Page home, Func<Page> shown, string kind)
     {
       Run(() => ((HomePageModel)home.BindingContext).OnMenuItemClickedCommand.Execute(new HoverMenuItem { MenuItemId = HoverMenuItem.MenuItems.STORAGE_DATA }));
-      var storage = Assert.IsType<StorageDataPageModel>(shown.BindingContext);
+      var storage = Assert.IsType<StorageDataPageModel>(shown().BindingContext);
       Run(() => storage.SelectedMenuItem = storage.MenuItemList.Single(item => item.Title == Text(kind)));
-      var local = Assert.IsType<LocalStoragePageModel>(shown.BindingContext);
+      return Assert.IsType<LocalStoragePageModel>(shown().BindingContext);
+    }
+
+    // The local storage list of that kind, with the stored file selected.
+    LocalStoragePageModel Open(string kind, FileDetails select = null)
+    {
+      var local = Open(home, () => shown, kind);
       if (select != null)
         Run(() => local.SelectedItemCommand.Execute(local.FilesLoadedFromPlug.Single(file => file.ID == select.ID)));
       return local;

@@ -375,6 +375,8 @@ namespace DrateMex.PageModels
                 NewPlugName = CommonStates.ValidateString(NewPlugName);
                 IsNewPlugNameErrorVisible = false;
             }
+            else
+                IsNewPlugNameErrorVisible = true;
         }
         private async void SetPlugName()
         {

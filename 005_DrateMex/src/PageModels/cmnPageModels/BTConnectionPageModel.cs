@@ -160,6 +160,7 @@ namespace DrateMex.PageModels.cmnPageModels
                 CrossBluetooth.Current.StopScanningBluetoothDevices();
                 await ShowWaitCursor();
                 App.CommonStates.SelectedConnection = connection;
+                App.CommonStates.FormFullPlugName(connection.DeviceName);
                 await CrossBluetooth.Current.ConnectDeviceAsync(connection);
             }
             catch (Exception ex)
