@@ -31,6 +31,8 @@ namespace DrateMex.Tests
 
     public CockpitTests()
     {
+      // The app's data (its IODD catalogue) in a folder of this run.
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrateMexCockpitTests-" + Environment.ProcessId));
       IoddParserTests.Open();
       navigation = MainLoop.Load();
       MultiAdapterTests.ScriptedAdapter.Answer = r => (200, null);
@@ -52,6 +54,8 @@ namespace DrateMex.Tests
       ParameterizationBasePageModel.BindingModels = null;
       ParameterizationBasePageModel.TCCBindingModels = null;
       ParameterizationBasePageModel.ProcessValueForParameterModel = null;
+      // The parameterization page the test opened, which a TCC holder's next read would still call back.
+      typeof(ParameterizationBasePageModel).GetProperty("UICallBack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
       Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal = Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = 0;
       App.SelectedPortNumber = 0;
       IoddParserTests.Open();
@@ -73,11 +77,11 @@ namespace DrateMex.Tests
     }
 
     // A master on the simulation service whose port holds the device of the given id (310/595 on port 2,
-    // 310/1129 on port 3), the device's IODD behind the gate and the mock as the adapter; the device's
-    // parameters hold the given values.
+    // 310/1129 on port 3), the device's IODD in the app's IODD catalogue and the mock as the adapter; the device's
+    // parameters hold the given values. The port is tapped on the master overview: the device's cockpit opens with its IODD.
     static void ConnectSimulatedDevice(int port, int deviceId, params (int Index, string Value)[] parameters)
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      Catalogue(deviceId.ToString());
       var client = MockApiClientLib.MockApiClient.Instance;
       var before = client.MasterId;
       OnMainLoop(() => client.ProvisionMaster(IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.GetDefaultConfiguration(3).Item1));
@@ -95,6 +99,13 @@ namespace DrateMex.Tests
       Strings.SetValue(null, new System.Globalization.CultureInfo("en"));
       Classes.BTPlug.ProcessValueParser.ProcessValueParser.VendorIDInDecimal = 310;
       Classes.BTPlug.ProcessValueParser.ProcessValueParser.DeviceIDInDecimal = deviceId;
+      TapPort(port);
+      var navigation = (NavigationPage)Application.Current.MainPage;
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => !(navigation.CurrentPage.BindingContext is PageModels.MasterOverviewPageModel), TimeSpan.FromSeconds(20)));
+      // The tests open the device's screens themselves: back to the start, once the requests of the tap's read are answered.
+      while (navigation.Navigation.NavigationStack.Count > 1)
+        Run(() => navigation.PopAsync());
+      Drain();
     }
 
     // The mock client's calls are async void: made on the main loop as the app makes them, they resume there. Made from

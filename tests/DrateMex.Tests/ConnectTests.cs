@@ -140,13 +140,17 @@ namespace DrateMex.Tests
     public void TappedPortOpensTheCockpitOfItsSensorType()
     {
       var overview = ConnectMaster();
+      Catalogue("925");
 
-      // Port 1 holds device 925, a sensor of no known type (the known types' holders: CockpitTests, LiveTests).
+      // Port 1 holds device 925, a sensor of no known type (the known types' holders: CockpitTests, LiveTests), its IODD in
+      // the app's IODD catalogue.
       Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
       Until(() => !(navigation.CurrentPage is MasterOverviewPage));
 
       Assert.IsType<POC_Area.PageModels.GenericCockpitCarouselPageModel>(navigation.CurrentPage.BindingContext);
       Assert.Equal(1, App.SelectedPortNumber);
+      // The cockpit's subscriptions are answered before the adapter goes (Dispose).
+      Until(() => typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null);
     }
 
     [Fact]

@@ -24,6 +24,11 @@ namespace DrateMex.Tests
       var factoryField = typeof(IoddServiceFactory).GetField("mServiceFactory", BindingFlags.NonPublic | BindingFlags.Static);
       if (factoryField.GetValue(null) == null)
         factoryField.SetValue(null, Activator.CreateInstance(typeof(IoddServiceFactory), true));
+      // The library keeps each device's IODD, once parsed, across folders; the port tap's IODD cache holds only the last
+      // tapped device's: each caller starts with none parsed.
+      var cache = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.IoddServices.IoddCacheProvider");
+      cache.GetMethod("clearContentCache").Invoke(cache.GetMethod("getInstance").Invoke(null, null), null);
+      ((System.Collections.IDictionary)typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.IoddParser").GetField("IoddParserCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
       // Set on every call: other tests (MultiAdapterTests) point the library at their own folder.
       var factory = IoddServiceFactory.GetInstance();
       factory.GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));

@@ -45,6 +45,8 @@ namespace DrateMex.Tests
 
     public LiveTests()
     {
+      // The app's data (its IODD catalogue) in a folder of this run.
+      Environment.SetEnvironmentVariable("DRATEMEX_DATA", Path.Combine(Path.GetTempPath(), "DrateMexLiveTests-" + Environment.ProcessId));
       IoddParserTests.Open();
       culture.SetValue(null, new System.Globalization.CultureInfo("en"));
       navigation = MainLoop.Load();
@@ -97,16 +99,14 @@ namespace DrateMex.Tests
       ProcessValueParser.DeviceIDInDecimal = int.Parse(configuration.DeviceProvisioningConfigurations[port - 1].DeviceId);
     }
 
-    // Port 2 (vendor 310, device 595) opened as the master overview does: the SSC cockpit with the
-    // device's cockpit parameters.
+    // Port 2 (vendor 310, device 595), its IODD in the app's IODD catalogue, tapped on the master overview: the SSC cockpit.
     POC_Area.PageModels.CockpitCarouselPageModel OpenSscCockpitOfPort2(uint eventsTimerInterval)
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      Catalogue("595");
       ConnectAndChoosePort(2, d => d.EventsTimerInterval = eventsTimerInterval);
-      var parameters = ServiceProvider.Resolve<ITemplateParametersProvider>().InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters();
-      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(parameters);
-      Run(() => navigation.PushAsync(page));
-      return (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
+      TapPort(2);
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.CockpitCarouselPageModel));
+      return (POC_Area.PageModels.CockpitCarouselPageModel)navigation.CurrentPage.BindingContext;
     }
 
     // The inline plug's cockpit, its plug answering every command with the given value.
@@ -121,9 +121,10 @@ namespace DrateMex.Tests
     }
 
     // The master overview of the simulated master as the app opens it after connecting; port 1, its device
-    // holding the given parameter values ("index=hex"), is tapped.
+    // holding the given parameter values ("index=hex") and its IODD in the app's IODD catalogue, is tapped.
     void TapPort1(string deviceId, params string[] parameters)
     {
+      Catalogue(deviceId);
       ConnectAndChoosePort(1, d => d.DeviceId = deviceId);
       foreach (var parameter in parameters.Select(p => p.Split('=')))
       {
@@ -131,11 +132,7 @@ namespace DrateMex.Tests
         Headless.Forms.MainLoop.Post(() => MockApiClient.Instance.WriteAcyclicDataToDevice(int.Parse(parameter[0]), 0, parameter[1], 1, ok => written = ok));
         Assert.True(Until(() => written));
       }
-      var page = FreshPageModelResolver.ResolvePageModel<PageModels.MasterOverviewPageModel>();
-      Run(() => navigation.PushAsync(page));
-      var overview = (PageModels.MasterOverviewPageModel)page.BindingContext;
-      Assert.True(Until(() => overview.BindingModel.PortList?.Count > 0));
-      overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]);
+      TapPort(1);
     }
 
     [Theory]
@@ -161,10 +158,42 @@ namespace DrateMex.Tests
     [InlineData("1367", typeof(PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel), "100=0014", "102=001E", "122=01", "123=01")]
     public void PortTapReadsTheDeviceBeforeOpeningTheTccOrVvbHolder(string deviceId, Type holder, params string[] parameters)
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
       TapPort1(deviceId, parameters);
 
       Assert.True(Until(() => navigation.CurrentPage.BindingContext?.GetType() == holder));
+    }
+
+    // A device whose IODD the app's IODD catalogue lacks: the tap offers it for download from IODDfinder (the stand-in over
+    // Data/Poc); accepted, the MVQ's is downloaded and its cockpit opens, the TN's, which IODDfinder lacks too, ends in "No IODD".
+    [Theory]
+    [InlineData("595", true)]
+    [InlineData("706", false)]
+    public void PortTapOffersAMissingIoddForDownload(string deviceId, bool served)
+    {
+      var folder = Classes.Util.GetIODDFolderPath("310", deviceId, false);
+      if (Directory.Exists(folder))
+        Directory.Delete(folder, true);
+      var finder = IoddFinder.Program.Build(new[] { Path.Combine(AppContext.BaseDirectory, "Data", "Poc"), "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      finder.StartAsync().Wait();
+      var finderUrl = Classes.Constants.IoddFinderUrl;
+      Classes.Constants.IoddFinderUrl = finder.Urls.First();
+      try
+      {
+        ConnectAndChoosePort(1, d => d.DeviceId = deviceId);
+        TapPort(1);
+        Assert.True(Until(() => TopDialog()?.Caption == Text("DlgLoadIODDConfirm")));
+        Run(() => Headless.Forms.MainLoop.Post(() => TopDialog().PosCommand.Execute(null)));
+
+        if (served)
+          Assert.True(Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.CockpitCarouselPageModel && Directory.GetFiles(folder, "*.xml").Length == 1));
+        else
+          Assert.True(Until(() => TopDialog()?.Caption == Text("DlgNoIODD") && navigation.CurrentPage.BindingContext is PageModels.MasterOverviewPageModel));
+      }
+      finally
+      {
+        Classes.Constants.IoddFinderUrl = finderUrl;
+        finder.DisposeAsync().AsTask().Wait();
+      }
     }
 
     [Fact]

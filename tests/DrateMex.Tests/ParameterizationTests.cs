@@ -134,19 +134,17 @@ namespace DrateMex.Tests
     // SSC 1's SP1 as the MVQ template's switch points menu holds it.
     static ReferencedDataModel Sp1 => Template.GetDeviceDto().ParametersMenuDtos.Single(m => m.Id == "switchpoints").ParameterDtos[0].ReferencedDataModel;
 
-    // An MVQ (310/595: the tests' IODD of Data/Poc) on port 1, its SSC 1 switch points SP1 20 and SP2 40. Its SSC cockpit,
-    // opened as the port tap opens it, reads the device's parameters by the device's template; the menu's
+    // An MVQ (310/595: the tests' IODD of Data/Poc, in the app's IODD catalogue) on port 1, its SSC 1 switch points SP1 20
+    // and SP2 40. Its SSC cockpit, opened by the port tap, reads the device's parameters by the device's template; the menu's
     // "parameterization" opens the template's parameterization page.
     ParameterizationJSONUIPageModel OpenTemplateParameterization()
     {
-      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      Catalogue("595");
       Provision("310", "595");
-      ProcessValueParser.VendorIDInDecimal = 310;
-      ProcessValueParser.DeviceIDInDecimal = 595;
       Assert.True(Reply<bool>(cb => MockApiClient.Instance.WriteAcyclicDataToDevice(64, 0, "00140028", 1, cb)));
-      var page = FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.CockpitCarouselPageModel>(Template.InitDeviceDetails("310", "595", "MVQ101", "en").GetCockpitParameters());
-      Run(() => navigation.PushAsync(page));
-      var cockpit = (POC_Area.PageModels.CockpitCarouselPageModel)page.BindingContext;
+      TapPort(1);
+      Assert.True(Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.CockpitCarouselPageModel));
+      var cockpit = (POC_Area.PageModels.CockpitCarouselPageModel)navigation.CurrentPage.BindingContext;
       Run(() => cockpit.OnReadFromDeviceClicked());
       Assert.True(Until(() => Template.GetParameterMenus().Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0));
       Run(() => typeof(POC_Area.PageModels.CockpitCarouselPageModel).GetMethod("OnMenuTappedEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cockpit, new object[] { null, new HamburgerEventArgs<string>("parameterization") }));

@@ -109,6 +109,25 @@ namespace DrateMex.Tests
 
     internal static DrateMex.Pages.zennetraDialogObject TopDialog() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as DrateMex.Pages.zennetraDialogObject;
 
+    // The IODD of vendor 310's device where the app's IODD import leaves it (IODDCatalogue/310/<device>/): the device's test
+    // IODD of Data/Poc, else the identity-only one of Data/IoddUpdate under the device's id.
+    internal static void Catalogue(string deviceId)
+    {
+      var data = Path.Combine(AppContext.BaseDirectory, "Data");
+      var iodd = Directory.GetFiles(Path.Combine(data, "Poc"), $"*{deviceId}-*.xml").SingleOrDefault();
+      var text = iodd != null ? File.ReadAllText(iodd) : File.ReadAllText(Path.Combine(data, "IoddUpdate", "Vendor310-TS310-20240101-IODD1.1.xml")).Replace("3101", deviceId);
+      File.WriteAllText(Path.Combine(DrateMex.Classes.Util.GetIODDFolderPath("310", deviceId, true), Path.GetFileName(iodd ?? $"Vendor310-{deviceId}-IODD1.1.xml")), text);
+    }
+
+    // The master overview as the app opens it on the connected master; the given port's tile is tapped (on the main loop,
+    // where the tap's awaits resume).
+    internal static void TapPort(int port)
+    {
+      var overview = Show<DrateMex.PageModels.MasterOverviewPageModel>();
+      Until(() => overview.BindingModel.PortList?.Count >= port);
+      Run(() => Headless.Forms.MainLoop.Post(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[port - 1])));
+    }
+
     // Resolves the page model with its page and pushes the page onto the application's NavigationPage.
     internal static T Show<T>(object data = null) where T : FreshBasePageModel
     {

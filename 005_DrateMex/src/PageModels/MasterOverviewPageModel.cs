@@ -11,6 +11,7 @@ using System.Linq;
 using System.Timers;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
+using DrateMex.Classes.IODD.CacheManager;
 using DrateMex.Classes.ParameterizationConfiguration;
 using DrateMex.PageModels.Common;
 using DrateMex.PageModels.MultiAdapter.DTISensorPageModels;
@@ -22,6 +23,7 @@ using DrateMex.POC_Area.Classes.IoTCoreClasses.Models;
 using DrateMex.POC_Area.PageModels.TCCSensorPageModels;
 using DrateMex.Services;
 using DrateMex.Services.TemplateParameters;
+using IoLinkSimulator.Models.ClientMasterConfig;
 using Plugin.CrossBluetooth;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
@@ -30,6 +32,7 @@ using PlugCommandApi.IoTCommandServices;
 using PlugCommandApi.IoTCommandServices.Models;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
+using Zalrovia.Linerecorder.IoddParserLibrary;
 using static DrateMex.POC_Area.PageModels.CockpitProcessValuePage;
 
 namespace DrateMex.PageModels
@@ -175,8 +178,10 @@ namespace DrateMex.PageModels
         /// Opens the cockpit of the device on the tapped port: the holder of its sensor type gets the
         /// cockpit parameters of the device (VVB and TCC holders get them once read from the device,
         /// in FinishedReadingParameterValues); a device of no known type gets the generic cockpit. The
-        /// port's IO-Link events are listened to until the overview shows again; a cockpit that cannot
-        /// be opened (the IODD library refusing) shows the app's "No IODD" message.
+        /// device's IODD is handed to the IODD library first (from the IODD catalogue folder, else
+        /// downloaded when the user agrees). The port's IO-Link events are listened to until the overview
+        /// shows again; a cockpit that cannot be opened (no IODD, the IODD library refusing) shows the
+        /// app's "No IODD" message.
         /// </summary>
         private async void NavigateToCockpitScreen(MasterOverviewTile tile)
         {
@@ -187,10 +192,18 @@ namespace DrateMex.PageModels
             try
             {
                 App.SelectedPortNumber = tile.PortNo;
-                Classes.IoLinkEventLedger.IoLinkEventLedger.Instance.StartListeningToIoLinkEvents(tile.PortNo);
-                _eventsPortNo = tile.PortNo;
                 ProcessValueParser.DeviceIDInDecimal = tile.DeviceId;
                 ProcessValueParser.VendorIDInDecimal = tile.VendorId;
+                // The device's IODD, where the catalogue update and the import keep it, goes to the IODD library; one it lacks is offered for download.
+                new IODDCacheManager().AddIODDToCache(new List<MasterConfiguration.Device> { new MasterConfiguration.Device { VendorId = tile.VendorId, DeviceId = tile.DeviceId } });
+                IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(IODDCacheManager.IoDDCacheLocation);
+                if (!await CheckforIODDFileDownload())
+                {
+                    ShowErrorDialog(cmnLocalization.pvrResource.DlgNoIODD);
+                    return;
+                }
+                Classes.IoLinkEventLedger.IoLinkEventLedger.Instance.StartListeningToIoLinkEvents(tile.PortNo);
+                _eventsPortNo = tile.PortNo;
                 Controls.HamburgerSlideMenu.HamburgerSlideMenu.SensorAppTag = tile.ApplicationTag;
 
                 // Resolving through ServiceProvider registers the services every cockpit's page model is built with.
