@@ -38,8 +38,9 @@ namespace DrateMex.Tests
     public ConnectTests()
     {
       StartTests.Start();
-      // The cockpits read their devices' parameters through the IODD library: the tests begin behind its gate.
-      IoddParserTests.Open();
+      // The cockpits read their devices' parameters through the IODD library: the tests begin behind its gate, the
+      // library at the app's IODD catalogue as the app configures it.
+      IoddParserTests.Open().GetIoddServiceFiles().SetIoddFolder(App.IODDCataloguePath);
       navigation = (NavigationPage)Application.Current.MainPage;
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
     }
@@ -119,9 +120,17 @@ namespace DrateMex.Tests
       return overview;
     }
 
-    // The inline plug in reach, carrying the test IODD's TS-100 (4711/1001), found by the scan and tapped: its cockpit opens.
+    // The inline plug in reach, carrying the test IODD's TS-100 (4711/1001), whose IODD the user imported first (IODD import
+    // page, from the phone), found by the scan and tapped: its cockpit opens.
     CockpitCarouselPageModel ConnectInlinePlug()
     {
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, Path.Combine(AppContext.BaseDirectory, "Data", "Iodd", "TestVendor-TS100-20240101-IODD1.1.xml"));
+      var import = Show<IODDImportPageModel>();
+      Run(() => import.ImportIoddFromPhoneCommand.Execute(null));
+      Until(() => TopDialog()?.Caption == Text("DlgIoddImportedSuccessfullyFromPhone"));
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+      Run(() => PopupNavigation.Instance.PopAllAsync(false));
+      Run(() => navigation.PopToRootAsync(false));
       // IoT-Core requests an earlier test queued for its master would go out to the plug.
       QueueProcessor.Instance.ClearCommandQueue();
       Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", "4711:1001");
@@ -297,7 +306,8 @@ namespace DrateMex.Tests
       Until(() => navigation.CurrentPage is RecordingSettingsPage);
       var settings = (RecordingSettingsPageModel)navigation.CurrentPage.BindingContext;
       // The plug's recording parameters as they left the factory: every 1 s for 1 h.
-      Until(() => settings.IsStartRecordingEnabled && (settings.SampleRateValue, settings.SampleTimeValue, settings.ChoosenTimeIndex) == ("1", "1", 1));
+      // (The page loads them off the main loop, the rate's unit last: edits before that would race the load.)
+      Until(() => settings.IsStartRecordingEnabled && (settings.SampleRateValue, settings.ChoosenRateIndex, settings.SampleTimeValue, settings.ChoosenTimeIndex) == ("1", 1, "1", 1));
 
       // The smallest rate and time the page takes, 1 ms for 1 min; a time of 0 it refuses with its message.
       Run(() =>
