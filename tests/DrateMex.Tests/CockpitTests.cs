@@ -233,7 +233,8 @@ namespace DrateMex.Tests
       Run(() => navigation.PushAsync(page));
       Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
       model.OnReadFromDeviceClicked();
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0", TimeSpan.FromSeconds(20)));
+      // Read, and its dialog closed: the read has ended (a write while it ends would share its reader).
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
 
       var read = provider.GetDeviceDto();
       OnOff().NewValue = "1";
