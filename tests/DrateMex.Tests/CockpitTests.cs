@@ -232,9 +232,10 @@ namespace DrateMex.Tests
       var model = (PageModels.MultiAdapter.SimulationJSONUIPageModel)page.BindingContext;
       Run(() => navigation.PushAsync(page));
       Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
+      var template = provider.GetDeviceDto();
       model.OnReadFromDeviceClicked();
-      // Read, and its dialog closed: the read has ended (a write while it ends would share its reader).
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => OnOff()?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
+      // The read's end makes the device's values anew, and closes its dialog (a write before would share its reader).
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != template && OnOff()?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
 
       var read = provider.GetDeviceDto();
       OnOff().NewValue = "1";
