@@ -163,7 +163,7 @@ namespace Android.Bluetooth
             break;
           case "/iolink_device/active_event_list/getdata":
             // Three bytes an event: its qualifier, then its code, low byte first.
-            value = ProcessValue(DateTime.UtcNow) > 16000 ? $"{AppearingWarning:X2}{RangeOverrunEvent & 0xFF:X2}{RangeOverrunEvent >> 8:X2}" : string.Empty;
+            value = EventActive(DateTime.UtcNow) ? $"{AppearingWarning:X2}{RangeOverrunEvent & 0xFF:X2}{RangeOverrunEvent >> 8:X2}" : string.Empty;
             break;
           case "/sniffer_device/plugname/setdata":
             value = values["/sniffer_device/plugname/getdata"] = (string)newValue;
@@ -203,6 +203,9 @@ namespace Android.Bluetooth
 
     /// <summary>The device's process value at a time: 16000 ± 15000 over a period of 10 s.</summary>
     int ProcessValue(DateTime at) => (int)Math.Round(16000 + 15000 * Math.Sin(2 * Math.PI * ((at - started).TotalSeconds % 10) / 10));
+
+    /// <summary>Whether the device's event 0x8C10 stands at a time: while its process value is in the upper half of its range.</summary>
+    bool EventActive(DateTime at) => ProcessValue(at) > 16000;
 
     /// <summary>
     /// The recording parameters set: 01, the rate in ms and the time in min (4 bytes each), the stop-when-full
@@ -246,7 +249,7 @@ namespace Android.Bluetooth
       for (var at = recording.Began; at < end.Value; at = at.AddMilliseconds(recording.Rate))
       {
         var value = ProcessValue(at);
-        if ((value > 16000) != active)
+        if (EventActive(at) != active)
         {
           active = !active;
           data.AddRange(new byte[] { 0x01, Port << 2, active ? AppearingWarning : DisappearingWarning, RangeOverrunEvent & 0xFF, RangeOverrunEvent >> 8 });

@@ -22,12 +22,16 @@ namespace DrateMex.Tests
     readonly WebApplication finder;
     readonly IServiceIoddFiles files;
 
+    // The stand-in over a folder, built to start in-process on a free loopback port.
+    internal static WebApplication Build(string folder) =>
+      IoddFinder.Program.Build(new[] { folder, "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+
     public IoddFinderTests()
     {
       if (Directory.Exists(ioddFolder))
         Directory.Delete(ioddFolder, true);
       Directory.CreateDirectory(ioddFolder);
-      finder = IoddFinder.Program.Build(new[] { DataFolder, "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      finder = Build(DataFolder);
       finder.StartAsync().Wait();
       Constants.IoddFinderUrl = finder.Urls.First();
       Constants.VendorIdTableUrl = finder.Urls.First() + "/Vendor_ID_Table.xml";

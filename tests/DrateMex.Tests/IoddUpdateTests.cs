@@ -82,7 +82,7 @@ namespace DrateMex.Tests
 
     void StartFinder(string dataFolder)
     {
-      finder = IoddFinder.Program.Build(new[] { Path.Combine(AppContext.BaseDirectory, "Data", dataFolder), "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      finder = IoddFinderTests.Build(Path.Combine(AppContext.BaseDirectory, "Data", dataFolder));
       finder.Use(async (context, next) =>
       {
         if (context.Request.Path == "/api/ioddarchive")

@@ -178,7 +178,7 @@ namespace DrateMex.Tests
       var folder = Classes.Util.GetIODDFolderPath("310", deviceId, false);
       if (Directory.Exists(folder))
         Directory.Delete(folder, true);
-      var finder = IoddFinder.Program.Build(new[] { Path.Combine(AppContext.BaseDirectory, "Data", "Poc"), "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+      var finder = IoddFinderTests.Build(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
       finder.StartAsync().Wait();
       var finderUrl = Classes.Constants.IoddFinderUrl;
       Classes.Constants.IoddFinderUrl = finder.Urls.First();
