@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using IoLinkSimulator.Models;
 using IoLinkSimulator.Models.ClientMasterConfig;
@@ -214,6 +215,34 @@ namespace IoLinkSimulator
                 }
             }
             await Reply("ReadAcyclicDataFromDevice", new ReadAcyclicDataResponse { HasError = value == null, Value = value ?? string.Empty });
+        }
+
+        /// <summary>
+        /// An IoT-Core request to the master's adapter itself, answered with the adapter's reply under the request's
+        /// cid and address (500 for an unknown master or a request that is no JSON object).
+        /// </summary>
+        public string AdapterRequest(string masterId, string request)
+        {
+            JsonObject json = null;
+            (int Code, JsonNode Data) answer = (500, null);
+            try
+            {
+                json = JsonNode.Parse(request).AsObject();
+                var master = state.Master(masterId);
+                if (master != null)
+                {
+                    answer = master.Adapter.Answer((string)json["adr"], json["data"]);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            var reply = new JsonObject { ["code"] = answer.Code, ["adr"] = json?["adr"]?.DeepClone(), ["cid"] = json?["cid"]?.DeepClone() };
+            if (answer.Data != null)
+            {
+                reply["data"] = answer.Data;
+            }
+            return reply.ToJsonString();
         }
 
         private async Task Reply(string handler, object payload)

@@ -49,6 +49,10 @@ namespace IoLinkSimulator
         public DateTime Started { get; set; }
         public Dictionary<int, SimPort> Ports { get; } = new Dictionary<int, SimPort>();
         /// <summary>
+        /// The multi adapter the master is reached through.
+        /// </summary>
+        public SimAdapter Adapter { get; } = new SimAdapter();
+        /// <summary>
         /// The master's network settings (IoT-Core /iotsetup/network); setblock changes address, mask,
         /// gateway and DHCP mode. Read and written under lock (master).
         /// </summary>

@@ -408,6 +408,29 @@ namespace MockApiClientLib
         }
 
         /// <summary>
+        /// An IoT-Core request to the master's adapter itself (its JSON: code, cid, adr, data); the callback gets the
+        /// adapter's reply JSON, or null when the service was not reached.
+        /// </summary>
+        public async void SendAdapterRequest(string request, Action<string> callback)
+        {
+            string reply = null;
+            try
+            {
+                if (!IsClientInitialized)
+                {
+                    await Initialize();
+                }
+
+                if (Connection?.State == HubConnectionState.Connected)
+                    reply = await Connection.InvokeAsync<string>("AdapterRequest", MasterId, request);
+            }
+            catch (Exception)
+            {
+            }
+            callback(reply);
+        }
+
+        /// <summary>
         /// Runs when the connection closes. It clears MasterId, so provisioning must run again
         /// before any calls that send it. A stop asked for by DisconnectApiClient closes without an
         /// error and ends there. Otherwise it reports the failure once, then clears

@@ -86,6 +86,7 @@ namespace Plugin.CrossBluetooth.MockRepository
                     byte[] dataArray = extendedAsciiEncoding.GetBytes(resultJsonstring);
 
                     CrossBluetooth.RaiseBluetoothEvent(CrossBluetooth.BluetoothEvent.DataReceived, dataArray, null, string.Empty, true);
+                    return;
                 }
 
                 if (json.ToLower().Contains("iolreadacyclic"))
@@ -672,7 +673,16 @@ namespace Plugin.CrossBluetooth.MockRepository
                     });
                     return;
                 }
-            
+
+                // What has no branch here (the adapter's own requests among it) goes to the master's simulated adapter,
+                // whose IoT-Core reply comes back as the adapter's; a service not reached answers 500.
+                MockApiClient.Instance.SendAdapterRequest(json, reply =>
+                {
+                    if (reply == null)
+                        Acknowledge(json, 500);
+                    else
+                        CrossBluetooth.RaiseBluetoothEvent(CrossBluetooth.BluetoothEvent.DataReceived, Encoding.GetEncoding("iso-8859-1").GetBytes(reply), null, string.Empty, true);
+                });
         }
 
         /// <summary>
