@@ -8,9 +8,9 @@ namespace IoLinkSimulator
     public class SimAdapter
     {
         /// <summary>
-        /// The recording's state as /multi_adapter/record/status reads it (stopped, init, running, finished).
+        /// The adapter's recording (/multi_adapter/record/*, SimRecorder.cs).
         /// </summary>
-        public string RecordStatus { get; set; } = "stopped";
+        public SimRecorder Recorder { get; } = new SimRecorder();
 
         /// <summary>
         /// The reply's code and data to a request at the address with the request's data.
@@ -19,10 +19,12 @@ namespace IoLinkSimulator
         {
             lock (this)
             {
+                if (address?.StartsWith("/multi_adapter/record/") == true)
+                {
+                    return Recorder.Answer(address.Substring("/multi_adapter/record/".Length), data);
+                }
                 switch (address)
                 {
-                    case "/multi_adapter/record/status/getdata":
-                        return Value(RecordStatus);
                     default:
                         return (404, null);
                 }

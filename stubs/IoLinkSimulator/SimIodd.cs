@@ -26,12 +26,17 @@ namespace IoLinkSimulator
         /// Octets of the device's process data in (its ProcessDataIn bit length).
         /// </summary>
         public int ProcessDataBytes { get; }
+        /// <summary>
+        /// Octets of the device's process data out (its ProcessDataOut bit length).
+        /// </summary>
+        public int ProcessDataOutBytes { get; }
 
         private SimIodd(XElement root)
         {
             this.root = root;
             ns = root.Name.Namespace;
             ProcessDataBytes = (((int?)root.Descendants(ns + "ProcessDataIn").FirstOrDefault()?.Attribute("bitLength") ?? 0) + 7) / 8;
+            ProcessDataOutBytes = (((int?)root.Descendants(ns + "ProcessDataOut").FirstOrDefault()?.Attribute("bitLength") ?? 0) + 7) / 8;
             foreach (XElement variable in root.Descendants(ns + "Variable"))
             {
                 XElement type = Datatype(variable);

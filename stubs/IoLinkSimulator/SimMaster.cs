@@ -27,6 +27,10 @@ namespace IoLinkSimulator
         /// Octets of the PDIN: the device's IODD's, else 4.
         /// </summary>
         public int ProcessDataBytes { get; set; } = 4;
+        /// <summary>
+        /// Octets of the PDOUT (the device's IODD's, else none); always zeros.
+        /// </summary>
+        public int ProcessDataOutBytes { get; set; }
         public DateTime NextProcessValue { get; set; }
         public DateTime NextEvent { get; set; }
         /// <summary>
@@ -116,8 +120,10 @@ namespace IoLinkSimulator
                     port.Parameters.TryAdd((value.Key, 0), value.Value);
                 }
                 port.ProcessDataBytes = iodd?.ProcessDataBytes ?? port.ProcessDataBytes;
+                port.ProcessDataOutBytes = iodd?.ProcessDataOutBytes ?? 0;
                 master.Ports[device.PortNo] = port;
             }
+            master.Adapter.Recorder.Master = master;
             return null;
         }
 

@@ -47,6 +47,7 @@ namespace IoLinkSimulator
 
         private async Task Tick(SimMaster master, DateTime now)
         {
+            master.Adapter.Recorder.Sample(now);
             var due = master.Ports.Values.Where(x => x.NextProcessValue <= now).ToList();
             if (due.Count > 0)
             {
@@ -83,6 +84,7 @@ namespace IoLinkSimulator
             var qualifier = (appears ? 0xC0 : 0x80) | 0x20;
             var data = new byte[] { 0, (byte)qualifier, (byte)qualifier, 0, 0, (byte)eventCode, (byte)(eventCode >> 8) };
             var ioLinkEvent = new IoLinkEvent { PortNo = portNo, EventCode = Convert.ToHexString(data) };
+            state.Master(masterId)?.Adapter.Recorder.Event(portNo, eventCode, appears);
             foreach (var key in state.EventSubscribers.Keys.Where(x => x.MasterId == masterId && x.PortNo == portNo))
             {
                 await clients.Client(key.ConnectionId).SendAsync("IoLinkEventUpdate", ioLinkEvent);
