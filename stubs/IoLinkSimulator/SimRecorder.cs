@@ -112,8 +112,8 @@ namespace IoLinkSimulator
                     case "recorded_data/chunksize/getdata":
                         return Value(ChunkSize);
                     case "recorded_data/getblobdata":
-                        var pos = (int?)data?["data"]?["pos"] ?? 0;
-                        var length = (int?)data?["data"]?["length"] ?? 0;
+                        var pos = (int)((double?)data?["data"]?["pos"] ?? 0);
+                        var length = (int)((double?)data?["data"]?["length"] ?? 0);
                         return (200, new JsonObject { ["data"] = Convert.ToBase64String(recorded.Skip(pos).Take(length).ToArray()) });
                     default:
                         return (404, null);

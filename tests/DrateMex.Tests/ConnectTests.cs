@@ -94,8 +94,9 @@ namespace DrateMex.Tests
 
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
-    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports), its adapter tapped.
-    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null)
+    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; port 1's vendor and
+    // device typed in if given), its adapter tapped.
+    internal MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, string vendorId = null, string deviceId = null)
     {
       if (scan == null)
       {
@@ -105,6 +106,11 @@ namespace DrateMex.Tests
       Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
       var configuration = (MockApiConfiguration)navigation.CurrentPage;
       var before = MockApiClient.Instance.MasterId;
+      if (deviceId != null)
+      {
+        var entries = ((StackLayout)((ViewCell)configuration.FindByName<ListView>("deviceGrid").TemplatedItems[0]).View).Children.OfType<Entry>().ToList();
+        Run(() => (entries[0].Text, entries[1].Text) = (vendorId, deviceId));
+      }
       Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
       Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
       Run(() => navigation.PopAsync());

@@ -1,60 +1,34 @@
 /*
- * The multi adapter's recording (005): its page model runs on its page on the stand-in platform, the multi adapter
- * answers as MultiAdapterTests.ScriptedAdapter. Decoding a recording needs the devices' IODDs (Data/Iodd): the
- * licence gate is opened by IoddParserTests.Open, in test code only. (The inline plug's recording, stored data and
- * adapter info: ConnectTests, against the inline plug stand-in.)
+ * The multi adapter's recording (005) from the app's start in mock mode (ConnectTests' route), recorded by the simulation
+ * service's adapter: the recording settings page starts and stops it, the recorded data page fetches it into one CSV per
+ * port, zipped and listed under Storage → Recordings. Decoding needs the devices' IODDs: the app fetches those it lacks
+ * from the IODDfinder stand-in (over Data/Poc). (The inline plug's recording: ConnectTests, against the inline plug stand-in.)
  */
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using DrateMex.Classes.BTPlug.ProcessValueParser;
+using System.Text.RegularExpressions;
 using DrateMex.Pages.MultiAdapter.Common;
-using Newtonsoft.Json.Linq;
-using PlugCommandApi.Classes.Enums;
-using PlugCommandApi.Enums;
-using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
-using Api = PlugCommandApi.PlugCommandApi;
+using Headless = Xamarin.Forms.Platform.Headless;
 using static DrateMex.Tests.MainLoop;
-using ScriptedAdapter = DrateMex.Tests.MultiAdapterTests.ScriptedAdapter;
+using Menu = DrateMex.Controls.HamburgerSlideMenu.HamburgerSlideMenu;
 
 namespace DrateMex.Tests
 {
+  [Collection("simulator")]
   public class RecordingAdapterTests : IDisposable
   {
-    static readonly string dataRoot = Path.Combine(Path.GetTempPath(), "DrateMexRecordingTests-" + Environment.ProcessId);
-    readonly string previousDataRoot = Environment.GetEnvironmentVariable("DRATEMEX_DATA");
-    readonly NavigationPage navigation;
+    readonly ConnectTests connect = new ConnectTests();
+    readonly NavigationPage navigation = (NavigationPage)Application.Current.MainPage;
 
-    public RecordingAdapterTests()
-    {
-      Environment.SetEnvironmentVariable("DRATEMEX_DATA", dataRoot);
-      navigation = MainLoop.Load();
-      Run(() => PopupNavigation.Instance.PopAllAsync(false));
-      if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
-        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
-      lock (ScriptedAdapter.Requests)
-        ScriptedAdapter.Requests.Clear();
-      IoddParserTests.Open();
-    }
+    public void Dispose() => connect.Dispose();
 
-    public void Dispose()
-    {
-      while (navigation.Navigation.NavigationStack.Count > 1)
-        Run(() => navigation.PopAsync());
-      Run(() => PopupNavigation.Instance.PopAllAsync(false));
-      Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
-      ProcessValueParser.VendorIDInDecimal = 0;
-      ProcessValueParser.DeviceIDInDecimal = 0;
-      Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
-      Environment.SetEnvironmentVariable("DRATEMEX_DATA", previousDataRoot);
-    }
-
-    static string[] Csv(string port) =>
-      File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single()).Select(l => l.TrimEnd('\r')).ToArray();
+    // Runs the action on the main loop, as the platform runs a tap: async handlers resume there.
+    static void Run(Action action) => MainLoop.Run(() => Headless.Forms.MainLoop.Post(action));
 
     // Loads the recording as a tap does (on the main loop) and waits until it is stored: the CSVs zipped under RecordedData.
     // Then the app offers to share the zip, alone on the popup stack once the progress popup is closed; the test declines.
@@ -67,40 +41,69 @@ namespace DrateMex.Tests
       Run(() => ShareOffer().NegCommand.Execute(null));
     }
 
+    // The process data rows of a port's CSV: the first value of each (the device's upper word).
+    static int[] Values(string port) =>
+      File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single())
+        .Select(line => Regex.Match(line, @"^\d\d/\d\d/\d{4} [\d:.]+;(-?\d+);")).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+
+    // Port 1 typed in as the adapter's own device (1317), tapped and left: the overview's menu then opens the adapter's
+    // recording, whose first settings (every 1 s for 1 h) are changed to 1 min on ports 2 and 3 (310/595, 310/1129).
     [Fact]
-    public void MultiAdapterRecordingDecodesToOneCsvPerPort()
+    public void MultiAdapterRecordsTwoPortsAndItsRecordingIsStoredAndListedUnderRecordings()
     {
-      // recorded_data_info: rate 1000 ms, 60 min, no circular buffer; TS-100 on port 1, TS-200 (4711/1002: PDin 16 bit) on port 2.
-      var info = Convert.ToBase64String(new byte[] { 0, 0, 3, 0xE8, 0, 0, 0, 60, 0, 0, 0, 3, 0xE9, 0x12, 0x67, 1, 0, 0, 3, 0xEA, 0x12, 0x67, 2 });
-      // The bytes: the start time stamp for all ports, then one process data object with port 1 and port 2 (PDin 012C).
-      var recorded = new byte[] { 0x02, 0x00, 0x3C, 0xEA, 0x07, 1, 2, 3, 4, 5, 0x00, 0x05, 0x07, 0x00, 0xFA, 0x32, 0x01, 0x09, 0x01, 0x2C };
-      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
-      ScriptedAdapter.Answer = r => ((string)r["adr"]) switch
+      if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
+        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+      Catalogue("1317");
+      var overview = connect.ConnectMaster(vendorId: "310", deviceId: "1317");
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.GenericCockpitCarouselPageModel);
+      Run(() => navigation.PopAsync());
+      Run(() => AppUiTests.Tap(overview.HamburgerSlideMenu, Menu.RecordingSettings));
+      Until(() => navigation.CurrentPage is MultiAdapterRecordingSettingsPage);
+      var settings = (MultiAdapterRecordingSettingsPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => settings.IsStartRecordingEnabled && (settings.SampleRateValue, settings.SelectedSampleRate, settings.SampleTimeValue, settings.SelectedTimeRate) == ("1", "Second", "1", "Hour"));
+      Assert.False(settings.Ports[0].IsPortConnected);
+
+      Run(() => (settings.Ports[1].IsSelected, settings.Ports[2].IsSelected, settings.SelectedTimeRate) = (true, true, "Minute"));
+      Run(() => settings.StartPlugRecordingCommand.Execute(null));
+      Until(() => !settings.IsStartRecordingEnabled);
+      // Running: the page polls the adapter's remaining time. Over 6 s of it: more than half a period of the simulation's sine.
+      var running = System.Diagnostics.Stopwatch.StartNew();
+      Until(() => TimeSpan.TryParse(settings.RemainingTime, out var left) && left > TimeSpan.Zero && left <= TimeSpan.FromMinutes(1) && running.Elapsed > TimeSpan.FromSeconds(6));
+      Run(() => settings.StopPlugRecordingCommand.Execute(null));
+      Run(() => TopDialog().PosCommand.Execute(null));
+      Until(() => settings.IsStartRecordingEnabled);
+
+      Run(() => AppUiTests.Tap(settings.HamburgerSlideMenu, Menu.RecordingData));
+      Until(() => navigation.CurrentPage is MultiAdapterRecordingDataPage);
+      var data = (MultiAdapterRecordingDataPageModel)navigation.CurrentPage.BindingContext;
+      // The page has read the adapter's status: a recording is held.
+      Until(() => (bool)typeof(MultiAdapterRecordingDataPageModel).GetField("_newRecordAvailable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(data));
+      var finder = IoddFinderTests.Build(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
+      finder.StartAsync().Wait();
+      var finderUrl = Classes.Constants.IoddFinderUrl;
+      Classes.Constants.IoddFinderUrl = finder.Urls.First();
+      try
       {
-        var a when a.EndsWith("record/status/getdata") => (200, "finished"),
-        var a when a.EndsWith("recorded_data/size/getdata") => (200, recorded.Length),
-        var a when a.EndsWith("recorded_data/chunksize/getdata") => (200, 16),
-        var a when a.EndsWith("recorded_data_info/getdata") => (200, info),
-        var a when a.EndsWith("getblobdata") => (200, new JObject
-        {
-          ["data"] = Convert.ToBase64String(recorded.Skip((int)r["data"]["data"]["pos"]).Take((int)r["data"]["data"]["length"]).ToArray()),
-        }),
-        var a when a.EndsWith("record/time/getdata") => (200, "2026.01.02 03.04.05"), // as record/time/setdata has it
-        var a when a.EndsWith("applicationtag/getdata") => (200, "Line 3"),
-        var a when a.EndsWith("serial/getdata") => (200, "S-" + a[a.IndexOf('[') + 1]),
-        var a when a.EndsWith("iolreadacyclic") => (200, "4142"),
-        _ => (200, ""),
-      };
-      var pageModel = Show<MultiAdapterRecordingDataPageModel>();
-      Until(() => ScriptedAdapter.Requests.Count == 1);
+        LoadAndStore(data.LoadPlugFileCommand);
+      }
+      finally
+      {
+        Classes.Constants.IoddFinderUrl = finderUrl;
+        finder.DisposeAsync().AsTask().Wait();
+      }
 
-      LoadAndStore(pageModel.LoadPlugFileCommand);
-
-      var port1 = Csv("1");
-      Assert.Contains("SerialNumber;S-1", port1);
-      Assert.Contains("Start time;" + new DateTime(2026, 1, 2, 3, 4, 5), port1);
-      Assert.Contains("02/01/2026 03:04:05.000;25;50;1;7;1;0;;;1", port1);
-      Assert.Equal(new[] { "DeviceId;1002", "02/01/2026 03:04:05.000;300;1;;;1" }, Csv("2").Where(l => l.StartsWith("DeviceId") || l.EndsWith(";300;1;;;1")));
+      // Each port's values at 1 s: the master's sine (16000 ± 15000, 10 s), the same on both ports; half a period apart they sum to 32000.
+      var port2 = Values("2");
+      Assert.InRange(port2.Length, 6, 60);
+      Assert.Equal(port2, Values("3"));
+      Assert.All(port2.Zip(port2.Skip(5)), pair => Assert.InRange(pair.First + pair.Second, 31999, 32001));
+      var name = Path.GetFileNameWithoutExtension(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Single());
+      var row = App.Database.GetAllStoredFiles().Single(stored => stored.Name == name);
+      var recordings = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtRecordings");
+      Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
+      App.Database.RemoveFileData(row);
+      Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
     }
   }
 }
