@@ -159,7 +159,14 @@ namespace IoLinkSimulator
                 var master = state.Master(parameter?.Masterid);
                 SimPort port = null;
                 var value = parameter?.Value ?? string.Empty;
-                if (master != null && master.Ports.TryGetValue(parameter.PortNo, out port) && value.Length % 2 == 0 && value.All(Uri.IsHexDigit))
+                if (master != null && master.Ports.TryGetValue(parameter.PortNo, out port) && SimBlob.Serves(parameter.Index))
+                {
+                    lock (port)
+                    {
+                        ok = port.Blob.Write(parameter.Index, value);
+                    }
+                }
+                else if (master != null && master.Ports.TryGetValue(parameter.PortNo, out port) && value.Length % 2 == 0 && value.All(Uri.IsHexDigit))
                 {
                     lock (port)
                     {
@@ -210,7 +217,7 @@ namespace IoLinkSimulator
             {
                 lock (port)
                 {
-                    port.Parameters.TryGetValue((parameter.Index, parameter.Subindex), out value);
+                    value = SimBlob.Serves(parameter.Index) ? port.Blob.Read(parameter.Index) : port.Parameters.GetValueOrDefault((parameter.Index, parameter.Subindex));
                 }
             }
             await Reply("ReadAcyclicDataFromDevice", new ReadAcyclicDataResponse { HasError = value == null, Value = value ?? string.Empty });

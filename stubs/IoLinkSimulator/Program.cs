@@ -1,6 +1,6 @@
 // Stand-in for the IO-Link master simulation service that MockApiClient (006) talks to: a SignalR
 // hub at /device/provision that provisions simulated masters and serves their process values,
-// events and acyclic parameters. Listens on http://127.0.0.1:5099 unless --urls or ASPNETCORE_URLS
+// events, acyclic parameters and BLOBs. Listens on http://127.0.0.1:5099 unless --urls or ASPNETCORE_URLS
 // names another address. Start: IoLinkSimulator [<folder>] [--urls http://127.0.0.1:<port>]; a device
 // whose IODD lies in the folder answers as the IODD describes it. Without a folder argument the setting
 // IoddFolder (--IoddFolder, or the environment) names it; with neither, no device has an IODD.

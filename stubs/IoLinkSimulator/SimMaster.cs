@@ -20,6 +20,10 @@ namespace IoLinkSimulator
         /// </summary>
         public Dictionary<(int Index, int SubIndex), string> Parameters { get; } = new Dictionary<(int, int), string>();
         /// <summary>
+        /// The BLOB channel (indexes 49 and 50), in place of those parameters.
+        /// </summary>
+        public SimBlob Blob { get; } = new SimBlob();
+        /// <summary>
         /// Set by a ProcessValue dependency rule; replaces the computed PDIN.
         /// </summary>
         public string ProcessValueOverride { get; set; }
