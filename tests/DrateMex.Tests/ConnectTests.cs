@@ -1,7 +1,7 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, port events, disconnect; the scan with mock mode off; and
+ * the master overview's tiles, a port's cockpit, a port device's BLOB read, port events, disconnect; the scan with mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
  * a recording on the plug fetched to the stored recordings, its adapter info.
  */
@@ -94,8 +94,9 @@ namespace DrateMex.Tests
 
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
-    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports), its adapter tapped.
-    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null)
+    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; port 1's vendor and
+    // device typed in if given), its adapter tapped.
+    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, string vendorId = null, string deviceId = null)
     {
       if (scan == null)
       {
@@ -105,6 +106,11 @@ namespace DrateMex.Tests
       Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
       var configuration = (MockApiConfiguration)navigation.CurrentPage;
       var before = MockApiClient.Instance.MasterId;
+      if (deviceId != null)
+      {
+        var entries = ((StackLayout)((ViewCell)configuration.FindByName<ListView>("deviceGrid").TemplatedItems[0]).View).Children.OfType<Entry>().ToList();
+        Run(() => (entries[0].Text, entries[1].Text) = (vendorId, deviceId));
+      }
       Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
       Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
       Run(() => navigation.PopAsync());
@@ -120,17 +126,23 @@ namespace DrateMex.Tests
       return overview;
     }
 
-    // The inline plug in reach, carrying the test IODD's TS-100 (4711/1001), whose IODD the user imported first (IODD import
-    // page, from the phone), found by the scan and tapped: its cockpit opens.
-    CockpitCarouselPageModel ConnectInlinePlug()
+    // The test IODD (a file under Data) imported on the IODD import page, from the phone, as a user does before connecting its device.
+    void ImportIodd(string file)
     {
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, Path.Combine(AppContext.BaseDirectory, "Data", "Iodd", "TestVendor-TS100-20240101-IODD1.1.xml"));
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, Path.Combine(AppContext.BaseDirectory, "Data", file));
       var import = Show<IODDImportPageModel>();
       Run(() => import.ImportIoddFromPhoneCommand.Execute(null));
       Until(() => TopDialog()?.Caption == Text("DlgIoddImportedSuccessfullyFromPhone"));
       Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       Run(() => navigation.PopToRootAsync(false));
+    }
+
+    // The inline plug in reach, carrying the test IODD's TS-100 (4711/1001), whose IODD the user imported first, found by the
+    // scan and tapped: its cockpit opens.
+    CockpitCarouselPageModel ConnectInlinePlug()
+    {
+      ImportIodd(Path.Combine("Iodd", "TestVendor-TS100-20240101-IODD1.1.xml"));
       // IoT-Core requests an earlier test queued for its master would go out to the plug.
       QueueProcessor.Instance.ClearCommandQueue();
       Environment.SetEnvironmentVariable("DRATEMEX_INLINE_PLUG", "4711:1001");
@@ -182,6 +194,35 @@ namespace DrateMex.Tests
       Assert.Equal(1, App.SelectedPortNumber);
       // The cockpit's subscriptions are answered before the adapter goes (Dispose).
       Until(() => typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null);
+    }
+
+    // Port 1 provisioned with the TS-300 (4711/1003, one BLOB object), its IODD imported first: its device info's BLOB page reads
+    // the device's own BLOB (1-4 KB) and stores it as a .bin, listed under Storage → BLOB files.
+    [Fact]
+    public void BlobPageReadsThePortDevicesBlobIntoABinListedUnderBlobFiles()
+    {
+      ImportIodd(Path.Combine("MultiAdapter", "TestVendor-TS300-20240101-IODD1.1.xml"));
+      var overview = ConnectMaster(vendorId: "4711", deviceId: "1003");
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.GenericCockpitCarouselPageModel);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.DeviceInfo));
+      Until(() => navigation.CurrentPage is DeviceInfoPage);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.Blob));
+      Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.Common.BLOBTransferPageModel);
+      var page = (PageModels.MultiAdapter.Common.BLOBTransferPageModel)navigation.CurrentPage.BindingContext;
+
+      Assert.True(page.IsExportEnabled);
+      Run(() => page.ExportButtonCommand.Execute(null));
+      Until(() => TopDialog()?.Caption == Text("TxtShareBlobFileMessage"), 60);
+
+      var file = Directory.GetFiles(App.DirectoryService.BLOBFilesPath(), "BLOB_-4096_*.bin").Single();
+      var bytes = File.ReadAllBytes(file);
+      Assert.InRange(bytes.Length, 1024, 4096);
+      Assert.Equal((page.BlobSize, page.BlobData), (bytes.Length.ToString(), Convert.ToHexString(bytes)));
+      var blobs = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtBlobFiles");
+      Assert.Contains(Path.GetFileName(file), blobs.FilesLoadedFromPlug.Select(stored => stored.Name));
+      App.Database.RemoveFileData(App.Database.GetAllStoredFiles().Single(stored => stored.Name == Path.GetFileName(file)));
+      File.Delete(file);
     }
 
     [Fact]
