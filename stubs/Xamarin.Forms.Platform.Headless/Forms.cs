@@ -5,7 +5,9 @@
  * LoadApplication does what the renderers did for the pages: it makes the page on screen appear
  * (and the one it replaces disappear) whenever MainPage, a navigation stack, the modal stack or the
  * selected tab changes, and tells PageShown which page is now on screen; a page that appears on its own (a
- * popup) is told too.
+ * popup) is told too. Each page that appears is platform-enabled, so that its alerts and action sheets reach
+ * the platform: they are printed (title, message, buttons) and answered as a user tapping the accept button
+ * (an action sheet: its first button).
  */
 using System;
 using System.Collections.Generic;
@@ -21,6 +23,7 @@ namespace Xamarin.Forms.Platform.Headless
   {
     static readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
     static readonly HashSet<MultiPage<Page>> watchedTabs = new HashSet<MultiPage<Page>>();
+    static readonly object alerts = new object();
     static Application application;
     static Page current;
 
@@ -49,6 +52,19 @@ namespace Xamarin.Forms.Platform.Headless
       watchedTabs.Clear();
       current = null;
       PageShown = null;
+      MessagingCenter.Unsubscribe<Page, AlertArguments>(alerts, Page.AlertSignalName);
+      MessagingCenter.Subscribe<Page, AlertArguments>(alerts, Page.AlertSignalName, (page, args) =>
+      {
+        Console.WriteLine($"Alert: \"{args.Title}\" \"{args.Message}\" [{args.Accept}] [{args.Cancel}]");
+        MainLoop.Post(() => args.SetResult(args.Accept != null));
+      });
+      MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(alerts, Page.ActionSheetSignalName);
+      MessagingCenter.Subscribe<Page, ActionSheetArguments>(alerts, Page.ActionSheetSignalName, (page, args) =>
+      {
+        var buttons = (args.Buttons ?? new string[0]).Concat(new[] { args.Destruction, args.Cancel }).Where(b => b != null).ToList();
+        Console.WriteLine($"Action sheet: \"{args.Title}\" [{string.Join("] [", buttons)}]");
+        MainLoop.Post(() => args.SetResult(buttons.FirstOrDefault()));
+      });
     }
 
     /// <summary>Shows the application's MainPage, follows its page changes and starts it.</summary>
@@ -67,6 +83,7 @@ namespace Xamarin.Forms.Platform.Headless
       };
       app.PageAppearing += (sender, page) =>
       {
+        ((IVisualElementController)page).IsPlatformEnabled = true;
         if (sender == application && page != current && !(page is IPageContainer<Page>))
           PageShown?.Invoke(page);
       };

@@ -92,12 +92,12 @@ namespace DrateMex.Tests
 
     static bool Until(Func<bool> condition) => Headless.Forms.MainLoop.RunUntil(condition, TimeSpan.FromSeconds(15));
 
-    // A master with the device on port 1, provisioned by the simulation service.
-    static void Provision(string vendorId, string deviceId)
+    // A master with the device on port 1 (or portNo), provisioned by the simulation service.
+    static void Provision(string vendorId, string deviceId, int portNo = 1)
     {
       var client = MockApiClient.Instance;
       var before = client.MasterId;
-      Headless.Forms.MainLoop.Post(() => client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = vendorId, DeviceId = deviceId, PortNo = 1 } } }));
+      Headless.Forms.MainLoop.Post(() => client.ProvisionMaster(new MasterConfiguration { DeviceProvisioningConfigurations = new List<DeviceProvisioningConfiguration> { new DeviceProvisioningConfiguration { VendorId = vendorId, DeviceId = deviceId, PortNo = portNo } } }));
       Assert.True(Until(() => client.MasterId != before && Guid.TryParse(client.MasterId, out _)));
     }
 
@@ -220,6 +220,35 @@ namespace DrateMex.Tests
       // After the write the page reads the device again: the setpoint comes back in a new entry.
       Assert.True(Until(() => Parameter("V_Setpoint") is { } read && read != edited && read.NewValue == "250" && PopupNavigation.Instance.PopupStack.Count == 0));
       Assert.Equal("00FA", (Reply<ReadAcyclicDataResponse>(cb => MockApiClient.Instance.ReadAcyclicDataFromDevice(64, 0, 1, cb))).Value);
+    }
+
+    [Fact]
+    public void RefusedWriteAsksAndItsOkReadsTheDeviceAgain()
+    {
+      // A TS-200 (no block parameterization): a refused write asks whether to read the device again.
+      Provision("4711", "1002");
+      ProcessValueParser.DeviceIDInDecimal = 1002;
+      var model = OpenGenericParameterization();
+      var edited = Parameter("V_Range");
+      edited.NewValue = "5";
+      // The simulation now has the device on port 2: port 1 refuses the write.
+      Provision("4711", "1002", 2);
+      var console = new StringWriter();
+      var output = Console.Out;
+      Console.SetOut(console);
+      try
+      {
+        Run(() => model.OnWriteToDeviceClicked());
+
+        // The platform shows the alert and answers OK: the page reads port 1 again, which now holds no parameters.
+        Assert.True(Until(() => Parameter("V_Range") == null && PopupNavigation.Instance.PopupStack.Count == 0));
+        Assert.Contains("Alert: \"", console.ToString());
+        Assert.Contains("Range\" [OK] [Cancel]", console.ToString());
+      }
+      finally
+      {
+        Console.SetOut(output);
+      }
     }
 
     [Fact]
