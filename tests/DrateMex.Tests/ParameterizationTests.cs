@@ -240,8 +240,8 @@ namespace DrateMex.Tests
       {
         Run(() => model.OnWriteToDeviceClicked());
 
-        // The platform shows the alert and answers OK: the page reads port 1 again, which now holds no parameters.
-        Assert.True(Until(() => Parameter("V_Range") == null && PopupNavigation.Instance.PopupStack.Count == 0));
+        // The platform shows the alert and answers OK: the page reads port 1 again (now empty) into parameters made anew.
+        Assert.True(Until(() => Parameter("V_Range") != edited && PopupNavigation.Instance.PopupStack.Count == 0));
         Assert.Contains("Alert: \"", console.ToString());
         Assert.Contains("Range\" [OK] [Cancel]", console.ToString());
       }
