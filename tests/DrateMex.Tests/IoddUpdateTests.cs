@@ -4,6 +4,7 @@
  * only). The IODD library is opened by reflection (IoddParserTests.Open) and pointed at an empty folder first.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -203,6 +204,22 @@ namespace DrateMex.Tests
       Until(() => TopDialog()?.Caption == Text("DlgIODDDownloaded"));
       Assert.Equal(new[] { Path.Combine("4711", "1001", "TestVendor-TS100-20240101-IODD1.1.xml") }, Catalogue());
       Assert.True(library.IsIoddInstalled("4711", "1001"));
+    }
+
+    // The model corrects a typed id and its binding writes that back into the entry, which sends it again: that must settle
+    // (it sent on and on in the setter, the app froze; past a few sends the test fails there).
+    [Fact]
+    public void AnIdTheImportPageCorrectsSettlesInItsEntry()
+    {
+      var pageModel = Show<IODDImportPageModel>();
+      var entry = pageModel.CurrentPage.FindByName<Entry>("ZennetraEntryVendorId");
+      int sent = 0;
+      MessagingCenter.Subscribe<CustomKeyboardEntryNewTextMessage, Dictionary<string, object>>(this, Constants.MessagingKeyCustomKeyboardText, (m, text) => Assert.True(++sent < 10));
+      Run(() => entry.Text = "31.0");
+      MessagingCenter.Unsubscribe<CustomKeyboardEntryNewTextMessage, Dictionary<string, object>>(this, Constants.MessagingKeyCustomKeyboardText);
+
+      Assert.Equal("310", entry.Text);
+      Assert.Equal("310", pageModel.vendorIDValue);
     }
 
     [Fact]

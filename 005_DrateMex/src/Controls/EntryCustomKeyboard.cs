@@ -1,7 +1,8 @@
 /*
  * Entry whose typed text is also sent to the page model through MessagingCenter
  * (CustomKeyboardEntryNewTextMessage with EntryName and EntryText), so the model learns which of
- * its entries changed.
+ * its entries changed. It is sent on the next main-loop turn and only while it still stands: a text
+ * the model has corrected in the meantime (written back through the binding) is not sent again.
  */
 using System.Collections.Generic;
 using DrateMex.Classes;
@@ -28,8 +29,12 @@ namespace DrateMex.Controls
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            MessagingCenter.Send(new CustomKeyboardEntryNewTextMessage(), Constants.MessagingKeyCustomKeyboardText,
-                new Dictionary<string, object> { { "EntryName", EntryName }, { "EntryText", e.NewTextValue } });
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Text == e.NewTextValue)
+                    MessagingCenter.Send(new CustomKeyboardEntryNewTextMessage(), Constants.MessagingKeyCustomKeyboardText,
+                        new Dictionary<string, object> { { "EntryName", EntryName }, { "EntryText", e.NewTextValue } });
+            });
         }
     }
 }
