@@ -1,7 +1,8 @@
 /*
  * 005's IODD update page and IODD import page against the IODDfinder stand-in (stubs/IoddFinder), started in-process
  * over Data/IoddUpdate (two IODDs of vendor 310, the vendor the catalogue update asks for) or Data/Iodd (vendor 4711
- * only). The IODD library is opened by reflection (IoddParserTests.Open) and pointed at an empty folder first.
+ * only), or a test's copy of one it changes. The IODD library is opened by reflection (IoddParserTests.Open) and pointed at an
+ * empty folder first.
  */
 using System;
 using System.Collections.Generic;
@@ -133,6 +134,27 @@ namespace DrateMex.Tests
       Assert.True(UpdateCatalogue(pageModel));
       Assert.Equal(2, archiveRequests);
       Assert.Equal(expected, Catalogue());
+    }
+
+    // IODDfinder's IODD of a device gets newer than the one the update recorded: the next run fetches it, the one after skips it.
+    [Fact]
+    public void ANewerIoddOfADeviceIsFetchedOnTheNextRunOnly()
+    {
+      var folder = Path.Combine(dataRoot, "finder");
+      var iodd = Path.Combine(AppContext.BaseDirectory, "Data", "IoddUpdate", "Vendor310-TS310-20240101-IODD1.1.xml");
+      Directory.CreateDirectory(folder);
+      File.Copy(iodd, Path.Combine(folder, Path.GetFileName(iodd)), true);
+      StartFinder(folder);
+      var pageModel = Show<IODDUpdatePageModel>();
+      Assert.True(UpdateCatalogue(pageModel));
+
+      File.Delete(Path.Combine(folder, Path.GetFileName(iodd)));
+      File.WriteAllText(Path.Combine(folder, "Vendor310-TS310-20240601-IODD1.1.xml"), File.ReadAllText(iodd).Replace("2024-01-01", "2024-06-01"));
+      Assert.True(UpdateCatalogue(pageModel));
+      Assert.True(UpdateCatalogue(pageModel));
+
+      Assert.Equal(2, archiveRequests);
+      Assert.Contains(Path.Combine("310", "3101", "Vendor310-TS310-20240601-IODD1.1.xml"), Catalogue());
     }
 
     [Fact]

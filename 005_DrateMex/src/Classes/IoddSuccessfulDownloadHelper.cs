@@ -37,6 +37,7 @@ namespace DrateMex.Classes
                             item.DownloadDate = ioddSuccessfulDownloadInfo.DownloadDate;
                             item.FileName = ioddSuccessfulDownloadInfo.FileName;
                             item.IoLinkRevision = ioddSuccessfulDownloadInfo.IoLinkRevision;
+                            item.UploadDate = ioddSuccessfulDownloadInfo.UploadDate;
                         }
                     }
                     return await ExtensionMethodHelper.AddValueToApplicationProperties("IoddSuccessfulDownloadInfo", JsonConvert.SerializeObject(ioddSuccessfulDownloadInfos));

@@ -73,9 +73,12 @@ namespace DrateMex.Classes.IODDDownload
 		public static List<Content> GetUniqueDevicesList(List<Content> jsonArray)
 		{
 			Dictionary<Tuple<int, int>, string> vendorIdDeviceIdToIoLinkVer = new Dictionary<Tuple<int, int>, string>();
+			Dictionary<Tuple<int, int>, long> vendorIdDeviceIdToUploadDate = new Dictionary<Tuple<int, int>, long>();
 			foreach (Content c in jsonArray)
 			{
 				Tuple<int, int> vIdDId = Tuple.Create(c.VendorId, c.DeviceId);
+				vendorIdDeviceIdToUploadDate.TryGetValue(vIdDId, out long uploadDate);
+				vendorIdDeviceIdToUploadDate[vIdDId] = Math.Max(uploadDate, c.UploadDate);
 
 				if (vendorIdDeviceIdToIoLinkVer.ContainsKey(vIdDId))
 				{
@@ -98,6 +101,7 @@ namespace DrateMex.Classes.IODDDownload
 				content.VendorId = vdi.Item1;
 				content.DeviceId = vdi.Item2;
 				content.IoLinkRev = vendorIdDeviceIdToIoLinkVer[vdi];
+				content.UploadDate = vendorIdDeviceIdToUploadDate[vdi];
 				listRet.Add(content);
 			}
 
