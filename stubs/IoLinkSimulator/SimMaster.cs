@@ -51,7 +51,7 @@ namespace IoLinkSimulator
         /// <summary>
         /// The multi adapter the master is reached through.
         /// </summary>
-        public SimAdapter Adapter { get; } = new SimAdapter();
+        public SimAdapter Adapter { get; set; }
         /// <summary>
         /// The master's network settings (IoT-Core /iotsetup/network); setblock changes address, mask,
         /// gateway and DHCP mode. Read and written under lock (master).
@@ -95,6 +95,7 @@ namespace IoLinkSimulator
 
             var id = Guid.NewGuid();
             master = new SimMaster { Id = id.ToString(), SerialNumber = id.ToString("N").Substring(0, 12).ToUpperInvariant(), Config = config, Started = DateTime.UtcNow };
+            master.Adapter = new SimAdapter(master.SerialNumber);
             foreach (var device in devices)
             {
                 var port = new SimPort { Config = device, SerialNumber = $"{master.SerialNumber}{device.PortNo}" };

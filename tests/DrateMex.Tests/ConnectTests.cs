@@ -15,6 +15,7 @@ using DrateMex.Classes;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.PageModels.Common;
+using DrateMex.PageModels.MultiAdapter.Common;
 using DrateMex.Pages;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Pages.Common.DiagScreenPages.MockApi;
@@ -72,6 +73,11 @@ namespace DrateMex.Tests
         Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), Encoding.Latin1.GetBytes(frame), null, "", true
       });
 
+    // No IoT-Core request waits or is in flight: the last one is answered.
+    static bool QueueIdle() =>
+      typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null
+      && ((System.Collections.ICollection)typeof(QueueProcessor).GetField("_queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance)).Count == 0;
+
     static int ResponseHandlers() =>
       (typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) as Delegate)?.GetInvocationList().Length ?? 0;
 
@@ -94,8 +100,9 @@ namespace DrateMex.Tests
 
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
-    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports), its adapter tapped.
-    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null)
+    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; the device id
+    // typed for port 1), its adapter tapped.
+    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, int port1Device = 925)
     {
       if (scan == null)
       {
@@ -104,6 +111,7 @@ namespace DrateMex.Tests
       }
       Run(() => scan.OnThreeDotIconClickedCommand.Execute(null));
       var configuration = (MockApiConfiguration)navigation.CurrentPage;
+      ((System.Collections.Generic.List<IoLinkSimulator.Models.ClientMasterConfig.MasterConfiguration.Device>)configuration.FindByName<ListView>("deviceGrid").ItemsSource)[0].DeviceId = port1Device;
       var before = MockApiClient.Instance.MasterId;
       Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
       Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
@@ -141,6 +149,22 @@ namespace DrateMex.Tests
       Run(() => list.NotifyRowTapped(0, null));
       Until(() => navigation.CurrentPage is CockpitCarouselPage);
       return (CockpitCarouselPageModel)navigation.CurrentPage.BindingContext;
+    }
+
+    // The multi adapter's own screens: port 1 provisioned as the adapter's own device (1317, its IODD in the app's catalogue),
+    // tapped and left; the overview's menu → Plug recording, whose menu opens the page.
+    T OpenAdapterPage<T>(string menuEntry)
+    {
+      var overview = ConnectMaster(port1Device: 1317);
+      Catalogue("1317");
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => !(navigation.CurrentPage is MasterOverviewPage));
+      Run(() => navigation.PopAsync());
+      Run(() => AppUiTests.Tap(overview.HamburgerSlideMenu, Menu.RecordingSettings));
+      Until(() => navigation.CurrentPage is Pages.MultiAdapter.Common.MultiAdapterRecordingSettingsPage);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, menuEntry));
+      Until(() => navigation.CurrentPage.BindingContext is T);
+      return (T)navigation.CurrentPage.BindingContext;
     }
 
     [Fact]
@@ -181,7 +205,7 @@ namespace DrateMex.Tests
       Assert.IsType<POC_Area.PageModels.GenericCockpitCarouselPageModel>(navigation.CurrentPage.BindingContext);
       Assert.Equal(1, App.SelectedPortNumber);
       // The cockpit's subscriptions are answered before the adapter goes (Dispose).
-      Until(() => typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null);
+      Until(QueueIdle);
     }
 
     [Fact]
@@ -376,6 +400,53 @@ namespace DrateMex.Tests
       Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
       Run(() => TopDialog().PosCommand.Execute(null));
       Until(() => info.NewPlugName == "E30446 000100001");
+    }
+
+    [Fact]
+    public void MultiAdapterInfoShowsTheAdaptersValuesARenameReadsBackAndAFactoryResetBringsItsFirstNameBack()
+    {
+      var info = OpenAdapterPage<POC_Area.PageModels.MultiAdapterInfoPageModel>(Menu.AdapterInfo);
+      Until(() => info.MultiAdapterName == "E30484 BTMulti" && info.Revision == "AA" && PopupNavigation.Instance.PopupStack.Count == 0);
+      Assert.Equal((MockApiClient.Instance.ConnectedMaster.SerialNumber, "1.0.0", "Adapter Vendor", "www.vendor.example", "E30484", "IO-Link Bluetooth multi adapter"),
+        (info.SerialNumber, info.FirmwareVersion, info.Vendor, info.VendorText, info.ProductName, info.ProductText));
+
+      // A new name is sent when the page is left, and read back when it opens again.
+      Run(() => info.MultiAdapterName = "VE-Adapter-One");
+      Run(() => navigation.PopAsync());
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.AdapterInfo));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel reopened && reopened != info);
+      info = (POC_Area.PageModels.MultiAdapterInfoPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => info.MultiAdapterName == "VE-Adapter-One");
+
+      Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
+      Run(() => TopDialog().PosCommand.Execute(null));
+      Until(() => info.MultiAdapterName == "E30484 BTMulti");
+      // The page's reads (the port device's tags among them) are answered before the adapter goes (Dispose).
+      Until(QueueIdle);
+    }
+
+    [Fact]
+    public void MultiAdapterKeepsTheSecurityModeAndPasswordSetOnThePasswordPage()
+    {
+      var password = OpenAdapterPage<MultiAdapterManagePasswordPageModel>(Menu.ManagePassword);
+      // The adapter's identity read: security off.
+      Until(QueueIdle);
+      Run(() => { });
+      Assert.False(password.IsToggledSwitch);
+      // Security on with a password: both sent when the page is left; the adapter's identity shows the mode when it opens again.
+      Run(() => { password.IsToggledSwitch = true; password.PasswordField = "s3cret"; });
+      Run(() => navigation.PopAsync());
+      Until(() => PlugCommandApi.Constants.AuthConstants.IsPasswordRequired);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.ManagePassword));
+      Until(() => navigation.CurrentPage.BindingContext is MultiAdapterManagePasswordPageModel reopened && reopened != password);
+      password = (MultiAdapterManagePasswordPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => password.IsToggledSwitch && password.PasswordField == "s3cret");
+
+      // Security off again: the requests of later tests carry no password.
+      Run(() => password.IsToggledSwitch = false);
+      Run(() => navigation.PopAsync());
+      Until(() => !PlugCommandApi.Constants.AuthConstants.IsPasswordRequired && QueueIdle());
+      Run(() => Application.Current.Properties.Remove("passwordBTAdapter"));
     }
   }
 }

@@ -81,41 +81,6 @@ namespace DrateMex.Tests
     }
 
     [Fact]
-    public void AdapterInfoIsFilledFromTheRepliesAndARenameSendsTheNewName()
-    {
-      var values = new Dictionary<string, object>
-      {
-        ["applicationtag/getdata"] = "Line 3", ["swrevision/getdata"] = "V1.5", ["serialnumber/getdata"] = "000123",
-        ["vendor/getdata"] = "Vendor", ["productname/getdata"] = "EIO330", ["hwrevision/getdata"] = "AB",
-      };
-      ScriptedAdapter.Answer = r => (200, values.FirstOrDefault(v => ((string)r["adr"]).EndsWith(v.Key)).Value ?? "");
-
-      var pageModel = Show<MultiAdapterInfoPageModel>();
-      Until(() => pageModel.SerialNumber == "000123" && pageModel.FirmwareVersion == "V1.5" && pageModel.MultiAdapterName == "Line 3");
-      Assert.Equal("EIO330", pageModel.ProductName);
-      Assert.Equal("AB", pageModel.Revision);
-
-      Run(() => pageModel.MultiAdapterName = "Line 4");
-      Run(() => navigation.PopAsync());
-      Until(() => Sent("bluetooth_name/applicationtag/setdata").Any());
-      Assert.Equal("Line 4", (string)Sent("bluetooth_name/applicationtag/setdata").Single()["data"]["value"]);
-    }
-
-    [Fact]
-    public void PasswordPageShowsTheAdapterModeAndSendsTheChosenModeAndPassword()
-    {
-      var identity = JObject.Parse("{\"security\":{\"securitymode\":\"enabled\",\"ispasswdset\":\"true\"}}");
-      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("GetIdentity") ? (200, identity) : (200, null);
-      var pageModel = Show<MultiAdapterManagePasswordPageModel>();
-      Until(() => pageModel.IsToggledSwitch);
-
-      Run(() => { pageModel.PasswordField = "s3cret"; pageModel.SetPasswordAndSecurityMode(); });
-      Until(() => Sent("password/setdata").Any());
-      Assert.Equal("1", (string)Sent("securitymode/setdata").Last()["data"]["value"]);
-      Assert.Equal("s3cret", Encoding.ASCII.GetString(Convert.FromBase64String((string)Sent("password/setdata").Single()["data"]["value"])));
-    }
-
-    [Fact]
     public void FirmwareUpdateSendsTheFileInChunksAndInstallsIt()
     {
       var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
