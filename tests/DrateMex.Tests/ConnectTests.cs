@@ -1,7 +1,9 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, port events, disconnect; the scan with mock mode off; and
+ * the master overview's tiles, a port's cockpit, port events, disconnect; the multi adapter's own pages against the
+ * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
+ * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
  * a recording on the plug fetched to the stored recordings, its adapter info.
  */
@@ -447,6 +449,36 @@ namespace DrateMex.Tests
       Run(() => navigation.PopAsync());
       Until(() => !PlugCommandApi.Constants.AuthConstants.IsPasswordRequired && QueueIdle());
       Run(() => Application.Current.Properties.Remove("passwordBTAdapter"));
+    }
+
+    [Fact]
+    public void MultiAdapterFirmwareUpdateRefusesAFileBeyondItsContainerAndInstallsOneWithinIt()
+    {
+      var update = OpenAdapterPage<MultiAdapterUpdatePageModel>(Menu.UpdateAdapter);
+      // A file a byte beyond the adapter's firmware container (256 KiB) gets the page's message; one within it goes in chunks
+      // and is installed: the adapter then runs it (its version carries the file's CRC).
+      var firmware = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7 % 251)).ToArray();
+      foreach (var (name, bytes, message) in new[] { ("large", new byte[262145], "DlgFirmwareUploadUpdateLargeEntity"), ("adapter", firmware, "DlgFirmwareUploadSuccessMsg") })
+      {
+        var file = Path.Combine(Path.GetTempPath(), $"{name}-{Environment.ProcessId}.bin");
+        File.WriteAllBytes(file, bytes);
+        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
+        Until(() => update.FileName == Path.GetFileName(file) && update.IsImportButtonEnabled);
+        Run(() => update.ImportFirmwareCommand.Execute(null));
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FirmwareUpdatePopup);
+        Run(() => TopDialog().PosCommand.Execute(null));
+        Until(() => TopDialog()?.Caption == Text(message));
+        Run(() => PopupNavigation.Instance.PopAllAsync(false));
+        File.Delete(file);
+      }
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+
+      Run(() => AppUiTests.Tap(update.HamburgerSlideMenu, Menu.AdapterInfo));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel);
+      var info = (POC_Area.PageModels.MultiAdapterInfoPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => info.FirmwareVersion == $"1.0.0+{firmware.Aggregate((ushort)0, Util.CalcCRC):X4}");
+      Until(QueueIdle);
     }
   }
 }

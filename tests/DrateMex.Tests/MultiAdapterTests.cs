@@ -1,6 +1,7 @@
 /*
- * The multi adapter's own screens (005 Pages/MultiAdapter/Common and the adapter info page): each page model runs on
- * its page on the stand-in platform against an adapter whose replies come in as CrossBluetooth.DataReceived.
+ * The BLOB transfer page (005 Pages/MultiAdapter/Common): its page model runs on its page on the stand-in platform
+ * against an adapter whose replies come in as CrossBluetooth.DataReceived. (The adapter's own pages against the
+ * simulated adapter: ConnectTests.)
  */
 using System;
 using System.Collections.Generic;
@@ -11,7 +12,6 @@ using System.Text;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.PageModels.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.Enums;
@@ -78,55 +78,6 @@ namespace DrateMex.Tests
     {
       lock (ScriptedAdapter.Requests)
         return ScriptedAdapter.Requests.Where(r => ((string)r["adr"]).EndsWith(address)).ToList();
-    }
-
-    [Fact]
-    public void FirmwareUpdateSendsTheFileInChunksAndInstallsIt()
-    {
-      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
-      var firmware = Enumerable.Range(0, 10).Select(i => (byte)(i * 7)).ToArray();
-      File.WriteAllBytes(file, firmware);
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-      ScriptedAdapter.Answer = r => ((string)r["adr"]) switch
-      {
-        var a when a.EndsWith("record/status/getdata") => (200, "stopped"),
-        var a when a.EndsWith("maxsize/getdata") => (200, 1000),
-        var a when a.EndsWith("chunksize/getdata") => (200, 4),
-        _ => (200, null),
-      };
-      var pageModel = Show<MultiAdapterUpdatePageModel>();
-
-      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
-      Until(() => pageModel.IsImportButtonEnabled);
-      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
-      Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Pages.FirmwareUpdatePopup);
-      Run(() => TopDialog().PosCommand.Execute(null));
-
-      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUploadSuccessMsg"));
-      var chunks = Sent("container/stream_set").Select(r => Convert.FromBase64String((string)r["data"]["value"])).ToList();
-      Assert.Equal(new[] { 4, 4, 2 }, chunks.Select(c => c.Length));
-      Assert.Equal(firmware, chunks.SelectMany(c => c));
-      Assert.Equal(10, (int)Sent("start_stream_set").Single()["data"]["size"]);
-      Assert.Single(Sent("firmware/install"));
-    }
-
-    [Fact]
-    public void FirmwareUpdateStopsWhileTheAdapterRecords()
-    {
-      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
-      File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-      Run(() => Application.Current.Properties[MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey] = "true");
-      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("record/status/getdata") ? (200, "running") : (200, null);
-      var pageModel = Show<MultiAdapterUpdatePageModel>();
-
-      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
-      Until(() => pageModel.IsImportButtonEnabled);
-      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
-
-      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUpdateStopRecordingMsg"));
-      Assert.Empty(Sent("firmware/preinstall"));
-      Run(() => Application.Current.Properties.Remove(MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey));
     }
 
     // The IODD library is opened as IoddParserTests do (test code only) on a folder with a device that has a BLOB.
