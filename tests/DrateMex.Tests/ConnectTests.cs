@@ -1,7 +1,9 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, a port device's BLOB read, port events, disconnect; the scan with mock mode off; and
+ * the master overview's tiles, a port's cockpit, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
+ * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
+ * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
  * a recording on the plug fetched to the stored recordings, its adapter info.
  */
@@ -15,6 +17,7 @@ using DrateMex.Classes;
 using DrateMex.PageModels;
 using DrateMex.PageModels.cmnPageModels;
 using DrateMex.PageModels.Common;
+using DrateMex.PageModels.MultiAdapter.Common;
 using DrateMex.Pages;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Pages.Common.DiagScreenPages.MockApi;
@@ -72,6 +75,11 @@ namespace DrateMex.Tests
         Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), Encoding.Latin1.GetBytes(frame), null, "", true
       });
 
+    // No IoT-Core request waits or is in flight: the last one is answered.
+    static bool QueueIdle() =>
+      typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null
+      && ((System.Collections.ICollection)typeof(QueueProcessor).GetField("_queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance)).Count == 0;
+
     static int ResponseHandlers() =>
       (typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) as Delegate)?.GetInvocationList().Length ?? 0;
 
@@ -94,8 +102,8 @@ namespace DrateMex.Tests
 
     static ListView AdapterList(Page page) => ((Grid)((ContentPage)page).Content).Children.OfType<ListView>().Single();
 
-    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; port 1's vendor and
-    // device typed in if given), its adapter tapped.
+    // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; port 1's device id,
+    // and vendor if given, typed in), its adapter tapped.
     MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, string vendorId = null, string deviceId = null)
     {
       if (scan == null)
@@ -109,7 +117,7 @@ namespace DrateMex.Tests
       if (deviceId != null)
       {
         var entries = ((StackLayout)((ViewCell)configuration.FindByName<ListView>("deviceGrid").TemplatedItems[0]).View).Children.OfType<Entry>().ToList();
-        Run(() => (entries[0].Text, entries[1].Text) = (vendorId, deviceId));
+        Run(() => (entries[0].Text, entries[1].Text) = (vendorId ?? entries[0].Text, deviceId));
       }
       Run(() => ((IButtonController)configuration.FindByName<Button>("provisionDevices")).SendClicked());
       Until(() => MockApiClient.Instance.MasterId != before && Guid.TryParse(MockApiClient.Instance.MasterId, out _));
@@ -155,6 +163,22 @@ namespace DrateMex.Tests
       return (CockpitCarouselPageModel)navigation.CurrentPage.BindingContext;
     }
 
+    // The multi adapter's own screens: port 1 provisioned as the adapter's own device (1317, its IODD in the app's catalogue),
+    // tapped and left; the overview's menu → Plug recording, whose menu opens the page.
+    T OpenAdapterPage<T>(string menuEntry)
+    {
+      var overview = ConnectMaster(deviceId: "1317");
+      Catalogue("1317");
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => !(navigation.CurrentPage is MasterOverviewPage));
+      Run(() => navigation.PopAsync());
+      Run(() => AppUiTests.Tap(overview.HamburgerSlideMenu, Menu.RecordingSettings));
+      Until(() => navigation.CurrentPage is Pages.MultiAdapter.Common.MultiAdapterRecordingSettingsPage);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, menuEntry));
+      Until(() => navigation.CurrentPage.BindingContext is T);
+      return (T)navigation.CurrentPage.BindingContext;
+    }
+
     [Fact]
     public void SixTapsOnHomeTurnMockModeOnAndStartTheMockClient()
     {
@@ -193,7 +217,7 @@ namespace DrateMex.Tests
       Assert.IsType<POC_Area.PageModels.GenericCockpitCarouselPageModel>(navigation.CurrentPage.BindingContext);
       Assert.Equal(1, App.SelectedPortNumber);
       // The cockpit's subscriptions are answered before the adapter goes (Dispose).
-      Until(() => typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null);
+      Until(QueueIdle);
     }
 
     // Port 1 provisioned with the TS-300 (4711/1003, one BLOB object), its IODD imported first: its device info's BLOB page reads
@@ -417,6 +441,83 @@ namespace DrateMex.Tests
       Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
       Run(() => TopDialog().PosCommand.Execute(null));
       Until(() => info.NewPlugName == "E30446 000100001");
+    }
+
+    [Fact]
+    public void MultiAdapterInfoShowsTheAdaptersValuesARenameReadsBackAndAFactoryResetBringsItsFirstNameBack()
+    {
+      var info = OpenAdapterPage<POC_Area.PageModels.MultiAdapterInfoPageModel>(Menu.AdapterInfo);
+      Until(() => info.MultiAdapterName == "E30484 BTMulti" && info.Revision == "AA" && PopupNavigation.Instance.PopupStack.Count == 0);
+      Assert.Equal((MockApiClient.Instance.ConnectedMaster.SerialNumber, "1.0.0", "Adapter Vendor", "www.vendor.example", "E30484", "IO-Link Bluetooth multi adapter"),
+        (info.SerialNumber, info.FirmwareVersion, info.Vendor, info.VendorText, info.ProductName, info.ProductText));
+
+      // A new name is sent when the page is left, and read back when it opens again.
+      Run(() => info.MultiAdapterName = "VE-Adapter-One");
+      Run(() => navigation.PopAsync());
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.AdapterInfo));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel reopened && reopened != info);
+      info = (POC_Area.PageModels.MultiAdapterInfoPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => info.MultiAdapterName == "VE-Adapter-One");
+
+      Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
+      Run(() => TopDialog().PosCommand.Execute(null));
+      Until(() => info.MultiAdapterName == "E30484 BTMulti");
+      // The page's reads (the port device's tags among them) are answered before the adapter goes (Dispose).
+      Until(QueueIdle);
+    }
+
+    [Fact]
+    public void MultiAdapterKeepsTheSecurityModeAndPasswordSetOnThePasswordPage()
+    {
+      var password = OpenAdapterPage<MultiAdapterManagePasswordPageModel>(Menu.ManagePassword);
+      // The adapter's identity read: security off.
+      Until(QueueIdle);
+      Run(() => { });
+      Assert.False(password.IsToggledSwitch);
+      // Security on with a password: both sent when the page is left; the adapter's identity shows the mode when it opens again.
+      Run(() => { password.IsToggledSwitch = true; password.PasswordField = "s3cret"; });
+      Run(() => navigation.PopAsync());
+      Until(() => PlugCommandApi.Constants.AuthConstants.IsPasswordRequired);
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.ManagePassword));
+      Until(() => navigation.CurrentPage.BindingContext is MultiAdapterManagePasswordPageModel reopened && reopened != password);
+      password = (MultiAdapterManagePasswordPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => password.IsToggledSwitch && password.PasswordField == "s3cret");
+
+      // Security off again: the requests of later tests carry no password.
+      Run(() => password.IsToggledSwitch = false);
+      Run(() => navigation.PopAsync());
+      Until(() => !PlugCommandApi.Constants.AuthConstants.IsPasswordRequired && QueueIdle());
+      Run(() => Application.Current.Properties.Remove("passwordBTAdapter"));
+    }
+
+    [Fact]
+    public void MultiAdapterFirmwareUpdateRefusesAFileBeyondItsContainerAndInstallsOneWithinIt()
+    {
+      var update = OpenAdapterPage<MultiAdapterUpdatePageModel>(Menu.UpdateAdapter);
+      // A file a byte beyond the adapter's firmware container (256 KiB) gets the page's message; one within it goes in chunks
+      // and is installed: the adapter then runs it (its version carries the file's CRC).
+      var firmware = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7 % 251)).ToArray();
+      foreach (var (name, bytes, message) in new[] { ("large", new byte[262145], "DlgFirmwareUploadUpdateLargeEntity"), ("adapter", firmware, "DlgFirmwareUploadSuccessMsg") })
+      {
+        var file = Path.Combine(Path.GetTempPath(), $"{name}-{Environment.ProcessId}.bin");
+        File.WriteAllBytes(file, bytes);
+        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
+        Until(() => update.FileName == Path.GetFileName(file) && update.IsImportButtonEnabled);
+        Run(() => update.ImportFirmwareCommand.Execute(null));
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FirmwareUpdatePopup);
+        Run(() => TopDialog().PosCommand.Execute(null));
+        Until(() => TopDialog()?.Caption == Text(message));
+        Run(() => PopupNavigation.Instance.PopAllAsync(false));
+        File.Delete(file);
+      }
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+
+      Run(() => AppUiTests.Tap(update.HamburgerSlideMenu, Menu.AdapterInfo));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel);
+      var info = (POC_Area.PageModels.MultiAdapterInfoPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => info.FirmwareVersion == $"1.0.0+{firmware.Aggregate((ushort)0, Util.CalcCRC):X4}");
+      Until(QueueIdle);
     }
   }
 }
