@@ -20,6 +20,10 @@ namespace IoLinkSimulator
         /// </summary>
         public Dictionary<(int Index, int SubIndex), string> Parameters { get; } = new Dictionary<(int, int), string>();
         /// <summary>
+        /// The BLOB channel (indexes 49 and 50), in place of those parameters.
+        /// </summary>
+        public SimBlob Blob { get; } = new SimBlob();
+        /// <summary>
         /// Set by a ProcessValue dependency rule; replaces the computed PDIN.
         /// </summary>
         public string ProcessValueOverride { get; set; }
@@ -55,7 +59,7 @@ namespace IoLinkSimulator
         /// <summary>
         /// The multi adapter the master is reached through.
         /// </summary>
-        public SimAdapter Adapter { get; } = new SimAdapter();
+        public SimAdapter Adapter { get; set; }
         /// <summary>
         /// The master's network settings (IoT-Core /iotsetup/network); setblock changes address, mask,
         /// gateway and DHCP mode. Read and written under lock (master).
@@ -99,6 +103,7 @@ namespace IoLinkSimulator
 
             var id = Guid.NewGuid();
             master = new SimMaster { Id = id.ToString(), SerialNumber = id.ToString("N").Substring(0, 12).ToUpperInvariant(), Config = config, Started = DateTime.UtcNow };
+            master.Adapter = new SimAdapter(master.SerialNumber);
             foreach (var device in devices)
             {
                 var port = new SimPort { Config = device, SerialNumber = $"{master.SerialNumber}{device.PortNo}" };

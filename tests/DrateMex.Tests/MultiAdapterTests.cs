@@ -1,6 +1,7 @@
 /*
- * The multi adapter's own screens (005 Pages/MultiAdapter/Common and the adapter info page): each page model runs on
- * its page on the stand-in platform against an adapter whose replies come in as CrossBluetooth.DataReceived.
+ * The BLOB transfer page (005 Pages/MultiAdapter/Common): its page model runs on its page on the stand-in platform
+ * against an adapter whose replies come in as CrossBluetooth.DataReceived. (The adapter's own pages against the
+ * simulated adapter: ConnectTests.)
  */
 using System;
 using System.Collections.Generic;
@@ -11,7 +12,6 @@ using System.Text;
 using DrateMex.Classes;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.PageModels.MultiAdapter.Common;
-using DrateMex.POC_Area.PageModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PlugCommandApi.Classes.Enums;
@@ -78,90 +78,6 @@ namespace DrateMex.Tests
     {
       lock (ScriptedAdapter.Requests)
         return ScriptedAdapter.Requests.Where(r => ((string)r["adr"]).EndsWith(address)).ToList();
-    }
-
-    [Fact]
-    public void AdapterInfoIsFilledFromTheRepliesAndARenameSendsTheNewName()
-    {
-      var values = new Dictionary<string, object>
-      {
-        ["applicationtag/getdata"] = "Line 3", ["swrevision/getdata"] = "V1.5", ["serialnumber/getdata"] = "000123",
-        ["vendor/getdata"] = "Vendor", ["productname/getdata"] = "EIO330", ["hwrevision/getdata"] = "AB",
-      };
-      ScriptedAdapter.Answer = r => (200, values.FirstOrDefault(v => ((string)r["adr"]).EndsWith(v.Key)).Value ?? "");
-
-      var pageModel = Show<MultiAdapterInfoPageModel>();
-      Until(() => pageModel.SerialNumber == "000123" && pageModel.FirmwareVersion == "V1.5" && pageModel.MultiAdapterName == "Line 3");
-      Assert.Equal("EIO330", pageModel.ProductName);
-      Assert.Equal("AB", pageModel.Revision);
-
-      Run(() => pageModel.MultiAdapterName = "Line 4");
-      Run(() => navigation.PopAsync());
-      Until(() => Sent("bluetooth_name/applicationtag/setdata").Any());
-      Assert.Equal("Line 4", (string)Sent("bluetooth_name/applicationtag/setdata").Single()["data"]["value"]);
-    }
-
-    [Fact]
-    public void PasswordPageShowsTheAdapterModeAndSendsTheChosenModeAndPassword()
-    {
-      var identity = JObject.Parse("{\"security\":{\"securitymode\":\"enabled\",\"ispasswdset\":\"true\"}}");
-      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("GetIdentity") ? (200, identity) : (200, null);
-      var pageModel = Show<MultiAdapterManagePasswordPageModel>();
-      Until(() => pageModel.IsToggledSwitch);
-
-      Run(() => { pageModel.PasswordField = "s3cret"; pageModel.SetPasswordAndSecurityMode(); });
-      Until(() => Sent("password/setdata").Any());
-      Assert.Equal("1", (string)Sent("securitymode/setdata").Last()["data"]["value"]);
-      Assert.Equal("s3cret", Encoding.ASCII.GetString(Convert.FromBase64String((string)Sent("password/setdata").Single()["data"]["value"])));
-    }
-
-    [Fact]
-    public void FirmwareUpdateSendsTheFileInChunksAndInstallsIt()
-    {
-      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
-      var firmware = Enumerable.Range(0, 10).Select(i => (byte)(i * 7)).ToArray();
-      File.WriteAllBytes(file, firmware);
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-      ScriptedAdapter.Answer = r => ((string)r["adr"]) switch
-      {
-        var a when a.EndsWith("record/status/getdata") => (200, "stopped"),
-        var a when a.EndsWith("maxsize/getdata") => (200, 1000),
-        var a when a.EndsWith("chunksize/getdata") => (200, 4),
-        _ => (200, null),
-      };
-      var pageModel = Show<MultiAdapterUpdatePageModel>();
-
-      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
-      Until(() => pageModel.IsImportButtonEnabled);
-      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
-      Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Pages.FirmwareUpdatePopup);
-      Run(() => TopDialog().PosCommand.Execute(null));
-
-      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUploadSuccessMsg"));
-      var chunks = Sent("container/stream_set").Select(r => Convert.FromBase64String((string)r["data"]["value"])).ToList();
-      Assert.Equal(new[] { 4, 4, 2 }, chunks.Select(c => c.Length));
-      Assert.Equal(firmware, chunks.SelectMany(c => c));
-      Assert.Equal(10, (int)Sent("start_stream_set").Single()["data"]["size"]);
-      Assert.Single(Sent("firmware/install"));
-    }
-
-    [Fact]
-    public void FirmwareUpdateStopsWhileTheAdapterRecords()
-    {
-      var file = Path.Combine(Path.GetTempPath(), "adapter-" + Environment.ProcessId + ".bin");
-      File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-      Run(() => Application.Current.Properties[MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey] = "true");
-      ScriptedAdapter.Answer = r => ((string)r["adr"]).EndsWith("record/status/getdata") ? (200, "running") : (200, null);
-      var pageModel = Show<MultiAdapterUpdatePageModel>();
-
-      Run(() => pageModel.BrowseFirmwareFileCommand.Execute(null));
-      Until(() => pageModel.IsImportButtonEnabled);
-      Run(() => pageModel.ImportFirmwareCommand.Execute(null));
-
-      Until(() => TopDialog()?.Caption == Text("DlgFirmwareUpdateStopRecordingMsg"));
-      Assert.Empty(Sent("firmware/preinstall"));
-      Run(() => Application.Current.Properties.Remove(MultiAdapterUpdatePageModel.FirmwareUpdateCheckBoxKey));
     }
 
     // The IODD library is opened as IoddParserTests do (test code only) on a folder with a device that has a BLOB.
