@@ -104,7 +104,7 @@ namespace DrateMex.Tests
 
     // Mock on, a master provisioned through the scan page's mock configuration (its first choice: 4 ports; port 1's device id,
     // and vendor if given, typed in), its adapter tapped.
-    internal MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, string vendorId = null, string deviceId = null)
+    MasterOverviewPageModel ConnectMaster(BTConnectionPageModel scan = null, string vendorId = null, string deviceId = null)
     {
       if (scan == null)
       {
@@ -165,7 +165,7 @@ namespace DrateMex.Tests
 
     // The multi adapter's own screens: port 1 provisioned as the adapter's own device (1317, its IODD in the app's catalogue),
     // tapped and left; the overview's menu → Plug recording, whose menu opens the page.
-    T OpenAdapterPage<T>(string menuEntry)
+    internal T OpenAdapterPage<T>(string menuEntry)
     {
       var overview = ConnectMaster(deviceId: "1317");
       Catalogue("1317");

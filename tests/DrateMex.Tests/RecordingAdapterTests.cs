@@ -46,21 +46,14 @@ namespace DrateMex.Tests
       File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_" + port + ".csv").Single())
         .Select(line => Regex.Match(line, @"^\d\d/\d\d/\d{4} [\d:.]+;(-?\d+);")).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToArray();
 
-    // Port 1 typed in as the adapter's own device (1317), tapped and left: the overview's menu then opens the adapter's
-    // recording, whose first settings (every 1 s for 1 h) are changed to 1 min on ports 2 and 3 (310/595, 310/1129).
+    // The adapter's recording (ConnectTests' route: port 1 the adapter's own device), whose first settings (every 1 s for
+    // 1 h) are changed to 1 min on ports 2 and 3 (310/595, 310/1129).
     [Fact]
     public void MultiAdapterRecordsTwoPortsAndItsRecordingIsStoredAndListedUnderRecordings()
     {
       if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
         Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
-      Catalogue("1317");
-      var overview = connect.ConnectMaster(vendorId: "310", deviceId: "1317");
-      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
-      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.GenericCockpitCarouselPageModel);
-      Run(() => navigation.PopAsync());
-      Run(() => AppUiTests.Tap(overview.HamburgerSlideMenu, Menu.RecordingSettings));
-      Until(() => navigation.CurrentPage is MultiAdapterRecordingSettingsPage);
-      var settings = (MultiAdapterRecordingSettingsPageModel)navigation.CurrentPage.BindingContext;
+      var settings = connect.OpenAdapterPage<MultiAdapterRecordingSettingsPageModel>(Menu.RecordingSettings);
       Until(() => settings.IsStartRecordingEnabled && (settings.SampleRateValue, settings.SelectedSampleRate, settings.SampleTimeValue, settings.SelectedTimeRate) == ("1", "Second", "1", "Hour"));
       Assert.False(settings.Ports[0].IsPortConnected);
 
@@ -99,6 +92,7 @@ namespace DrateMex.Tests
       Assert.Equal(port2, Values("3"));
       Assert.All(port2.Zip(port2.Skip(5)), pair => Assert.InRange(pair.First + pair.Second, 31999, 32001));
       var name = Path.GetFileNameWithoutExtension(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Single());
+      Assert.StartsWith("E30484_BTMulti_", name);
       var row = App.Database.GetAllStoredFiles().Single(stored => stored.Name == name);
       var recordings = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtRecordings");
       Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
