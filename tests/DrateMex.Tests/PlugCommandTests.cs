@@ -37,7 +37,8 @@ namespace DrateMex.Tests
       var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
       configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
       client.ProvisionMaster(configuration);
-      for (var i = 0; i < 500 && client.MasterId == before; i++)
+      // A connection that closes meanwhile clears the id: wait for the new master's.
+      for (var i = 0; i < 500 && (client.MasterId == before || !Guid.TryParse(client.MasterId, out _)); i++)
         await Task.Delay(20);
     }
 
