@@ -1,7 +1,7 @@
 /*
- * The BLOB transfer page (005 Pages/MultiAdapter/Common): its page model runs on its page on the stand-in platform
- * against an adapter whose replies come in as CrossBluetooth.DataReceived. (The adapter's own pages against the
- * simulated adapter: ConnectTests.)
+ * The BLOB transfer page (005 Pages/MultiAdapter/Common)'s error path: its page model runs on its page on the stand-in
+ * platform against an adapter whose replies (a wrong CRC, which no simulated device sends) come in as
+ * CrossBluetooth.DataReceived. (The BLOB read and the adapter's own pages against the simulation service: ConnectTests.)
  */
 using System;
 using System.Collections.Generic;
@@ -107,24 +107,6 @@ namespace DrateMex.Tests
     }
 
     static List<string> BlobWrites() => Sent("iolwriteacyclic").Select(r => (string)r["data"]["data"]).ToList();
-
-    [Fact]
-    public void BlobReadAssemblesTheSegmentsChecksTheCrcAndStoresTheBlob()
-    {
-      OpenIoddWithBlob();
-      AnswerBlob("1000000006", "00112233", "014455", "3066", "4037F62171");
-      var pageModel = Show<BLOBTransferPageModel>(true);
-      Assert.True(pageModel.IsExportEnabled);
-
-      Run(() => pageModel.ExportButtonCommand.Execute(null));
-
-      Until(() => pageModel.BlobData == "112233445566");
-      Assert.Equal("6", pageModel.BlobSize);
-      Assert.Equal(new[] { "F1F000", "F2" }, BlobWrites());
-      Until(() => TopDialog()?.Caption == Text("TxtShareBlobFileMessage"));
-      var stored = Directory.GetFiles(App.DirectoryService.BLOBFilesPath(), "BLOB_-4096_*.bin").Single();
-      Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66 }, File.ReadAllBytes(stored));
-    }
 
     [Fact]
     public void BlobReadWithAWrongCrcIsAbortedAndShowsTheError()
