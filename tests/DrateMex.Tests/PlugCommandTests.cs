@@ -36,10 +36,13 @@ namespace DrateMex.Tests
       var before = client.MasterId;
       var configuration = MasterConfiguration.GetDefaultConfiguration(2).Item1;
       configuration.DeviceProvisioningConfigurations[1].EventsTimerInterval = eventsTimerInterval;
-      client.ProvisionMaster(configuration);
-      // A connection that closes meanwhile clears the id: wait for the new master's.
+      // A connection a test before has begun to stop drops the request (and clears the id when closed): asked again each 2 s.
       for (var i = 0; i < 500 && (client.MasterId == before || !Guid.TryParse(client.MasterId, out _)); i++)
+      {
+        if (i % 100 == 0)
+          client.ProvisionMaster(configuration);
         await Task.Delay(20);
+      }
     }
 
     internal static async Task<IoTCommandResponseEventArgs> Send(IoTCoreRequest request)

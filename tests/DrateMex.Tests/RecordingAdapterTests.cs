@@ -2,7 +2,8 @@
  * The multi adapter's recording (005) from the app's start in mock mode (ConnectTests' route), recorded by the simulation
  * service's adapter: the recording settings page starts and stops it, the recorded data page fetches it into one CSV per
  * port, zipped and listed under Storage → Recordings. Decoding needs the devices' IODDs: the app fetches those it lacks
- * from the IODDfinder stand-in (over Data/Poc). (The inline plug's recording: ConnectTests, against the inline plug stand-in.)
+ * from the IODDfinder stand-in (over Data/Poc); a firmware update waits while the adapter records. (The inline plug's
+ * recording: ConnectTests, against the inline plug stand-in.)
  */
 using System;
 using System.IO;
@@ -98,6 +99,38 @@ namespace DrateMex.Tests
       Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
       App.Database.RemoveFileData(row);
       Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+    }
+
+    // While the adapter records, the update page asks to stop the recording first.
+    [Fact]
+    public void FirmwareUpdateWaitsWhileTheAdapterRecords()
+    {
+      var settings = connect.OpenAdapterPage<MultiAdapterRecordingSettingsPageModel>(Menu.RecordingSettings);
+      Until(() => settings.IsStartRecordingEnabled);
+      Run(() => settings.Ports[1].IsSelected = true);
+      Run(() => settings.StartPlugRecordingCommand.Execute(null));
+      Until(() => !settings.IsStartRecordingEnabled);
+      Run(() => AppUiTests.Tap(settings.HamburgerSlideMenu, Menu.UpdateAdapter));
+      Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.Common.MultiAdapterUpdatePageModel);
+      var update = (PageModels.MultiAdapter.Common.MultiAdapterUpdatePageModel)navigation.CurrentPage.BindingContext;
+      var file = Path.Combine(Path.GetTempPath(), $"recording-{Environment.ProcessId}.bin");
+      File.WriteAllBytes(file, new byte[4096]);
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+      try
+      {
+        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
+        Until(() => update.IsImportButtonEnabled);
+        Run(() => update.ImportFirmwareCommand.Execute(null));
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Pages.FirmwareUpdatePopup);
+        Run(() => TopDialog().PosCommand.Execute(null));
+
+        Until(() => TopDialog()?.Caption == Text("DlgFirmwareUpdateStopRecordingMsg"));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+        File.Delete(file);
+      }
     }
   }
 }
