@@ -457,9 +457,11 @@ namespace DrateMex.Tests
       Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.AdapterInfo));
       Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel reopened && reopened != info);
       info = (POC_Area.PageModels.MultiAdapterInfoPageModel)navigation.CurrentPage.BindingContext;
-      Until(() => info.MultiAdapterName == "VE-Adapter-One");
+      // Once the page's reads have ended (its wait popup closed, which would close the reset's question too).
+      Until(() => info.MultiAdapterName == "VE-Adapter-One" && PopupNavigation.Instance.PopupStack.Count == 0);
 
       Run(() => info.OnRestoreFactorySettingsCommand.Execute(null));
+      Until(() => TopDialog() != null);
       Run(() => TopDialog().PosCommand.Execute(null));
       Until(() => info.MultiAdapterName == "E30484 BTMulti");
       // The page's reads (the port device's tags among them) are answered before the adapter goes (Dispose).
