@@ -199,7 +199,7 @@ namespace IoLinkSimulator
             return crc;
         }
 
-        private static (int, JsonNode) Value(JsonNode value)
+        internal static (int, JsonNode) Value(JsonNode value)
         {
             return (200, new JsonObject { ["value"] = value });
         }

@@ -35,8 +35,9 @@ namespace IoLinkSimulator
         {
             this.root = root;
             ns = root.Name.Namespace;
-            ProcessDataBytes = (((int?)root.Descendants(ns + "ProcessDataIn").FirstOrDefault()?.Attribute("bitLength") ?? 0) + 7) / 8;
-            ProcessDataOutBytes = (((int?)root.Descendants(ns + "ProcessDataOut").FirstOrDefault()?.Attribute("bitLength") ?? 0) + 7) / 8;
+            int Octets(string processData) => (((int?)root.Descendants(ns + processData).FirstOrDefault()?.Attribute("bitLength") ?? 0) + 7) / 8;
+            ProcessDataBytes = Octets("ProcessDataIn");
+            ProcessDataOutBytes = Octets("ProcessDataOut");
             foreach (XElement variable in root.Descendants(ns + "Variable"))
             {
                 XElement type = Datatype(variable);

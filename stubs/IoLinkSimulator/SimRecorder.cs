@@ -51,12 +51,12 @@ namespace IoLinkSimulator
                 switch (address)
                 {
                     case "time/getdata":
-                        return Value(time);
+                        return SimAdapter.Value(time);
                     case "time/setdata":
                         time = value;
                         return (200, null);
                     case "duration/getdata":
-                        return Value(duration.ToString());
+                        return SimAdapter.Value(duration.ToString());
                     case "duration/setdata":
                         if (!int.TryParse(value, out var minutes))
                         {
@@ -65,7 +65,7 @@ namespace IoLinkSimulator
                         duration = minutes;
                         return (200, null);
                     case "sample_rate/getdata":
-                        return Value(sampleRate.ToString());
+                        return SimAdapter.Value(sampleRate.ToString());
                     case "sample_rate/setdata":
                         if (!int.TryParse(value, out var milliseconds) || milliseconds <= 0)
                         {
@@ -74,12 +74,12 @@ namespace IoLinkSimulator
                         sampleRate = milliseconds;
                         return (200, null);
                     case "ports/getdata":
-                        return Value(portList);
+                        return SimAdapter.Value(portList);
                     case "ports/setdata":
                         portList = value ?? string.Empty;
                         return (200, null);
                     case "circular_buffer/getdata":
-                        return Value(circularBuffer);
+                        return SimAdapter.Value(circularBuffer);
                     case "circular_buffer/setdata":
                         if (!bool.TryParse(value, out var circular))
                         {
@@ -88,7 +88,7 @@ namespace IoLinkSimulator
                         circularBuffer = circular;
                         return (200, null);
                     case "status/getdata":
-                        return Value(Status);
+                        return SimAdapter.Value(Status);
                     case "status/start":
                         Start();
                         return (200, null);
@@ -101,16 +101,16 @@ namespace IoLinkSimulator
                         return (200, null);
                     case "remaining_time/getdata":
                         var left = Status == "running" ? began.AddMinutes(duration) - DateTime.UtcNow : TimeSpan.Zero;
-                        return Value(TimeSpan.FromSeconds(Math.Ceiling(left.TotalSeconds)).ToString());
+                        return SimAdapter.Value(TimeSpan.FromSeconds(Math.Ceiling(left.TotalSeconds)).ToString());
                     case "remaining_space/getdata":
                         // The page shows its 32 MB less this value as the free flash: the bytes the recording holds.
-                        return Value(recorded.Count);
+                        return SimAdapter.Value(recorded.Count);
                     case "recorded_data_info/getdata":
-                        return Value(Convert.ToBase64String(Info()));
+                        return SimAdapter.Value(Convert.ToBase64String(Info()));
                     case "recorded_data/size/getdata":
-                        return Value(recorded.Count);
+                        return SimAdapter.Value(recorded.Count);
                     case "recorded_data/chunksize/getdata":
-                        return Value(ChunkSize);
+                        return SimAdapter.Value(ChunkSize);
                     case "recorded_data/getblobdata":
                         var pos = (int)((double?)data?["data"]?["pos"] ?? 0);
                         var length = (int)((double?)data?["data"]?["length"] ?? 0);
@@ -151,16 +151,16 @@ namespace IoLinkSimulator
         }
 
         /// <summary>
-        /// Records an event a port sends (its qualifier as the master sends it) while that port is recorded.
+        /// Records an event a port sends (with the qualifier the master sends it with) while that port is recorded.
         /// </summary>
-        public void Event(int portNo, int eventCode, bool appears)
+        public void Event(int portNo, int eventCode, int qualifier)
         {
             lock (this)
             {
                 Sample(DateTime.UtcNow);
                 if (Status == "running" && ports.Any(p => p.Config.PortNo == portNo))
                 {
-                    recorded.AddRange(new byte[] { 0x01, (byte)(portNo << 2), (byte)((appears ? 0xC0 : 0x80) | 0x20), (byte)eventCode, (byte)(eventCode >> 8) });
+                    recorded.AddRange(new byte[] { 0x01, (byte)(portNo << 2), (byte)qualifier, (byte)eventCode, (byte)(eventCode >> 8) });
                 }
             }
         }
@@ -194,11 +194,6 @@ namespace IoLinkSimulator
         private static IEnumerable<byte> BigEndian(int value, int bytes)
         {
             return Enumerable.Range(0, bytes).Select(i => (byte)(value >> (8 * (bytes - 1 - i))));
-        }
-
-        private static (int, JsonNode) Value(JsonNode value)
-        {
-            return (200, new JsonObject { ["value"] = value });
         }
     }
 }

@@ -84,7 +84,7 @@ namespace IoLinkSimulator
             var qualifier = (appears ? 0xC0 : 0x80) | 0x20;
             var data = new byte[] { 0, (byte)qualifier, (byte)qualifier, 0, 0, (byte)eventCode, (byte)(eventCode >> 8) };
             var ioLinkEvent = new IoLinkEvent { PortNo = portNo, EventCode = Convert.ToHexString(data) };
-            state.Master(masterId)?.Adapter.Recorder.Event(portNo, eventCode, appears);
+            state.Master(masterId)?.Adapter.Recorder.Event(portNo, eventCode, qualifier);
             foreach (var key in state.EventSubscribers.Keys.Where(x => x.MasterId == masterId && x.PortNo == portNo))
             {
                 await clients.Client(key.ConnectionId).SendAsync("IoLinkEventUpdate", ioLinkEvent);

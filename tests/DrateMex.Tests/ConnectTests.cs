@@ -403,12 +403,19 @@ namespace DrateMex.Tests
       Assert.Equal(new[] { "PlugName;E30446 000100001", "Rate;1;ms", "Run time;1;min" }, csv.Where(line => line.StartsWith("PlugName") || line.StartsWith("Rate") || line.StartsWith("Run time")));
       Assert.InRange(csv.Count(line => line.EndsWith(";0;0;0;1;1;;;1")), 5000, 59999);
       Assert.Contains(csv, line => line.EndsWith(";IO-Link Event;0x8C10 IODD Event Name ToDO Appears "));
+      RecordingIsListedUnderRecordings();
+    }
+
+    // The one stored recording zip has its FileDetails row and is listed under Storage → Recordings; then both go. Its name.
+    internal string RecordingIsListedUnderRecordings()
+    {
       var name = Path.GetFileNameWithoutExtension(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Single());
       var row = App.Database.GetAllStoredFiles().Single(stored => stored.Name == name);
       var recordings = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtRecordings");
       Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
       App.Database.RemoveFileData(row);
       Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+      return name;
     }
 
     [Fact]

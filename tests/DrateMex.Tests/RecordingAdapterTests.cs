@@ -92,13 +92,7 @@ namespace DrateMex.Tests
       Assert.InRange(port2.Length, 6, 60);
       Assert.Equal(port2, Values("3"));
       Assert.All(port2.Zip(port2.Skip(5)), pair => Assert.InRange(pair.First + pair.Second, 31999, 32001));
-      var name = Path.GetFileNameWithoutExtension(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*.zip").Single());
-      Assert.StartsWith("E30484_BTMulti_", name);
-      var row = App.Database.GetAllStoredFiles().Single(stored => stored.Name == name);
-      var recordings = StoredFilesTests.Open(navigation.RootPage, () => navigation.CurrentPage, "TxtRecordings");
-      Assert.Contains(name, recordings.FilesLoadedFromPlug.Select(file => file.Name));
-      App.Database.RemoveFileData(row);
-      Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+      Assert.StartsWith("E30484_BTMulti_", connect.RecordingIsListedUnderRecordings());
     }
 
     // While the adapter records, the update page asks to stop the recording first.
