@@ -387,8 +387,9 @@ namespace DrateMex.Tests
       Assert.False(settings.SampleTimeHasError);
       var started = Stopwatch.StartNew();
       Run(() => settings.StartPlugRecordingCommand.Execute(null));
-      // The page polls the plug: running. Over 5 s of recording (half the period of the device's value) hold its event.
-      Until(() => !settings.IsStartRecordingEnabled && settings.IsStopRecordingEnabled && started.Elapsed > TimeSpan.FromSeconds(5));
+      // The page polls the plug: running. Over 5 s of recording (half the period of the device's value) hold its event; the
+      // plug starts after the page's request, so the stop comes after 6 s.
+      Until(() => !settings.IsStartRecordingEnabled && settings.IsStopRecordingEnabled && started.Elapsed > TimeSpan.FromSeconds(6));
       Run(() => settings.StopPlugRecordingCommand.Execute(null));
       Run(() => TopDialog().PosCommand.Execute(null));
       Until(() => settings.IsStartRecordingEnabled);

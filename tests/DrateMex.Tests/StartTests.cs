@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DrateMex;
 using DrateMex.Pages.cmnPages;
 using DrateMex.Platform;
@@ -95,9 +96,20 @@ namespace DrateMex.Tests
       return navigation;
     }
 
+    // The action is called in the main loop's context, as the platform calls the app: an async void it starts resumes on the
+    // loop, and xunit does not wait after the test for a resume that no one runs any more (the run hung there).
     internal static void Run(Action action)
     {
-      action();
+      var test = SynchronizationContext.Current;
+      SynchronizationContext.SetSynchronizationContext(Headless.Forms.MainLoop.Context);
+      try
+      {
+        action();
+      }
+      finally
+      {
+        SynchronizationContext.SetSynchronizationContext(test);
+      }
       Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
     }
 
