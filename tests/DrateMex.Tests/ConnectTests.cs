@@ -500,6 +500,28 @@ namespace DrateMex.Tests
       Run(() => Application.Current.Properties.Remove("passwordBTAdapter"));
     }
 
+    // A firmware file of these bytes picked on the update page and its update confirmed, until the page's message; then the file goes.
+    internal void UpdateFirmware(MultiAdapterUpdatePageModel update, string name, byte[] bytes, string message)
+    {
+      var file = Path.Combine(Path.GetTempPath(), $"{name}-{Environment.ProcessId}.bin");
+      File.WriteAllBytes(file, bytes);
+      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
+      try
+      {
+        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
+        Until(() => update.FileName == Path.GetFileName(file) && update.IsImportButtonEnabled);
+        Run(() => update.ImportFirmwareCommand.Execute(null));
+        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FirmwareUpdatePopup);
+        Run(() => TopDialog().PosCommand.Execute(null));
+        Until(() => TopDialog()?.Caption == Text(message));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
+        File.Delete(file);
+      }
+    }
+
     [Fact]
     public void MultiAdapterFirmwareUpdateRefusesAFileBeyondItsContainerAndInstallsOneWithinIt()
     {
@@ -509,19 +531,9 @@ namespace DrateMex.Tests
       var firmware = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7 % 251)).ToArray();
       foreach (var (name, bytes, message) in new[] { ("large", new byte[262145], "DlgFirmwareUploadUpdateLargeEntity"), ("adapter", firmware, "DlgFirmwareUploadSuccessMsg") })
       {
-        var file = Path.Combine(Path.GetTempPath(), $"{name}-{Environment.ProcessId}.bin");
-        File.WriteAllBytes(file, bytes);
-        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
-        Until(() => update.FileName == Path.GetFileName(file) && update.IsImportButtonEnabled);
-        Run(() => update.ImportFirmwareCommand.Execute(null));
-        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FirmwareUpdatePopup);
-        Run(() => TopDialog().PosCommand.Execute(null));
-        Until(() => TopDialog()?.Caption == Text(message));
+        UpdateFirmware(update, name, bytes, message);
         Run(() => PopupNavigation.Instance.PopAllAsync(false));
-        File.Delete(file);
       }
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
 
       Run(() => AppUiTests.Tap(update.HamburgerSlideMenu, Menu.AdapterInfo));
       Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.MultiAdapterInfoPageModel);

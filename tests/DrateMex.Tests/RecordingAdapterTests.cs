@@ -107,24 +107,7 @@ namespace DrateMex.Tests
       Run(() => AppUiTests.Tap(settings.HamburgerSlideMenu, Menu.UpdateAdapter));
       Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.Common.MultiAdapterUpdatePageModel);
       var update = (PageModels.MultiAdapter.Common.MultiAdapterUpdatePageModel)navigation.CurrentPage.BindingContext;
-      var file = Path.Combine(Path.GetTempPath(), $"recording-{Environment.ProcessId}.bin");
-      File.WriteAllBytes(file, new byte[4096]);
-      Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, file);
-      try
-      {
-        Run(() => update.BrowseFirmwareFileCommand.Execute(null));
-        Until(() => update.IsImportButtonEnabled);
-        Run(() => update.ImportFirmwareCommand.Execute(null));
-        Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is Pages.FirmwareUpdatePopup);
-        Run(() => TopDialog().PosCommand.Execute(null));
-
-        Until(() => TopDialog()?.Caption == Text("DlgFirmwareUpdateStopRecordingMsg"));
-      }
-      finally
-      {
-        Environment.SetEnvironmentVariable(Plugin.FilePicker.FilePickerImplementation.PickFileVariable, null);
-        File.Delete(file);
-      }
+      connect.UpdateFirmware(update, "recording", new byte[4096], "DlgFirmwareUpdateStopRecordingMsg");
     }
   }
 }
