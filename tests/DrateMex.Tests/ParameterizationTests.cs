@@ -199,6 +199,21 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void EachOverviewTileOpensItsOwnPageWithItsTitle()
+    {
+      var model = OpenGenericParameterization();
+      var carousel = ((Page)navigation.CurrentPage).FindByName<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>("CarouselViewControl");
+      var tiles = Tree(model.OverviewStackLayout).OfType<zennetraParameterOverviewTile>().ToList();
+      Assert.Equal(new[] { "Parameter", "Diagnosis" }, tiles.Select(t => t.zennetraTitle));
+
+      for (var position = 0; position < tiles.Count; position++)
+      {
+        Run(() => Tap(Tree(tiles[position]).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())));
+        Assert.Equal((position, tiles[position].zennetraTitle), (carousel.Position, model.PageTitle));
+      }
+    }
+
+    [Fact]
     public void ParameterReadFromTheDeviceShowsInTheGenericPage()
     {
       var model = OpenGenericParameterization();

@@ -232,7 +232,7 @@ namespace DrateMex.Services.GenericParameters
             overviewTile.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTitleProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.MenuName));
             overviewTile.SetBinding(zennetraParameterOverviewTile.TileClickCommandProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.OnClickedCommand));
-            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTileClickCommandParameterProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.ID));
+            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTileClickCommandParameterProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.ID), BindingMode.OneWay);
             overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
 
             if (commands != null)
