@@ -1,7 +1,7 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
+ * the master overview's tiles, a port's cockpit, a TCC cockpit's graph and its parameterization overview, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
  * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
  * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
@@ -218,6 +218,24 @@ namespace DrateMex.Tests
       Assert.Equal(1, App.SelectedPortNumber);
       // The cockpit's subscriptions are answered before the adapter goes (Dispose).
       Until(QueueIdle);
+    }
+
+    // Port 1 holds a TCC (310/1129), its IODD imported first: its cockpit's graph takes the temperatures the device sends;
+    // the menu's Parameterization leaves the cockpit and opens the overview with the device template's tile.
+    [Fact]
+    public void TccCockpitGraphsItsTemperatureAndItsMenuOpensTheParameterizationOverview()
+    {
+      ImportIodd(Path.Combine("Poc", "TestVendor-TCC1129-20240101-IODD1.1.xml"));
+      var overview = ConnectMaster(vendorId: "310", deviceId: "1129");
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel);
+      Until(() => POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage.GraphPoints.Count > 1);
+
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.Parameterization));
+      Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.ParameterizationJSONUIPageModel);
+      var parameterization = (PageModels.MultiAdapter.ParameterizationJSONUIPageModel)navigation.CurrentPage.BindingContext;
+      Until(() => parameterization.OverviewStackLayout?.Children.Count > 0);
+      Assert.Equal(new[] { "Identification" }, parameterization.OverviewStackLayout.Children.Select(tile => ((Classes.GenericParameterization.Models.ParameterMenuDto)tile.BindingContext).Name));
     }
 
     // Port 1 provisioned with the TS-300 (4711/1003, one BLOB object), its IODD imported first: its device info's BLOB page reads

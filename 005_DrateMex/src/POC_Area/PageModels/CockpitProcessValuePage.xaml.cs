@@ -22,7 +22,7 @@ namespace DrateMex.POC_Area.PageModels
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CockpitProcessValuePage : BaseContentView, IResponseDataListener
     {
-        public static List<LineChartData> GraphPoints;
+        public static List<LineChartData> GraphPoints = new List<LineChartData>();
         public static bool IsProcessValueBeingFetched { get; set; }
         public static bool IsCurrentAngleBeingFetched { get; set; }
 

@@ -43,7 +43,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         private const int HeightOffset = 50;
         private const int PaddingWidth = 100;
         private const int PaddingHight = 50;
-        public static List<LineChartData> GraphPoints;
+        public static List<LineChartData> GraphPoints = new List<LineChartData>();
         private const int XMaxValue = 60;
         private const int GapInXAxis = 10;
         private const int GapInYAxis = 30;
