@@ -1,7 +1,7 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, a TCC cockpit's graph and its parameterization overview, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
+ * the master overview's tiles, a port's cockpit, a TCC cockpit's graph and its parameterization overview, the breadcrumb to another port, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
  * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
  * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
@@ -236,6 +236,30 @@ namespace DrateMex.Tests
       var parameterization = (PageModels.MultiAdapter.ParameterizationJSONUIPageModel)navigation.CurrentPage.BindingContext;
       Until(() => parameterization.OverviewStackLayout?.Children.Count > 0);
       Assert.Equal(new[] { "Identification" }, parameterization.OverviewStackLayout.Children.Select(tile => ((Classes.GenericParameterization.Models.ParameterMenuDto)tile.BindingContext).Name));
+    }
+
+    // From a port's cockpit the slide menu's breadcrumb offers the master overview, the adapter and the ports that hold a device;
+    // another port chosen and OK opens that port's cockpit.
+    [Fact]
+    public void BreadcrumbOfAPortsCockpitOpensTheCockpitOfTheChosenPort()
+    {
+      ImportIodd(Path.Combine("Poc", "TestVendor-TCC1129-20240101-IODD1.1.xml"));
+      ImportIodd(Path.Combine("Poc", "TestVendor-TV595-20240101-IODD1.1.xml"));
+      var overview = ConnectMaster();
+      Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[2]));
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel);
+
+      Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, "breadcrumb"));
+      var popup = Assert.IsType<Controls.Popup.PopupPages.zennetraBreadcrumbPopup>(PopupNavigation.Instance.PopupStack.Last());
+      var entries = popup.FindByName<ListView>("ListOfPorts").ItemsSource.Cast<POC_Area.Classes.IoTCoreClasses.Models.MasterOverviewTile>().ToList();
+      Assert.Equal(new[] { -1, 0, 1, 2, 3, 4 }, entries.Select(entry => entry.PortNo));
+      Assert.Equal("E30484", entries[1].ApplicationTag);
+      Run(() => popup.FindByName<ListView>("ListOfPorts").SelectedItem = entries[3]);
+      var ok = (View)popup.FindByName<Label>("PosLabelControl").Parent;
+      Run(() => ok.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(ok));
+
+      Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.CockpitCarouselPageModel);
+      Assert.Equal(2, App.SelectedPortNumber);
     }
 
     // Port 1 provisioned with the TS-300 (4711/1003, one BLOB object), its IODD imported first: its device info's BLOB page reads

@@ -47,6 +47,7 @@ namespace DrateMex.PageModels
         private int _blinkCount;
         private Timer _startStopBlinkTimer;
         private int? _eventsPortNo;
+        private int? _breadcrumbPortNo;
 
         public MasterOverviewModel BindingModel
         {
@@ -166,12 +167,32 @@ namespace DrateMex.PageModels
                         TotalPortsAvailable = tiles.Count,
                         PortList = tiles
                     };
+                    // The slide menu's breadcrumb offers this overview, the adapter and the ports that hold a device.
+                    Controls.Popup.PopupPages.zennetraBreadcrumbPopup.GetInstance(BindingModel).OKButtonTapped += BreadcrumbEntryChosen;
                     MasterOverviewPage.generateTiles?.Invoke();
                     MasterOverviewPage.dataLoaded?.Invoke();
                     IoTPortEventService.Instance.SubscribeToPortChangeEvents(tiles.Count, new List<int>(), PortChangeListener.PortChangeEventCallback);
                 }
                 await HideWaitPopup();
+                if (_breadcrumbPortNo is int portNo)
+                {
+                    _breadcrumbPortNo = null;
+                    NavigateToCockpitScreen(BindingModel.PortList?.Find(tile => tile.PortNo == portNo));
+                }
             });
+        }
+
+        /// <summary>
+        /// The breadcrumb popup's OK on another entry: the page shown goes to the adapter screen (0) as its
+        /// NavigateToBTAdapterScreen does, else back to this overview, which opens the chosen port's cockpit, as its
+        /// tile's tap does, once it has read its ports again.
+        /// </summary>
+        private void BreadcrumbEntryChosen(object sender, EventArgs e)
+        {
+            var portNo = int.Parse(((Classes.Utility.ParameterValueChangedEventArgs)e).ParameterId);
+            _breadcrumbPortNo = portNo > 0 ? portNo : (int?)null;
+            var shown = CurrentPage.Navigation.NavigationStack.Last();
+            ((BasePageModel)shown.BindingContext).NavigateToSpecificPage(shown, portNo == 0 ? (int)MultiAdapter.Tabs.ADTab : (int)MultiAdapter.Nodes.MasterOverViewNodeId);
         }
 
         /// <summary>

@@ -161,6 +161,7 @@ namespace DrateMex.PageModels.cmnPageModels
                 await ShowWaitCursor();
                 App.CommonStates.SelectedConnection = connection;
                 App.CommonStates.FormFullPlugName(connection.DeviceName);
+                Controls.HamburgerSlideMenu.HamburgerSlideMenu.ALMasterHostName = connection.DeviceName;
                 await CrossBluetooth.Current.ConnectDeviceAsync(connection);
             }
             catch (Exception ex)
