@@ -251,12 +251,12 @@ namespace DrateMex.Tests
 
       Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, "breadcrumb"));
       var popup = Assert.IsType<Controls.Popup.PopupPages.zennetraBreadcrumbPopup>(PopupNavigation.Instance.PopupStack.Last());
-      var entries = popup.FindByName<ListView>("ListOfPorts").ItemsSource.Cast<POC_Area.Classes.IoTCoreClasses.Models.MasterOverviewTile>().ToList();
+      var list = popup.FindByName<ListView>("ListOfPorts");
+      var entries = list.ItemsSource.Cast<POC_Area.Classes.IoTCoreClasses.Models.MasterOverviewTile>().ToList();
       Assert.Equal(new[] { -1, 0, 1, 2, 3, 4 }, entries.Select(entry => entry.PortNo));
       Assert.Equal("E30484", entries[1].ApplicationTag);
-      Run(() => popup.FindByName<ListView>("ListOfPorts").SelectedItem = entries[3]);
-      var ok = (View)popup.FindByName<Label>("PosLabelControl").Parent;
-      Run(() => ok.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(ok));
+      Run(() => list.SelectedItem = entries[3]);
+      Run(() => ParameterizationTests.Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
 
       Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.CockpitCarouselPageModel);
       Assert.Equal(2, App.SelectedPortNumber);

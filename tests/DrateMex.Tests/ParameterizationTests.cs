@@ -154,7 +154,7 @@ namespace DrateMex.Tests
 
     static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
-    static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view);
+    internal static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view);
 
     [Fact]
     public void TemplateParameterizationShowsTheDeviceValueAndWritesAnEditThatReadsBack()
