@@ -119,6 +119,7 @@ namespace IoLinkSimulator
                 port.Parameters[(24, 0)] = Hex("***");
                 port.Parameters[(25, 0)] = Hex("***");
                 port.Parameters[(26, 0)] = Hex("***");
+                port.Parameters[(36, 0)] = "00"; // Device status: 0, the device is operating properly
                 var iodd = SimIodd.Find(ioddFolder, int.Parse(device.VendorId), int.Parse(device.DeviceId));
                 foreach (var value in iodd?.Defaults ?? new Dictionary<int, string>())
                 {

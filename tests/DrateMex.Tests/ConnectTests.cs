@@ -1,7 +1,7 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, a TCC cockpit's graph and its parameterization overview, the breadcrumb to another port, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
+ * the master overview's tiles, a port's cockpit, a TCC cockpit's graph, its diagnosis and its parameterization overview, the breadcrumb to another port, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
  * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
  * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
@@ -220,15 +220,22 @@ namespace DrateMex.Tests
       Until(QueueIdle);
     }
 
-    // Port 1 holds a TCC (310/1129), its IODD imported first: its cockpit's graph takes the temperatures the device sends;
-    // the menu's Parameterization leaves the cockpit and opens the overview with the device template's tile.
-    [Fact]
-    public void TccCockpitGraphsItsTemperatureAndItsMenuOpensTheParameterizationOverview()
+    // Port 1 holds a TCC (310/1129), its IODD imported first: the port's tile opens its cockpit.
+    POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel OpenTccCockpit()
     {
       ImportIodd(Path.Combine("Poc", "TestVendor-TCC1129-20240101-IODD1.1.xml"));
       var overview = ConnectMaster(vendorId: "310", deviceId: "1129");
       Run(() => overview.NavigateToCockpitScreenCommand.Execute(overview.BindingModel.PortList[0]));
       Until(() => navigation.CurrentPage.BindingContext is POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel);
+      return (POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel)navigation.CurrentPage.BindingContext;
+    }
+
+    // The TCC cockpit's graph takes the temperatures the device sends;
+    // the menu's Parameterization leaves the cockpit and opens the overview with the device template's tile.
+    [Fact]
+    public void TccCockpitGraphsItsTemperatureAndItsMenuOpensTheParameterizationOverview()
+    {
+      OpenTccCockpit();
       Until(() => POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage.GraphPoints.Count > 1);
 
       Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.Parameterization));
@@ -236,6 +243,22 @@ namespace DrateMex.Tests
       var parameterization = (PageModels.MultiAdapter.ParameterizationJSONUIPageModel)navigation.CurrentPage.BindingContext;
       Until(() => parameterization.OverviewStackLayout?.Children.Count > 0);
       Assert.Equal(new[] { "Identification" }, parameterization.OverviewStackLayout.Children.Select(tile => ((Classes.GenericParameterization.Models.ParameterMenuDto)tile.BindingContext).Name));
+    }
+
+    // The TCC cockpit's Read from Device, then its slide menu's diagnosis: the IODD's diagnosis menu shows the device status
+    // the simulated device holds, 0, by its text in the IODD standard definitions.
+    [Fact]
+    public void TccCockpitDiagnosisShowsTheDeviceStatusReadFromTheDevice()
+    {
+      var cockpit = OpenTccCockpit();
+      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, "read_from_device.png"));
+      Until(() => PopupNavigation.Instance.PopupStack.Count > 0);
+      Until(() => PopupNavigation.Instance.PopupStack.Count == 0 && cockpit.CarouselPages.Count == 3, 30);
+      Run(() => AppUiTests.Tap(cockpit.HamburgerSlideMenu, Menu.Cockpit + "/2"));
+
+      Assert.Equal(2, cockpit.Position);
+      var texts = ParameterizationTests.Tree(cockpit.CarouselPages[2]).OfType<Label>().Select(label => label.Text).ToList();
+      Assert.Equal("Device is operating properly", texts[texts.IndexOf("Device status") + 1]);
     }
 
     // From a port's cockpit the slide menu's breadcrumb offers the master overview, the adapter and the ports that hold a device;

@@ -152,7 +152,7 @@ namespace DrateMex.Tests
       return (ParameterizationJSONUIPageModel)navigation.CurrentPage.BindingContext;
     }
 
-    static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+    internal static IEnumerable<Element> Tree(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
     internal static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(view);
 
