@@ -237,6 +237,15 @@ namespace DrateMex.Tests
       // The read's end makes the device's values anew, and closes its dialog (a write before would share its reader).
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != template && OnOff()?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
 
+      // The page asks the device for its switch every 5 s (command id 125) and shows its answer: the change and the write
+      // follow an answer the page has shown, so that the next one comes after the write has taken the change.
+      var answers = 0;
+      EventHandler<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs> onAnswer = (sender, e) => answers += e.CommandId == 125 ? 1 : 0;
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived += onAnswer;
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => answers > 0, TimeSpan.FromSeconds(10)));
+      PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived -= onAnswer;
+      Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+
       var read = provider.GetDeviceDto();
       OnOff().NewValue = "1";
       model.OnWriteToDeviceClicked();

@@ -76,7 +76,7 @@ namespace DrateMex.Tests
       });
 
     // No IoT-Core request waits or is in flight: the last one is answered.
-    static bool QueueIdle() =>
+    internal static bool QueueIdle() =>
       typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null
       && ((System.Collections.ICollection)typeof(QueueProcessor).GetField("_queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance)).Count == 0;
 

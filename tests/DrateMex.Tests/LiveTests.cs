@@ -22,7 +22,6 @@ using MockApiClientLib;
 using MockApiClientLib.ClientMasterConfig;
 using PlugCommandApi.Classes.Enums;
 using PlugCommandApi.Enums;
-using PlugCommandApi.Queuing;
 using IoLinkSimulator.Models.ClientMasterConfig;
 using Plugin.CrossBluetooth;
 using Rg.Plugins.Popup.Services;
@@ -63,8 +62,7 @@ namespace DrateMex.Tests
       if (CrossBluetooth.UseMock)
       {
         // The unsubscriptions the cockpit sent as it closed are answered before the mock goes.
-        var inFlight = typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance);
-        Until(() => inFlight.GetValue(QueueProcessor.Instance) == null);
+        Until(ConnectTests.QueueIdle);
         MockApiClient.Instance.DisconnectApiClient();
         Until(() => !MockApiClient.Instance.IsClientInitialized);
       }

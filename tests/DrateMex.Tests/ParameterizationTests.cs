@@ -77,6 +77,8 @@ namespace DrateMex.Tests
       Run(() => PopupNavigation.Instance.PopAllAsync(false));
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
+      // The unsubscriptions the cockpit sent as it closed are answered before the mock goes (a next test may stop its client).
+      Until(ConnectTests.QueueIdle);
       ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Clear();
       // The template read's parameters, from which the next SSC cockpit would take its own.
       Template.Clean();

@@ -274,8 +274,15 @@ namespace MockApiClientLib
             // The update callback stays active until the unsubscribe reply arrives;
             // UnsubscribeFromProcessValuesResponse then clears it.
             ProcessValueUnsubscribeCallback = unsubscribeProcessDataCallback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("UnsubscribeFromProcessValues", MasterId);
+            try
+            {
+                if (Connection?.State == HubConnectionState.Connected)
+                    await Connection.InvokeAsync("UnsubscribeFromProcessValues", MasterId);
+            }
+            catch (Exception)
+            {
+                // The connection is being stopped (DisconnectApiClient): no reply comes, as when it is not Connected.
+            }
         }
 
         /// <summary>
