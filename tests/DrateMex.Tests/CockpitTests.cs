@@ -184,6 +184,8 @@ namespace DrateMex.Tests
       Run(() => navigation.PushAsync(overview));
       Assert.Equal("10", ParameterizationBasePageModel.BindingModels[1].SSCValue);
       Run(() => overviewModel.NavigateToConfigureCommand.Execute(overviewModel.ParamMockDataModels[0]));
+      // The overview shows its wait popup first, then opens the carousel.
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => navigation.CurrentPage.BindingContext is ParameterizationCarouselPageModel, TimeSpan.FromSeconds(10)));
       var carousel = (ParameterizationCarouselPageModel)navigation.CurrentPage.BindingContext;
       return (overview, carousel, (POC_Area.Pages.ConfigureSSCPage)carousel.ParameterizationPages[1]);
     }
