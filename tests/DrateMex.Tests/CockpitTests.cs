@@ -174,9 +174,8 @@ namespace DrateMex.Tests
     // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
     (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
     {
-      // The status (index 36: a standard variable, which the IODD only refers to) and SSC 1 at 10 degrees (index 64); the rest
-      // as the device's IODD gives it.
-      ConnectSimulatedDevice(2, 595, (36, "00"), (64, "000A0000"));
+      // SSC 1 at 10 degrees (index 64); the rest as the device's IODD and the service (its status, index 36: 0) give it.
+      ConnectSimulatedDevice(2, 595, (64, "000A0000"));
       var overview = (POC_Area.Pages.ParameterizationPage)FreshPageModelResolver.ResolvePageModel<ParameterizationPageModel>();
       var overviewModel = (ParameterizationPageModel)overview.BindingContext;
       overviewModel.StartReadingParameterValues();
