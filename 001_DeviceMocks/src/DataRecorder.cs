@@ -57,6 +57,7 @@ namespace DeviceMocks
                 {
                     var data = CommandList.FirstOrDefault(x => x.CID == jsonObj.Value<int>("cid"));
                     var value = jsonObj["data"].Value<string>("value");
+                    if (CommandList.Any(x => x.CID == jsonObj.Value<int>("cid")))
                     DeviceMockJson.IoLinkParameters.Add(new IoLinkParmeter()
                     {
                         Index = data.index,
