@@ -71,7 +71,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries
                 }
                 deviceEntries.AddRange(pData.deviceEntries);
             }
-            return false; 
+            return true; 
         }
 
 
