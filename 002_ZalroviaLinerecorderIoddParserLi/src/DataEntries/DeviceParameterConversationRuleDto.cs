@@ -224,7 +224,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
             foreach (DeviceParameterMenuDto menu in allMenus) {
                 DeviceParameterConversationRuleDto conversationRule
                     = menu.getConversationRuleForParameter(targetParameter);
-                isParameterShown = menu.isParameterShown(targetParameter);
+                isParameterShown = isParameterShown | menu.isParameterShown(targetParameter);
                 if (conversationRule != null) {
                     result.Add(conversationRule);
                     if (returnFirstMatch) {
