@@ -173,6 +173,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
             DefaultValue = bean.DefaultValue;
             PartOfArray = bean.PartOfArray;
             DataType = bean.DataType;
+            Value = bean.Value;
         }
 
         /// <summary>
