@@ -195,8 +195,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries {
             if (MinValue != null) {
                 if (MaxValue != null) {
                     //add value range text to Format description string
-                    return MinValueFormat + ((!string.IsNullOrEmpty(Unit)) ? " "+Unit : "") + " ... " 
-                        + MaxValueFormat + ((!string.IsNullOrEmpty(Unit)) ? " " + Unit : "");
+                    return MinValueFormat + ((!string.IsNullOrEmpty(Unit) && (MinValueFormat == null || !MinValueFormat.EndsWith(" " + Unit))) ? " "+Unit : "") + " ... " 
+                        + MaxValueFormat + ((!string.IsNullOrEmpty(Unit) && (MaxValueFormat == null || !MaxValueFormat.EndsWith(" " + Unit))) ? " " + Unit : "");
                 }
             }
             return null;
