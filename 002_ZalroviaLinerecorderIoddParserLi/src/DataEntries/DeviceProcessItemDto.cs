@@ -266,6 +266,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.DataEntries
                     return isEqual;
                 }
 
+                if (this.ValueRanges.Count != obj.ValueRanges.Count)
+                {
+                    return false;
+                }
+
                 int i = 0;
                 foreach (DeviceProcessItemsValueRangeDto item in this.ValueRanges)
                 {
