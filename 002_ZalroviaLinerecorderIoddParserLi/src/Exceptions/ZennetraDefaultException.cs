@@ -11,17 +11,18 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.Exceptions
 
         public ZennetraDefaultException() { WriteToLog = true; }
 
-        public ZennetraDefaultException(BackendErrorCode eCode) { Code = eCode; }
+        public ZennetraDefaultException(BackendErrorCode eCode) { Code = eCode; WriteToLog = true; }
 
         public ZennetraDefaultException(BackendErrorCode eCode, bool writeToLog){
             Code = eCode;
             WriteToLog = writeToLog;
         }
 
-        public ZennetraDefaultException(BackendErrorCode eCode, string sMessage) : base(sMessage) { Code = eCode; }
+        public ZennetraDefaultException(BackendErrorCode eCode, string sMessage) : base(sMessage) { Code = eCode; WriteToLog = true; }
 
         public ZennetraDefaultException(BackendErrorCode eCode, string sMessage, Exception oInnerException) : base(sMessage, oInnerException){
             Code = eCode;
+            WriteToLog = true;
         }
 
         public override string ToString()
