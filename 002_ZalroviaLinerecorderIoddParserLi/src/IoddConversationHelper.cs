@@ -271,8 +271,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
 
             TimeSpan timeSpan = dateTime - baseTime;
 
-            double secondsBeforePoint = Math.Round(timeSpan.TotalSeconds, 0);
-            double secondsAfterPoint = Math.Round(timeSpan.TotalSeconds % 1 / precision, 3, MidpointRounding.AwayFromZero);
+            double secondsBeforePoint = Math.Floor(timeSpan.TotalSeconds);
+            double secondsAfterPoint = Math.Round(timeSpan.TotalSeconds % 1 / precision, 0, MidpointRounding.AwayFromZero);
             string valueBeforePointHex = DoubleToHex(secondsBeforePoint, 8);
             string valueAfterPointHex = DoubleToHex(secondsAfterPoint, 8);
 
@@ -289,7 +289,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
             double precision = 1000 / maxUInt32;
 
             TimeSpan timeSpan = System.Xml.XmlConvert.ToTimeSpan(dateValue);
-            string valueBeforePointHex = timeSpan.Seconds.ToString("X8");
+            string valueBeforePointHex = ((int)timeSpan.TotalSeconds).ToString("X8");
             string valueAfterPointHex = ((uint)((Math.Abs((double)timeSpan.Milliseconds)) / precision)).ToString("X8");
 
             return valueBeforePointHex + valueAfterPointHex;
@@ -450,7 +450,13 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                 timeValueBeforePoint = Math.Abs(timeValueBeforePoint);
             }
 
-            var.Value = string.Format("{0}PT{1}.{2}S", mPostfix, timeValueBeforePoint, itemsAfterPoint);
+            if (itemsAfterPoint >= 1000)
+            {
+                itemsAfterPoint -= 1000;
+                timeValueBeforePoint++;
+            }
+
+            var.Value = string.Format("{0}PT{1}.{2:D3}S", mPostfix, timeValueBeforePoint, itemsAfterPoint);
         }
 
         public static void doTimespanConvert_1_1(DeviceParameterDto var, string hexValue)
@@ -612,14 +618,25 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                     }
                     else if (var.DataType.Equals("TimeSpanT"))
                     {
+                        string hexCharArray;
                         if (parser.isIoddVersion1_0())
                         {
-                            return convertFromTimespan_1_0_ToHex(var.Value);
+                            hexCharArray = convertFromTimespan_1_0_ToHex(var.Value);
                         }
                         else
                         {
-                            return convertFromTimespan_1_1_ToHex(var.Value);
+                            hexCharArray = convertFromTimespan_1_1_ToHex(var.Value);
                         }
+                        if (allForParameterIndex.Count == 1)
+                        {
+                            return hexCharArray;
+                        }
+                        BigInteger partFinal = ParseHexToBigIntPositive(hexCharArray);
+                        if (var.BitOffset != null)
+                        {
+                            partFinal = partFinal << (int)var.BitOffset;
+                        }
+                        final += partFinal;
                     }
                     else if (var.DataType.Equals("OctetStringT"))
                     {

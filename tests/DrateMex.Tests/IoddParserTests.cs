@@ -99,6 +99,20 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void TimeAndTimeSpanValuesConvertToHexAndBack()
+    {
+      // A 1.0 time span keeps its minutes, and its milliseconds below 100 read back as such.
+      Assert.Equal("0000005A80000000", IoddConversationHelper.convertFromTimespan_1_0_ToHex("PT90.5S"));
+      var span = new DeviceParameterDto();
+      IoddConversationHelper.doTimespanConvert_1_0(span, "000000010147AE14");
+      Assert.Equal("PT1.005S", span.Value);
+      // A time with a fraction of a second is written as plain hex and reads back the same.
+      var time = new DeviceParameterDto();
+      IoddConversationHelper.doTimeConvert(time, IoddConversationHelper.convertFromTimeToHex("2020-01-01T00:00:00.500"));
+      Assert.Equal("2020-01-01T00:00:00.500", time.Value);
+    }
+
+    [Fact]
     public void ProcessDataItemsAndDecodedValues()
     {
       var processItems = Open().GetIoddServiceProcessItems();
