@@ -72,7 +72,15 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
 
                     System.Threading.Interlocked.CompareExchange(ref mIoddFilesManager, new IoddFilesManager(logger), null);
 
-                    mIoddFilesManager.IoddDirectory = configuration.IoddPath;
+                    try
+                    {
+                        mIoddFilesManager.IoddDirectory = configuration.IoddPath;
+                    }
+                    catch
+                    {
+                        mIoddFilesManager = null;
+                        throw;
+                    }
 
                 }
             }
@@ -147,6 +155,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             }
             catch (IoddOnlineUpdateNoInternetException e)
             {
+                Directory.Delete(tmpDir, true);
                 throw e;
             }
             catch (Exception e)
@@ -285,6 +294,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
 				{
 					// add it to the unit list:
 					sm_cStandardUnitFiles.Add(file);
+					continue;
 				}
 
                 //If this file is an update for a device file, continue with next file
@@ -381,7 +391,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             if (file == null || !file.Exists) return false;
 
 			//If file is not an XML, it cannot be an iodd, contine with next file
-			if (!file.Name.EndsWith(".xml")) return false;
+			if (!file.Name.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) return false;
 
 			// check if it's a unit or standard definition file:
 			if (file.Name.ToLower(CultureInfo.InvariantCulture).Contains("unit") && (IoddStandardDefinition.isUnitFile(file)))
@@ -628,7 +638,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 // Call the parser to get other information
                 IoddParser parser = IoddParser.GetInstance(null, deviceId, vendorId, locale);
                 string vendorName = vendorList.GetVendorNameByVendorId(vendorId);
-                if (vendorName == null && !dictonaryVendorNameForVendorIdUnknown.TryGetValue(vendorId, out vendorName))
+                if (vendorName == null && !TryGetValueLocked(dictonaryVendorNameForVendorIdUnknown, vendorId, out vendorName))
                 {
                     // VendorList doesn't contain the current iodd vendor we need to get the information of vendor name out of iodd file
                     vendorName = parser.getVendorName();
@@ -642,7 +652,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 // Device Family can be used for duplicated removing, but not in all cases -> we need the first here!
                 string keyForDeviceFamilyDictonary = vendorId + ":" + deviceId;
                 string deviceFamily;
-                if (!deviceFamilyNameForVendorIdAndDeviceId.TryGetValue(keyForDeviceFamilyDictonary, out deviceFamily))
+                if (!TryGetValueLocked(deviceFamilyNameForVendorIdAndDeviceId, keyForDeviceFamilyDictonary, out deviceFamily))
                 {
                     deviceFamily = parser.getDeviceFamilyLocalized();
                     lock (deviceFamilyNameForVendorIdAndDeviceId)
@@ -670,7 +680,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 {
                     var specVersion = parser.getIoddVersion();
                     var fileVersion = parser.getFileVersion();
-                    var releaseDate = parser.getReleaseDateAsDate().Value;
+                    var releaseDate = parser.getReleaseDateAsDate() ?? entry.IoddMainFile.ReleaseDate;
                     var definitionInfo = new IoddDefinitionInfoDto(entry.IoddMainFile.FileInfo.DirectoryName,
                                                     entry.IoddMainFile.FileInfo.Name,
                                                     specVersion,
@@ -691,6 +701,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             });
 
             return ioddInformations;
+        }
+
+        private static bool TryGetValueLocked(Dictionary<string, string> dictionary, string key, out string value)
+        {
+            lock (dictionary)
+            {
+                return dictionary.TryGetValue(key, out value);
+            }
         }
 
         public Boolean RemoveIoddFromCatalog(List<IoddDeviceShortInfoDto> ioddDeviceList)
@@ -873,7 +891,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 if (result2 != null) {
                     InstallIoddFilesWithFinder(result2);
                 }
-                return Convert.ToBase64String(File.ReadAllBytes(vendorDeviceIoddLookup.GetIoddFileEntry(vendorId, deviceId).IoddMainFile.FileInfo.FullName)); ;
+                var installedEntry = vendorDeviceIoddLookup.GetIoddFileEntry(vendorId, deviceId);
+                return installedEntry != null ? Convert.ToBase64String(File.ReadAllBytes(installedEntry.IoddMainFile.FileInfo.FullName)) : null;
             }
         }
         #endregion
