@@ -206,7 +206,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                     DeviceParameterDto bean = ioddParser.getBean(item);
                     string value = bean.Value;
 
-                    if ("Float32T".Equals(bean.DataType))
+                    if (value != null && "Float32T".Equals(bean.DataType))
                     {
                         value = value.Replace(",", ".");
                     }
@@ -303,7 +303,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                     DeviceParameterDto bean = ioddParser.getBean(item);
                     string value = bean.Value;
 
-                    if ("Float32T".Equals(bean.DataType))
+                    if (value != null && "Float32T".Equals(bean.DataType))
                     {
                         value = value.Replace(",", ".");
                     }
@@ -416,7 +416,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 return;
             }
 
-            if ("OctetStringT".Equals(currentValue.DataType))
+            if ("OctetStringT".Equals(currentValue.DataType) && editEntry.MaxValue != null)
             {
                 var bitLength = editEntry.MaxValue;
                 DataTypeOctetStringT dts = new DataTypeOctetStringT(Convert.ToInt32(bitLength.Value).ToString());
