@@ -108,7 +108,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             try
             {
                 Version vDoc = new Version(versionDoc);
-                Version vRef = new Version(SUPPORTED_MIN_VERSION_LR4_IODDPLUGIN);
+                Version vRef = new Version(SUPPORTED_MIN_VERSION_LR5_IODDPLUGIN);
 
                 if (vDoc.CompareTo(vRef) >= 0)
                 {
@@ -383,7 +383,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             oParameterFileHeader.loParameters = loDpmd;
             oParameterFileHeader.loParameterEditEntries = generateEditEntriesFromParameters(oParameterFileHeader.loParameters, vendorId_Doc, deviceId_Doc, productId_Doc, ci);
 
-            navPath = strNavPathDevice + "/none:Device/none:Devices/";
+            navPath = strNavPathDevice + "/none:Device/none:Devices";
             if (nav.Select(navPath + "/none:Device", XmlNamespaceMan).Count > 0)
             {
                 oParameterFileHeader.bGateway = true;
@@ -535,7 +535,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 if (nav_child_dev.Current.Select("none:Devices/none:Device", XmlNamespaceMan).Count > 0)
                 {
                     oParameterFileHeader.bGateway = true;
-                    addSubDevices(sBaseAddress + "/none:Device/none:Devices/", ci, oParameterFileHeader);
+                    addSubDevices(sBaseAddress + "/none:Device[" + nav_child_dev.CurrentPosition + "]/none:Devices", ci, oParameterFileHeader);
                 }
 
                 oContentFile.subDevices.Add(oParameterFileHeader);
