@@ -89,6 +89,26 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
                 return VendorId.Equals(vendorId) && DeviceId.Equals(deviceId);
             }
 
+            public override bool Equals(object obj)
+            {
+                IoddId other = obj as IoddId;
+                return other != null && object.Equals(VendorId, other.VendorId) && object.Equals(DeviceId, other.DeviceId)
+                    && object.Equals(IoLinkRev, other.IoLinkRev) && object.Equals(FileVersion, other.FileVersion);
+            }
+
+            public override int GetHashCode()
+            {
+                unchecked
+                {
+                    int hash = 17;
+                    hash = hash * 31 + (VendorId != null ? VendorId.GetHashCode() : 0);
+                    hash = hash * 31 + (DeviceId != null ? DeviceId.GetHashCode() : 0);
+                    hash = hash * 31 + (IoLinkRev != null ? IoLinkRev.GetHashCode() : 0);
+                    hash = hash * 31 + (FileVersion != null ? FileVersion.GetHashCode() : 0);
+                    return hash;
+                }
+            }
+
         }
 
         public static string IODD_FINDER_REQUEST_HEADER_KEY = "X-API-KEY";
@@ -118,7 +138,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
                         ioddQueryMap[iquery] = ioddXmlPath;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { return false; }
 
                 return true;
             }
@@ -129,9 +149,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
 
         private string DownloadNExtractToIoddXmlPath(IoddId iquery1, string zipSource)
         {
-            string url = urlmaker.GenerateUrl(iquery1);
-            var downloadedFile = dh.downloadFile(url, zipSource, iquery1);
-
             if (Convert.ToInt32(iquery1.DeviceId) < 1
                 || Convert.ToInt32(iquery1.VendorId) < 1
                 || Convert.ToDouble(iquery1.IoLinkRev.ToString()) < 1)
@@ -139,6 +156,9 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
 
                 throw new IoddArchiveDownloadException("Download Failure: Invalid URL");
             }
+
+            string url = urlmaker.GenerateUrl(iquery1);
+            var downloadedFile = dh.downloadFile(url, zipSource, iquery1);
 
             return downloadedFile.FullName;
         }
