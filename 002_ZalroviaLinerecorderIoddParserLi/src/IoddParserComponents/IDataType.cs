@@ -46,9 +46,9 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents {
                 case "BooleanT":
                     return new DataTypeBooleanT();
                 case "StringT":
-                    return new DataTypeStringT(bitlength != null ? bitlength.Value.ToString() : null, DataTypeStringT.ATTRIBUTE_ENCODING_UTF8);
+                    return bitlength != null ? new DataTypeStringT(bitlength.Value.ToString(), DataTypeStringT.ATTRIBUTE_ENCODING_UTF8) : null;
                 case "OctetStringT":
-                    return new DataTypeOctetStringT(bitlength != null ? bitlength.Value.ToString() : null);
+                    return bitlength != null ? new DataTypeOctetStringT(bitlength.Value.ToString()) : null;
                 case "TimeT":
                     return new DataTypeTimeT();
                 case "TimeSpanT":
