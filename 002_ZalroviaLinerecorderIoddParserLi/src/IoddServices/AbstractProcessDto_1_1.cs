@@ -202,8 +202,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 else if (absObject is Float32ValueT float32Value)
                 {
                     DeviceProcessItemsValueRangeDto beanRange = new DeviceProcessItemsValueRangeDto();
-                    beanRange.Max = System.Convert.ToDouble(float32Value.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    beanRange.Min = System.Convert.ToDouble(float32Value.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    beanRange.Max = System.Convert.ToDouble(float32Value.value.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
+                    beanRange.Min = System.Convert.ToDouble(float32Value.value.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
                     if (float32Value.Name != null)
                     {
                         beanRange.TextId = float32Value.Name.textId;
@@ -214,8 +214,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 else if (absObject is Float32ValueRangeT float32ValueRagneT)
                 {
                     DeviceProcessItemsValueRangeDto beanRange = new DeviceProcessItemsValueRangeDto();
-                    beanRange.Max = System.Convert.ToDouble(float32ValueRagneT.upperValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    beanRange.Min = System.Convert.ToDouble(float32ValueRagneT.lowerValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    beanRange.Max = System.Convert.ToDouble(float32ValueRagneT.upperValue.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
+                    beanRange.Min = System.Convert.ToDouble(float32ValueRagneT.lowerValue.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
                     if (float32ValueRagneT.Name != null)
                     {
                         beanRange.TextId = float32ValueRagneT.Name.textId;
