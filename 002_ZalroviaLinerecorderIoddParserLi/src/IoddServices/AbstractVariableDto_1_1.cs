@@ -1062,11 +1062,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             if (paramDefault != null && eventList.TryGetValue((int)paramDefault, out ioddEventDto))
             {
                 pDeviceParameterDto.DefaultValue = ioddEventDto.NameTranslated;
-                editField = ioddEventDto.NameTranslated;
+                if (paramValue == null || !eventList.ContainsKey((int)paramValue))
+                {
+                    editField = ioddEventDto.NameTranslated;
 
-                cb = new ComboboxStringListDto();
-                cb.add(paramDefault.ToString(), ioddEventDto.NameTranslated);
-                cb.select(paramDefault.ToString());
+                    cb = new ComboboxStringListDto();
+                    cb.add(paramDefault.ToString(), ioddEventDto.NameTranslated);
+                    cb.select(paramDefault.ToString());
+                }
             }
 
             return cb;
@@ -1179,7 +1182,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         buttonDto.name = mIoddDeviceDto.getLocalizedText(locale, name);
                         if (!String.IsNullOrEmpty(variableDto.getDescriptionId()))
                         {
-                            buttonDto.description = mIoddDeviceDto.getLocalizedText(locale, name);
+                            buttonDto.description = mIoddDeviceDto.getLocalizedText(locale, variableDto.getDescriptionId());
                         }
 
                         return buttonDto;
@@ -1202,7 +1205,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     buttonDto = new ButtonValueDto();
                     buttonDto.buttonValue = buttonValue;
                     buttonDto.diplayFormat = DISPLAYFORMAT_BUTTON;
-                    buttonDto.name = mIoddDeviceDto.getLocalizedText(locale, datatypeDto.getButtonName(buttonValue));
+                    buttonDto.name = mIoddDeviceDto.getLocalizedText(locale, datatypeDto != null ? datatypeDto.getButtonName(buttonValue) : mIoddDeviceDto.getVariablePerId(PARAMETER_ID_SYSTEMCOMMAND).getSystemValueButtonName(buttonValue));
                     return buttonDto;
                 }
             }
