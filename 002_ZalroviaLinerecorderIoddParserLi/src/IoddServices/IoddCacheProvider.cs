@@ -192,12 +192,15 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             Stream fileStream = new MemoryStream(Encoding.UTF8.GetBytes(pXmlContent as string));
 
-            //try versions, the first one is correct or null
-            IoddDeviceDto_1_1 ioddDeviceDto_1_1 = loadIodd_1_1(fileStream, "", "", mySerializer_1_1, pForceSwitch);
-            if (ioddDeviceDto_1_1 == null)
+            lock (ioddCacheMap)
             {
-                fileStream.Seek(0, SeekOrigin.Begin);
-                loadIodd_1_0(fileStream, "", "", mySerializer_1_0_1, pForceSwitch);
+                //try versions, the first one is correct or null
+                IoddDeviceDto_1_1 ioddDeviceDto_1_1 = loadIodd_1_1(fileStream, "", "", mySerializer_1_1, pForceSwitch);
+                if (ioddDeviceDto_1_1 == null)
+                {
+                    fileStream.Seek(0, SeekOrigin.Begin);
+                    loadIodd_1_0(fileStream, "", "", mySerializer_1_0_1, pForceSwitch);
+                }
             }
         }
 
@@ -211,12 +214,15 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             Stream fileStream = new MemoryStream(pXmlContent);
 
-            //try versions, the first one is correct or null
-            IoddDeviceDto_1_1 ioddDeviceDto_1_1 = loadIodd_1_1(fileStream, "", "", mySerializer_1_1, pForceSwitch);
-            if (ioddDeviceDto_1_1 == null)
+            lock (ioddCacheMap)
             {
-                fileStream.Seek(0, SeekOrigin.Begin);
-                loadIodd_1_0(fileStream, "", "", mySerializer_1_0_1, pForceSwitch);
+                //try versions, the first one is correct or null
+                IoddDeviceDto_1_1 ioddDeviceDto_1_1 = loadIodd_1_1(fileStream, "", "", mySerializer_1_1, pForceSwitch);
+                if (ioddDeviceDto_1_1 == null)
+                {
+                    fileStream.Seek(0, SeekOrigin.Begin);
+                    loadIodd_1_0(fileStream, "", "", mySerializer_1_0_1, pForceSwitch);
+                }
             }
         }
 
@@ -398,6 +404,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             }
             catch (Exception _e)
             {
+                _logger.LogError(_e, "ERROR loadIodd_1_1 failed: " + directoryName + "-" + fileName + ".");
                 return null;
             }
 
@@ -487,6 +494,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             }
             catch (Exception _e)
             {
+                _logger.LogError(_e, "ERROR loadIodd_1_0 failed: " + directoryName + "-" + fileName + ".");
                 return null;
             }
 
@@ -578,6 +586,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     if (vdil != null)
                     {
                         FileInfo fileInfo = vdil.IoddMainFile.FileInfo;
+                        lock (ioddCacheMap)
                         using (Stream fileStream = IoddFileStreamProvider.GetIoddFileStream(fileInfo))
                         {
                             //try versions, the first one is correct or null
