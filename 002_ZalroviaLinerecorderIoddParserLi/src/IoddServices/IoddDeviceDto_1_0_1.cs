@@ -48,6 +48,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         private MenuDataTransformer_1_0_1 mMenuDataTransformer;
 
         private Dictionary<string, Dictionary<string, string>> mLanguageKey = new Dictionary<string, Dictionary<string, string>>();
+        private HashSet<string> mLoadedLanguages = new HashSet<string>();
 
         /**
          * Constructor.
@@ -420,11 +421,13 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
         private void loadLanguage(string langkey)
         {
+            lock (mLoadedLanguages)
+            {
 
-            // If the primary language match, no extra load is
+            // If the language is already loaded, no extra load is
             // necessary.
             //
-            if (mLanguageKey.ContainsKey(langkey.ToLower(CultureInfo.InvariantCulture)))
+            if (mLoadedLanguages.Contains(langkey.ToLower(CultureInfo.InvariantCulture)))
             {
                 return;
             }
@@ -445,14 +448,18 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 foreach (IoddStandardObjects_1_0_1.TextDefinitionT lTextDefinition in lLanguage.Text)
                 {
-                    lTextDictionary.Add(lTextDefinition.id, lTextDefinition.value);
+                    if (!lTextDictionary.ContainsKey(lTextDefinition.id))
+                    {
+                        lTextDictionary.Add(lTextDefinition.id, lTextDefinition.value);
+                    }
                 }
             }
 
 
             this.LoadLanguageFile(langkey, lTextDictionary);
 
-
+            mLoadedLanguages.Add(langkey.ToLower(CultureInfo.InvariantCulture));
+            }
         }
 
         /**
@@ -793,7 +800,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
             if (this.mLanguageKey.ContainsKey(pLanguageKey.ToLower(CultureInfo.InvariantCulture)))
             {
-                foreach (string iE in this.mLanguageKey[pLanguageKey].Keys)
+                foreach (string iE in this.mLanguageKey[pLanguageKey.ToLower(CultureInfo.InvariantCulture)].Keys)
                 {
                     mLanguageKeysReturn.Add(iE);
                 }
@@ -1010,7 +1017,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 try
                 {
-                    return (int)this.mProcessData.Values.Max(x => x.ProcessDataIn.bitLength);
+                    return (int)this.mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
                 }
                 catch
                 {
@@ -1033,7 +1040,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 foreach (string lIdent in mStandardVariableDict.Keys)
                 {
                     IODDStandardVariableT lVariable = mStandardVariableDict[lIdent];
-                    if (lVariable.index == parameterIndex)
+                    if (lVariable.index == parameterIndex && mRefVariablen.ContainsKey(lVariable.id))
                     {
                         VariableDto_1_0_1 lVariableDto = new VariableDto_1_0_1(this, lVariable, mRefVariablen[lVariable.id]);
                         return lVariableDto.getVariableBitLength();
@@ -1468,7 +1475,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
 
             this.loadLanguage(locale);
-            return this.mLanguageKey[locale].ToDictionary(entry => entry.Key, entry => entry.Value);
+            return this.mLanguageKey[locale.ToLower(CultureInfo.InvariantCulture)].ToDictionary(entry => entry.Key, entry => entry.Value);
 
         }
     }
