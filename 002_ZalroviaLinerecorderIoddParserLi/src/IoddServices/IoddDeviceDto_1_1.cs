@@ -37,6 +37,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 		private MenuDataHelper mMenu = new MenuDataHelper();
 		private Dictionary<String, Dictionary<string, string>> mLanguageKey = new Dictionary<string, Dictionary<string, string>>();
+		private HashSet<string> mLoadedLanguages = new HashSet<string>();
 		private IDictionary<String, UnitCollectionTUnit> mUnitCollectionMap;
 
 		private object initializeLock = new object();
@@ -379,34 +380,41 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 		private void loadLanguage(string langkey)
 		{
-			if (mLanguageKey.ContainsKey(langkey))
+			lock (mLanguageKey)
 			{
-				return;
-			}
-
-			// load standard texts
-			IoddCacheProvider.getInstance().LoadStandardDefinitionTranslation_1_1(langkey);
-
-			// Create new language dictionary using key
-			Dictionary<string, string> keyDictionary = getLanguageDict(langkey);
-
-			IoddStandardObjects_1_1.LanguageT language = mStandardDefinition.ExternalTextCollection.Language.FirstOrDefault(item => item.lang == langkey);
-
-			if (language == null)
-			{
-				language = mStandardDefinition.ExternalTextCollection.PrimaryLanguage;   //fallback to primary language
-			}
-
-			if (language != null)
-			{
-				foreach (IoddStandardObjects_1_1.TextDefinitionT textItem in language.Items)
+				if (mLoadedLanguages.Contains(langkey.ToLower(CultureInfo.InvariantCulture)))
 				{
-					keyDictionary.Add(textItem.id, textItem.value);
+					return;
 				}
+
+				// load standard texts
+				IoddCacheProvider.getInstance().LoadStandardDefinitionTranslation_1_1(langkey);
+
+				// Create new language dictionary using key
+				Dictionary<string, string> keyDictionary = getLanguageDict(langkey);
+
+				IoddStandardObjects_1_1.LanguageT language = mStandardDefinition.ExternalTextCollection.Language.FirstOrDefault(item => item.lang == langkey);
+
+				if (language == null)
+				{
+					language = mStandardDefinition.ExternalTextCollection.PrimaryLanguage;   //fallback to primary language
+				}
+
+				if (language != null)
+				{
+					foreach (IoddStandardObjects_1_1.TextDefinitionT textItem in language.Items)
+					{
+						if (!keyDictionary.ContainsKey(textItem.id))
+						{
+							keyDictionary.Add(textItem.id, textItem.value);
+						}
+					}
+				}
+
+
+				LoadLanguageFile(langkey, keyDictionary);
+				mLoadedLanguages.Add(langkey.ToLower(CultureInfo.InvariantCulture));
 			}
-
-
-			LoadLanguageFile(langkey, keyDictionary);
 		}
 
 		private void LoadLanguageFile(string langkey, Dictionary<string, string> textDictionary)
@@ -871,7 +879,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 try
                 {
-                    return (int)mProcessData.Values.Max(x => x.ProcessDataIn.bitLength);
+                    return (int)mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
                 }
                 catch
                 {
@@ -892,7 +900,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 foreach (String key in mStandardVariableDict.Keys)
                 {
                     IODDStandardVariableT variable = mStandardVariableDict[key];
-                    if (variable.index == parameterIndex)
+                    if (variable.index == parameterIndex && mRefVariablen.ContainsKey(variable.id))
                     {
                         VariableDto_1_1 varDto = new VariableDto_1_1(this, variable, mRefVariablen[variable.id]);
                         return varDto.getVariableBitLength();
@@ -1023,7 +1031,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             }
             else if (errorCodeType.Equals("129"))
             {
-                ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType;
+                ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection != null ? mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType : null;
                 if (error129TArray != null)
                 {
                     foreach (ErrorType129T error129T in error129TArray)
@@ -1068,7 +1076,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             }
             else if (errorCode.Equals("129"))
             {
-                ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType;
+                ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection != null ? mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType : null;
                 if (error129TArray != null)
                 {
                     foreach (ErrorType129T error129T in error129TArray)
