@@ -410,10 +410,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             foreach (DeviceParameterDto p in variableDto.getDeviceParameter())
             {
-                if ((p.DefaultValue == null || !p.DefaultValue.Equals(buttonValue)) &&
-                    (!conversationRule.SubIndex.HasValue ||
-                     p.ParamSubIndex != conversationRule.SubIndex) &&
-                    variableDto.getEnums(p.ParamSubIndex).Find(cb => cb.Key == buttonValue) == null)
+                if ((conversationRule.SubIndex.HasValue &&
+                     p.ParamSubIndex != conversationRule.SubIndex) ||
+                    (!conversationRule.SubIndex.HasValue &&
+                     (p.DefaultValue == null || !p.DefaultValue.Equals(buttonValue)) &&
+                     variableDto.getEnums(p.ParamSubIndex).Find(cb => cb.Key == buttonValue) == null))
                 {
                     continue;
                 }
