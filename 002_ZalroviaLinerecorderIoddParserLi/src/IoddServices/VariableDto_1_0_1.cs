@@ -252,7 +252,16 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         {
                             if (lRecordItem.subindex == lDeviceParameterDto.getDeviceParameter().ParamSubIndex)
                             {
-                                lDeviceParameterDto.getDeviceParameter().DefaultValue = lRecordItem.defaultValue;
+                                if ("true".Equals(lRecordItem.defaultValue, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    lDeviceParameterDto.getDeviceParameter().DefaultValue = "1";
+                                } else if ("false".Equals(lRecordItem.defaultValue, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    lDeviceParameterDto.getDeviceParameter().DefaultValue = "0";
+                                } else
+                                {
+                                    lDeviceParameterDto.getDeviceParameter().DefaultValue = lRecordItem.defaultValue;
+                                }
                                 break;
                             }
                         }
@@ -279,7 +288,15 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
         public Boolean isSubindexAccessSupported()
         {
-            return subindexAccessSupported(mVariable.Item);
+            if (mVariable != null)
+            {
+                return subindexAccessSupported(mVariable.Item);
+            }
+            if (mAbstractVariable != null)
+            {
+                return subindexAccessSupported(mAbstractVariable.Item);
+            }
+            return subindexAccessSupported(mStandardVariable.Item);
         }
 
         public int? getVariableBitLength()
