@@ -271,6 +271,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 			catch (Exception e)
 			{
 				IoddServiceFactory.GetLogger<FileImportHelper>().LogError(e, "FileImportHelper could not copy/overwrite file: " + Path.Combine(targetFolder.FullName, file.Name));
+				throw;
             }
         }
 
@@ -339,6 +340,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 			{
 				// check if the fileversion is correct
 				Version requestedVersion = requestedFile.UpdateIodd.FileVersion;
+				serverSaysMyFileIsNewest = false;
+				theDeviceIsInRequestedList = false;
 				if (updateFile.FileVersion == requestedVersion)
 				{
 					serverSaysMyFileIsNewest = true;
@@ -363,6 +366,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 					{
 						theDeviceIsInRequestedList = true;
 					}
+				}
+				if (serverSaysMyFileIsNewest && theDeviceIsInRequestedList)
+				{
+					return true;
 				}
 			}
 
@@ -435,7 +442,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 					{
 						foreach (IoddDefinitionInfoDto compareFile in unfilteredFileList)
 						{
-							if (newerIodd.DeviceShortInfoList[0].equalsVendorIdAndDeviceId(compareFile.DeviceShortInfoList[0]) && compareFile.isBetterThan(newerIodd))
+							if (compareFile.DeviceShortInfoList.Count > 0 && newerIodd.DeviceShortInfoList[0].equalsVendorIdAndDeviceId(compareFile.DeviceShortInfoList[0]) && compareFile.isBetterThan(newerIodd))
 							{
 								newerIodd = compareFile;
 							}
