@@ -324,27 +324,32 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
             IoddFilesManager ioddFilesMgr = IoddFilesManager.GetInstance();
 
             IODDFinderDownloadHelper helper = new IODDFinderDownloadHelper();
-            List<IoddDefinitionInfoDto> selectedIoddsInfo = helper.getRequestedIoddFilesIODDFinder(selectedIoddDefinitionUpdates);
-            List<IoddDefinitionUpdateDto> selectedIoddDefinitionUpdatesNetwork = new List<IoddDefinitionUpdateDto>();
-            foreach (IoddDefinitionInfoDto infoDto in selectedIoddsInfo)
-            {
-                IoddDefinitionUpdateDto definition = new IoddDefinitionUpdateDto();
-                definition.UpdateIodd = infoDto;
-                definition.InstalledIodd = (ioddFilesMgr.GetInstalledIoddDefinition(infoDto.vendorId, infoDto.DeviceShortInfoList[0].DeviceId));
-                selectedIoddDefinitionUpdatesNetwork.Add(definition);
-            }
-
             List<IoddDefinitionUpdateDto> selectedIoddDefinitionUpdates_install = new List<IoddDefinitionUpdateDto>();
-            foreach (IoddDefinitionUpdateDto item in selectedIoddDefinitionUpdatesNetwork)
+            try
             {
-                List<IoddDefinitionInfoDto> infos = ioddFilesMgr.SwapIoddVersions(item.InstalledIodd, item.UpdateIodd);
-                if (infos.Count > 0)
+                List<IoddDefinitionInfoDto> selectedIoddsInfo = helper.getRequestedIoddFilesIODDFinder(selectedIoddDefinitionUpdates);
+                List<IoddDefinitionUpdateDto> selectedIoddDefinitionUpdatesNetwork = new List<IoddDefinitionUpdateDto>();
+                foreach (IoddDefinitionInfoDto infoDto in selectedIoddsInfo)
                 {
-                    selectedIoddDefinitionUpdates_install.Add(new IoddDefinitionUpdateDto { InstalledIodd = infos[0] });
+                    IoddDefinitionUpdateDto definition = new IoddDefinitionUpdateDto();
+                    definition.UpdateIodd = infoDto;
+                    definition.InstalledIodd = infoDto.DeviceShortInfoList.Count > 0 ? ioddFilesMgr.GetInstalledIoddDefinition(infoDto.vendorId, infoDto.DeviceShortInfoList[0].DeviceId) : null;
+                    selectedIoddDefinitionUpdatesNetwork.Add(definition);
+                }
+
+                foreach (IoddDefinitionUpdateDto item in selectedIoddDefinitionUpdatesNetwork)
+                {
+                    List<IoddDefinitionInfoDto> infos = ioddFilesMgr.SwapIoddVersions(item.InstalledIodd, item.UpdateIodd);
+                    if (infos.Count > 0)
+                    {
+                        selectedIoddDefinitionUpdates_install.Add(new IoddDefinitionUpdateDto { InstalledIodd = infos[0] });
+                    }
                 }
             }
-
-            helper.Cleanup();
+            finally
+            {
+                helper.Cleanup();
+            }
 
             return selectedIoddDefinitionUpdates_install;
         }
@@ -381,7 +386,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                         alreadyLowered = true;
                         item.IoLinkRev = new Version("1.0");
                         url = maker.GenerateUrl(item);
-                        downloadFileIODDFinder(tempDir, url, fileCount, true);
+                        try
+                        {
+                            downloadFileIODDFinder(tempDir, url, fileCount, true);
+                        }
+                        catch (IoddOnlineUpdateIODDDownloadFailureException) when (allowRetry)
+                        {
+                            failedFiles.Add(item);
+                        }
                     }
                     else
                     {
