@@ -70,7 +70,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                     if (headers != null)
                     {
                         var contentDisposition = new ContentDisposition(client.ResponseHeaders["Content-Disposition"]);
-                        resultFile = contentDisposition.FileName;
+                        _logger.LogDebug("IoddOnlineUpdateHelper server file name=" + contentDisposition.FileName);
                     }
                 }
                 catch (WebException webEx)
@@ -100,7 +100,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "IoddOnlineUpdateHelper error, URL=" + url);
-                    throw new IoddOnlineUpdateNoInternetException();
+                    throw new IoddOnlineUpdateIODDDownloadFailureException();
                 }
             }
             return new FileInfo(resultFile);
