@@ -117,6 +117,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                         if (parameterReference.Button)
                         {
                             List<DeviceParameterEditEntryDto> shownButtons = menu.MenuButtons.FindAll(item => item.ConversationRule.VariableId.Equals(parameterReference.VariableId) && parameterReference.Shown);
+                            if (shownButtons.Count == 0)
+                            {
+                                continue;
+                            }
                             if (moreThanOneButton < 1)
                             {
                                 moreThanOneButton = shownButtons.Count;
@@ -250,7 +254,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                     DeviceParameterEditEntryDto entry = menuButtons.Find(item => item.DeviceParameter.ParamIndex == parameter.ParamIndex
                         && item.DeviceParameter.Value == parameter.Value);
 
-                    editEntries.Add(entry);
+                    if (entry != null)
+                    {
+                        editEntries.Add(entry);
+                    }
                 }
             }
             return editEntries;
@@ -501,7 +508,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                         Index = parameter.ParamIndex,
                         Parameters = new List<IoddParameter>(),
                         BitLengthComplete = (uint)dictBitlengthForIndex[parameter.ParamIndex],
-                        Name = selectedEditEntry.Name
+                        Name = selectedEditEntry?.Name
                     };
 
                     foreach (DeviceParameterEditEntryDto selectedEditEntriesMatch in selectedEditEntries)
