@@ -10,7 +10,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.Utilities.DeviceCatalogMenu
             if (pDevice.ProductName.StartsWith("836P"))
             {
                 var childEntry = getChild(pDevice.DeviceFamily, pManufacturerEntry, pDevice);
-                childEntry = getChild(pDevice.ProductName.Substring(0, 8), childEntry, pDevice);
+                childEntry = getChild(pDevice.ProductName.Substring(0, Math.Min(8, pDevice.ProductName.Length)), childEntry, pDevice);
                 addDeviceToFamily(childEntry, pDevice.VendorId, pDevice.DeviceId, pDevice.ProductId, pDevice.ProductName);
                 return;
             }
