@@ -71,6 +71,10 @@ namespace altaLin.Droid.Renderers
                 // Example: a Numeric Forms keyboard maps to a number input type, ORed with
                 // TextFlagNoSuggestions so no suggestion strip is requested.
                 inputTypeToUse = entryWithCustomKeyboard.Keyboard.ToInputType() | InputTypes.TextFlagNoSuggestions;
+                Control.FocusChange -= Control_FocusChange;
+                Control.TextChanged -= EditText_TextChanged;
+                Control.Click -= EditText_Click;
+                Control.Touch -= EditText_Touch;
                 Control.FocusChange += Control_FocusChange;//when EditText (child view) looses focus
                 Control.TextChanged += EditText_TextChanged;//handle change text in EditText
                 Control.Click += EditText_Click;//handle click on EditText
@@ -78,7 +82,7 @@ namespace altaLin.Droid.Renderers
                 Control.SetTextIsSelectable(true);//make Entry selectable
                 Control.SetCursorVisible(true);//set cursor available
             }
-            if (e.OldElement != null)
+            if (e.OldElement != null && e.NewElement == null)
             {
                 Control.FocusChange -= Control_FocusChange;
                 Control.TextChanged -= EditText_TextChanged;
@@ -102,9 +106,10 @@ namespace altaLin.Droid.Renderers
                 if (Control == null || Element == null || e.OldElement != null)
                     return;
 
-                // The cast throws InvalidCastException unless the element is an
-                // EntryCustomKeyboard, so the styling below only runs for that control type.
-                _ = (EntryCustomKeyboard)Element;
+                // Any element other than an EntryCustomKeyboard stops here, so the styling below
+                // only runs for that control type.
+                if (!(Element is EntryCustomKeyboard))
+                    return;
 
                 // SetTextCursorDrawable exists from API 29. On older versions the same drawable id
                 // is written through JNI into TextView's int field mCursorDrawableRes.
@@ -492,8 +497,8 @@ namespace altaLin.Droid.Renderers
                     // The renderer passes the event down its view hierarchy to the focused
                     // EditText. That raises EditText_TextChanged while keyPressed is still true.
                     DispatchKeyEvent(uiEvent);//dispatch key event
-                    keyPressed = false;
                 }
+                keyPressed = false;
             }
             catch (Exception ex)
             {
