@@ -24,6 +24,14 @@ namespace altaLin.Renderers.Droid
         {
             base.OnElementChanged(e);
 
+            GradientButton oldButton = e?.OldElement as GradientButton;
+            if (oldButton != null)
+            {
+                oldButton.Released -= OnReleased;
+                oldButton.Pressed -= OnPressed;
+                this._hasPressedEvent = false;
+            }
+
             GradientButton button = e?.NewElement as GradientButton;
 
             if (button != null && !this._hasPressedEvent)
