@@ -200,7 +200,7 @@ namespace zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries
                     }
                     ++num1;
                 }
-                return true;
+                return num1 == obj.ValueRanges.Count;
             }
             catch
             {
