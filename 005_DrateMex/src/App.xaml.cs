@@ -240,7 +240,8 @@ namespace DrateMex
                     
                     // The record is saved here so that the later GetAppSettings calls in
                     // SetUILanguage and SetUITheme find it.
-                    Database.SetAppSettings(_appSettings);
+                    var defaultSettings = _appSettings;
+                    Task.Run(() => Database.SetAppSettings(defaultSettings)).GetAwaiter().GetResult();
                     return usedLanguage;
                 }
 
