@@ -515,6 +515,7 @@ namespace DrateMex.BT_Inline.PageModels
                                 }
                                 CloseWaitingPopup();
                                 IsProcessValueReceived = true;
+                                if (_processValueParser == null) return;
                                 var processValue = args.GetValueOfKey<string>("ProcessDataInHex");
                                 var isValid = args.GetValueOfKey<bool>("IsValid");
                                 var PDList = new ObservableCollection<ProcessValueModel>(_processValueParser.DecodePDInHex(processValue, isValid));

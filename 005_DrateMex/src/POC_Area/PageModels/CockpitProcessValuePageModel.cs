@@ -65,7 +65,7 @@ namespace DrateMex.POC_Area.PageModels
 
             try
             {
-                DeviceEvents = obj.EventsAvailable.OrderBy(a => a.EventTime).Take(50).ToList();
+                DeviceEvents = obj.EventsAvailable.OrderByDescending(a => a.EventTime).Take(50).ToList();
 
                 Device.BeginInvokeOnMainThread(
                     () =>
