@@ -471,6 +471,10 @@ namespace DrateMex.Classes
                         {
                             Console.WriteLine(e);
                         }
+                        if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() == page)
+                        {
+                            break;
+                        }
                     }
                 }
             }
