@@ -45,7 +45,7 @@ namespace DrateMex.Classes
             try
             {
                 if (PopupNavigation.Instance.PopupStack.Any())
-                    await basePageModel.CurrentPage.Navigation.RemovePopupPageAsync(page);
+                    await basePageModel.CurrentPage.Navigation.RemovePopupPageAsync(page, animate);
                 return true;
             }
             catch (Exception)
