@@ -445,7 +445,7 @@ namespace DrateMex.Classes
                         int value = Convert.ToInt32(letter);
 
                         // Append the hex version
-                        sb.Append(string.Format("{0:X}", value));
+                        sb.Append(string.Format("{0:X2}", value));
                     }
                     return sb.ToString();
                 }
@@ -962,7 +962,16 @@ namespace DrateMex.Classes
         {
             try
             {
-                short.TryParse(hexString, NumberStyles.HexNumber, null, out var value);
+                int value;
+                if (deviceParameterEditEntryDto.DeviceParameter?.BitLength == 32)
+                {
+                    int.TryParse(hexString, NumberStyles.HexNumber, null, out value);
+                }
+                else
+                {
+                    short.TryParse(hexString, NumberStyles.HexNumber, null, out var shortValue);
+                    value = shortValue;
+                }
                 if (deviceParameterEditEntryDto.ConversationRule.Gradient != null)
                 {
                     var floatValue = (value * deviceParameterEditEntryDto.ConversationRule.Gradient) + deviceParameterEditEntryDto.ConversationRule.Offset;
@@ -983,11 +992,11 @@ namespace DrateMex.Classes
 
                 if (deviceParameterEditEntryDto.ConversationRule.DisplayFormat == "Dec.1")
                 {
-                    return value.ToString("0.0");
+                    return (value / 10.0).ToString("0.0");
                 }
                 else if (deviceParameterEditEntryDto.ConversationRule.DisplayFormat == "Dec.2")
                 {
-                    return value.ToString("0.00");
+                    return (value / 100.0).ToString("0.00");
                 }
                 else
                 {
@@ -1047,6 +1056,11 @@ namespace DrateMex.Classes
                 }
                 else
                 {
+                    if (deviceParameterEditEntryDto.DeviceParameter.BitLength == 32)
+                    {
+                        return Convert.ToInt32(outputFloatString).ToString(bitWise);
+                    }
+
                     hexValue = Convert.ToInt16(outputFloatString);
                     return hexValue.ToString(bitWise);
                 }
