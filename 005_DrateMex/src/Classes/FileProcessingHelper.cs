@@ -111,10 +111,10 @@ namespace DrateMex.Classes
                             currentFile.FullName.EndsWith("1-de.xml", StringComparison.OrdinalIgnoreCase))
                         {
                             string destinationPath = Path.GetFullPath(Path.Combine(extractionDirectory, currentFile.FullName));
-                            fileExtracted = currentFile.FullName;
                             if (destinationPath.StartsWith(extractionDirectory, StringComparison.Ordinal))
                             {
                                 currentFile.ExtractToFile(destinationPath, true);
+                                fileExtracted = currentFile.FullName;
                             }
                             fileCount++;
 
