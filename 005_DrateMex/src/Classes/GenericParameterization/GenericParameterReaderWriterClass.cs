@@ -123,6 +123,10 @@ namespace DrateMex.Classes.GenericParameterization
                     _totalCommandsToWrite = 0;
                     _completedCommandsCounter = 0;
                     DisposeObservers();
+                    _isErrorInWriting = false;
+                    _isBlockTransferError = false;
+                    _errorParameters = string.Empty;
+                    _failedCommandIds.Clear();
                     break;
                 }
             }
@@ -175,13 +179,22 @@ namespace DrateMex.Classes.GenericParameterization
             ProcessValueSingleton.Instance.UnsubscribeFromIoTCoreEvents();
             GenericParameterReaderWriter.StartedReadingParameterValues();
 
+            var requests = new List<IoTCoreRequest>();
             foreach (var parameterDto in _parameterExchangeDtos)
             {
                 _totalCommandsToWrite++;
                 (IoTCoreRequest ioTCoreRequest, int commandId) result = GetIotCoreRequest(parameterDto.ParamIndex, parameterDto.ParamIndex.ToString());
-                _commandIdsToListen.Add(result.commandId);
+                lock (_commandIdsToListen)
+                {
+                    _commandIdsToListen.Add(result.commandId);
+                }
                 Console.WriteLine("=================Total added" + _commandIdsToListen.Count.ToString());
-                result.ioTCoreRequest.SendCommand(true);
+                requests.Add(result.ioTCoreRequest);
+            }
+
+            foreach (var request in requests)
+            {
+                request.SendCommand(true);
             }
         }
 
@@ -193,14 +206,25 @@ namespace DrateMex.Classes.GenericParameterization
             {
                 SendBlockParametrizationCommand(READ_END_HEX_VALUE, READ_END_WO_CALLBACK);
             }
+            else
+            {
+                DisposeObservers();
+            }
         }
 
         private void ParseReadRequestResponse(IoTCommandResponseEventArgs responseData)
         {
             try
             {
-                _commandIdsToListen.Remove(responseData.CommandId);
-                if (!responseData.HasError && responseData.Content != null)
+                lock (_commandIdsToListen)
+                {
+                    _commandIdsToListen.Remove(responseData.CommandId);
+                }
+                if (responseData.HasError && !responseData.ResponseCode.ToString().Equals(SUCCESS_RESPONSE_CODE))
+                {
+                    OnError(responseData.Command.CommandName);
+                }
+                else if (!responseData.HasError && responseData.Content != null)
                 {
                     JObject jsonObject = JObject.Parse(responseData.Content?.ToString());
 
@@ -313,20 +337,32 @@ namespace DrateMex.Classes.GenericParameterization
             SubscribeToWriteCommandQueue();
             GenericParameterReaderWriter.StartedWritingParameterValues();
 
+            var requests = new List<IoTCoreRequest>();
             foreach (var parameterDto in _parameterExchangeDtos)
             {
                 _totalCommandsToWrite++;
                 (IoTCoreRequest ioTCoreRequest, int commandId) result = GetIotCoreRequest(parameterDto.ParamIndex,
                     parameterDto.ParamIndex.ToString(), true, parameterDto.HexValue);
-                _commandIdsToListen.Add(result.commandId);
-                result.ioTCoreRequest.SendCommand(true);
+                lock (_commandIdsToListen)
+                {
+                    _commandIdsToListen.Add(result.commandId);
+                }
+                requests.Add(result.ioTCoreRequest);
+            }
+
+            foreach (var request in requests)
+            {
+                request.SendCommand(true);
             }
         }
        
 
         private void ParseWriteRequestResponse(IoTCommandResponseEventArgs responseData)
         {
-            _commandIdsToListen.Remove(responseData.CommandId);
+            lock (_commandIdsToListen)
+            {
+                _commandIdsToListen.Remove(responseData.CommandId);
+            }
             string strResponseCode = responseData.ResponseCode.ToString();
 
             if (responseData.HasError &&
@@ -395,6 +431,7 @@ namespace DrateMex.Classes.GenericParameterization
             {
                 subscription.Dispose();
             }
+            _subscriptionList.Clear();
 
             Cleanup();
         }
