@@ -1,6 +1,6 @@
 /*
  * Holds one device setting read from a JSON template and gets its label and name by looking up
- * DeviceDto.Locale in per-language maps. Copies are shallow; GetClone first swaps in cloned
+ * DeviceDto.Locale in per-language maps. Copies are shallow; GetClone gives the copy cloned
  * reference data.
  */
 using System.Collections.Generic;
@@ -78,10 +78,10 @@ namespace DrateMex.Classes.GenericParameterization.Models
 
         public ParameterDto GetClone(ReferencedDataModel referencedDataModel)
         {
-            // Set on this instance before copying, so the source and the returned copy hold the
-            // same new clone.
-            ReferencedDataModel = (ReferencedDataModel)referencedDataModel.Clone();
-            return (ParameterDto)Clone();
+            // Set on the returned copy only, so the source keeps its own reference data.
+            var clone = (ParameterDto)Clone();
+            clone.ReferencedDataModel = (ReferencedDataModel)referencedDataModel.Clone();
+            return clone;
         }
     }
 }
