@@ -49,7 +49,7 @@ namespace DrateMex.Classes.IODD.CacheManager
                         if (App.DirectoryService.CheckIfFileExists(file))
                         {
                             var fileName = Path.GetFileName(file);
-                            File.Copy(Path.Combine(sourcePath, fileName), Path.Combine(targetPath, fileName));
+                            File.Copy(Path.Combine(sourcePath, fileName), Path.Combine(targetPath, fileName), true);
                         }
                     }
                 }
