@@ -65,6 +65,7 @@ namespace DrateMex.Classes.IODDDownload
                 int totalDevices = deviceList.Count();
                 double progressPercentage = 100.00 / totalDevices;
                 int currentDeviceIndex = 0;
+                bool stoppedEarly = false;
                 await Task.Run(async () =>
                {
                    foreach (Content device in deviceList)
@@ -82,6 +83,7 @@ namespace DrateMex.Classes.IODDDownload
                            ExtensionMethodHelper.WriteCustomLogsToConsole("Downloading cancellation is requested", nameof(DownloadIODDs));
 
 
+                           stoppedEarly = true;
                            iODDCatalogueUpdater._isDownloadingCancellationRequested = false;
 
                            MessagingCenter.Send(new IODDCatalogueDownloadCancelMessage(), Constants.MessagingKeyCatalogueDownloadCancel);
@@ -136,6 +138,11 @@ namespace DrateMex.Classes.IODDDownload
 
                    }
                }).ConfigureAwait(false);
+
+                if (stoppedEarly)
+                {
+                    return;
+                }
 
                 if (iODDCatalogueUpdater._isDownloadingCancellationRequested)
                 {
