@@ -109,8 +109,10 @@ namespace DrateMex.Classes.IoLinkEventLedger
                 return;
 
             byte[] bytes = Util.ToByteArray(obj.IoLinkDeviceEvent.EventValueInHex);
-            PlugCommandApi.IoTCommandServices.Models.IoLinkDevice ioLinkDevice = IoTMasterService.Instance.ConnectedMaster.ConnectedDevices.First
+            PlugCommandApi.IoTCommandServices.Models.IoLinkDevice ioLinkDevice = IoTMasterService.Instance.ConnectedMaster.ConnectedDevices.FirstOrDefault
                 (x => x.PortNo == obj.IoLinkDeviceEvent.PortNo);
+            if (ioLinkDevice == null)
+                return;
             this.ParseAndAddEventFromIoTCore(bytes, ioLinkDevice.VendorId, ioLinkDevice.DeviceId, ioLinkDevice.ArticleNumber, cmnLocalization.pvrResource.Culture.Name);
         }
 
