@@ -81,7 +81,7 @@ namespace DrateMex.Classes
         {
             try
             {
-                return ioddSuccessfulDownloadInfo != null && GetIoddSuccessfulDownloadInfos().Any(x => x.DeviceId == ioddSuccessfulDownloadInfo.DeviceId && x.IoLinkRevision == ioddSuccessfulDownloadInfo.IoLinkRevision);
+                return ioddSuccessfulDownloadInfo != null && GetIoddSuccessfulDownloadInfos().Any(x => x.VendorId == ioddSuccessfulDownloadInfo.VendorId && x.DeviceId == ioddSuccessfulDownloadInfo.DeviceId && x.IoLinkRevision == ioddSuccessfulDownloadInfo.IoLinkRevision);
             }
             catch (Exception ex)
             {
