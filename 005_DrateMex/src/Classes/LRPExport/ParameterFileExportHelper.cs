@@ -272,8 +272,8 @@ namespace DrateMex.Classes.LRPExport
 
         /// <summary>
         /// Creates the LRP folder if it does not exist, writes the bytes under a unique name, then
-        /// starts the popup. Exceptions here go only to the console, so
-        /// OnLRPFileExportErrorOccuredHandler is not raised for them.
+        /// starts the popup. Exceptions here are written to the console and then passed on to
+        /// ExportLRP, whose catch block raises OnLRPFileExportErrorOccuredHandler.
         /// </summary>
         private void SaveLRPFile(byte[] filedata)
         {
@@ -297,6 +297,7 @@ namespace DrateMex.Classes.LRPExport
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
         }
 
