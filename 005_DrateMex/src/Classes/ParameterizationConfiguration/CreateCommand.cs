@@ -16,7 +16,7 @@ namespace DrateMex.Classes.ParameterizationConfiguration
             SingleValueCommandType<int> commandType = new SingleValueCommandType<int>();
             commandType.Index = index;
             commandType.SubIndex = subIndex;
-            commandType.CommandId = Util.GetCommandId();
+            commandType.CommandId = commandId;
 
             IoTCoreRequest iotCore = new IoTCoreRequest();
             iotCore.CommandId = commandType.CommandId;
