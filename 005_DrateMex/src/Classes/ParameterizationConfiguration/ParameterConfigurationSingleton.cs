@@ -305,7 +305,7 @@ namespace DrateMex.Classes.ParameterizationConfiguration
                     parameter.ReferencedDataModel.DeviceParameterDto.DeviceParameter.Value = parameter.ReferencedDataModel.NewValue;
 
                     var relatedParameters = parameters.FindAll(x =>
-                        x.ReferencedDataModel.DeviceParameterDto?.DeviceParameter.ParamIndex == parameter.ReferencedDataModel.DeviceParameterDto
+                        x.ReferencedDataModel?.DeviceParameterDto?.DeviceParameter.ParamIndex == parameter.ReferencedDataModel.DeviceParameterDto
                             .DeviceParameter.ParamIndex);
                     foreach (var relatedParameter in relatedParameters)
                     {
