@@ -72,9 +72,9 @@ namespace DrateMex.Classes.ParameterizationConfiguration
                     }
                     else //tihs is for special executable commands
                     {
-                        command =
-                            GetConfigurationCommand(entryDto, int.Parse(configurationStep.ID), true) as
-                                ConfigurationCommand<SingleValueCommandType<object>>;
+                        command.CommandType =
+                            (GetConfigurationCommand(entryDto, configurationStep.IndexOfCommandStep, command.CommandType.IsExecutable, command.CommandType.CommandName) as
+                                ConfigurationCommand<SingleValueCommandType<object>>).CommandType;
                     }
                 }
             }
