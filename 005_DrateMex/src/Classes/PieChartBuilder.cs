@@ -90,10 +90,15 @@ namespace DrateMex.Classes
 
                     canvas.Save();
                     canvas.RotateDegrees(-90, center.X, center.Y);
-                    canvas.DrawPath(PieDataPlottingLogic.CreateDottedLinePath(center, rect, currentAngle, 1), PieDataPlottingLogic.DottedLinePaintCreator(4, 10, 3));
+                    using (var currentAnglePath = PieDataPlottingLogic.CreateDottedLinePath(center, rect, currentAngle, 1))
+                    using (var currentAnglePaint = PieDataPlottingLogic.DottedLinePaintCreator(4, 10, 3))
+                    {
+                        canvas.DrawPath(currentAnglePath, currentAnglePaint);
+                    }
                     canvas.Restore();
                 }
 
+                dottedlinepaint.Dispose();
                 return canvas;
             }
             catch (Exception ex)
