@@ -610,6 +610,14 @@ namespace DrateMex.Classes.RecordingClasses
                                 _storageState = StorageState.Expect_SectorNrByte1;
                             }
                         }
+                        else
+                        {
+                            _receivedBytes = 0;
+                            _receivedPageNr = 0;
+                            _receivedPageCRC = 0;
+                            _nrBytesInPage = 0;
+                            _storageState = StorageState.Expect_SectorNrByte1;
+                        }
                         break;
                     default:
                         break;
@@ -778,9 +786,16 @@ namespace DrateMex.Classes.RecordingClasses
                 _btPlugFileParser = new BtPlugFileParser();
                 _btPlugFileParser.LoadingFileProgressChanged += LoadingFileProgressChanged;
 
+                _storageState = StorageState.Expect_SectorNrByte1;
+                _sniffedStorage = string.Empty;
+                _receivedPageNr = 0;
+                _receivedPageCRC = 0;
+                _nrBytesInPage = 0;
+                _receivedNrBytesOverall = 0;
+                _receivedBytes = 0;
                 DecodeSniffedPageData(recordedData);
                 byte[] arrRaw = Util.ToByteArray(_sniffedStorage);
-                if (_btPlugFileParser.CreateAndSaveCSV(recordedData, true, Filename_CSV, token, recordedDataInfo))
+                if (_btPlugFileParser.CreateAndSaveCSV(arrRaw, true, Filename_CSV, token, recordedDataInfo))
                 {
                     long Sizeofthefile = ExtensionMethodHelper.GetSizeOfTheFile(Path.Combine(App.DirectoryService.RecordedDataPath(), Filename_CSV) + ".csv");
                     FileDetails File = new FileDetails
