@@ -87,6 +87,8 @@ namespace DrateMex.Tests
         finder.DisposeAsync().AsTask().Wait();
       }
 
+      // Recorded with the adapter's circular buffer off, as it left the factory: it stops when full.
+      Assert.Contains("Stop when full;yes", File.ReadAllLines(Directory.GetFiles(App.DirectoryService.RecordedDataPath(), "*_port_2.csv").Single()));
       // Each port's values at 1 s: the master's sine (16000 ± 15000, 10 s), the same on both ports; half a period apart they sum to 32000.
       var port2 = Values("2");
       Assert.InRange(port2.Length, 6, 60);

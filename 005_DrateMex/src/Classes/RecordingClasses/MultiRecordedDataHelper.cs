@@ -278,6 +278,8 @@ namespace DrateMex.Classes.RecordingClasses
         private void GetMultiAndDeviceInformation()
         {
             AddQueueSubscription();
+            lock (_commandIdsToListen)
+            {
             foreach (RecordedPort port in _recordInformation.ports)
             {
                 if (port != null)
@@ -329,6 +331,7 @@ namespace DrateMex.Classes.RecordingClasses
                                          "getrecordedtime",
                                          "/multi_adapter/record/time/getdata",
                                          -1, false, 0));
+            }
         }
         private void GetMultiAdapterInfo()
         {
@@ -355,7 +358,7 @@ namespace DrateMex.Classes.RecordingClasses
                 if (_commandSubscription == null)
                 {
                     _commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, nameof(QueueProcessor.CommandResponseReceived))
-                                                .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
+                                                .Where(x => { lock (_commandIdsToListen) { return _commandIdsToListen.Contains(x.EventArgs.CommandId); } })
                                                 .Select(x => x.EventArgs)
                                                 .ObserveOn(NewThreadScheduler.Default)
                                                 .Subscribe(observer);
@@ -369,11 +372,14 @@ namespace DrateMex.Classes.RecordingClasses
         private void HandleObserverResponse(IoTCommandResponseEventArgs result)
         {
             string returnValue = string.Empty;
-            if (_commandIdsToListen.Count > 0)
+            lock (_commandIdsToListen)
             {
-                if (_commandIdsToListen.Contains(result.CommandId))
+                if (_commandIdsToListen.Count > 0)
                 {
-                    _commandIdsToListen.Remove(result.CommandId);
+                    if (_commandIdsToListen.Contains(result.CommandId))
+                    {
+                        _commandIdsToListen.Remove(result.CommandId);
+                    }
                 }
             }
 
@@ -431,7 +437,12 @@ namespace DrateMex.Classes.RecordingClasses
                     }
                 }
             }
-            if (_commandIdsToListen.Count == 0)
+            bool allReceived;
+            lock (_commandIdsToListen)
+            {
+                allReceived = _commandIdsToListen.Count == 0;
+            }
+            if (allReceived)
             {
                 _commandSubscription?.Dispose();
             }
@@ -789,6 +800,7 @@ namespace DrateMex.Classes.RecordingClasses
             catch (Exception ex)
             {
                 CrossLogger.Current.Log(ex);
+                bConversionResult = false;
             }
 
             return bConversionResult;
@@ -884,7 +896,7 @@ namespace DrateMex.Classes.RecordingClasses
                     {
                         for (; (strRetValue.Length % 8 != 0) || (strRetValue.Length < 32);)
                         {
-                            if (strRetValue[0] == '1')
+                            if (strRetValue[0] == '1' && pdDesc.DataType == IOL_Datatype.IntegerT)
                             {
                                 strRetValue = '1' + strRetValue;							// sign extend
                             }
@@ -1030,7 +1042,7 @@ namespace DrateMex.Classes.RecordingClasses
             streamWriter.WriteLine("\r");
             streamWriter.WriteLine("Recording parameters" + "\r");
             streamWriter.WriteLine("Rate" +  _seprator  + record_information.record_rate + _seprator  + "ms" + "\r");
-            streamWriter.WriteLine("Stop when full" + _seprator + (record_information.circular_buffer ? "yes" : "no" ) + "\r");
+            streamWriter.WriteLine("Stop when full" + _seprator + (record_information.circular_buffer ? "no" : "yes" ) + "\r");
             streamWriter.WriteLine("Start time" + _seprator + _multiStartRecordedTime + "\r");
             streamWriter.WriteLine("End time" + _seprator  + _multiEndRecordedTime + "\r");
             streamWriter.WriteLine("Run time" +  _seprator + record_information.record_duration + _seprator + "min" + "\r");
