@@ -40,7 +40,7 @@ namespace DrateMex.Controls.Common
             {
                 if (item.Name == ActualItemName)
                 {
-                    SelectedActualItem = item.GetValue(picker.SelectedItem).ToString();
+                    SelectedActualItem = item.GetValue(picker.SelectedItem)?.ToString();
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace DrateMex.Controls.Common
         {
             var picker = control as zennetraPicker;
 
-            if (picker.SelectedItem == null)
+            if (picker.ItemsSource != null)
             {
                 // loop the item list
                 foreach (var item in picker.ItemsSource)
@@ -97,7 +97,7 @@ namespace DrateMex.Controls.Common
                     {
                         if (property.Name == picker.ActualItemName)
                         {
-                            var value = property.GetValue(item).ToString();
+                            var value = property.GetValue(item)?.ToString();
                             if (newValue == value)
                             {
                                 picker.SelectedItem = item;
