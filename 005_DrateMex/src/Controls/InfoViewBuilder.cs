@@ -12,13 +12,13 @@ namespace DrateMex.Controls
         List<InfoViewModel> _infoViewSource;
         public List<InfoViewModel> InfoViewSource
         {
-            get { return _infoViewSource; }
+            get { return (List<InfoViewModel>)GetValue(InfoViewSourceProperty); }
             set
             {
                 if (object.Equals(InfoViewSource, value))
                     return;
                 _infoViewSource = value;
-                OnPropertyChanged("InfoViewSource");
+                SetValue(InfoViewSourceProperty, value);
             }
         }
         static void CreateStackDesign(BindableObject bindable, object oldValue, object newValue)
@@ -71,8 +71,8 @@ namespace DrateMex.Controls
                     zennetraTitle.HorizontalOptions = LayoutOptions.FillAndExpand;
 
                     Image lockImage = new Image();
-                        lockImage = val.ValueForTitle as Image;
-                    if (lockImage.Source.ToString().Equals("File: lock_open.png"))
+                    var modelImage = val.ValueForTitle as Image;
+                    if (modelImage.Source.ToString().Equals("File: lock_open.png"))
                     {
                         lockImage.Source = ImageSource.FromResource(App.ThemedIconPath + ".lock_open.png");
                     }
