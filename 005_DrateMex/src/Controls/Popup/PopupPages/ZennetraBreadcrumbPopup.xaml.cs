@@ -139,8 +139,12 @@ namespace DrateMex.Controls.Popup.PopupPages
                     a.IsCurrentSelectedPort = false;
                 });
 
-                PortList.Where(a => a.PortNo == App.SelectedPortNumber.Value).FirstOrDefault().IsCurrentSelectedPort = true;
-                SelectedPort = PortList.Where(a => a.PortNo == App.SelectedPortNumber.Value).FirstOrDefault().PortNo.ToString();
+                var currentPort = PortList.Where(a => a.PortNo == App.SelectedPortNumber.Value).FirstOrDefault();
+                if (currentPort != null)
+                {
+                    currentPort.IsCurrentSelectedPort = true;
+                }
+                SelectedPort = App.SelectedPortNumber.Value.ToString();
                 await PopupNavigation.Instance.PushAsync(this);
 
             }
