@@ -22,7 +22,22 @@ namespace DrateMex.Models
 
         public double FadeByValue { get; set; }
 
-        public int AvaibilityTimer { get; set; }
+        private int _avaibilityTimer;
+        private bool _timerRunning;
+
+        public int AvaibilityTimer
+        {
+            get { return _avaibilityTimer; }
+            set
+            {
+                _avaibilityTimer = value;
+                if (value > 0 && !_timerRunning)
+                {
+                    _timerRunning = true;
+                    Device.StartTimer(new TimeSpan(0, 0, 1), CheckAvailability);
+                }
+            }
+        }
 
         public PlugType AdapterType { get; set; }
 
@@ -31,6 +46,7 @@ namespace DrateMex.Models
         public BluetoothConnection()
         {
             FadeByValue = 0.3;
+            _timerRunning = true;
             Device.StartTimer(new TimeSpan(0, 0, 1), CheckAvailability);
         }
 
@@ -40,13 +56,14 @@ namespace DrateMex.Models
             {
                 IsAvailable = false;
                 AvaibilityTimer = 0;
+                _timerRunning = false;
             }
             else
             {
                 IsAvailable = true;
             }
             AvaibilityTimer--;
-            return true;
+            return _timerRunning;
         }
 
     }
