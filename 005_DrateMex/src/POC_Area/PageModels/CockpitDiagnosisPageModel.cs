@@ -121,7 +121,7 @@ namespace DrateMex.POC_Area.PageModels
 
             RestoreCommandSubscription = System.Reactive.Linq.Observable
                             .FromEventPattern<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs>(PlugCommandApi.Queuing.QueueProcessor.Instance, "CommandResponseReceived")
-                            .Where(x => CommandIdsToListen.Contains(x.EventArgs.CommandId))
+                            .Where(x => { lock (CommandIdsToListen) { return CommandIdsToListen.Contains(x.EventArgs.CommandId); } })
                             .Select(x => x.EventArgs)
                             .ObserveOn(System.Reactive.Concurrency.NewThreadScheduler.Default)
                             .Subscribe(observer);
@@ -134,14 +134,22 @@ namespace DrateMex.POC_Area.PageModels
             PlugCommandApi.Classes.Models.IoTCore.Request.IoTCoreRequest resetCommandRequest = new PlugCommandApi.Classes.Models.IoTCore.Request.IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, resetCommand);
             resetCommandRequest.CommandId = RESET_COUNTER_COMMAND;
 
-            PlugCommandApi.Classes.Models.IoTCore.GenericExtensions.IoTCoreRequestExtensions.SendCommand(resetCommandRequest, true);
+            lock (CommandIdsToListen)
+            {
+                CommandIdsToListen.Add(resetCommandRequest.CommandId);
+            }
 
-            CommandIdsToListen.Add(resetCommandRequest.CommandId);
+            PlugCommandApi.Classes.Models.IoTCore.GenericExtensions.IoTCoreRequestExtensions.SendCommand(resetCommandRequest, true);
         }
 
         private void HandleRestoreCommandResponse(PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs result)
         {
-            CommandIdsToListen.Remove(result.CommandId);
+            bool allReceived;
+            lock (CommandIdsToListen)
+            {
+                CommandIdsToListen.Remove(result.CommandId);
+                allReceived = CommandIdsToListen.Count == 0;
+            }
 
             if (result.CommandId == RESET_COUNTER_COMMAND && result.ResponseCode == 200)
             {
@@ -149,7 +157,7 @@ namespace DrateMex.POC_Area.PageModels
                 ParameterizationCarouselPage.OnResetCounterButtonClickedDelegate.Invoke();
             }
 
-            if (CommandIdsToListen.Count == 0)
+            if (allReceived)
             {
                 RestoreCommandSubscription?.Dispose();
                 Device.BeginInvokeOnMainThread(async () =>
