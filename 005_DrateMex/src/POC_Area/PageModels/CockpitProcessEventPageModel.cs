@@ -86,10 +86,14 @@ namespace DrateMex.POC_Area.PageModels
 
 		ObservableCollection<DeviceEventsModel> _activeEvents = new ObservableCollection<DeviceEventsModel>();
 		ObservableCollection<DeviceEventsModel> _eventLogs = new ObservableCollection<DeviceEventsModel>();
+		static CockpitProcessEventPageModel _subscribedInstance;
 
 
 		public CockpitProcessEventPageModel()
 		{
+			if (_subscribedInstance != null)
+				IoLinkEventLedger.Instance.EventUpdateReceived -= _subscribedInstance.ParseDeviceIoLinkEvent;
+			_subscribedInstance = this;
 			IoLinkEventLedger.Instance.EventUpdateReceived += ParseDeviceIoLinkEvent;
 			Xamarin.Forms.MessagingCenter.Subscribe<List<DeviceEventsModel>>(this, "active_event_list", ErrorEventReceived);
 			Xamarin.Forms.MessagingCenter.Subscribe<List<DeviceEventsModel>>(this, "past_event_list", EventLogReceived);
