@@ -178,7 +178,7 @@ namespace DrateMex.POC_Area.PageModels
 
                 PDList = args.PDList;
 
-                if (PDList != null && PDList.Count > 1)
+                if (PDList != null && PDList.Count > 0)
                 {
                     if (PDList[0].Value.HasValue)
                     {
@@ -190,7 +190,7 @@ namespace DrateMex.POC_Area.PageModels
             }
             catch (Exception ex)
             {
-
+                System.Console.WriteLine(ex.Message);
             }
 
         }
@@ -259,6 +259,7 @@ namespace DrateMex.POC_Area.PageModels
                 _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
                 var yAxisThikness = 0.5f;
                 canvas.Clear();
+                if (widthForEachValue <= 0) return;
                 var paint = new SKPaint
                 {
                     Color = Util.GetColor("GraphAxisColor").ToSKColor().WithAlpha(76),
@@ -379,6 +380,13 @@ namespace DrateMex.POC_Area.PageModels
                         canvas.DrawPath(newXPath, squareRectPaint);
                     }
                 }
+                paint.Dispose();
+                squareRectPaint.Dispose();
+                textPaint.Dispose();
+                labelPaint.Dispose();
+                yPath.Dispose();
+                xPath.Dispose();
+                newXPath.Dispose();
 
 
             }
