@@ -30,6 +30,8 @@ namespace DrateMex.POC_Area.PageModels
 
         private bool _isPieChartSelected = true;
 
+        private static CockpitProcessValuePageModel activeInstance;
+
         #endregion
 
         #region Constructors and Destructors
@@ -44,6 +46,12 @@ namespace DrateMex.POC_Area.PageModels
                     processParameterModels.Where(a => a.IsVisible).ToList());
             UpdateCurrentAngle(ParameterConfigurationSingleton.CurrentProcessValue, null);
 
+            if (activeInstance != null)
+            {
+                IoLinkEventLedger.Instance.EventUpdateReceived -= activeInstance.HandleEvents;
+            }
+
+            activeInstance = this;
             IoLinkEventLedger.Instance.EventUpdateReceived += this.HandleEvents;
         }
 
