@@ -267,7 +267,7 @@ namespace DrateMex.POC_Area.PageModels
 			catch (Exception err)
 			{
 				Console.WriteLine(err.Message);
-				return "0";
+				return "";
 			}
 
 		}
@@ -346,7 +346,7 @@ namespace DrateMex.POC_Area.PageModels
 
 				result =>
 				{
-					HandleRestoreCommandResponse(result);
+					Device.BeginInvokeOnMainThread(() => HandleRestoreCommandResponse(result));
 				},
 				onerror =>
 				{
@@ -369,8 +369,8 @@ namespace DrateMex.POC_Area.PageModels
 			string value = "82";
 			 var commandItem = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2,0x0000,value);
 			commandItem.CommandId = RESTORE_SETTINGS_COMMAND;
-			commandItem.SendCommand(true);
 			CommandIdsToListen.Add(commandItem.CommandId);
+			commandItem.SendCommand(true);
 
 		}
 
