@@ -189,18 +189,18 @@ namespace DrateMex.POC_Area.PageModels
                     return;
                 }
 
-                if (float.Parse(MaximumOpeningTimeLimit) > float.Parse(value))
+                if (!string.IsNullOrEmpty(MaximumOpeningTimeLimit) && !string.IsNullOrEmpty(value) && float.Parse(MaximumOpeningTimeLimit) > float.Parse(value))
                 {
                     MaximumOpeningTimeLimit = value;
                 }
 
-                if (float.Parse(MaximumClosingTimeLimit) > float.Parse(value))
+                if (!string.IsNullOrEmpty(MaximumClosingTimeLimit) && !string.IsNullOrEmpty(value) && float.Parse(MaximumClosingTimeLimit) > float.Parse(value))
                 {
                     MaximumClosingTimeLimit = value;
                 }
 
                
-                SetValue(sscParamClass.Timeout, (float.Parse(value)/1000).ToString("0"));
+                SetValue(sscParamClass.Timeout, string.IsNullOrEmpty(value) ? "" : (float.Parse(value)/1000).ToString("0"));
                 RaisePropertyChanged("Timeout");
             }
         }
