@@ -147,6 +147,7 @@ namespace DrateMex.POC_Area.PageModels
                 {
                     case "cockpit":
                         IRightSideMasterDetailPage.CloseDrawerMenu();
+                        ParameterNavigateLock = false;
                         break;
                     case "device_info":
                         NavigateToDeviceInfo();
