@@ -73,7 +73,11 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 
         public GenericCockpitEventsPageModel()
         {
-            IoLinkEventLedger.Instance.EventUpdateReceived += ParseDeviceIoLinkEvent;
+            var weakSelf = new WeakReference<GenericCockpitEventsPageModel>(this);
+            IoLinkEventLedger.Instance.EventUpdateReceived += (sender, obj) =>
+            {
+                if (weakSelf.TryGetTarget(out var self)) { self.ParseDeviceIoLinkEvent(sender, obj); }
+            };
         }
 
         private void ParseDeviceIoLinkEvent(object sender, DeviceIoLinkEventSummary obj)
