@@ -81,7 +81,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 
             try
             {
-                var deviceEvents = obj.EventsAvailable.OrderBy(a => a.EventTime).Take(50).ToList();
+                var deviceEvents = obj.EventsAvailable.OrderByDescending(a => a.EventTime).Take(50).ToList();
 
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -169,6 +169,8 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
             if (processdata != null 
                 && processdata.Count > 0)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 foreach (var pdata in processdata.ToList())
                 {
                     lock (ProcessValueList)
@@ -179,7 +181,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
                         {
                             var pditem = ProcessValueList.FirstOrDefault(x => x.Desc.ToLower().Trim() == pdata.Name.ToLower().Trim());
 
-                            Device.BeginInvokeOnMainThread(() =>
+                            RunOnMainThread(() =>
                             {
                                 ProcessValueList.Remove(pditem);
                             });
@@ -193,7 +195,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
                         if (pdValue != null)
                         {
                            
-                                Device.BeginInvokeOnMainThread(() =>
+                                RunOnMainThread(() =>
                                 {
                                     if (pdata.Name.ToUpper().Equals("DEVICE STATUS") || pdata.Name.Equals("Gerätestatus"))
                                     {
@@ -218,6 +220,7 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
                     }
 
                 }
+                });
             }
         }
 
@@ -265,12 +268,12 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 
         private void InsertProcessValue(DeviceProcessValueDto pdInValue)
         {
-            Device.BeginInvokeOnMainThread(() =>
+            RunOnMainThread(() =>
             {
                 int insertIndex = 0;
                 if (ProcessValueList.Count > 0)
                 {
-                    insertIndex = ProcessValueList.Count - 1;
+                    insertIndex = ProcessValueList.Count;
                 }
 
                 string value = pdInValue.Value.HasValue ? pdInValue.Value.ToString() : pdInValue.StringValue;
@@ -279,6 +282,14 @@ namespace DrateMex.POC_Area.PageModels.GenericProcessValuePageModels
 
                 base.RaisePropertyChanged("ProcessValueList");
             });
+        }
+
+        private static void RunOnMainThread(Action action)
+        {
+            if (Device.IsInvokeRequired)
+                Device.BeginInvokeOnMainThread(action);
+            else
+                action();
         }
 
         #endregion
