@@ -195,10 +195,9 @@ namespace DrateMex.POC_Area.PageModels
 
         private List<ParamMockDataModel> DonutData()
         {
+            List<ParamMockDataModel> paramMockDataModelsTmp = new List<ParamMockDataModel>();
             try
             {
-                List<ParamMockDataModel> paramMockDataModelsTmp = new List<ParamMockDataModel>();
-
                 var model1 = new ParamMockDataModel();
                 model1.DonutViewParameters = CreateDonelModelData(BindingModels[1]);
                 model1.InfoViewDataList = null;
@@ -235,8 +234,8 @@ namespace DrateMex.POC_Area.PageModels
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message);
-                return new List<ParamMockDataModel>();
+                Console.WriteLine(e.ToString());
+                return paramMockDataModelsTmp;
             }
 
         }
