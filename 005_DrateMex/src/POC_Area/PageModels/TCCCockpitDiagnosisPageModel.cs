@@ -141,7 +141,7 @@ namespace DrateMex.POC_Area.PageModels
                 });
 
 
-            RestoreCommandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived").Where(x => CommandIdsToListen.Contains(x.EventArgs.CommandId))
+            RestoreCommandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived").Where(x => { lock (CommandIdsToListen) return CommandIdsToListen.Contains(x.EventArgs.CommandId); })
                                                                                 .Select(x => x.EventArgs)
                                                                                 .ObserveOn(NewThreadScheduler.Default)
                                                                                 .Subscribe(commandObserver);
@@ -151,32 +151,32 @@ namespace DrateMex.POC_Area.PageModels
         {
             IoTCoreRequest resetLoCommand = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, (ushort)2, 0, "A2");
             resetLoCommand.CommandId = LO_COMMAND_ID;
-            resetLoCommand.SendCommand(true);
-            CommandIdsToListen.Add(resetLoCommand.CommandId);
+            lock (CommandIdsToListen) CommandIdsToListen.Add(resetLoCommand.CommandId);
 
             IoTCoreRequest readDiagValueCommand = new IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber.Value, (ushort)561, 0);
             readDiagValueCommand.CommandId = LO_READ_COMMAND_ID;
+            lock (CommandIdsToListen) CommandIdsToListen.Add(readDiagValueCommand.CommandId);
+            resetLoCommand.SendCommand(true);
             readDiagValueCommand.SendCommand(true);
-            CommandIdsToListen.Add(readDiagValueCommand.CommandId);
         }
 
         private void QueueHiCommands()
         {
             IoTCoreRequest resetH1Command = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, (ushort)2, 0, "A3");
             resetH1Command.CommandId = HI_COMMAND_ID;
-            resetH1Command.SendCommand(true);
-            CommandIdsToListen.Add(resetH1Command.CommandId);
+            lock (CommandIdsToListen) CommandIdsToListen.Add(resetH1Command.CommandId);
 
 
             IoTCoreRequest readDiagValueCommand = new IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber.Value, 560, 0);
             readDiagValueCommand.CommandId = HI_READ_COMMAND_ID;
+            lock (CommandIdsToListen) CommandIdsToListen.Add(readDiagValueCommand.CommandId);
+            resetH1Command.SendCommand(true);
             readDiagValueCommand.SendCommand(true);
-            CommandIdsToListen.Add(readDiagValueCommand.CommandId);
         }
 
         private void HandleRestoreCommandResponse(IoTCommandResponseEventArgs result)
         {
-            CommandIdsToListen.Remove(result.CommandId);
+            lock (CommandIdsToListen) CommandIdsToListen.Remove(result.CommandId);
             string diagnosticsValue = (result.Content as JObject)?.Value<string>("value");
 
             List<BaseConfigurationCommand> configCommands = ParameterConfigurationSingleton.GetInstance().ConfigurationSteps[3]
@@ -199,7 +199,9 @@ namespace DrateMex.POC_Area.PageModels
                     break;
             }
 
-            if (CommandIdsToListen.Count == 0)
+            bool allReceived;
+            lock (CommandIdsToListen) allReceived = CommandIdsToListen.Count == 0;
+            if (allReceived)
             {
                 RaisePropertyChanged(nameof(Diagnoses));
                 RestoreCommandSubscription?.Dispose();
