@@ -43,8 +43,8 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
             set
             {
-                if (string.Equals(ASPTemprature, value)) return;
-                SetValue(tccParamClass.ASPTemperature, float.Parse(value).ToString("0.00"));
+                if (string.Equals(ASPTemprature, value) || !float.TryParse(value, out float aspValue)) return;
+                SetValue(tccParamClass.ASPTemperature, aspValue.ToString("0.00"));
                 RaisePropertyChanged(nameof(ASPTemprature));
             }
         }
@@ -56,8 +56,8 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
             set
             {
-                if (string.Equals(AEPTemprature, value)) return;
-                SetValue(tccParamClass.AEPTemperature, float.Parse(value).ToString("0.00"));
+                if (string.Equals(AEPTemprature, value) || !float.TryParse(value, out float aepValue)) return;
+                SetValue(tccParamClass.AEPTemperature, aepValue.ToString("0.00"));
                 RaisePropertyChanged(nameof(AEPTemprature));
             }
         }
@@ -90,8 +90,8 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             }
             set
             {
-                if (string.Equals(CCLValue, value)) return;
-                SetValue(tccParamClass.CCLValue, float.Parse(value).ToString("0.00"));
+                if (string.Equals(CCLValue, value) || !float.TryParse(value, out float cclValue)) return;
+                SetValue(tccParamClass.CCLValue, cclValue.ToString("0.00"));
                 RaisePropertyChanged(nameof(CCLValue));
             }
         }
