@@ -208,6 +208,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
                 if (menuItem == "cockpit")
                 {
                     IRightSideMasterDetailPage.CloseDrawerMenu();
+                    ParameterNavigateLock = false;
 
                 }
                 else if (menuItem == "device_info")
