@@ -21,11 +21,15 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
         private bool _isErrorActive;
 
         private ObservableCollection<DeviceEventsModel> _events = new ObservableCollection<DeviceEventsModel>();
+        private static TCCCockpitProcessValuePageModel _subscribedInstance;
 
         public TCCCockpitProcessValuePageModel(List<ProcessParameterModel> processParameterModels)
         {
             _processParameterModels = processParameterModels;
             ProcessParameterModels = new ObservableCollection<ProcessParameterModel>((_processParameterModels.Where(a => a.IsVisible)).ToList());
+            if (_subscribedInstance != null)
+                IoLinkEventLedger.Instance.EventUpdateReceived -= _subscribedInstance.ErrorEventReceived;
+            _subscribedInstance = this;
             IoLinkEventLedger.Instance.EventUpdateReceived += ErrorEventReceived;
         }
 
@@ -34,7 +38,7 @@ namespace DrateMex.POC_Area.PageModels.TCCSensorPageModels
             if (e.EventsAvailable == null)
                 return;
 
-            var deviceEvents = e.EventsAvailable?.OrderBy(_ => _.EventTime).Take(50).ToList();
+            var deviceEvents = e.EventsAvailable?.OrderByDescending(_ => _.EventTime).Take(50).ToList();
 
             Device.BeginInvokeOnMainThread(() =>
             {
