@@ -23,8 +23,7 @@ namespace DrateMex.POC_Area.Pages
             if (!string.IsNullOrEmpty(_zennetraDialogObject.Caption))
             {
                 TouchProgressPieView.NeedToShowAlert = true;
-                float.TryParse(_zennetraDialogObject.Caption, out float newAngle);
-                if (newAngle > 179.9f || newAngle < -180)
+                if (!float.TryParse(_zennetraDialogObject.Caption, out float newAngle) || newAngle > 179.9f || newAngle < -180)
                 {
                     ShowError(cmnLocalization.pvrResource.dlgAngleError);
                     return;
@@ -55,9 +54,9 @@ namespace DrateMex.POC_Area.Pages
                 else
                 {
                     await Task.Delay(300);
-                    sKCanvasViewPie._ChartData[CurrentPageInex].Tolerance = toleranceAngle;
                     ToleranceSlider.Value = toleranceAngle;
                     UpdateToleranceUI(float.Parse(toleranceAngle.ToString("0.0")));
+                    sKCanvasViewPie._ChartData[CurrentPageInex].Tolerance = float.Parse(toleranceAngle.ToString("0.0"));
                 }
             }
         }
@@ -101,8 +100,7 @@ namespace DrateMex.POC_Area.Pages
         {
             if (!string.IsNullOrEmpty(_zennetraDialogObject.Caption))
             {
-                float.TryParse(_zennetraDialogObject.Caption, out float sealAngle);
-                if (sealAngle > 15 || sealAngle < 0)
+                if (!float.TryParse(_zennetraDialogObject.Caption, out float sealAngle) || sealAngle > 15 || sealAngle < 0)
                 {
                     ShowError(cmnLocalization.pvrResource.dlgSealError);
                     return;
@@ -123,8 +121,7 @@ namespace DrateMex.POC_Area.Pages
         {
             if (!string.IsNullOrEmpty(_zennetraDialogObject.Caption))
             {
-                float.TryParse(_zennetraDialogObject.Caption, out float newAngle);
-                if (newAngle > 179.9f || newAngle < -180)
+                if (!float.TryParse(_zennetraDialogObject.Caption, out float newAngle) || newAngle > 179.9f || newAngle < -180)
                 {
                     ShowError(cmnLocalization.pvrResource.dlgAngleError);
                     return;
