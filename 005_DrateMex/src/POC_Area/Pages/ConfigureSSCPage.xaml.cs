@@ -420,28 +420,51 @@ namespace DrateMex.POC_Area.Pages
 			}, delegate ()
 			{
 			});
+			IDisposable previousSubscription = this.TeachCommandSubscription;
+			if (previousSubscription != null)
+			{
+				previousSubscription.Dispose();
+			}
+			lock (this.CommandIdsToListen)
+			{
+				this.CommandIdsToListen.Clear();
+			}
 			this.TeachCommandSubscription = (from x in Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-											 where this.CommandIdsToListen.Contains(x.EventArgs.CommandId)
+											 where this.IsListeningTo(x.EventArgs.CommandId)
 											 select x.EventArgs).ObserveOn(NewThreadScheduler.Default).Subscribe(observer);
+		}
+
+		private bool IsListeningTo(int commandId)
+		{
+			lock (this.CommandIdsToListen)
+			{
+				return this.CommandIdsToListen.Contains(commandId);
+			}
 		}
 
 		private void QueueTeachCommands()
 		{
+			lock (this.CommandIdsToListen)
+			{
+				this.CommandIdsToListen.Add(SET_SP1_TEACH_COMMAND_ID);
+				this.CommandIdsToListen.Add(TEACH_COMMAND_ID);
+			}
 			int currentPageInex = this.CurrentPageInex + 1;
 			string sscNo =Convert.ToInt32(currentPageInex.ToString()).ToString("X2");
 			IoTCoreRequest iotCoreRequest = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 58, 0, sscNo);
 			iotCoreRequest.CommandId = 12;
 			iotCoreRequest.SendCommand(true);
-			this.CommandIdsToListen.Add(iotCoreRequest.CommandId);
 			IoTCoreRequest iotCoreRequest2 = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "41");
 			iotCoreRequest2.CommandId = 23;
 			iotCoreRequest2.SendCommand(true);
-			this.CommandIdsToListen.Add(iotCoreRequest2.CommandId);
 		}
 
 		private void HandleTeachCommandResponse(IoTCommandResponseEventArgs result)
 		{
-			this.CommandIdsToListen.Remove(result.CommandId);
+			lock (this.CommandIdsToListen)
+			{
+				this.CommandIdsToListen.Remove(result.CommandId);
+			}
 			bool flag = result.CommandId == 23 && result.ResponseCode == 200;
 			if (flag)
 			{
@@ -468,7 +491,11 @@ namespace DrateMex.POC_Area.Pages
 					});
 				}
 			}
-			bool flag3 = this.CommandIdsToListen.Count == 0;
+			bool flag3;
+			lock (this.CommandIdsToListen)
+			{
+				flag3 = this.CommandIdsToListen.Count == 0;
+			}
 			if (flag3)
 			{
 				IDisposable teachCommandSubscription = this.TeachCommandSubscription;
