@@ -338,6 +338,7 @@ namespace DrateMex.POC_Area.Pages
             {
                 return;
             }
+            DeInit();
             this.ViewModel.OnDeviceInfoClicked();
         }
 
