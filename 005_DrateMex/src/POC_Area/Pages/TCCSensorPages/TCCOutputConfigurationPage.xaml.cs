@@ -369,6 +369,14 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             canvas.DrawText("ASP", 70, asp + 10, tickMarksText);
             paintfor2.TextSize = 20;
             canvas.DrawText(ASPcurrent, WidthForUse, asp, tickMarksText);
+            tickMarks.PathEffect?.Dispose();
+            paintCircle.Dispose();
+            paint.Dispose();
+            tickMarks.Dispose();
+            tickMarksText.Dispose();
+            paintfor2.Dispose();
+            myPath.Dispose();
+            myPath2.Dispose();
         }
 
         List<SKPoint> SetASPAndAEPValue(float width, float height)
@@ -433,8 +441,8 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             switch (e.ActionType)
             {
                 case SKTouchAction.Pressed:
-                    var aep = (AEPHighlimit - AEPValue) * (float)HeightForEachValue;
-                    var asp = (AEPHighlimit - ASPValue) * (float)HeightForEachValue;
+                    var aep = (AEPHighlimit - AEPValue) * (float)HeightForEachValue + heightOffset;
+                    var asp = (AEPHighlimit - ASPValue) * (float)HeightForEachValue + heightOffset;
                     if (e.Location.X > 60 &&
                         e.Location.X < 125 &&
                         e.Location.Y > ((aep) - 60) &&
