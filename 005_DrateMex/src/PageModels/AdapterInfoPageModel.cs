@@ -316,7 +316,7 @@ namespace DrateMex.PageModels
                 responseObj.PopupPageClosed -= DisconnectPopupPageClosed;
                 if (!responseObj.PosResult) return;
                 {
-                    if (App.CommonStates.SelectedConnection.AdapterType == PlugType.BluetoothFD)
+                    if (App.CommonStates.SelectedConnection == null || App.CommonStates.SelectedConnection.AdapterType == PlugType.BluetoothFD)
                     {
                         if (App.CommonStates.SelectedConnection != null)
                             await CrossBluetooth.Current.DisconnectDeviceAsync(App.CommonStates.SelectedConnection).ConfigureAwait(true);
@@ -386,7 +386,7 @@ namespace DrateMex.PageModels
                 if (DisableMultiClick())
                     return;
                 if (string.IsNullOrWhiteSpace(NewPlugName)) return;
-                if (OldMultiAdapterName.Trim() != NewPlugName.Trim())
+                if (OldMultiAdapterName?.Trim() != NewPlugName.Trim())
                 {
                     await Task.Run(() =>
                                {
@@ -562,9 +562,9 @@ namespace DrateMex.PageModels
             {
                 await ShowWaitCursor().ConfigureAwait(true);
                 var receivedResponse = PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(BtPlugCommandEnum.ActivateFactoryDefaults, 0);
+                await HideWaitPopup().ConfigureAwait(true);
                 if (receivedResponse != null && receivedResponse.ContentType == EventContentType.Response)
                 {
-                    await HideWaitPopup().ConfigureAwait(true);
                     this.GetInlineAdapterDetails();
                 }
             })).ConfigureAwait(true);
