@@ -327,7 +327,7 @@ namespace DrateMex.PageModels
 
                     if (availableEventlist != null)
                     {
-                        ActiveEventsListHeight = availableEventlist.Count * CommonHelpers.ListItemHeight(2) + 60;
+                        ActiveEventsListHeight = Math.Min(availableEventlist.Count, 30) * CommonHelpers.ListItemHeight(2) + 60;
                         for (int index = 0; index < availableEventlist.Count && index < 30; index++)
                         {
                             AvailableEventList.Add(availableEventlist[index]);
@@ -344,7 +344,7 @@ namespace DrateMex.PageModels
 
                     if (pastEventList != null)
                     {
-                        EventsLogListHeight = pastEventList.Count * CommonHelpers.ListItemHeight(2) + 60;
+                        EventsLogListHeight = Math.Min(pastEventList.Count, 30) * CommonHelpers.ListItemHeight(2) + 60;
                         for (int index = 0; index < pastEventList.Count && index < 30; index++)
                         {
                             PastEventList.Add(pastEventList[index]);
