@@ -168,7 +168,7 @@ namespace DrateMex.PageModels
                 if (!dialogObj.PosResult)
                     return;
 
-                if (App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.Hart)
+                if (App.CommonStates.SelectedConnection == null || App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.Hart)
                 {
                     if (App.CommonStates.SelectedConnection != null)
                     {
