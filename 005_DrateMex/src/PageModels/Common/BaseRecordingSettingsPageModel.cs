@@ -642,11 +642,11 @@ namespace DrateMex.PageModels.Common
 			}
 			if (choosenUnit == "sec")
 			{
-				sampleTime = sampleValue * 1000;
+				sampleTime = (uint)System.Math.Min((ulong)sampleValue * 1000, uint.MaxValue);
 			}
 			if (choosenUnit == "min")
 			{
-				sampleTime = sampleValue * 1000 * 60;
+				sampleTime = (uint)System.Math.Min((ulong)sampleValue * 1000 * 60, uint.MaxValue);
 			}
 			return sampleTime;
 		}
@@ -668,11 +668,11 @@ namespace DrateMex.PageModels.Common
 			}
 			if (choosenUnit == "hrs")
 			{
-				time = sampleValue * 60;
+				time = (uint)System.Math.Min((ulong)sampleValue * 60, uint.MaxValue);
 			}
 			if (choosenUnit == "days")
 			{
-				time = sampleValue * 24 * 60;
+				time = (uint)System.Math.Min((ulong)sampleValue * 24 * 60, uint.MaxValue);
 			}
 			return time;
 		}
