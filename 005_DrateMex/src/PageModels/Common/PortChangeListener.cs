@@ -15,13 +15,20 @@ namespace DrateMex.PageModels.Common
     public static class PortChangeListener
     {
         private static bool _isPopupShown;
+        private static readonly object _portChangeLock = new object();
         public static bool IsPortChangePopUpShowed { get; set; }
 
         public static void PortChangeEventCallback(IoTEventResponse<PortChangeEventData> portChangeEventResponse)
         {
             if (portChangeEventResponse.Data == null) return;
             if (string.IsNullOrEmpty(portChangeEventResponse.Data.ProductName)) return;
-            if (!IsPortChangePopUpShowed)
+            bool showPopup;
+            lock (_portChangeLock)
+            {
+                showPopup = !IsPortChangePopUpShowed;
+                IsPortChangePopUpShowed = true;
+            }
+            if (showPopup)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
