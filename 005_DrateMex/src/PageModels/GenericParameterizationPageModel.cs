@@ -353,8 +353,11 @@ namespace DrateMex.PageModels
 
         public async void FinsihedWritingParameterValues()
         {
-            await HideWaitPopup();
-            CancelPopup(true, true);
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await HideWaitPopup();
+                CancelPopup(true, true);
+            });
         }
 
 
