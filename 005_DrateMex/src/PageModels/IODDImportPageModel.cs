@@ -385,17 +385,20 @@ namespace DrateMex.PageModels
                                 {
                                     if (file.FullName.EndsWith("1.xml", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        FileStream fileStream = file.OpenRead();
-                                        byte[] bytes = new byte[fileStream.Length];
-                                        int numBytesToRead = (int)bytes.Length;
-                                        int numBytesRead = 0;
-                                        while (numBytesToRead > 0)
+                                        byte[] bytes;
+                                        using (FileStream fileStream = file.OpenRead())
                                         {
-                                            int n = fileStream.Read(bytes, numBytesRead, numBytesToRead);
-                                            if (n == 0)
-                                                break;
-                                            numBytesRead += n;
-                                            numBytesToRead -= n;
+                                            bytes = new byte[fileStream.Length];
+                                            int numBytesToRead = (int)bytes.Length;
+                                            int numBytesRead = 0;
+                                            while (numBytesToRead > 0)
+                                            {
+                                                int n = fileStream.Read(bytes, numBytesRead, numBytesToRead);
+                                                if (n == 0)
+                                                    break;
+                                                numBytesRead += n;
+                                                numBytesToRead -= n;
+                                            }
                                         }
 
                                         XmlDocument xmlDoc = new XmlDocument();
@@ -406,6 +409,7 @@ namespace DrateMex.PageModels
                                         deviceId = int.Parse(xmlDoc["IODevice"]["ProfileBody"]["DeviceIdentity"].Attributes["deviceId"].Value);
                                         ioLinkRev = xmlDoc["IODevice"]["ProfileHeader"]["ProfileRevision"].InnerText;
                                         await SaveIODDFiletoDestinationFolder(vendorId, deviceId, ioLinkRev, file);
+                                        isIoddImportedFromPhoneSuccessfully = true;
                                         foreach (FileInfo file1 in tempFolderDir.GetFiles())
                                         {
                                             if (file1.FullName.EndsWith("1-de.xml", StringComparison.OrdinalIgnoreCase))
@@ -424,12 +428,20 @@ namespace DrateMex.PageModels
                                 }
                             }
                             DeleteTempFolder();
-                            await ShowMessage(cmnLocalization.pvrResource.DlgIoddImportedSuccessfullyFromPhone);
+                            if (isIoddImportedFromPhoneSuccessfully)
+                            {
+                                await ShowMessage(cmnLocalization.pvrResource.DlgIoddImportedSuccessfullyFromPhone);
+                            }
+                            else
+                            {
+                                await ShowMessage(cmnLocalization.pvrResource.ErrResourceOpen);
+                            }
                         }
                         catch (Exception ex)
                         {
                             DeleteTempFolder();
                             ex.WriteExceptionToConsole(false, "ImportIoddFromPhone");
+                            await ShowMessage(cmnLocalization.pvrResource.ErrResourceOpen);
                         }
                     }
 
@@ -578,6 +590,7 @@ namespace DrateMex.PageModels
 
             try
             {
+                _cancelDownload = false;
                 ShowWaitCursor();
 
                 string _returnResponse = string.Empty;
