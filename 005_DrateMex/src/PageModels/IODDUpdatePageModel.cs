@@ -248,6 +248,7 @@ namespace DrateMex.PageModels
         {
             base.ViewIsAppearing(sender, e);
             LastUpdatedDate = _iODDCatalogueUpdater.GetLastUpdatedInfo(false);
+            MessagingCenter.Unsubscribe<ShowFailedMessageAndCloseProgressBarMessage>(this, Classes.Constants.MessagingKeyShowFailedMessageAndCloseProgressBarMessage);
             // subscribing for the cancel button in update IODD pagemodel flow
             MessagingCenter.Subscribe<DrateMex.Classes.Messages.IODDUpdatePageCancelMessage>(this, Classes.Constants.MessagingKeyIODDUpdatePageCancel, OnCancellingIODDUpdate);
             MessagingCenter.Subscribe<IODDUpdatePageBackPressedMessage>(this, Classes.Constants.MessagingKeyIODDUpdatePageBackPressedMessage,
@@ -298,7 +299,7 @@ namespace DrateMex.PageModels
             if (Device.RuntimePlatform == "Android")
             {
                 PermissionService permissionService = new PermissionService();
-                if (!await permissionService.CheckforStoragePermission().ConfigureAwait(false))
+                if (!await permissionService.CheckforStoragePermission().ConfigureAwait(true))
                 {
                     UpdateEnabled = true;
                     ImportEnabled = true;
@@ -437,6 +438,7 @@ namespace DrateMex.PageModels
                 {
                     _iODDCatalogueUpdater._isDownloadingInProgress = false;
                     _iODDCatalogueUpdater._progressDialog.OnActionButtonClicked -= _iODDCatalogueUpdater.OnCancelButtonClicked;
+                    _iODDCatalogueUpdater._progressDialog.OnActionButtonClicked -= _OnCancelButtonClicked;
                     _iODDCatalogueUpdater._progressDialog.Close();
                 });
             }
