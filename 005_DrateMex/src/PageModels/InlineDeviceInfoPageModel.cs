@@ -233,7 +233,7 @@ namespace DrateMex.PageModels
 
                 if (diagObject.PosResult)
                 {
-                    if (App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.Basic)
+                    if (App.CommonStates.SelectedConnection == null || App.CommonStates.SelectedConnection.AdapterType == Plugin.CrossBluetooth.PlugType.Basic)
                     {
                         if (App.CommonStates.SelectedConnection != null)
                         {
