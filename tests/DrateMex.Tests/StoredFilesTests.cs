@@ -100,7 +100,16 @@ namespace DrateMex.Tests
     public void DeleteRemovesTheRowAndTheFile()
     {
       var (row, file) = Store("TxtRecordings");
-      var local = Open("TxtRecordings", row);
+      var local = Open("TxtRecordings");
+      // All selected, the delete cancelled: the file stays, and the next select-all selects all again.
+      Run(() => local.SelectAllCheckboxCommand.Execute(null));
+      Run(() => local.DeleteCommand.Execute(null));
+      Run(() => ((Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext).NegCommand.Execute(null));
+      Assert.True(File.Exists(file));
+      Run(() => local.SelectAllCheckboxCommand.Execute(null));
+      Assert.All(local.FilesLoadedFromPlug, listed => Assert.True(listed.IsSelected));
+      Run(() => local.SelectAllCheckboxCommand.Execute(null));
+      Run(() => local.SelectedItemCommand.Execute(local.FilesLoadedFromPlug.Single(listed => listed.ID == row.ID)));
 
       Run(() => local.DeleteCommand.Execute(null));
       var dialog = (Pages.zennetraDialogObject)PopupNavigation.Instance.PopupStack.Last().BindingContext;

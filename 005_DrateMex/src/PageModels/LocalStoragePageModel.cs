@@ -553,6 +553,7 @@ namespace DrateMex.PageModels
             {
                 temp.IsSelected = false;
             }
+            SelectAllCheckboxFlag = false;
             UpdateButtonStates();
         }
 
