@@ -403,6 +403,8 @@ namespace DrateMex.PageModels
 
         private List<int> _commandIdsToListen = new List<int>();
 
+        private readonly object _commandIdsLock = new object();
+
         private IDisposable _commandSubscription;
         #endregion Member variables
 
@@ -633,7 +635,10 @@ namespace DrateMex.PageModels
 
             JObject finalDataObject = new JObject();
             finalDataObject.Add(new JProperty("datatoset", JToken.FromObject(sendObject)));
-            _commandIdsToListen.Add(QueueCommand(101, "ChangeAllNetworkSettings", "/iotsetup/network/setblock", finalDataObject)); //ChangeAllNetworkSettings
+            lock (_commandIdsLock)
+            {
+                _commandIdsToListen.Add(QueueCommand(101, "ChangeAllNetworkSettings", "/iotsetup/network/setblock", finalDataObject)); //ChangeAllNetworkSettings
+            }
 
             // Reset flags, so button can't be pressed.
             IPAddressError = false;
@@ -682,7 +687,10 @@ namespace DrateMex.PageModels
             if (_blinkCount <= 29)
             {
                 AddQueueSubscription();
-                _commandIdsToListen.Add(QueueCommand(102,"BlinkLEDOnMaster", "/firmware/signal"));
+                lock (_commandIdsLock)
+                {
+                    _commandIdsToListen.Add(QueueCommand(102,"BlinkLEDOnMaster", "/firmware/signal"));
+                }
                 _blinkCount++;
             }
             else
@@ -741,8 +749,9 @@ namespace DrateMex.PageModels
                 {
                 });
 
+            _commandSubscription?.Dispose();
             _commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-                .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
+                .Where(x => { lock (_commandIdsLock) { return _commandIdsToListen.Contains(x.EventArgs.CommandId); } })
                 .Select(x => x.EventArgs)
                 .ObserveOn(NewThreadScheduler.Default)
                 .Subscribe(responseObserver);
@@ -752,6 +761,7 @@ namespace DrateMex.PageModels
         {
             try
             {
+                lock (_commandIdsLock)
                 if (result != null && _commandIdsToListen != null && _commandIdsToListen.Count > 0)
                 {
                     _commandIdsToListen.Remove(result.CommandId);
