@@ -167,7 +167,10 @@ namespace DrateMex.PageModels.MultiAdapter.Common
             AddQueueSubscription();
 
             //Get adapter security settings
-           _commandIdsToListen.Add(QueueCommand(103, "GetAdapterIdentity", "GetIdentity"));
+            lock (_commandIdsToListen)
+            {
+                _commandIdsToListen.Add(QueueCommand(103, "GetAdapterIdentity", "GetIdentity"));
+            }
         }
 
         private void ValidatePassword()
@@ -199,12 +202,23 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                 if (IsToggledSwitch == true)
                 {
                     PasswordEntryError = true;
-                    _commandIdsToListen.Add(QueueCommand(102, "setsecuritymode", "/multi_adapter/adapter_settings/security/securitymode/setdata", "1"));
+                    if (string.IsNullOrEmpty(PasswordField) || PasswordField.Length < 4)
+                    {
+                        return;
+                    }
+
+                    lock (_commandIdsToListen)
+                    {
+                        _commandIdsToListen.Add(QueueCommand(102, "setsecuritymode", "/multi_adapter/adapter_settings/security/securitymode/setdata", "1"));
+                    }
                 }
                 else if (IsToggledSwitch == false)
                 {
                     PasswordField = string.Empty;
-                    _commandIdsToListen.Add(QueueCommand(102, "setsecuritymode", "/multi_adapter/adapter_settings/security/securitymode/setdata", "0"));
+                    lock (_commandIdsToListen)
+                    {
+                        _commandIdsToListen.Add(QueueCommand(102, "setsecuritymode", "/multi_adapter/adapter_settings/security/securitymode/setdata", "0"));
+                    }
                     AuthConstants.IsPasswordRequired = false;
                     return;
                 }
@@ -213,7 +227,10 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                 if (!string.IsNullOrEmpty(PasswordField) && PasswordField.Length >= 4 && (IsToggledSwitch == true))
                 {
                     var tmPlainTextBytes = Convert.ToBase64String((new ASCIIEncoding()).GetBytes(PasswordField));
-                    _commandIdsToListen.Add(QueueCommand(101, "setpassword", "/multi_adapter/adapter_settings/security/password/setdata", tmPlainTextBytes));
+                    lock (_commandIdsToListen)
+                    {
+                        _commandIdsToListen.Add(QueueCommand(101, "setpassword", "/multi_adapter/adapter_settings/security/password/setdata", tmPlainTextBytes));
+                    }
                 }
             }
             catch (Exception ex)
@@ -245,10 +262,11 @@ namespace DrateMex.PageModels.MultiAdapter.Common
         {
             try
             {
+                _commandSubscription?.Dispose();
                 var receivedAdapterResponse = Observer.Create<IoTCommandResponseEventArgs>(result => { HandleObserverResponse(result); }, (onerror => { }), () => { });
 
                 _commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, nameof(QueueProcessor.Instance.CommandResponseReceived))
-                    .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
+                    .Where(x => { lock (_commandIdsToListen) { return _commandIdsToListen.Contains(x.EventArgs.CommandId); } })
                     .Select(x => x.EventArgs)
                     .ObserveOn(NewThreadScheduler.Default)
                     .Subscribe(receivedAdapterResponse);
@@ -262,7 +280,10 @@ namespace DrateMex.PageModels.MultiAdapter.Common
         private void HandleObserverResponse(IoTCommandResponseEventArgs result)
         {
             int response = 0;
-            _commandIdsToListen.Remove(result.CommandId);
+            lock (_commandIdsToListen)
+            {
+                _commandIdsToListen.Remove(result.CommandId);
+            }
 
             if (result.CommandId == 101 || result.CommandId == 102)
             {
@@ -335,7 +356,13 @@ namespace DrateMex.PageModels.MultiAdapter.Common
                 }
 
                 // when no delegate command left dispose subscription. Otherwise lose commands
-                if (_commandIdsToListen.Count == 0)
+                bool noCommandsLeft;
+                lock (_commandIdsToListen)
+                {
+                    noCommandsLeft = _commandIdsToListen.Count == 0;
+                }
+
+                if (noCommandsLeft)
                 {
                     _commandSubscription?.Dispose();
                 }
