@@ -214,6 +214,7 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
                         break;
                     case "cockpit":
                         IRightSideMasterDetailPage.CloseDrawerMenu();
+                        ParameterNavigateLock = false;
                         break;
                     case "recording_data":
                         NavigateToRecordingData();
@@ -223,6 +224,9 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
                         break;
                     case "master_overview":
                         OnMasterOverviewClicked();
+                        break;
+                    default:
+                        ParameterNavigateLock = false;
                         break;
                 }
             }
@@ -316,7 +320,8 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
                 CarouselPages.Add(_pvrDTICockpitProcessValuePage);
                 CarouselPages.Add(new CockpitEventValuePage());
                 _diagnosisView = ServiceProvider.Resolve<ITemplateParametersProvider>()?.GetDiagnosisView();
-                CarouselPages.Add(_diagnosisView);
+                if (_diagnosisView != null)
+                    CarouselPages.Add(_diagnosisView);
                 OnPageSelected(_currentPageIndex);
                 (this.CurrentPage as DTICockpitCarouselHolderPage).SetCurrentCarouselViewCurrentIndex(_currentPageIndex);
             });
