@@ -381,8 +381,8 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
         private void OnHexOkButtonClickedEvent()
         {
 
-            AsciiValue = AddSpaceInHex(HexValue).ConvertHexStringToAsciiString();
-            ConvertToBlockViewData(AddSpaceInHex(HexValue));
+            AsciiValue = AddSpaceInHex(HexValue.Replace(" ", string.Empty)).ConvertHexStringToAsciiString();
+            ConvertToBlockViewData(AddSpaceInHex(HexValue.Replace(" ", string.Empty)));
 
             WriteFunction();
 
@@ -470,6 +470,15 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
                 {
                     splitBuffer = string.IsNullOrEmpty(splitBuffer) ? array_buffer[i - 1] : splitBuffer + " " + array_buffer[i - 1];
                 }
+            }
+            if (!string.IsNullOrWhiteSpace(splitBuffer))
+            {
+                var lastBlock = new BlockViewModel();
+                lastBlock.BlockIndex = blockIndex;
+                lastBlock.BlockHex = splitBuffer.Trim();
+                lastBlock.BlockASCII = lastBlock.BlockHex.ConvertHexStringToAsciiString();
+                blockViewModels.Add(lastBlock);
+                BlockViewData = new ObservableCollection<BlockViewModel>(blockViewModels);
             }
         }
 
