@@ -317,6 +317,7 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
                 {
                     case "cockpit":
                         IRightSideMasterDetailPage.CloseDrawerMenu();
+                        ParameterNavigateLock = false;
                         break;
                     case "device_info":
                         OnInfoButtonClicked();
@@ -344,6 +345,10 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
 
                     case "blob":
                         NavigateToBLOBTransferPage();
+                        break;
+
+                    default:
+                        ParameterNavigateLock = false;
                         break;
                 }
             }
