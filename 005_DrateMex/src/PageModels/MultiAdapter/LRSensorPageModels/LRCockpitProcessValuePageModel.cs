@@ -15,11 +15,15 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
     {
 
         private ObservableCollection<ProcessParameterModel> _processParameterModels;
+        private static LRCockpitProcessValuePageModel _subscribedInstance;
 
         public LRCockpitProcessValuePageModel(List<ProcessParameterModel> processParameterModels)
         {
             ProcessParameterModels = new ObservableCollection<ProcessParameterModel>(processParameterModels.Where(a => a.IsVisible == true).ToList());
             CurrentUnit = "mm";
+            if (_subscribedInstance != null)
+                IoLinkEventLedger.Instance.EventUpdateReceived -= _subscribedInstance.Instance_EventUpdateReceived;
+            _subscribedInstance = this;
             IoLinkEventLedger.Instance.EventUpdateReceived += Instance_EventUpdateReceived;
         }
         public ObservableCollection<ProcessParameterModel> ProcessParameterModels
@@ -69,7 +73,7 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
         }
         private void Instance_EventUpdateReceived(object sender, DeviceIoLinkEventSummary e)
         {
-            var deviceEvents = e.EventsAvailable.OrderBy(a => a.EventTime).Take(50).ToList();
+            var deviceEvents = e.EventsAvailable.OrderByDescending(a => a.EventTime).Take(50).ToList();
             Device.BeginInvokeOnMainThread(() =>
                 {
                     if (e.EventsAvailable.Count > 0)
