@@ -108,6 +108,7 @@ namespace DrateMex.PageModels.MultiAdapter
         private const int SIMULATION_COMMAND = 125;
         private IDisposable _sOnCommandSubscription;
         private Timer _statusTimer;
+        private bool _isViewVisible;
 
         //==========================Public Interface Region============================
         //It's used in order to prevent any race condition
@@ -220,14 +221,20 @@ namespace DrateMex.PageModels.MultiAdapter
                 }
                 InitSimulationView();
 
-                ActivateStatusTimer();
+                if (_isViewVisible)
+                {
+                    ActivateStatusTimer();
+                }
             });
         }
 
         public async void FinsihedWritingParameterValues()
         {
-            await HideWaitPopup();
-            CancelPopup(true, true);
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await HideWaitPopup();
+                CancelPopup(true, true);
+            });
         }
 
         private async void CancelPopup(bool showSuccessPopup, bool isSuccess)
@@ -364,6 +371,7 @@ namespace DrateMex.PageModels.MultiAdapter
 
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
+            _isViewVisible = false;
             CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
 
             DisposeSubscription();
@@ -374,6 +382,7 @@ namespace DrateMex.PageModels.MultiAdapter
 
         protected override void ViewIsAppearing(object sender, EventArgs e)
         {
+            _isViewVisible = true;
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
 
             InitSimulationView();
@@ -479,6 +488,7 @@ namespace DrateMex.PageModels.MultiAdapter
                 {
                     _statusTimer.Enabled = false;
                     _statusTimer.Elapsed -= StatusTimerElapsed;
+                    _statusTimer.Dispose();
                     _statusTimer = null;
                 }
 
