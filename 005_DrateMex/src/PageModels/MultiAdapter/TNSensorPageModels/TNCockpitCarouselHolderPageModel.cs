@@ -160,6 +160,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                 case "cockpit":
                     {
                         IRightSideMasterDetailPage.CloseDrawerMenu();
+                        ParameterNavigateLock = false;
                         break;
                     }
                 case "device_info":
@@ -175,6 +176,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                 case "simulation":
                     {
                         OnSimulationSelected();
+                        ParameterNavigateLock = false;
                         break;
                     }
                 case "recording_data":
@@ -294,7 +296,11 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                 CarouselPages.Add(new CockpitEventValuePage());
 
                 _diagnosisView = ServiceProvider.Resolve<ITemplateParametersProvider>()?.GetDiagnosisView();
-                CarouselPages.Add(_diagnosisView);
+                if (_diagnosisView != null)
+                {
+                    _diagnosisView.ClassId = id;
+                    CarouselPages.Add(_diagnosisView);
+                }
 
                 OnPageSelected(_currentPageIndex);
                 (CurrentPage as TNCockpitCarouselHolderPage).SetCurrentCarouselViewCurrentIndex(_currentPageIndex);
