@@ -126,7 +126,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                  () => { });
             RestoreCommandSubscription =
                     Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-                   .Where(x => CommandIdsToListen.Contains(x.EventArgs.CommandId))
+                   .Where(x => { lock (CommandIdsToListen) { return CommandIdsToListen.Contains(x.EventArgs.CommandId); } })
                    .Select(x => x.EventArgs).ObserveOn(NewThreadScheduler.Default)
                    .Subscribe(observer);
         }
@@ -135,19 +135,27 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
             string value = "E4";
             var request = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, value);
             request.CommandId = RESET_COUNTER_COMMAND;
+            lock (CommandIdsToListen)
+            {
+                CommandIdsToListen.Add(request.CommandId);
+            }
             request.SendCommand(true);
-            CommandIdsToListen.Add(request.CommandId);
         }
 
         private void HandleRestoreCommandResponse(IoTCommandResponseEventArgs result)
         {
-            CommandIdsToListen.Remove(result.CommandId);
+            bool allReceived;
+            lock (CommandIdsToListen)
+            {
+                CommandIdsToListen.Remove(result.CommandId);
+                allReceived = CommandIdsToListen.Count == 0;
+            }
             if (result.CommandId == RESET_COUNTER_COMMAND && result.ResponseCode == 200)
             {
                 ParameterizationCarouselPage.OnResetCounterButtonClickedDelegate.Invoke();
             }
 
-            if (CommandIdsToListen.Count == 0)
+            if (allReceived)
             {
                 RestoreCommandSubscription?.Dispose();
                 Device.BeginInvokeOnMainThread(async () =>
