@@ -21,6 +21,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
         private ObservableCollection<ProcessParameterModel> processParameterModels;
         private bool _hasEvents = false;
         string currentUnit;
+        private static TNCockpitProcessValuePageModel _subscribedInstance;
 
         public TNCockpitProcessValuePageModel(List<ProcessParameterModel> processParameterModels)
         {
@@ -30,12 +31,15 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                 .ToList());
             CurrentUnit = ParameterConfigurationSingleton.TCCCurrentUnit;
 
+            if (_subscribedInstance != null)
+                IoLinkEventLedger.Instance.EventUpdateReceived -= _subscribedInstance.Instance_EventUpdateReceived;
+            _subscribedInstance = this;
             IoLinkEventLedger.Instance.EventUpdateReceived += Instance_EventUpdateReceived; ;
         }
 
         private void Instance_EventUpdateReceived(object sender, DeviceIoLinkEventSummary e)
         {
-            var deviceEvents = e.EventsAvailable.OrderBy(a => a.EventTime).Take(50).ToList();
+            var deviceEvents = e.EventsAvailable.OrderByDescending(a => a.EventTime).Take(50).ToList();
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
 
                 if (e.EventsAvailable.Count > 0)
