@@ -387,7 +387,8 @@ namespace DrateMex.PageModels.MultiAdapter.VVBSensorPageModels
                 CarouselPages.Add(new POC_Area.Pages.CockpitEventValuePage());
 
                 _diagnosisView = ServiceProvider.Resolve<ITemplateParametersProvider>()?.GetDiagnosisView();
-                CarouselPages.Add(_diagnosisView);
+                if (_diagnosisView != null)
+                    CarouselPages.Add(_diagnosisView);
 
                 OnPageSelected(_currentPageIndex);
                 (CurrentPage as VVBCockpitCarouselHolderPage).SetCurrentCarouselViewCurrentIndex(_currentPageIndex);
