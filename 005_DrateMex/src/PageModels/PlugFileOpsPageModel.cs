@@ -162,9 +162,18 @@ namespace DrateMex.PageModels
                 ShowWaitCursor();
                 Task.Run(() =>
                 {
-                    PlugCommandApi.PlugCommandApi.GetInstance()
-                        .SendCommand(PlugCommandApi.Enums.BtPlugCommandEnum.APP_CMD_PLUG_ERASE, 0);
-                    ResetPlugFileCommandResponseReceived();
+                    try
+                    {
+                        PlugCommandApi.PlugCommandApi.GetInstance()
+                            .SendCommand(PlugCommandApi.Enums.BtPlugCommandEnum.APP_CMD_PLUG_ERASE, 0);
+                        ResetPlugFileCommandResponseReceived();
+                    }
+                    catch (Exception ex)
+                    {
+                        HideWaitPopup();
+                        ExtensionMethodHelper.WriteExceptionToConsole(ex, false,
+                            "ResetPlugFile");
+                    }
                 });
             }
             catch (Exception e)
