@@ -481,7 +481,7 @@ namespace DrateMex.PageModels
                 if (!dialog.PosResult)
                     return;
 
-                if (App.CommonStates.SelectedConnection.AdapterType == PlugType.Ble)
+                if (App.CommonStates.SelectedConnection == null || App.CommonStates.SelectedConnection.AdapterType == PlugType.Ble)
                 {
                     if (App.CommonStates.SelectedConnection != null)
                     {
