@@ -348,7 +348,7 @@ namespace DrateMex.PageModels
 
         private string UpdateSampleTimeRequired()
         {
-            uint.TryParse(SampleTimeValue, out var sampTimeRequired);
+            uint.TryParse(SampleRateValue, out var sampTimeRequired);
             var timeInMs = GetValInMs(sampTimeRequired, Util.SampleRateUnits[ChoosenRateIndex]);
 
             if (timeInMs == 0)
@@ -381,7 +381,7 @@ namespace DrateMex.PageModels
                         ExtensionMethodHelper.WriteCustomLogsToConsole($"Plug recording state GetStartStopRecording : {_currentPlugRecordingState}");
                     }
 
-                    ValidateUi();
+                    Device.BeginInvokeOnMainThread(ValidateUi);
                     await Task.Delay(1000).ConfigureAwait(true);
                     GetRecordingParameters();
                 });
@@ -876,7 +876,7 @@ namespace DrateMex.PageModels
                         ExtensionMethodHelper.WriteCustomLogsToConsole($"Plug recording state GetStartStopRecordingForLatestState : {_currentPlugRecordingState}");
                     }
 
-                    ValidateUi();
+                    Device.BeginInvokeOnMainThread(ValidateUi);
                 });
                 _statusFetchRecording = false;
             }
@@ -910,7 +910,7 @@ namespace DrateMex.PageModels
                 dialog.PopupPageClosed -= DisconnectPopupPageClosed;
                 if (dialog.PosResult == false)
                     return;
-                if (App.CommonStates.SelectedConnection.AdapterType == PlugType.BT_Plug)
+                if (App.CommonStates.SelectedConnection == null || App.CommonStates.SelectedConnection.AdapterType == PlugType.BT_Plug)
                 {
                     if (App.CommonStates.SelectedConnection != null)
                     {
