@@ -24,6 +24,7 @@ namespace DrateMex.Pages.Common.DiagScreenPages
         {
             InitializeComponent();
             BaseContentPage.LogRequestToConsole = LogSendRequestToConsole;
+            BaseContentPage.ClearBluetoothEvent?.Invoke();
             BaseContentPage.ClearBluetoothEvent = ClearBluetoothEventSub;
             CrossBluetooth.DataReceived += CrossBluetooth_DataReceived;
             mainstack = null;
