@@ -171,6 +171,11 @@ namespace DrateMex.Pages.Common.DiagScreenPages
 
         void WriteAcyclicData(object sender, EventArgs e)
         {
+            if (!int.TryParse(SelectedIndexForWrite ?? "0", out int writeIndex) || !int.TryParse(SelectedSubIndexForWrite ?? "0", out int writeSubIndex))
+            {
+                DisplayAlert("Invalid Input", "Index and SubIndex must be numbers", "OK");
+                return;
+            }
             var iotdataToSend = new IoTCoreRequest
             {
                 Code = 10,
@@ -178,8 +183,8 @@ namespace DrateMex.Pages.Common.DiagScreenPages
                 CommandId = Util.GetCommandId(),
                 Data = new
                 {
-                    index = Convert.ToInt32(SelectedIndexForWrite),
-                    subindex = Convert.ToInt32(SelectedSubIndexForWrite),
+                    index = writeIndex,
+                    subindex = writeSubIndex,
                     data = SelectedDataForWrite
                 }
             };
@@ -285,6 +290,11 @@ namespace DrateMex.Pages.Common.DiagScreenPages
 
         void ReadAcyclicData(object sender, EventArgs e)
         {
+            if (!int.TryParse(SelectedIndexForRead, out int readIndex) || !int.TryParse(SelectedSubIndexForRead, out int readSubIndex))
+            {
+                DisplayAlert("Invalid Input", "Index and SubIndex must be numbers", "OK");
+                return;
+            }
             var iotdataToSend = new IoTCoreRequest
             {
                 Code = 10,
@@ -292,8 +302,8 @@ namespace DrateMex.Pages.Common.DiagScreenPages
                 CommandId = Util.GetCommandId(),
                 Data=new
                 {
-                    index=Convert.ToInt32(SelectedIndexForRead),
-                    subindex=Convert.ToInt32(SelectedSubIndexForRead)
+                    index=readIndex,
+                    subindex=readSubIndex
                 }
             };
             iotdataToSend.SendCommand(true);
