@@ -57,11 +57,18 @@ namespace DrateMex.Pages.Common.DiagScreenPages.MockApi
             //We need to invoke Initialise method if useMock switch is called on.
             if (Plugin.CrossBluetooth.CrossBluetooth.UseMock)
             {
-                System.Threading.Tasks.Task.Run(() =>
+                System.Threading.Tasks.Task.Run(async () =>
                 {
-                    if (!MockApiClient.Instance.IsClientInitialized)
+                    try
                     {
-                        MockApiClient.Instance.Initialize();
+                        if (!MockApiClient.Instance.IsClientInitialized)
+                        {
+                            await MockApiClient.Instance.Initialize();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await DisplayAlert("moneo|blue", ex.Message, "Ok"));
                     }
                 });
             }
@@ -96,7 +103,14 @@ namespace DrateMex.Pages.Common.DiagScreenPages.MockApi
                     VerticalOptions = LayoutOptions.Center,
                 };
 
-                Label portNo = new Label { Text = $"Port {index++}: ", TextColor = Color.White, Margin = new Thickness(20, 0, 0, 5), VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
+                Label portNo = new Label { TextColor = Color.White, Margin = new Thickness(20, 0, 0, 5), VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
+                portNo.BindingContextChanged += (s, args) =>
+                {
+                    if (portNo.BindingContext is MasterConfiguration.Device device && PortDevices != null)
+                    {
+                        portNo.Text = $"Port {PortDevices.FindIndex(x => ReferenceEquals(x, device)) + 1}: ";
+                    }
+                };
                 Label vendorIdLable = new Label { Text = $"Vendor ID:", TextColor = Color.White, HeightRequest = 50, Margin = new Thickness(0, 0, 0, 5), VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center };
                 CustomEntry vendorId = new CustomEntry { TextColor = Color.White, WidthRequest = 60, HeightRequest = 50, Margin = new Thickness(5, 0, 0, 5), VerticalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, MaxLength=5,Keyboard=Keyboard.Numeric};
                 vendorId.SetBinding(Entry.TextProperty, "VendorId");
