@@ -251,9 +251,26 @@ namespace DrateMex.Pages
         {
             if (HasUserMadeAnyChanges())
             {
-                ShowClearDialog();
+                ShowClearDialogWhileGoingToCockpit();
             }
             else
+            {
+                DeInit();
+                this.ViewModel.NavigateBackToCockpit();
+            }
+        }
+
+        private async void ShowClearDialogWhileGoingToCockpit()
+        {
+            zennetraDialogObject popupObject = GetDialogObject("");
+            popupObject.PopupPageClosed += GoBackToCockpitPage;
+            await PopupNavigation.Instance.PushAsync(new DialogPopupPage(popupObject), true).ConfigureAwait(true);
+        }
+
+        private void GoBackToCockpitPage(object sender, EventArgs e)
+        {
+            (sender as zennetraDialogObject).PopupPageClosed -= GoBackToCockpitPage;
+            if ((sender as zennetraDialogObject).PosResult)
             {
                 DeInit();
                 this.ViewModel.NavigateBackToCockpit();
@@ -428,11 +445,11 @@ namespace DrateMex.Pages
                     break;
                 case "recording_data":
                     HideMenu();
-                    ViewModel.NavigateToRecordingData();
+                    NavigateToRecordedData();
                     break;
                 case "recording_settings":
                     HideMenu();
-                    ViewModel.NavigateToRecordingSettings();
+                    NavigateToRecordingSettings();
                     break;
                 default:
                     break;
@@ -555,7 +572,7 @@ namespace DrateMex.Pages
             switch (iconTypeId)
             {
                 case "Read from Device":
-                    ViewModel.OnReadFromDeviceClicked();
+                    OnReadFromDeviceClicked();
                     break;
                 case "Write to Device":
                     ViewModel.OnWriteToDeviceClicked();
