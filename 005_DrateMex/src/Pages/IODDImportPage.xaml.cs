@@ -38,6 +38,22 @@ namespace DrateMex.Pages
             ZennetraEntryVendorId.Focus();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            MessagingCenter.Unsubscribe<FocusOnVendorIdEntryMessage>(this,
+                nameof(FocusOnVendorIdEntryMessage));
+            MessagingCenter.Subscribe<FocusOnVendorIdEntryMessage>(this,
+                nameof(FocusOnVendorIdEntryMessage), FocusOnVendorIdEntryMessageExecuted);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<FocusOnVendorIdEntryMessage>(this,
+                nameof(FocusOnVendorIdEntryMessage));
+        }
+
         public async void CustomBackButtonPressed(object sender, EventArgs e)
         {
             MessagingCenter.Send<ImportIoddOnlineBackPressedMessage>(new ImportIoddOnlineBackPressedMessage(), nameof(ImportIoddOnlineBackPressedMessage));
