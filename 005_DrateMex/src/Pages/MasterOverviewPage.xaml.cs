@@ -330,6 +330,7 @@ namespace DrateMex.Pages
                     {
                         Source = App.ThemedIconPath + ".adapter_marker.png"
                     };
+                    connectedMarker = new Image();
                     connectedMarker.HeightRequest = 40;
                     connectedMarker.WidthRequest = 40;
                     connectedMarker.VerticalOptions = LayoutOptions.StartAndExpand;
@@ -348,6 +349,7 @@ namespace DrateMex.Pages
                     {
                         Source = newFileImageUri
                     };
+                    newFileImage = new Image();
                     newFileImage.HeightRequest = 40;
                     newFileImage.WidthRequest = 40;
                     newFileImage.VerticalOptions = LayoutOptions.StartAndExpand;
