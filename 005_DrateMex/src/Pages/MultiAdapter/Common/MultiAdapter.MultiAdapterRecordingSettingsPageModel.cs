@@ -530,6 +530,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         private void ActivateTimer()
         {
+            DeactivateTimer();
             _fetchRecordingParametersTimer = new Timer(_fetchRecordingParametersDurationInMilliseconds);
             _fetchRecordingParametersTimer.Elapsed += FetchRecordingParametersTimerElapsed;
             _fetchRecordingParametersTimer.Enabled = true;
@@ -589,8 +590,11 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         private void StatusTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            CommandIdsToListen.Add(QueueCommand(RECORD_STATUS_GET_COMMAND_ID, "RecordStatusGet", "/multi_adapter/record/status/getdata"));
-            GetRemainingTimeAndSpace();
+            lock (_lock)
+            {
+                CommandIdsToListen.Add(QueueCommand(RECORD_STATUS_GET_COMMAND_ID, "RecordStatusGet", "/multi_adapter/record/status/getdata"));
+                GetRemainingTimeAndSpace();
+            }
         }
 
         private async void InitUi()
@@ -629,11 +633,14 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         private void GetRemainingTimeAndSpace()
         {
-            //write command - get Remaning time
-            _commandIdsToListen.Add(QueueCommand(RECORD_REMANING_TIME_COMMAND_ID, "RecordRemaningTime", "/multi_adapter/record/remaining_time/getdata"));
+            lock (_lock)
+            {
+                //write command - get Remaning time
+                _commandIdsToListen.Add(QueueCommand(RECORD_REMANING_TIME_COMMAND_ID, "RecordRemaningTime", "/multi_adapter/record/remaining_time/getdata"));
 
-            //write command - get Remaning space
-            _commandIdsToListen.Add(QueueCommand(RECORD_REMANING_FLASH_COMMAND_ID, "RecordRemaningFlash", "/multi_adapter/record/remaining_space/getdata"));
+                //write command - get Remaning space
+                _commandIdsToListen.Add(QueueCommand(RECORD_REMANING_FLASH_COMMAND_ID, "RecordRemaningFlash", "/multi_adapter/record/remaining_space/getdata"));
+            }
         }
 
         private void GetRecordingStatusFromAdapter()
@@ -644,7 +651,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         private void QueueSetRecordingSettingsCommands()
         {
-            Errors.Clear();
+            Device.BeginInvokeOnMainThread(() => Errors.Clear());
 
             // write command - set Duration
             CommandIdsToListen.Add(QueueCommand(RECORD_DURATION_SET_COMMAND_ID, "RecordDurationSet", "/multi_adapter/record/duration/setdata", GetSampleTimeValue()));
@@ -829,9 +836,12 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
             var value = string.Empty;
 
-            if (CommandIdsToListen.Count > 0 && CommandIdsToListen.Contains(result.CommandId))
+            lock (_lock)
             {
-                CommandIdsToListen.Remove(result.CommandId);
+                if (CommandIdsToListen.Count > 0 && CommandIdsToListen.Contains(result.CommandId))
+                {
+                    CommandIdsToListen.Remove(result.CommandId);
+                }
             }
 
             value = (result.Content as JObject)?.Value<string>("value");
@@ -1045,8 +1055,11 @@ namespace DrateMex.Pages.MultiAdapter.Common
         {
             if (responseCode != 200)
             {
-                Errors.Add($"Failed to set {parameter} | {responseCode} {errorMessage}");
-                RaisePropertyChanged("Errors");
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Errors.Add($"Failed to set {parameter} | {responseCode} {errorMessage}");
+                    RaisePropertyChanged("Errors");
+                });
                 CrossLogger.Current.Error($"Writing parameter failed:: {parameter} | {responseCode} {errorMessage}");
             }
         }
@@ -1105,7 +1118,10 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
                 case "running":
                 case "init":
-                    DisableStartRecording();
+                    if (!_isStopRecordingClicked)
+                    {
+                        DisableStartRecording();
+                    }
                     break;
 
                 default:
