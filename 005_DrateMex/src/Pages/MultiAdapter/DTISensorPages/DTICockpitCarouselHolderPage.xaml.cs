@@ -86,6 +86,11 @@ namespace DrateMex.Pages.MultiAdapter.DTISensorPages
         protected override void OnDisappearing()
         {
             _isContructureCalled = false;
+            if (ViewModel?.HamburgerSlideMenu != null)
+            {
+                ViewModel.HamburgerSlideMenu.CloseIconTapped -= CloseDrawer;
+                ViewModel.HamburgerSlideMenu.SubMenuTapped -= OnSubMenuTappedEvent;
+            }
         }
 
         public void OnPageSelected(object sender, PositionSelectedEventArgs e)
