@@ -92,9 +92,11 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
             ViewModel.HideLoader();
             return false;
         }
+        private int processValueTimerGeneration;
         void StartGettingProcessValue()
         {
-            Device.StartTimer(TimeSpan.FromSeconds(2), GetProcessValues);
+            var generation = ++processValueTimerGeneration;
+            Device.StartTimer(TimeSpan.FromSeconds(2), () => generation == processValueTimerGeneration && GetProcessValues());
         }
         const int SIMULATION_COMMAND = 125;
 
@@ -196,8 +198,8 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
                 {
                     Plugin.CrossLogger.CrossLogger.Current.Error(exc.Message);
                 }
-                IsCurrentAngleBeingFetched = false;
             }
+            IsCurrentAngleBeingFetched = false;
         }
 
         public void OnResposeDataReceived(object sender, EventArgs eventArgs)
@@ -221,7 +223,7 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
 
                     var textOut1 = PDList[0].StringValue;
                     var textOut2 = PDList[1].Value?.ToString() ?? "";
-                    var additionalInformation = PDList[2].Value?.ToString() ?? "";
+                    var additionalInformation = PDList.Count > 2 ? PDList[2].Value?.ToString() ?? "" : "";
 
                     UpdateTempratureInUi(textOut1, textOut2, additionalInformation);
 
