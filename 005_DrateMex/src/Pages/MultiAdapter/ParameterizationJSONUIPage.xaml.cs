@@ -107,6 +107,7 @@ namespace DrateMex.Pages.MultiAdapter
                                 ViewModel.UpdateOverviewTiles();
                             }
 
+                            if (_templateParametersProvider.GetDeviceDto()?.ParametersMenuDtos != null)
                             foreach (var parameterDto in _templateParametersProvider.GetDeviceDto()
                                 ?.ParametersMenuDtos)
                             {
@@ -119,6 +120,7 @@ namespace DrateMex.Pages.MultiAdapter
                                 }
                             }
 
+                            if (_templateParametersProvider.GetDeviceDto()?.ReferencedParameters != null)
                             foreach (var param in _templateParametersProvider.GetDeviceDto()?.ReferencedParameters)
                             {
                                 param.ReferencedDataModel.RaisePropertyChange();
@@ -184,6 +186,8 @@ namespace DrateMex.Pages.MultiAdapter
             ViewModel.SlideMenu.DisconnectTapped -= OnDisconnectClicked;
 
             ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
+            MessagingCenter.Unsubscribe<string>(this, "Stop Scroll");
+            MessagingCenter.Unsubscribe<string>(this, "Start Scroll");
             base.OnDisappearing();
         }
 
@@ -201,7 +205,7 @@ namespace DrateMex.Pages.MultiAdapter
 
             try
             {
-                if (pvDtoList != null && pvDtoList.Count > 1)
+                if (pvDtoList != null && pvDtoList.Count > 0)
                 {
                     if (PieDataPlottingLogic._parameterProcessData == null)
                         PieDataPlottingLogic._parameterProcessData = new List<CockpitProcessData>();
@@ -572,14 +576,14 @@ namespace DrateMex.Pages.MultiAdapter
                 case "recording_data":
                     {
                         HideMenu();
-                        ViewModel.NavigateToRecordingData();
+                        NavigateToRecordedData();
                         break;
                     }
 
                 case "recording_settings":
                     {
                         HideMenu();
-                        ViewModel.NavigateToRecordingSettings();
+                        NavigateToRecordingSettings();
                         break;
                     }
 
@@ -753,7 +757,7 @@ namespace DrateMex.Pages.MultiAdapter
                 var currentErroneousPage = 0;
                 if (_currentErrorIndex >= erroneousIndices.Count)
                 {
-                    _currentErrorIndex = 0;
+                    _currentErrorIndex = 1;
                     currentErroneousPage = 0;
                 }
                 else
@@ -780,7 +784,7 @@ namespace DrateMex.Pages.MultiAdapter
             switch (iconTypeId)
             {
                 case "Read from Device":
-                    ViewModel.OnReadFromDeviceClicked();
+                    OnReadFromDeviceSelected();
                     break;
                 case "Write to Device":
                     ViewModel.OnWriteToDeviceClicked();
