@@ -112,7 +112,7 @@ namespace DrateMex.Pages.MultiAdapter.TNSensorPages
                     sKCanvasViewGraph.CurrentProcessValue =
                         (float)BasePageModel.ConvertValueAsPerUnit(PDList[0].Value.Value);
 
-                    UpdateTempratureInUi(PDList[0].StringValue, PDList[2].Value.HasValue ? PDList[2].Value.Value.ToString() : "", PDList[1].Value.HasValue ? PDList[1].Value.Value.ToString() : "");
+                    UpdateTempratureInUi(PDList[0].StringValue, PDList.Count > 2 && PDList[2].Value.HasValue ? PDList[2].Value.Value.ToString() : "", PDList[1].Value.HasValue ? PDList[1].Value.Value.ToString() : "");
                 }
             }
             catch (Exception e)
