@@ -67,7 +67,11 @@ namespace DrateMex.Pages.cmnPages.cmnInfoPages
                 {
                     stream = assembly.GetManifestResourceStream("DrateMex.Resources.LicenseData.LicenseTextDarkTheme.html");
                 }
-                string HTMLData = new System.IO.StreamReader(stream).ReadToEnd();
+                string HTMLData;
+                using (var reader = new System.IO.StreamReader(stream))
+                {
+                    HTMLData = reader.ReadToEnd();
+                }
                 if (Device.RuntimePlatform == "Android")
                 {
                     HTMLData = HTMLData.Replace("the iOS application", "the Android application");
