@@ -79,7 +79,9 @@ namespace DrateMex.Pages
                 {
 
                     AddQueueSubscription();
-                    _commandIdsToListen.Add(QueueCommand(102, "BlinkLEDOnMaster", "/firmware/signal"));
+                    int commandId = QueueCommand(102, "BlinkLEDOnMaster", "/firmware/signal");
+                    lock (_commandIdsToListen)
+                        _commandIdsToListen.Add(commandId);
                     _blinkCount++;
 
                     // Keep the progress as per the timer count
@@ -94,10 +96,7 @@ namespace DrateMex.Pages
                 if (!PopupNavigation.Instance.PopupStack.Any())
                     return;
 
-                while (PopupNavigation.Instance.PopupStack.Count > 0)
-                {
-                    PopupNavigation.Instance.PopAsync();
-                }
+                PopupNavigation.Instance.PopAllAsync();
             });
         }
 
@@ -111,6 +110,7 @@ namespace DrateMex.Pages
         #region COMMAND API HELPERS
         private void AddQueueSubscription()
         {
+            _commandSubscription?.Dispose();
             var observer = Observer.Create<IoTCommandResponseEventArgs>((result) =>
             {
                 HandleObserverResponse(result);
@@ -125,7 +125,7 @@ namespace DrateMex.Pages
 
             _commandSubscription = Observable
                 .FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-                .Where(x => (_commandIdsToListen.Contains(x.EventArgs.CommandId)))
+                .Where(x => { lock (_commandIdsToListen) return _commandIdsToListen.Contains(x.EventArgs.CommandId); })
                 .Select(x => x.EventArgs)
                 .ObserveOn(NewThreadScheduler.Default)
                 .Subscribe(observer);
@@ -133,6 +133,7 @@ namespace DrateMex.Pages
 
         private void HandleObserverResponse(IoTCommandResponseEventArgs result)
         {
+            lock (_commandIdsToListen)
             if ((result != null) && (_commandIdsToListen.Count >= 1))
             {
                 _commandIdsToListen.Remove(result.CommandId);
@@ -141,6 +142,7 @@ namespace DrateMex.Pages
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    lock (_commandIdsToListen)
                     if (_commandIdsToListen.Count == 0)
                     {
                         _commandSubscription?.Dispose();
