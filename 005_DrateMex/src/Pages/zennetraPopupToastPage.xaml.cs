@@ -50,11 +50,11 @@ namespace DrateMex.Pages
 
         private bool TimerElapsed()
         {
-            // The Any check avoids popping an empty stack. The pop removes whichever popup is on
-            // top.
-            if (PopupNavigation.Instance.PopupStack.Any() && !isBackGroundClicked)
+            // The Contains check avoids removing a page that is no longer shown. Only this popup is
+            // removed.
+            if (PopupNavigation.Instance.PopupStack.Contains(this) && !isBackGroundClicked)
             {
-                PopupNavigation.Instance.PopAsync();
+                PopupNavigation.Instance.RemovePageAsync(this);
             }
             // Returning false stops the timer after this single tick.
             return false;
