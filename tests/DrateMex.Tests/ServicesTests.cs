@@ -67,15 +67,19 @@ namespace DrateMex.Tests
       public void OnProgressUpdated(int progress) { }
     }
 
-    [Fact]
-    public void ABlobReadWhoseSizeReadIsRefusedIsAbortedAndHandsOnTheError()
+    // The device's BLOB channel idle (0000), its size read refused: the read starts, is aborted and hands on that error.
+    // The channel busy with another BLOB (0001): nothing is started or written, the caller gets the start error.
+    [Theory]
+    [InlineData("0000", true, "TxtBlobReadBlobSizeError", new[] { "F1F000", "F0" })]
+    [InlineData("0001", false, "TxtBlobReadStartError", new string[0])]
+    public void ABlobReadThatCannotGoOnIsAbortedAndHandsOnTheError(string blobState, bool started, string error, string[] writes)
     {
       Environment.SetEnvironmentVariable("DRATEMEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrateMexServicesTests-" + Environment.ProcessId));
       Headless.Forms.Init();
       DrateMex.Platform.AppStartup.Init();
       lock (Adapter.Requests)
         Adapter.Requests.Clear();
-      Adapter.Answer = r => ((string)r["adr"]).EndsWith("iolwriteacyclic") ? (200, null) : (int)r["data"]["index"] == 49 ? (200, "0000") : (500, null);
+      Adapter.Answer = r => ((string)r["adr"]).EndsWith("iolwriteacyclic") ? (200, null) : (int)r["data"]["index"] == 49 ? (200, blobState) : (500, null);
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, Adapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
       var callback = new BlobCallback();
       var service = new BLOBTransferService();
@@ -90,10 +94,10 @@ namespace DrateMex.Tests
         service.Dispose();
         Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
       }
-      Assert.True(callback.Started);
-      Assert.Equal(new[] { new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BLOBTransferService).Assembly).GetString("TxtBlobReadBlobSizeError") }, callback.Errors);
+      Assert.Equal(started, callback.Started);
+      Assert.Equal(new[] { new System.Resources.ResourceManager("DrateMex.Resources.Localization.cmnLocalization.pvrResource", typeof(BLOBTransferService).Assembly).GetString(error) }, callback.Errors);
       lock (Adapter.Requests)
-        Assert.Equal(new[] { "F1F000", "F0" }, Adapter.Requests.Where(r => ((string)r["adr"]).EndsWith("iolwriteacyclic")).Select(r => (string)r["data"]["data"]));
+        Assert.Equal(writes, Adapter.Requests.Where(r => ((string)r["adr"]).EndsWith("iolwriteacyclic")).Select(r => (string)r["data"]["data"]));
     }
   }
 }

@@ -120,6 +120,14 @@ namespace DrateMex.Services.BLOBTransfer
             }
         }
 
+        private void AddCommandIdToListen(int commandId)
+        {
+            lock (_lock)
+            {
+                _commandIdsToListen.Add(commandId);
+            }
+        }
+
         IDisposable _commandSubscription;
         /// <summary>
         /// Ids attached to every queued request; the subscription filter and the dispatch switch
@@ -142,10 +150,11 @@ namespace DrateMex.Services.BLOBTransfer
             _callback = callback;
             _blobId = blobId;
             _isAborted = false;
+            Errors?.Clear();
 
             AddQueueSubscription();
             // Step 1 Read BLOB id
-            CommandIdsToListen.Add(QueueReadCommand(BLOB_ID_COMMAND_ID, "BLOB_ID_COMMAND_ID", data: null, index: BLOBIDIndex));
+            AddCommandIdToListen(QueueReadCommand(BLOB_ID_COMMAND_ID, "BLOB_ID_COMMAND_ID", data: null, index: BLOBIDIndex));
         }
 
         /// <summary>
@@ -222,8 +231,11 @@ namespace DrateMex.Services.BLOBTransfer
         void HandleObserverResponse(IoTCommandResponseEventArgs result)
         {
             var value = string.Empty;
-            if (CommandIdsToListen.Count > 0 && CommandIdsToListen.Contains(result.CommandId))
-                CommandIdsToListen.Remove(result.CommandId);
+            lock (_lock)
+            {
+                if (CommandIdsToListen.Count > 0 && CommandIdsToListen.Contains(result.CommandId))
+                    CommandIdsToListen.Remove(result.CommandId);
+            }
 
             value = (result.Content as JObject)?.Value<string>("value");
             switch (result.CommandId)
@@ -241,7 +253,7 @@ namespace DrateMex.Services.BLOBTransfer
                         {
                             _callback.StartedReadingBlob();
                             //Request for the BLOB_SIZE_COMMAND_ID
-                            CommandIdsToListen.Add(QueueReadCommand(BLOB_SIZE_COMMAND_ID, "BLOB_SIZE_COMMAND_ID", data: null, index: BLOBChannelIndex));
+                            AddCommandIdToListen(QueueReadCommand(BLOB_SIZE_COMMAND_ID, "BLOB_SIZE_COMMAND_ID", data: null, index: BLOBChannelIndex));
                         }
                         else
                         {
@@ -367,7 +379,7 @@ namespace DrateMex.Services.BLOBTransfer
         /// <summary>
         /// The hex reply is parsed as a signed 16-bit value and cast back, so "FFFF" gives 65535.
         /// Only 0, the idle state, leads to the start write (for example "F1" plus the block id);
-        /// any other value queues nothing.
+        /// any other value records an error and reports the abort to the callback.
         /// </summary>
         void HandleBLOBId(string hexValue)
         {
@@ -377,7 +389,12 @@ namespace DrateMex.Services.BLOBTransfer
                 if (blobId == BLOBIdle)
                 {
                     string data = CmdStart + _blobId;
-                    CommandIdsToListen.Add(QueueWriteCommand(BLOB_START_COMMAND_ID, "BLOB_START_COMMAND_ID", data: data, index: BLOBChannelIndex));
+                    AddCommandIdToListen(QueueWriteCommand(BLOB_START_COMMAND_ID, "BLOB_START_COMMAND_ID", data: data, index: BLOBChannelIndex));
+                }
+                else
+                {
+                    CollectErrors("start", 0, Resources.Localization.cmnLocalization.pvrResource.TxtBlobReadStartError);
+                    HandleAbort();
                 }
             }
         }
@@ -400,8 +417,9 @@ namespace DrateMex.Services.BLOBTransfer
                     _flowControl = 0;
                     _arrBytes = null;
                     _finished = false;
+                    _readError = false;
                     //Request for the BLOB_READ_COMMAND_ID
-                    CommandIdsToListen.Add(QueueReadCommand(BLOB_READ_COMMAND_ID, "BLOB_READ_COMMAND_ID", data: null, index: BLOBChannelIndex));
+                    AddCommandIdToListen(QueueReadCommand(BLOB_READ_COMMAND_ID, "BLOB_READ_COMMAND_ID", data: null, index: BLOBChannelIndex));
                 }
                 else
                     CollectErrors("read", 0, Resources.Localization.cmnLocalization.pvrResource.TxtBlobReadError);
@@ -451,7 +469,7 @@ namespace DrateMex.Services.BLOBTransfer
                 // last-segment marker arrives.
                 if (!_finished)
                 {
-                    CommandIdsToListen.Add(QueueReadCommand(BLOB_READ_COMMAND_ID, "BLOB_READ_COMMAND_ID", data: null, index: BLOBChannelIndex));
+                    AddCommandIdToListen(QueueReadCommand(BLOB_READ_COMMAND_ID, "BLOB_READ_COMMAND_ID", data: null, index: BLOBChannelIndex));
                 }
                 else
                 {
@@ -480,7 +498,7 @@ namespace DrateMex.Services.BLOBTransfer
                         if (_finished && !_readError)
                         {
                             //Request for the BLOB_CRC_COMMAND_ID
-                            CommandIdsToListen.Add(QueueReadCommand(BLOB_CRC_COMMAND_ID, "BLOB_CRC_COMMAND_ID", data: null, index: BLOBChannelIndex));
+                            AddCommandIdToListen(QueueReadCommand(BLOB_CRC_COMMAND_ID, "BLOB_CRC_COMMAND_ID", data: null, index: BLOBChannelIndex));
                         }
                         else
                         {
@@ -507,7 +525,7 @@ namespace DrateMex.Services.BLOBTransfer
                     _receivedCRC32 = ((uint)_arrBytes[1] << 24) + (uint)((_arrBytes[2] << 16)) + (uint)((_arrBytes[3] << 8)) + _arrBytes[4];
                     if (_receivedCRC32 == _crc32)
                     {
-                        CommandIdsToListen.Add(QueueWriteCommand(BLOB_FINISH_COMMAND_ID, "BLOB_FINISH_COMMAND_ID", data: CmdFinish, index: BLOBChannelIndex));
+                        AddCommandIdToListen(QueueWriteCommand(BLOB_FINISH_COMMAND_ID, "BLOB_FINISH_COMMAND_ID", data: CmdFinish, index: BLOBChannelIndex));
                     }
                     else
                     {
@@ -527,7 +545,7 @@ namespace DrateMex.Services.BLOBTransfer
         {
             _blobData = CmdAbort;
             _isAborted = true;
-            CommandIdsToListen.Add(QueueWriteCommand(BLOB_ABORT_COMMAND_ID, "BLOB_ABORT_COMMAND_ID", data: _blobData, index: BLOBChannelIndex));
+            AddCommandIdToListen(QueueWriteCommand(BLOB_ABORT_COMMAND_ID, "BLOB_ABORT_COMMAND_ID", data: _blobData, index: BLOBChannelIndex));
         }
 
         /// <summary>
