@@ -380,6 +380,10 @@ namespace DrateMex.Services.CockpitParameters
                     if (vvbParameter.IsSecondValue)
                     {
                         DeviceParameterEditEntryDto editEntry = editEntryDtos?.Find(x => x.DeviceParameter.DataId.Equals(vvbParameter.ParameterId));
+                        if (editEntry == null)
+                        {
+                            continue;
+                        }
 
                         ProcessParameterModel correspondingOutType = _cockpitParameters.Find(x => x.CommandId.Equals(Convert.ToInt32(editEntry.DeviceParameter.Value)));
                         correspondingOutType.OutValue = correspondingOutType.ParameterValue.Equals("0") ? "False" : "True";
