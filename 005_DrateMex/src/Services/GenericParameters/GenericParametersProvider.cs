@@ -280,7 +280,7 @@ namespace DrateMex.Services.GenericParameters
                 {
                     menuStack?.Children.Add(_uiBuilder.GetMenuTitleLabel(menuReference.Name));
                 }
-                TraverseMenu(menuReference, menuStack, configurationStep);
+                TraverseMenu(menuReference, menuStack, configurationStep, ignoreButtons, setReadOnly);
             }
         }
 
@@ -350,8 +350,8 @@ namespace DrateMex.Services.GenericParameters
             if (!ignoreUpdateOfNewValue)
             {
                 dto.DeviceParameterDto.DeviceParameter.Value = entry.DeviceParameter.Value;
+                dto.NewValue = entry.DeviceParameter.Value;
             }
-            dto.NewValue = entry.DeviceParameter.Value;
             if (typeOfControl == CONTROL_SYSTEM_COMMAND)
             {
                 dto.IsButtonTapped = false;
