@@ -139,7 +139,14 @@ namespace DrateMex.Services.TemplateParameters
                     {
                         foreach (var exchangeDto in exchangeDtos)
                         {
-                            DeviceParameters.AddRange(_serviceIoddParameters.GetParameterByRawValue(exchangeDto.ParamIndex, exchangeDto.HexValue, _vendorId, _deviceId, _productId));
+                            try
+                            {
+                                DeviceParameters.AddRange(_serviceIoddParameters.GetParameterByRawValue(exchangeDto.ParamIndex, exchangeDto.HexValue, _vendorId, _deviceId, _productId));
+                            }
+                            catch (Exception ex)
+                            {
+                                _crossLogger.Error(ex.Message);
+                            }
                         }
 
                         DeviceParameterEdits.AddRange(_serviceIoddParameters.GetParameterEditEntriesByDeviceAndParameters(_vendorId, _deviceId, _productId, _locale, DeviceParameters, true));
@@ -389,8 +396,11 @@ namespace DrateMex.Services.TemplateParameters
                                     AddParameterControlToStack(parameterMenuDto, conditionParameterDto, menuStack, ignoreButtons, setReadOnly);
                                     this._deviceDto.ParametersMenuDtos.Where(a => a == parameterMenuDto).FirstOrDefault().ParameterDtos.Add(conditionParameterDto);
                                     this._deviceDto.ParametersMenuDtos.Where(a => a == parameterMenuDto).FirstOrDefault().CustomControl.ParameterDtos.Add(conditionParameterDto);
-                                    parameterMenuDto?.ParameterDtos.Add(conditionParameterDto);
-                                    parameterMenuDto.CustomControl.ParameterDtos.Add(conditionParameterDto);
+                                    if (!parameterMenuDto.ParameterDtos.Contains(conditionParameterDto))
+                                    {
+                                        parameterMenuDto?.ParameterDtos.Add(conditionParameterDto);
+                                        parameterMenuDto.CustomControl.ParameterDtos.Add(conditionParameterDto);
+                                    }
                                 }
                             }
                         }
@@ -509,10 +519,10 @@ namespace DrateMex.Services.TemplateParameters
                         else if (parameter.ReferencedDataModel.GetValueFromSensor)
                         {
                             var exchangeDto = exchangeDtos?.Find(x => x.ParamIndex == parameter.ReferencedDataModel.Index);
+                            deviceParameterEditEntryDto.DeviceParameter = new DeviceParameterDto();
                             if (exchangeDto != null)
                             {
                                 DeviceInfoCachedExchangeDtos.Add(exchangeDto);
-                                deviceParameterEditEntryDto.DeviceParameter = new DeviceParameterDto();
                                 deviceParameterEditEntryDto.DeviceParameter.Value = exchangeDto.HexValue.ConvertHexStringToAsciiString();
                             }
                             parameter.ReferencedDataModel.DeviceParameterDto = deviceParameterEditEntryDto;
@@ -797,7 +807,10 @@ namespace DrateMex.Services.TemplateParameters
                             }
                         }
 
-                        CheckValidations(e as ParameterValueChangedEventArgs);
+                        lock (TemplateParametersProvider.ParameterReadLock)
+                        {
+                            CheckValidations(e as ParameterValueChangedEventArgs);
+                        }
 
                         ParameterizationJSONUIPageModel.ShowLoaderCallback(false);
                     }
@@ -1035,6 +1048,11 @@ namespace DrateMex.Services.TemplateParameters
                 _overviewView.Children.Add(overViewView);
             }
 
+            if (_deviceDto.OverviewTiles == null)
+            {
+                return _overviewView;
+            }
+
             foreach (var parameterMenu in _deviceDto.OverviewTiles)
             {
                 View overviewTile = null;
@@ -1050,7 +1068,7 @@ namespace DrateMex.Services.TemplateParameters
                     }
                 }
 
-                if (_deviceDto.MenuCondtionParameters != null)
+                if (_deviceDto.MenuCondtionParameters != null && _deviceDto.MenuConditionParameterValues != null)
                 {
                     foreach (var conditionparam in _deviceDto.MenuCondtionParameters)
                     {
@@ -1066,7 +1084,7 @@ namespace DrateMex.Services.TemplateParameters
                                 if (!parameterMenu.ParameterDtos.Contains(conditionParameterDto))
                                 {
                                     parameterMenu.ParameterDtos.Add(conditionParameterDto);
-                                    parameterMenu.CustomControl.ParameterDtos.Add(conditionParameterDto);
+                                    parameterMenu.CustomControl?.ParameterDtos.Add(conditionParameterDto);
                                 }
                             }
                         }
