@@ -222,7 +222,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
                     {
                         type = 10;
                     }
-                    else if (editEntryDto.DeviceParameter.DataId == "V_Installation_Date")
+                    else if (editEntryDto.DeviceParameter?.DataId == "V_Installation_Date")
                     {
                         type = 10;
                     }
