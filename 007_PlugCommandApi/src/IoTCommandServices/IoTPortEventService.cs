@@ -306,6 +306,9 @@ namespace PlugCommandApi.IoTCommandServices
 
         public void Dispose() {
             CrossLogger.Current.Debug($"Disposing IoTPortEventService");
+            CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
+            commandSubscription?.Dispose();
+            commandResponseObserver = null;
             _instance = null;
         }
         #endregion
