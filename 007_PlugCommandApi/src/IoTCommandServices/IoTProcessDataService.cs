@@ -50,6 +50,7 @@ namespace PlugCommandApi.IoTCommandServices
         }
 
         private System.IDisposable commandSubscription;
+        private readonly object _syncLock = new object();
         private static readonly object _lock = new object();
         private static IoTProcessDataService _instance;
 
@@ -87,15 +88,18 @@ namespace PlugCommandApi.IoTCommandServices
         {
             try
             {
-                for (int i = 0; i < ActiveCommands.Count; i++)
+                lock (_syncLock)
                 {
-                    var command = ActiveCommands[i];
-                    if (command.Callback.Method.DeclaringType == callback.Method.DeclaringType
-                        && command.Callback.Method.Name == callback.Method.Name)
+                    for (int i = 0; i < ActiveCommands.Count; i++)
                     {
-                        ActiveCommands.Remove(command);
-                        CommandDataMapForRequest.Remove(command.CommandId);
-                        i--;
+                        var command = ActiveCommands[i];
+                        if (command.Callback.Method.DeclaringType == callback.Method.DeclaringType
+                            && command.Callback.Method.Name == callback.Method.Name)
+                        {
+                            ActiveCommands.Remove(command);
+                            CommandDataMapForRequest.Remove(command.CommandId);
+                            i--;
+                        }
                     }
                 }
                 return true;
@@ -111,7 +115,13 @@ namespace PlugCommandApi.IoTCommandServices
             IObserver<IoTCommandResponseEventArgs> observer = Observer.Create<IoTCommandResponseEventArgs>(
                 result =>
                 {
-                    var command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                    IoTCoreRequestQueueModel<IoTEventResponse<List<ProcessValueEventData>>, EventType> command;
+                    Dictionary<int, List<CommandDataMap>> commandDataMapForRequest;
+                    lock (_syncLock)
+                    {
+                        command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                        commandDataMapForRequest = new Dictionary<int, List<CommandDataMap>>(CommandDataMapForRequest);
+                    }
                     if (command == null)
                     {
                         return;
@@ -121,7 +131,7 @@ namespace PlugCommandApi.IoTCommandServices
                     {
                         case EventType.ProcessValue:
                             {
-                                ParseProcessValue(result, command, CommandDataMapForRequest);
+                                ParseProcessValue(result, command, commandDataMapForRequest);
                                 break;
                             }
                     }
@@ -143,7 +153,13 @@ namespace PlugCommandApi.IoTCommandServices
                 {
                     QueueProcessor.Instance.CommandResponseReceived -= handler;
                 })
-                .Where(x => ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId))
+                .Where(x =>
+                {
+                    lock (_syncLock)
+                    {
+                        return ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId);
+                    }
+                })
                 .Select(x => x.EventArgs)
                 .ObserveOn(NewThreadScheduler.Default)
                 .Subscribe(observer);
@@ -274,14 +290,17 @@ namespace PlugCommandApi.IoTCommandServices
 
                     commandProdval.CommandId = list == 0 ? 1 : 2;
 
-                    ActiveCommands?.Add(new IoTCoreRequestQueueModel<IoTEventResponse<List<ProcessValueEventData>>, EventType>()
+                    lock (_syncLock)
                     {
-                        Callback = callback,
-                        CommandName = EventType.ProcessValue,
-                        CommandId = commandProdval.CommandId,
-                    });
+                        ActiveCommands?.Add(new IoTCoreRequestQueueModel<IoTEventResponse<List<ProcessValueEventData>>, EventType>()
+                        {
+                            Callback = callback,
+                            CommandName = EventType.ProcessValue,
+                            CommandId = commandProdval.CommandId,
+                        });
 
-                    CommandDataMapForRequest.Add(commandProdval.CommandId, commandDataMaps);
+                        CommandDataMapForRequest.Add(commandProdval.CommandId, commandDataMaps);
+                    }
 
                     commandProdval.SendCommand(true);
 
@@ -297,7 +316,7 @@ namespace PlugCommandApi.IoTCommandServices
                     {
                         Console.WriteLine("PlugCommandApi :: IoTEventService :: " + ex.Message);
                     }
-                } while ((ports.Count + 1) / 4 == 2);
+                } while (list < 2);
 
                 return true;
             }
@@ -315,8 +334,11 @@ namespace PlugCommandApi.IoTCommandServices
 
         public void UnsubscribeFromIoTCoreProcessValueEvents()
         {
-            ActiveCommands?.Clear();
-            CommandDataMapForRequest?.Clear();
+            lock (_syncLock)
+            {
+                ActiveCommands?.Clear();
+                CommandDataMapForRequest?.Clear();
+            }
 
             for (int list = 0; list < 2; list++)
             {
@@ -339,6 +361,8 @@ namespace PlugCommandApi.IoTCommandServices
         public void Dispose()
         {
             CrossLogger.Current.Debug("Disposing IoTProcessDataService");
+            CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
+            commandSubscription?.Dispose();
             _instance = null;
         }
 
