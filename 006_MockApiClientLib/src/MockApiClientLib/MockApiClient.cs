@@ -336,8 +336,15 @@ namespace MockApiClientLib
             // Unlike the process value unsubscribe reply, the event unsubscribe reply leaves
             // IoLinkEventUpdateCallback set.
             IoLinkEventunsubscriptionCallback = unsubscribeCallback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("UnsubscribeFromIoLinkEvent", MasterId, portNo);
+            try
+            {
+                if (Connection?.State == HubConnectionState.Connected)
+                    await Connection.InvokeAsync("UnsubscribeFromIoLinkEvent", MasterId, portNo);
+            }
+            catch (Exception)
+            {
+                // The connection is being stopped (DisconnectApiClient): no reply comes, as when it is not Connected.
+            }
         }
         public async void WriteAcyclicDataToDevice(int index, int subIndex, string value, int portNo, Action<bool> callback)
         {
