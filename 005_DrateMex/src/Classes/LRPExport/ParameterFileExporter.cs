@@ -120,7 +120,7 @@ namespace DrateMex.Classes.LRPExport
                             _deviceInfo.DeviceId,
                             _deviceInfo.ProductId);
                     var internalValue = param.Value;
-                    if ("Float32T".Equals(param.DataType))
+                    if (internalValue != null && "Float32T".Equals(param.DataType))
                     {
                         internalValue = internalValue.Replace(",", ".");
                     }
@@ -238,7 +238,7 @@ namespace DrateMex.Classes.LRPExport
                             _basicDevice.Device.DeviceId,
                             _basicDevice.Device.ProductId);
                     var internalValue = param.Value;
-                    if ("Float32T".Equals(param.DataType))
+                    if (internalValue != null && "Float32T".Equals(param.DataType))
                     {
                         internalValue = internalValue.Replace(",", ".");
                     }
@@ -339,7 +339,7 @@ namespace DrateMex.Classes.LRPExport
                             oSubDevice.Device.DeviceId,
                             oSubDevice.Device.ProductId);
                     var internalValue = param.Value;
-                    if ("Float32T".Equals(param.DataType))
+                    if (internalValue != null && "Float32T".Equals(param.DataType))
                     {
                         internalValue = internalValue.Replace(",", ".");
                     }
