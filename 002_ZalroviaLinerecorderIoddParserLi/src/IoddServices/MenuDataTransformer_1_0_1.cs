@@ -486,8 +486,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             // Return only parameter with corresponding value.
             foreach (DeviceParameterDto parameter in variableDto.getDeviceParameter())
             {
-                if ((parameter.DefaultValue == null || !parameter.DefaultValue.Equals(buttonValue))
-                    && !(conversationRule.SubIndex != null && parameter.ParamSubIndex == conversationRule.SubIndex))
+                if (conversationRule.SubIndex != null && parameter.ParamSubIndex != conversationRule.SubIndex)
+                {
+                    continue;
+                }
+                if (conversationRule.SubIndex == null && (parameter.DefaultValue == null || !parameter.DefaultValue.Equals(buttonValue)))
                 {
                     if (variableDto.getEnums(parameter.ParamSubIndex).Find(cb => cb.Key == buttonValue) == null)
                     {
