@@ -281,7 +281,13 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                     foreach (IoddStandardObjects_1_1.RecordItemInfoT iterRecordItem in standardRecordItem) {
                         foreach (DeviceParameterExtendedDto deviceParamExtended in deviceParameterList) {
                             if (iterRecordItem.subindex == (deviceParamExtended.getDeviceParameter()).ParamSubIndex) {
-                                deviceParamExtended.getDeviceParameter().DefaultValue = iterRecordItem.defaultValue;
+                                if ("true".Equals(iterRecordItem.defaultValue, StringComparison.OrdinalIgnoreCase)) {
+                                    deviceParamExtended.getDeviceParameter().DefaultValue = "1";
+                                } else if ("false".Equals(iterRecordItem.defaultValue, StringComparison.OrdinalIgnoreCase)) {
+                                    deviceParamExtended.getDeviceParameter().DefaultValue = "0";
+                                } else {
+                                    deviceParamExtended.getDeviceParameter().DefaultValue = iterRecordItem.defaultValue;
+                                }
                                 break;
                             }
                         }
@@ -309,7 +315,13 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
         }
 
         public Boolean isSubindexAccessSupported() {
-            return subindexAccessSupported(mVariable.Item);
+            if (mVariable != null) {
+                return subindexAccessSupported(mVariable.Item);
+            }
+            if (mAbstractVariable != null) {
+                return subindexAccessSupported(mAbstractVariable.Item);
+            }
+            return subindexAccessSupported(mStandardVariable.Item);
         }
 
         public int? getVariableBitLength() {
