@@ -57,6 +57,7 @@ namespace UIComponent.Shared.MVQ
                     float strokewidth = .5f;
 
                     canvas.Clear();
+                    if (widthForEachValue <= 0) return;
                     var linePencil = new SKPaint();
                     linePencil.Color = ((Color) (Application.Current.Resources["DefaultTextColor"])).ToSKColor();
                     linePencil.Style = SKPaintStyle.Stroke;
