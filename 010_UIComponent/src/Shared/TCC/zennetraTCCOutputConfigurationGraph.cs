@@ -121,8 +121,8 @@ namespace UIComponent.Shared.TCC
         }
         protected override void OnTouch(SKTouchEventArgs e)
         {
-            double AEPOff = (AEPHighValue - AEPValue) * HeightForEachValue;
-            double ASPOff = (AEPHighValue - ASPValue) * HeightForEachValue;
+            double AEPOff = (AEPHighValue - AEPValue) * HeightForEachValue + heightOffset;
+            double ASPOff = (AEPHighValue - ASPValue) * HeightForEachValue + heightOffset;
             float middleLineMax = WidthForUse + 45f;
             float middleLineMin = WidthForUse - 30;
             e.Handled = true;
