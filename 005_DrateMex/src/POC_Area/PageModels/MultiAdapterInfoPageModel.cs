@@ -640,7 +640,7 @@ namespace DrateMex.POC_Area.PageModels
                 {
                     return;
                 }
-                if (!string.IsNullOrEmpty(MultiAdapterName) && OldMultiAdapterName.Trim() != MultiAdapterName.Trim() && MultiAdapterName.Length <= 22)
+                if (!string.IsNullOrEmpty(MultiAdapterName) && OldMultiAdapterName?.Trim() != MultiAdapterName.Trim() && MultiAdapterName.Length <= 22)
                 {
                     await ShowWaitCursor();
                     _commandIdsToListen.Add(QueueCommand(104, "changeplugname", "/multi_adapter/adapter_settings/bluetooth_name/applicationtag/setdata",
