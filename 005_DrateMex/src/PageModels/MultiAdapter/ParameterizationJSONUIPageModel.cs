@@ -393,8 +393,11 @@ namespace DrateMex.PageModels.MultiAdapter
 
         public async void FinsihedWritingParameterValues()
         {
-            await HideWaitPopup();
-            CancelPopup(true, true);
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await HideWaitPopup();
+                CancelPopup(true, true);
+            });
         }
 
         async void CancelPopup(Boolean showSuccessPopup, Boolean isSuccess)
