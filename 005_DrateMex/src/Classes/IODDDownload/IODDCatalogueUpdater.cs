@@ -205,10 +205,10 @@ namespace DrateMex.Classes.IODDDownload
 
 							var destinationPath = Path.GetFullPath(Path.Combine(path, entry.FullName));
 							var isValidPath = destinationPath.StartsWith(path, StringComparison.Ordinal);
-							extractedFilePath = entry.FullName;
 							if (isValidPath)
 							{
 								entry.ExtractToFile(destinationPath, true);
+								extractedFilePath = entry.FullName;
 							}
 							
 							entriesTracked++;
