@@ -348,14 +348,22 @@ namespace UIComponent.Shared.MVQ
                         canvas.Save();
                         canvas.RotateDegrees(zennetraPieChartUtility.DEFAULT_ROTATION, center.X, center.Y);
                         canvas.DrawPath(path, paint);
-                        canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, _angle, 1), zennetraUtility.DottedLinePaintCreator());
+                        using (var anglePath = zennetraUtility.CreateDottedLinePath(center, rect, _angle, 1))
+                        using (var anglePaint = zennetraUtility.DottedLinePaintCreator())
+                        {
+                            canvas.DrawPath(anglePath, anglePaint);
+                        }
                         canvas.Restore();
                     }
                 }
 
                 canvas.Save();
                 canvas.RotateDegrees(zennetraPieChartUtility.DEFAULT_ROTATION, center.X, center.Y);
-                canvas.DrawPath(zennetraUtility.CreateDottedLinePath(center, rect, CurrentProcessValue, 1), zennetraUtility.DottedLinePaintCreator());
+                using (var currentAnglePath = zennetraUtility.CreateDottedLinePath(center, rect, CurrentProcessValue, 1))
+                using (var currentAnglePaint = zennetraUtility.DottedLinePaintCreator())
+                {
+                    canvas.DrawPath(currentAnglePath, currentAnglePaint);
+                }
                 canvas.Restore();
             }
         }
