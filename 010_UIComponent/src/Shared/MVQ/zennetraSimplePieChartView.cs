@@ -236,9 +236,15 @@ namespace UIComponent.Shared.MVQ
                 }
                 canvas.Save();
                 canvas.RotateDegrees(-90, centerPoint.X, centerPoint.Y);
-                canvas.DrawPath(zennetraUtility.CreateDottedLinePath(centerPoint, rect, CurrentProcessValue, 1), zennetraUtility.DottedLinePaintCreator(4, 10, 3));
+                using (var currentAnglePath = zennetraUtility.CreateDottedLinePath(centerPoint, rect, CurrentProcessValue, 1))
+                using (var currentAnglePaint = zennetraUtility.DottedLinePaintCreator(4, 10, 3))
+                {
+                    canvas.DrawPath(currentAnglePath, currentAnglePaint);
+                }
                 canvas.Restore();
             }
+
+            innerLinePaint.Dispose();
         }
 
         protected override void OnPropertyChanged(string propertyName = null)
