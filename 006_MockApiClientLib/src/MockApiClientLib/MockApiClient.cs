@@ -252,6 +252,22 @@ namespace MockApiClientLib
                 await Connection.InvokeAsync("SubscribeToProcessValues", MasterId);
         }
 
+        /// <summary>
+        /// Invokes the hub method while the connection is Connected. A call that lands while the connection is
+        /// being stopped (DisconnectApiClient) gets no reply, as when it is not Connected, instead of throwing.
+        /// </summary>
+        private async Task InvokeIfConnected(string methodName, params object[] args)
+        {
+            try
+            {
+                if (Connection?.State == HubConnectionState.Connected)
+                    await Connection.InvokeCoreAsync(methodName, args);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         public async void UnsubscribeToProcessValueUpdate(Action<ProcessValueUnsubscribeResponse> unsubscribeProcessDataCallback)
         {
             if (!IsClientInitialized)
@@ -274,15 +290,7 @@ namespace MockApiClientLib
             // The update callback stays active until the unsubscribe reply arrives;
             // UnsubscribeFromProcessValuesResponse then clears it.
             ProcessValueUnsubscribeCallback = unsubscribeProcessDataCallback;
-            try
-            {
-                if (Connection?.State == HubConnectionState.Connected)
-                    await Connection.InvokeAsync("UnsubscribeFromProcessValues", MasterId);
-            }
-            catch (Exception)
-            {
-                // The connection is being stopped (DisconnectApiClient): no reply comes, as when it is not Connected.
-            }
+            await InvokeIfConnected("UnsubscribeFromProcessValues", MasterId);
         }
 
         /// <summary>
@@ -336,15 +344,7 @@ namespace MockApiClientLib
             // Unlike the process value unsubscribe reply, the event unsubscribe reply leaves
             // IoLinkEventUpdateCallback set.
             IoLinkEventunsubscriptionCallback = unsubscribeCallback;
-            try
-            {
-                if (Connection?.State == HubConnectionState.Connected)
-                    await Connection.InvokeAsync("UnsubscribeFromIoLinkEvent", MasterId, portNo);
-            }
-            catch (Exception)
-            {
-                // The connection is being stopped (DisconnectApiClient): no reply comes, as when it is not Connected.
-            }
+            await InvokeIfConnected("UnsubscribeFromIoLinkEvent", MasterId, portNo);
         }
         public async void WriteAcyclicDataToDevice(int index, int subIndex, string value, int portNo, Action<bool> callback)
         {
