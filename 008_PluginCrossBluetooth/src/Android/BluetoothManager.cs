@@ -43,6 +43,7 @@ namespace Plugin.CrossBluetooth.Android
         /// 60-second timeout stops further attempts.
         /// </summary>
         private bool IsSocketTimedOut = false;
+        private int connectTimeoutGeneration;
         private BluetoothSocket socket;
         private static BluetoothManager instance;
         private BluetoothAdapter bluetoothAdapter;
@@ -125,6 +126,8 @@ namespace Plugin.CrossBluetooth.Android
             {
                 var mThread = new System.Threading.Thread(new ThreadStart(() =>
                 {
+                    try
+                    {
                     CrossLogger.Current.Debug("Connecting device", deviceid);
                     BluetoothDevice device = bluetoothAdapter.GetRemoteDevice(deviceid);
                    
@@ -132,7 +135,12 @@ namespace Plugin.CrossBluetooth.Android
                     // streams, and a DeviceDisconnected event is raised even if nothing was open.
                     CloseActiveSocket(true);
                     CreateBluetoothSocket(device);
-
+                    }
+                    catch (Exception ex)
+                    {
+                        CrossLogger.Current.Log(ex);
+                        TasksAfterSocketConnectionFailed();
+                    }
                 }));
                 mThread.Start();
                 mThread.Join();
@@ -267,6 +275,7 @@ namespace Plugin.CrossBluetooth.Android
         /// </summary>
         private void CheckTimeout()
         {
+            int generation = Interlocked.Increment(ref connectTimeoutGeneration);
             System.Timers.Timer Timer1 = new System.Timers.Timer();
             Timer1.Start();
             Timer1.Interval = 60 * 1000;
@@ -276,7 +285,8 @@ namespace Plugin.CrossBluetooth.Android
             Timer1.Elapsed += (sender, e) =>
             {
                 Timer1.Stop();
-                SocketTimedout();
+                if (generation == Volatile.Read(ref connectTimeoutGeneration))
+                    SocketTimedout();
                 Timer1.Dispose();
 
             };
@@ -314,6 +324,7 @@ namespace Plugin.CrossBluetooth.Android
                 outputStream = null;
 
                 socket = null;
+                IsBluetoothDeviceConnected = false;
 
 
                 if (raiseEvent)
@@ -548,7 +559,7 @@ namespace Plugin.CrossBluetooth.Android
                         // With ACC = 26 the frame is raised once at least 14 bytes are held. ACC
                         // and the header flag are then reset, so the next 12 bytes are treated as
                         // a new header.
-                        if (ACC != 0 && acumulator.Count >= (ACC-12))
+                        if (ACC != 0 && acumulator.Count + 12 >= ACC)
                         {
                             byte[] result = acumulator.ToArray();
 
@@ -571,7 +582,7 @@ namespace Plugin.CrossBluetooth.Android
         }
 
         /// <summary>
-        /// Polls for one reply for up to 10 s. The first read longer than 5 bytes supplies a 5-byte
+        /// Polls for one reply for up to 10 s. The first read of at least 5 bytes supplies a 5-byte
         /// header holding the length. Bytes from every read, including the header, go into one
         /// accumulator until the expected count is met exactly.
         /// </summary>
@@ -604,9 +615,8 @@ namespace Plugin.CrossBluetooth.Android
 
                         int txtsize = inputStream.Read(buffer, 0, buffer.Length);
                         tRead += txtsize;
-                        // A first read of 5 bytes or fewer is still appended but not parsed, so
-                        // the header is then taken from the start of the next longer read.
-                        if (txtsize > 5)
+                        // A first read of fewer than 5 bytes is still appended but not parsed.
+                        if (txtsize >= 5)
                         {
                             if (!headerSet)
                             {
@@ -638,7 +648,7 @@ namespace Plugin.CrossBluetooth.Android
                     }
                     if (acc != 0 )
                     {
-                        if(apiRequest.Commandid!= "GetStoredData" )
+                        if(apiRequest.Commandid.ToLower() != "GetStoredData".ToLower())
                         {
                             // The count must equal acc exactly; if a read carries extra bytes, the
                             // count passes acc and the loop waits until the timeout. With acc =
@@ -693,7 +703,7 @@ namespace Plugin.CrossBluetooth.Android
                     return null;
                 }
                 else
-                    return null;
+                    return response;
             }
         }
         /// <summary>
@@ -729,9 +739,9 @@ namespace Plugin.CrossBluetooth.Android
 
                         int txtsize = inputStream.Read(buffer, 0, buffer.Length);
                         tRead += txtsize;
-                        // Parsing needs a read of more than 12 bytes; a header-only first read is
+                        // Parsing needs a read of at least 12 bytes; a shorter first read is
                         // appended but not parsed.
-                        if (txtsize > headerLength)
+                        if (txtsize >= headerLength)
                         {
                             if (!headerSet)
                             {
@@ -808,7 +818,7 @@ namespace Plugin.CrossBluetooth.Android
                     return null;
                 }
                 else
-                    return null;
+                    return response;
             }
         }
 
@@ -916,9 +926,8 @@ namespace Plugin.CrossBluetooth.Android
                     RaiseBluetoothEvent(BluetoothEvent.DeviceDisconnected, BluetoothConnection);
                 }
 
-                // Only the socket is nulled here; the streams keep their old references until
-                // CloseActiveSocket runs.
-                socket = null;
+                // The socket and streams are closed and cleared here, without a further event.
+                CloseActiveSocket(false);
                 return false;
             }
             catch (Exception e)
