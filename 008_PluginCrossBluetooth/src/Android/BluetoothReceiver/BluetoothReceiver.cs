@@ -107,13 +107,17 @@ namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 				case BluetoothDevice.ActionPairingRequest:
 					//to automatically bond with device.
 					BluetoothDevice pairingDevice = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
-					//Auto-pair without the user entering the number
-
+					//Auto-pair without the user entering the number, only for configured device names
+					if (pairingDevice != null && !string.IsNullOrWhiteSpace(pairingDevice.Name) &&
+						BluetoothManager.BluetoothConfig != null &&
+						BluetoothManager.BluetoothConfig.FilterScannedDeviceBy.Any(x => pairingDevice.Name.ToLower().StartsWith(x.ToLower())))
+					{
 					var PinSetResult = pairingDevice.SetPin(System.Text.Encoding.ASCII.GetBytes(pin));
 
 						Log.Debug(DebugTag, $"Set PIN result: {PinSetResult}");
 
 					pairingDevice.CreateBond();
+					}
 
 					break;
 			}
