@@ -132,6 +132,11 @@ namespace Plugin.CrossLogger
     }
     private void LogMessages(LogLevel level, string[] logsToWrite)
     {
+      if (!isInitialized)
+      {
+        Console.WriteLine("Api is not initialized, call init function first, from MainActivity.cs");
+        throw new Exceptions.ApiNotInitializedException("Api is not initialized");
+      }
       if (logsToWrite == null)
         return;
       string methodName = "";
