@@ -36,9 +36,21 @@ namespace UIComponent.Android
                 Control.SetBackgroundDrawable(gd);
                 Control.SetPadding(0, 0, 0, 0);
                 Control.SetRawInputType(InputTypes.TextFlagNoSuggestions);
+                Control.FocusChange -= Control_FocusChange;
+                Control.Click -= Control_Click;
                 Control.FocusChange += Control_FocusChange;
                 Control.Click += Control_Click;
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Control != null)
+            {
+                Control.FocusChange -= Control_FocusChange;
+                Control.Click -= Control_Click;
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>
