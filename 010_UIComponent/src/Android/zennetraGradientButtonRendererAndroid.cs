@@ -36,9 +36,16 @@ namespace UIComponent.Android
         {
             base.OnElementChanged(e);
 
+            if (e?.OldElement is zennetraGradientButton oldBtn && _hasPressedEvent)
+            {
+                oldBtn.Released -= OnReleased;
+                oldBtn.Pressed -= OnPressed;
+                _hasPressedEvent = false;
+            }
+
             var zennetraBtn = e?.NewElement as zennetraGradientButton;
-            // Only the first zennetraGradientButton this renderer sees gets the handlers; later
-            // elements given to the same renderer are not subscribed.
+            // The handlers move from the old element to each new zennetraGradientButton given to
+            // this renderer.
             if (zennetraBtn != null && !_hasPressedEvent)
             {
                 _hasPressedEvent = true;
@@ -50,6 +57,16 @@ namespace UIComponent.Android
             {
                 SetBackgroundColor();
             }
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _hasPressedEvent && Element is zennetraGradientButton btn)
+            {
+                btn.Released -= OnReleased;
+                btn.Pressed -= OnPressed;
+                _hasPressedEvent = false;
+            }
+            base.Dispose(disposing);
         }
         private void OnPressed(object sender, EventArgs e)
         {
