@@ -22,7 +22,7 @@ namespace UIComponent.Shared.Common
         protected SKTypeface _sKTypeface;
         public zennetraGraphBase()
         {
-            _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+            _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
         }
         public static readonly BindableProperty AEPHighLimitProperty =
            BindableProperty.Create(nameof(AEPHighLimit), typeof(float), typeof(zennetraGraphBase), 0.0f, BindingMode.TwoWay);
@@ -160,6 +160,10 @@ namespace UIComponent.Shared.Common
             float WidthForEachValue = (float)WidthofBar / (float)XMaxValue;
             float HeightForEachValue = (HeightofBar - PaddingHight) / (float)YMaxValue;
             canvas.Clear();
+            if (WidthForEachValue <= 0)
+            {
+                return;
+            }
             SKPoint startpoint = new SKPoint(PaddingWidth, HeightofBar);
 
             SKPaint linePaint = new SKPaint
@@ -168,13 +172,15 @@ namespace UIComponent.Shared.Common
                 Style = SKPaintStyle.Stroke,
                 StrokeWidth = 5
             };
+            SKPaint gridPaint = paint;
+            SKPaint valuePaint = TextPaint;
             int count = 0;
             for (float i = PaddingWidth; i < info.Width; i += WidthForEachValue)
             {
                 if (count <= XMaxValue && count % GapInXAxis == 0)
                 {
-                    canvas.DrawLine(i, PaddingHight, i, HeightofBar, paint);
-                    canvas.DrawText((XMaxValue - count).ToString(), i, info.Height - GapInYAxis, TextPaint);
+                    canvas.DrawLine(i, PaddingHight, i, HeightofBar, gridPaint);
+                    canvas.DrawText((XMaxValue - count).ToString(), i, info.Height - GapInYAxis, valuePaint);
                 }
                 count++;
             }
@@ -185,8 +191,8 @@ namespace UIComponent.Shared.Common
             {
                 if (Ycount <= YMaxValue && Ycount % GapInYAxis == 0)
                 {
-                    canvas.DrawLine(PaddingWidth, i, info.Width - 50, i, paint);
-                    canvas.DrawText((AEPHighLimit - Ycount).ToString(), 30, i, TextPaint);
+                    canvas.DrawLine(PaddingWidth, i, info.Width - 50, i, gridPaint);
+                    canvas.DrawText((AEPHighLimit - Ycount).ToString(), 30, i, valuePaint);
                 }
                 Ycount++;
             }
@@ -199,8 +205,8 @@ namespace UIComponent.Shared.Common
                 StrokeWidth = 1 * 8,
                 Typeface = _sKTypeface
             };
-            canvas.DrawText("Sec", info.Width - 50, info.Height - 40, TextPt);
-            canvas.DrawText(YAxisUnit, 80, 30, TextPt);
+            canvas.DrawText(XAxisUnit ?? string.Empty, info.Width - 50, info.Height - 40, TextPt);
+            canvas.DrawText(YAxisUnit ?? string.Empty, 80, 30, TextPt);
 
             SKPath path1 = new SKPath();
             path1.MoveTo(startpoint);
@@ -211,6 +217,13 @@ namespace UIComponent.Shared.Common
             path.MoveTo(startpoint);
             path.LineTo(info.Width - 50, HeightofBar);
             canvas.DrawPath(path, linePaint);
+
+            path.Dispose();
+            path1.Dispose();
+            TextPt.Dispose();
+            valuePaint.Dispose();
+            gridPaint.Dispose();
+            linePaint.Dispose();
         }
 
         protected override void OnPropertyChanged(string propertyName = null)
