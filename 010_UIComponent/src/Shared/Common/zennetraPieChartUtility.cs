@@ -256,8 +256,7 @@ namespace UIComponent.Shared.Common
             dottedLine.IsDither = true;
             dottedLine.Style = SKPaintStyle.Stroke;
 
-            mPointerHaloBorderPaint = new SKPaint();
-            mPointerHaloBorderPaint = mPointerPaint;
+            mPointerHaloBorderPaint = mPointerPaint.Clone();
             mPointerHaloBorderPaint.StrokeWidth = mPointerHaloBorderWidth;
             mPointerHaloBorderPaint.Style = SKPaintStyle.Stroke;
 
@@ -334,6 +333,7 @@ namespace UIComponent.Shared.Common
             SKPoint point = new SKPoint(mPointerPositionXY[0], mPointerPositionXY[1]);
             SKPoint tan;
             bool result = pm.GetPositionAndTangent(pm.Length, out point, out tan);
+            pm.Dispose();
             mPointerPositionXY[0] = point.X;
             mPointerPositionXY[1] = point.Y;
             // Measuring fails when the progress path has zero length, so the pointer falls back to
@@ -342,7 +342,7 @@ namespace UIComponent.Shared.Common
             if (!result)
             {
                 // If point not found then use start of circle.
-                new SKPathMeasure(mCirclePath, false, 1.0f).GetPositionAndTangent(0, out point, out tan);
+                using (var startMeasure = new SKPathMeasure(mCirclePath, false, 1.0f)) startMeasure.GetPositionAndTangent(0, out point, out tan);
                 mPointerPositionXY[0] = point.X;
                 mPointerPositionXY[1] = point.Y;
                 radius = point.X;
