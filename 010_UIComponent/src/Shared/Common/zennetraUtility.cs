@@ -100,7 +100,7 @@ namespace UIComponent.Shared.Common
             string Gstart;
             string Gend;
             string pointerCurrentAngle = currentangle.ToString(CultureInfo.InvariantCulture);
-            if (pointerCurrentAngle.Contains("."))
+            if (pointerCurrentAngle.Contains(".") && !pointerCurrentAngle.Contains("E"))
             {
                 Gstart = pointerCurrentAngle.Split('.')[0];
                 var pointerEndAngle = pointerCurrentAngle.Split('.')[1];
