@@ -93,15 +93,20 @@ namespace UIComponent.Shared.LR
                 typeof(float),
                 typeof(zennetraLRProcessValueGraph),
                 defaultValue: (float)0,
-                defaultBindingMode: BindingMode.OneWay);
+                defaultBindingMode: BindingMode.OneWay, propertyChanged: OnCurrentProcessValueChanged);
+
+        static void OnCurrentProcessValueChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((zennetraLRProcessValueGraph)bindable).AddNewChartData(new LineChartData(OffsetForLine, float.Parse(newValue.ToString()), 0));
+        }
 
 
         public float WidthForEachValue { get; set; }
         public float HeightForEachValue { get; set; }
 
-        public int GapInYAxis => (int)this.YMaxValue / 60 * GapInXAxis;
+        public int GapInYAxis => Math.Max(1, (int)this.YMaxValue / 60 * GapInXAxis);
 
-        public double YMaxValue => this.YAxisHighLimit - Math.Abs(this.YAxisLowLimit);
+        public double YMaxValue => this.YAxisHighLimit - this.YAxisLowLimit;
         public float YAxisHighLimit
         {
             get => (float)GetValue(YAxisHighLimitProperty);
@@ -161,8 +166,9 @@ namespace UIComponent.Shared.LR
             get => (float)GetValue(CurrentProcessValueProperty);
             set
             {
+                if (CurrentProcessValue == value)
+                    AddNewChartData(new LineChartData(OffsetForLine, float.Parse(value.ToString()), 0));
                 SetValue(CurrentProcessValueProperty, value);
-                AddNewChartData(new LineChartData(OffsetForLine, float.Parse(value.ToString()), 0));
             }
         }
 
@@ -200,8 +206,9 @@ namespace UIComponent.Shared.LR
             var height = info.Height - HeightOffset;
             WidthForEachValue = (float)width / (float)XMaxValue;
             HeightForEachValue = ((height - PaddingHight)) / (float)YMaxValue;
-            _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+            if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
             canvas.Clear();
+            if (WidthForEachValue <= 0) return;
             var origin = new SKPoint(PaddingWidth, height);
             SKPaint paint = new SKPaint();
             SKPaint textpaint = new SKPaint()
@@ -259,8 +266,9 @@ namespace UIComponent.Shared.LR
                     if (HNOSwitchIndex.ElementAt(i).Value != null)
                         canvas.DrawLine(HNOSwitchIndex.ElementAt(i).Value.Value * WidthForEachValue + PaddingWidth, HNOWidthY, HNOSwitchIndex.ElementAt(i).Key.Value * WidthForEachValue + PaddingWidth, HNOWidthY, linePaint);
                     else
-                        canvas.DrawLine(info.Width - PaddingHight, HNOWidthY, HNOSwitchIndex.FirstOrDefault().Key.Value * WidthForEachValue + PaddingWidth, HNOWidthY, linePaint);
+                        canvas.DrawLine(info.Width - PaddingHight, HNOWidthY, HNOSwitchIndex.ElementAt(i).Key.Value * WidthForEachValue + PaddingWidth, HNOWidthY, linePaint);
                 }
+                path.Dispose();
             }
 
 
@@ -274,7 +282,7 @@ namespace UIComponent.Shared.LR
                     if (HNOResetIndex.ElementAt(i).Value != null)
                         canvas.DrawLine(HNOResetIndex.ElementAt(i).Value.Value * WidthForEachValue + PaddingWidth, resetWidthY, HNOResetIndex.ElementAt(i).Key.Value * WidthForEachValue + PaddingWidth, resetWidthY, linePaint);
                     else
-                        canvas.DrawLine(info.Width - PaddingHight, resetWidthY, HNOResetIndex.FirstOrDefault().Key.Value * WidthForEachValue + PaddingWidth, resetWidthY, linePaint);
+                        canvas.DrawLine(info.Width - PaddingHight, resetWidthY, HNOResetIndex.ElementAt(i).Key.Value * WidthForEachValue + PaddingWidth, resetWidthY, linePaint);
                 }
             }
 
@@ -322,8 +330,8 @@ namespace UIComponent.Shared.LR
             }
 
             paint.Color = ((Color)Application.Current.Resources["DefaultTextColor"]).ToSKColor();
-            canvas.DrawText("Sec", info.Width - (40), info.Height - 40, textPaint2);
-            canvas.DrawText(YAxisUnit, 80, 30, textPaint2);
+            canvas.DrawText(XAxisUnit ?? string.Empty, info.Width - (40), info.Height - 40, textPaint2);
+            canvas.DrawText(YAxisUnit ?? string.Empty, 80, 30, textPaint2);
             var myPath = new SKPath();
             myPath.MoveTo(origin);
             myPath.LineTo(PaddingWidth, PaddingHight);
@@ -357,7 +365,16 @@ namespace UIComponent.Shared.LR
                         canvas.DrawPath(path, morepaint);
                     }
                 }
+                path.Dispose();
             }
+            morepaint.Dispose();
+            myPath.Dispose();
+            myPath2.Dispose();
+            axelpaths.Dispose();
+            textPaint2.Dispose();
+            linePaint.Dispose();
+            textpaint.Dispose();
+            paint.Dispose();
         }
 
         public const int WidthOffset = 150;
