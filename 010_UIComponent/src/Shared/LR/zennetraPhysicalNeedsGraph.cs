@@ -143,6 +143,7 @@ namespace UIComponent.Shared.LR
             float WidthForEachValue = (float)Widthofbar / (float)XMaxValue;
             HeightForEachValue = (HeightofBar - heightOffset) / (float)LRYMaxValue;
             canvas.Clear();
+            if (WidthForEachValue <= 0) return;
 
             SKPaint pathPaint = new SKPaint
             {
@@ -179,13 +180,15 @@ namespace UIComponent.Shared.LR
                 TextSize = 25,
                 StrokeWidth = 1 * 8
             };
+            SKPaint gridPaint = paint;
+            SKPaint axisTextPaint = TextPaint;
             for (float i = offsetForWidth; i < WidthForUse; i += WidthForEachValue)
             {
 
                 if (count <= XMaxValue && count % GapInXAxis == 0)
                 {
-                    canvas.DrawLine(i, heightOffset, i, HeightofBar, paint);
-                    canvas.DrawText((XMaxValue - count).ToString(), i, info.Height - 30, TextPaint);
+                    canvas.DrawLine(i, heightOffset, i, HeightofBar, gridPaint);
+                    canvas.DrawText((XMaxValue - count).ToString(), i, info.Height - 30, axisTextPaint);
                 }
                 count++;
             }
@@ -196,8 +199,8 @@ namespace UIComponent.Shared.LR
             {
                 if (Ycount <= LRYMaxValue && Ycount % LRGapInYAxis == 0)
                 {
-                    canvas.DrawLine(offsetForWidth, i, WidthForUse, i, paint);
-                    canvas.DrawText(ToFormatedDisplay(LRXAxisHighLimit - Ycount), 10, i, TextPaint);
+                    canvas.DrawLine(offsetForWidth, i, WidthForUse, i, gridPaint);
+                    canvas.DrawText(ToFormatedDisplay(LRXAxisHighLimit - Ycount), 10, i, axisTextPaint);
                 }
                 Ycount++;
             }
@@ -228,20 +231,29 @@ namespace UIComponent.Shared.LR
 
             // Draw filled circle
             canvas.DrawCircle(WidthForUse + 25, yStart, 25, pathPaint);
-            canvas.DrawText("LEnG", WidthForUse - XStartOffset, yStart - 12, TextPaint);
+            canvas.DrawText("LEnG", WidthForUse - XStartOffset, yStart - 12, axisTextPaint);
 
             linePaint1.StrokeWidth = 1;
             linePaint1.Color = ((Color)Application.Current.Resources["DefaultTextColor"]).ToSKColor();
-            canvas.DrawText("Time", info.Width - 50, info.Height - 30, TextPaint);
+            canvas.DrawText("Time", info.Width - 50, info.Height - 30, axisTextPaint);
             if (YAxisUnit != null)
             {
-                canvas.DrawText(YAxisUnit, 80, 30, TextPaint);
+                canvas.DrawText(YAxisUnit, 80, 30, axisTextPaint);
                 CurrentDisplayYUnit = YAxisUnit;
             }
             else
             {
-                canvas.DrawText(CurrentDisplayYUnit, 80, 30, TextPaint);
+                canvas.DrawText(CurrentDisplayYUnit, 80, 30, axisTextPaint);
             }
+
+            pathPaint.Dispose();
+            linePaint.Dispose();
+            linePaint1.Dispose();
+            TextPt.Dispose();
+            gridPaint.Dispose();
+            axisTextPaint.Dispose();
+            yAxispath.Dispose();
+            xPath.Dispose();
         }
 
         /// <summary>
@@ -326,7 +338,7 @@ namespace UIComponent.Shared.LR
                 case SKTouchAction.Pressed:
                     // Get the coordinates of the Knob on the Leg length line.
                     // Knob Y coordinate is calculated from the value.
-                    double KnobCoordinate = (LRXAxisHighLimit - LegLengthValue) * HeightForEachValue;
+                    double KnobCoordinate = (LRXAxisHighLimit - LegLengthValue) * HeightForEachValue + heightOffset;
                     // If this is the case, start handling/updating value on moving
                     if (e.Location.X > (Xaxis1) && e.Location.X < (Xaxis))
                     {
@@ -350,7 +362,7 @@ namespace UIComponent.Shared.LR
                         > LRXAxisHighLimit ? LRXAxisHighLimit : LRXAxisHighLimit - NewValue).ToString("0"));
                         if (LegLengthValue < LRXAxisLowLimit)
                         {
-                            LegLengthValue = 150;
+                            LegLengthValue = ConvertBackFixedValue((float)LRXAxisLowLimit);
                         }
                         else if (LegLengthValue > LRXAxisHighLimit)
                         {
