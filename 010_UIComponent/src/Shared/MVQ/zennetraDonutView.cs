@@ -370,7 +370,7 @@ namespace UIComponent.Shared.MVQ
                     canvas.DrawText(StartAngle.ToString("0.0"), center.X - 20, center.Y + 10, textPaint);
                 }
 
-                
+                textPaint.Dispose();
             }
         }
         #endregion
