@@ -148,7 +148,7 @@ namespace UIComponent.Shared.MVQ
                     // Steps one degree at a time and marks every 30°, labelled 180 − k from the
                     // top. The half-pixel allowance keeps float rounding from dropping the bottom
                     // line at −180.
-                    for (float i = 50; i < HeightofBar + strokewidth; i = i + heightForEachValue)
+                    for (float i = 50; heightForEachValue > 0 && i < HeightofBar + strokewidth; i = i + heightForEachValue)
                     {
                         if (k <= 360 && k % 30 == 0)
                         {
