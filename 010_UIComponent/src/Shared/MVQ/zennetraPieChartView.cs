@@ -193,10 +193,18 @@ namespace UIComponent.Shared.MVQ
                     }
                 case SKTouchAction.Cancelled:
                     {
+                        bool wasMovingPointer = ZennetraPieChartUtility.mUserIsMovingPointer;
                         ZennetraPieChartUtility.mUserIsMovingPointer = false;
                         InvalidateSurface();
                         ZennetraPieChartUtility.NeedToShowAlert = true;
                         SetSSCAngleValue(ZennetraPieChartUtility.mPointerPosition);
+                        if (wasMovingPointer)
+                        {
+                            TouchUnFocused?.Invoke(this, e);
+                        }
+                        zennetraIsSSC1UpdatingValue = false;
+                        zennetraIsSSC2UpdatingValue = false;
+                        zennetraIsSSC3UpdatingValue = false;
                         break;
                     }
                 case SKTouchAction.Released:
