@@ -147,12 +147,14 @@ namespace UIComponent.Shared.TCC
             var view = bindable as zennetraTCCGraphBase;
             if ((int)newValue == 1)
             {
+                view.IsAEPOff = false;
                 view.AEPCurrent = "AEP/20mA";
                 view.ASPCurrent = "ASP/4mA";
             }
             else if ((int)newValue == 10)
             {
 
+                view.IsAEPOff = false;
                 view.ASPCurrent = "ASP/20mA";
                 view.AEPCurrent = "AEP/4mA";
             }
