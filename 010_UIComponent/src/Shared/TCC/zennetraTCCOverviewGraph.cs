@@ -56,6 +56,10 @@ namespace UIComponent.Shared.TCC
             
                
             }
+            vertical.Dispose();
+            horizontal.Dispose();
+            paint1.Dispose();
+            strokePaint.Dispose();
         }
 
     }
