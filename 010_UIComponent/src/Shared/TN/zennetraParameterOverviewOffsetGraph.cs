@@ -91,6 +91,10 @@ namespace UIComponent.Shared.TN
             {
                 canvas.DrawPoints(SKPointMode.Points, sKPoints2, paint);
             }
+            drawingPath.Dispose();
+            drawingPath1.Dispose();
+            paint.Dispose();
+            pathStroke.Dispose();
         }
 
         protected override void OnPropertyChanged(string propertyName = null)
