@@ -227,13 +227,16 @@ namespace UIComponent.Shared.TN
             pathMain1.MoveTo(po);
             pathMain1.LineTo(offsetForWidth, heightOffset);
             canvas.DrawPath(pathMain1, paint);
+            pathMain1.Dispose();
             SKPath pathMain2 = new SKPath();
             pathMain2.MoveTo(po);
             pathMain2.LineTo(WidthForUse, height);
             canvas.DrawPath(pathMain2, paint);
+            pathMain2.Dispose();
             //Arc Draw
             SKPoint[] points = GetArcPoints(Widthofbar, height).ToArray();
             canvas.DrawPoints(SKPointMode.Points, points, paint);
+            paint.Dispose();
 
             //Side Highlighter
             SKPaint paintRectSide = new SKPaint();
@@ -307,7 +310,9 @@ namespace UIComponent.Shared.TN
                 canvas.DrawPath(SideRectPath, paintRectSide);
                 canvas.DrawCircle(firstpoint.X, firstpoint.Y, OffsetForLine, paintArc);
                 canvas.DrawCircle(lastpoint.X, lastpoint.Y, OffsetForLine, paintArc);
+                SideRectPath.Dispose();
             }
+            paintArc.Dispose();
             // Draw Mainline for AEP,ASP
             paintRectSide.Style = SKPaintStyle.Stroke;
             paintRectSide.StrokeWidth = 3;
@@ -318,6 +323,7 @@ namespace UIComponent.Shared.TN
             {
                 Console.WriteLine("No AEP ASP Value define");
 
+                paintRectSide.Dispose();
                 return;
             }
 
@@ -328,6 +334,7 @@ namespace UIComponent.Shared.TN
             float ASPAxis = (float)(XAxisHighLimit - ASPValue) * HeightForEachValue + heightOffset;
 
             canvas.DrawLine(offsetForWidth, ASPAxis, WidthForUse, ASPAxis, paintRectSide);
+            paintRectSide.Dispose();
 
 
         }
@@ -352,6 +359,7 @@ namespace UIComponent.Shared.TN
 
         List<SKPoint> btnDraw_Click(float width, float height)
         {
+            cosine_points.Clear();
             if (cosine_points.Count == 0)
             {
                 float centerOffset = OffsetForLine;
