@@ -75,12 +75,14 @@ namespace UIComponent.Shared.TN
 
             HeightForEachValue = (float)(Height - heightOffset) / (float)TNYMaxValue;
             canvas.Clear();
+            if (WidthForEachValue <= 0) return;
 
             var baseLine = new SKPaint();
             baseLine.IsAntialias = true;
             baseLine.IsDither = true;
             baseLine.Style = SKPaintStyle.Fill;
             baseLine.Color = SKColors.Orange;
+            baseLine.Dispose();
 
             var AxisPheripherypaint = new SKPaint();
             AxisPheripherypaint.Color = (((Color)Xamarin.Forms.Application.Current.Resources["GraphAxisColor"]).ToSKColor()).WithAlpha(76);
@@ -93,11 +95,13 @@ namespace UIComponent.Shared.TN
             path1.MoveTo(BtmLeftCornerPoint);
             path1.LineTo(offsetForWidth, heightOffset);
             canvas.DrawPath(path1, AxisPheripherypaint);
+            path1.Dispose();
 
             var path = new SKPath();
             path.MoveTo(BtmLeftCornerPoint);
             path.LineTo(WidthForUse, Height);
             canvas.DrawPath(path, AxisPheripherypaint);
+            path.Dispose();
 
 
             var Textpaint = new SKPaint();
@@ -105,6 +109,7 @@ namespace UIComponent.Shared.TN
             Textpaint.Color = ((Color)Xamarin.Forms.Application.Current.Resources["DefaultTextColor"]).ToSKColor();
             Textpaint.TextSize = 25;
             Textpaint.StrokeWidth = 8;
+            Textpaint.Dispose();
 
             for (float i = offsetForWidth; i < WidthForUse; i += WidthForEachValue)
             {
@@ -138,6 +143,7 @@ namespace UIComponent.Shared.TN
             {
                 canvas.DrawPoints(SKPointMode.Points, pointsForOffset, AxisPheripherypaint);
             }
+            AxisPheripherypaint.Dispose();
 
             var paintOffSetline = new SKPaint();
             paintOffSetline.Style = SKPaintStyle.Stroke;
@@ -160,6 +166,7 @@ namespace UIComponent.Shared.TN
             {
                 canvas.DrawText(zennetraParameterOverviewGraph.CurrentDisplayYUnit, 80, 30, TextPaint);
             }
+            paintOffSetline.Dispose();
         }
 
         /// <summary>Occurs when any Bindable property is changed</summary>
