@@ -202,6 +202,7 @@ namespace UIComponent.Shared.TN
 			float WidthForEachValue = (float)Widthofbar / XMaxValue;
 			HeightForEachValue = (float)(((float)height - heightOffset) / YMaxValue);
 			canvas.Clear();
+			if (WidthForEachValue <= 0) return;
 
 			SKPaint mainPath = new SKPaint()
 			{
@@ -402,6 +403,7 @@ namespace UIComponent.Shared.TN
 								point.X,
 								startofswitchpoint.Y, paint1);
 
+				paint1.PathEffect.Dispose();
 				paint1.PathEffect = null;
 				canvas.DrawLine(point.X,
 								 startofswitchpoint.Y,
@@ -428,6 +430,7 @@ namespace UIComponent.Shared.TN
 								startofresetpoint.X,
 								startofresetpoint.Y, paint1);
 
+				paint1.PathEffect.Dispose();
 				paint1.PathEffect = null;
 				canvas.DrawLine(startofresetpoint.X,
 								 startofresetpoint.Y,
@@ -443,6 +446,7 @@ namespace UIComponent.Shared.TN
 					canvas.DrawCircle((WidthForUse + HNO_Const), startofresetpoint.Y, HNO_Const, mainPath);
 				}
 				CurrentGraphType = TypeOfGraph.HNO;
+				Hysterisispath.Dispose();
 			}
 
 			paint1.Style = SKPaintStyle.Stroke;
@@ -508,6 +512,11 @@ namespace UIComponent.Shared.TN
 			{
 				canvas.DrawText(CurrentDisplayYUnit, 80, 30, TextPaint);
 			}
+			mainPath.Dispose();
+			axisPaint.Dispose();
+			path.Dispose();
+			path1.Dispose();
+			paint1.Dispose();
 		}
 
 		protected override void OnPropertyChanged(string propertyName = null)
@@ -574,6 +583,7 @@ namespace UIComponent.Shared.TN
 
 		List<SKPoint> btnDraw_Click(float width, float height)
 		{
+			cosine_points.Clear();
 			if (cosine_points.Count == 0)
 			{
 				float rt_Margin = 10;
@@ -808,8 +818,8 @@ namespace UIComponent.Shared.TN
 
 		void SetPressEvent(SKTouchEventArgs e, float lowval, float highval, double AxisHighValue, double currentHigh, double currentLow)
 		{
-			double AEPCurrent = (AxisHighValue - currentHigh) * HeightForEachValue;
-			double ASPCurrent = (AxisHighValue - currentLow) * HeightForEachValue;
+			double AEPCurrent = (AxisHighValue - currentHigh) * HeightForEachValue + heightOffset;
+			double ASPCurrent = (AxisHighValue - currentLow) * HeightForEachValue + heightOffset;
 
 			if (e.Location.X > highval && e.Location.X < lowval &&
 					e.Location.Y > (AEPCurrent - 70) && e.Location.Y < (AEPCurrent + 70))
