@@ -202,7 +202,8 @@ namespace UIComponent.Shared.TN
                 CreateHNOandFNOIndex(GraphPoints);
                 // paint path
 
-                SKPaint stroke = new SKPaint { Style = SKPaintStyle.Stroke, Color = Color.FromHex("#A343CA").ToSKColor(), StrokeWidth = 5, PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3) };
+                SKPathEffect dashEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
+                SKPaint stroke = new SKPaint { Style = SKPaintStyle.Stroke, Color = Color.FromHex("#A343CA").ToSKColor(), StrokeWidth = 5, PathEffect = dashEffect };
                 SKPaint closedStroke = new SKPaint { Style = SKPaintStyle.Stroke, Color = Color.FromHex("#A343CA").ToSKColor(), StrokeWidth = 5, BlendMode = SKBlendMode.Overlay };
 
 
@@ -228,8 +229,9 @@ namespace UIComponent.Shared.TN
                             canvas.DrawLine(info.Width - 50, (float)hnoline, (float)(HNOSwitchIndex.ElementAt(i).Key) * WidthForEachValue + 100, (float)hnoline, closedStroke);
                         }
                     }
+                    new_path.Dispose();
                 }
-                stroke.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
+                stroke.PathEffect = dashEffect;
                 var reshnoline = (AEPHighLimit - HNOResetPointValue) * HeightForEachValue + 50;
                 canvas.DrawLine(100, (float)reshnoline, info.Width - 50, (float)reshnoline, stroke);
                 if (HNOResetIndex.Count > 0)
@@ -347,7 +349,17 @@ namespace UIComponent.Shared.TN
                             }
                         }
                     }
+                    soildPath.Dispose();
                 }
+                path.Dispose();
+                path1.Dispose();
+                fillPaint.Dispose();
+                gpaint.Dispose();
+                axisPaint.Dispose();
+                closedStroke.Dispose();
+                stroke.Dispose();
+                dashEffect.Dispose();
+                xAxisPaint.Dispose();
             }
         }
     }
