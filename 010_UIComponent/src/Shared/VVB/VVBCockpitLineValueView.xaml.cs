@@ -111,7 +111,7 @@ namespace UIComponent.Shared.VVB
         /// </summary>
         public static readonly BindableProperty zennetra_SP_FH_ValueProperty =
             BindableProperty.Create(propertyName: "zennetra_SP_FH_Value",
-                                    returnType: typeof(double),
+                                    returnType: typeof(double?),
                                     declaringType: typeof(VVBCockpitLineValueView),
                                     defaultValue: null,
                                     defaultBindingMode: BindingMode.OneWay);
@@ -121,7 +121,7 @@ namespace UIComponent.Shared.VVB
         /// </summary>
         public static readonly BindableProperty zennetra_RP_FL_ValueProperty =
             BindableProperty.Create(propertyName: "zennetra_RP_FL_Value",
-                                    returnType: typeof(double),
+                                    returnType: typeof(double?),
                                     declaringType: typeof(VVBCockpitLineValueView),
                                     defaultValue: null,
                                     defaultBindingMode: BindingMode.OneWay);
@@ -183,13 +183,13 @@ namespace UIComponent.Shared.VVB
         /// </summary>
         public double? zennetra_SP_FH_Value
         {
-            get => (double)GetValue(zennetra_SP_FH_ValueProperty);
+            get => (double?)GetValue(zennetra_SP_FH_ValueProperty);
             set => SetValue(zennetra_SP_FH_ValueProperty, value);
         }
 
         public double? zennetra_RP_FL_Value
         {
-            get => (double)GetValue(zennetra_RP_FL_ValueProperty);
+            get => (double?)GetValue(zennetra_RP_FL_ValueProperty);
             set => SetValue(zennetra_RP_FL_ValueProperty, value);
         }
 
@@ -300,6 +300,12 @@ namespace UIComponent.Shared.VVB
                 canvas.DrawLine(((float)zennetra_SP_FH_Value.Value + (float)midxo) * WidthForEachValue, (float)(info.Height / 2) - 10, ((float)zennetra_SP_FH_Value.Value + (float)midxo) * WidthForEachValue, (float)(info.Height / 2) + 10, paintSP);
             if (zennetra_RP_FL_Value != null)
                 canvas.DrawLine(((float)zennetra_RP_FL_Value.Value + (float)midxo) * WidthForEachValue, (float)(info.Height / 2) - 10, ((float)zennetra_RP_FL_Value.Value + (float)midxo) * WidthForEachValue, (float)(info.Height / 2) + 10, paintRP);
+
+            lines.Dispose();
+            paintLine.Dispose();
+            paintGrey.Dispose();
+            paintSP.Dispose();
+            paintRP.Dispose();
         }
 
         /// <summary>
