@@ -250,7 +250,7 @@ namespace UIComponent.Shared.VVB
         public float WidthForEachValue { get; set; }
         public float XMaxValue { get; set; }
         public float LeftGraphHeightForEachValue { get; set; }
-        public int LeftGraphGapInYAxis => LeftGraphYMaxValue > 6 ? (int)(LeftGraphYMaxValue / 60) * GapInXAxis : 1;
+        public int LeftGraphGapInYAxis => LeftGraphYMaxValue > 6 ? Math.Max(1, (int)(LeftGraphYMaxValue / 60) * GapInXAxis) : 1;
         public double LeftGraphYMaxValue => LeftGraphYAxisHighLimit - LeftGraphYAxisLowLimit;
         public double LeftGraphYAxisHighLimit { get; set; }
         public double LeftGraphYAxisLowLimit { get; set; }
@@ -290,7 +290,7 @@ namespace UIComponent.Shared.VVB
             }
         }
         public float RightGraphHeightForEachValue { get; set; }
-        public int RightGraphGapInYAxis => RightGraphYMaxValue > 6 ? (int)(RightGraphYMaxValue / 60) * GapInXAxis : 1;
+        public int RightGraphGapInYAxis => RightGraphYMaxValue > 6 ? Math.Max(1, (int)(RightGraphYMaxValue / 60) * GapInXAxis) : 1;
         public double RightGraphYMaxValue => RightGraphYAxisHighLimit - RightGraphYAxisLowLimit;
         public double RightGraphYAxisHighLimit { get; set; }
         public double RightGraphYAxisLowLimit { get; set; }
@@ -310,9 +310,10 @@ namespace UIComponent.Shared.VVB
             WidthForEachValue = width / XMaxValue;
             LeftGraphHeightForEachValue = (height - PaddingHight) / (float)LeftGraphYMaxValue;
             RightGraphHeightForEachValue = (height - PaddingHight) / (float)RightGraphYMaxValue;
-            _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+            if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
 
             canvas.Clear();
+            if (WidthForEachValue <= 0) return;
 
             SKPoint origin = new SKPoint(PaddingWidth, height);
             SKPaint shapePaint = new SKPaint();
@@ -386,10 +387,12 @@ namespace UIComponent.Shared.VVB
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, lineY1, (int)LeftGraphHNOSwitchIndex.FirstOrDefault().Key * WidthForEachValue + PaddingWidth, lineY1, SKPaint);
+                        canvas.DrawLine(info.Width - 50, lineY1, (int)LeftGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, lineY1, SKPaint);
                     }
                 }
+                skpath.Dispose();
             }
+            shapePaint.PathEffect.Dispose();
             shapePaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
             //Left
             var lineY2 = (float)(LeftGraphYAxisHighLimit - LeftGraphHNOResetPointValue) * LeftGraphHeightForEachValue + HeightOffset;
@@ -404,7 +407,7 @@ namespace UIComponent.Shared.VVB
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, lineY2, (int)LeftGraphHNOResetIndex.FirstOrDefault().Key * WidthForEachValue + PaddingWidth, lineY2, SKPaint);
+                        canvas.DrawLine(info.Width - 50, lineY2, (int)LeftGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, lineY2, SKPaint);
                     }
                 }
             }
@@ -424,10 +427,12 @@ namespace UIComponent.Shared.VVB
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, rineY1, (int)RightGraphHNOSwitchIndex.FirstOrDefault().Key * WidthForEachValue + PaddingWidth, rineY1, SKPaint);
+                        canvas.DrawLine(info.Width - 50, rineY1, (int)RightGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY1, SKPaint);
                     }
                 }
+                skpath.Dispose();
             }
+            shapePaint.PathEffect.Dispose();
             shapePaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
             //Right
             var rineY2 = (float)(RightGraphYAxisHighLimit - RightGraphHNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
@@ -442,7 +447,7 @@ namespace UIComponent.Shared.VVB
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, rineY2, (int)RightGraphHNOResetIndex.FirstOrDefault().Key * WidthForEachValue + PaddingWidth, rineY2, SKPaint);
+                        canvas.DrawLine(info.Width - 50, rineY2, (int)RightGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY2, SKPaint);
                     }
                 }
             }
@@ -454,6 +459,7 @@ namespace UIComponent.Shared.VVB
             //Grid
             int x = 0;
             TextPaint.Style = SKPaintStyle.Stroke;
+            shapePaint.PathEffect.Dispose();
             shapePaint.PathEffect = null;
             shapePaint.StrokeWidth = 1;
             shapePaint.Color = ((Color)Application.Current.Resources["GraphAxisColor"]).ToSKColor().WithAlpha(25);
@@ -542,6 +548,7 @@ namespace UIComponent.Shared.VVB
                         canvas.DrawPath(skpath, mypaint);
                     }
                 }
+                skpath.Dispose();
             }
             SKPaint columnPaint = new SKPaint();
             if (RightGraphPoints != null && RightGraphPoints.Count > 0)
@@ -568,7 +575,17 @@ namespace UIComponent.Shared.VVB
                         canvas.DrawPath(skpath, columnPaint);
                     }
                 }
+                skpath.Dispose();
             }
+            shapePaint.Dispose();
+            TextPaint.Dispose();
+            SKPaint.Dispose();
+            shapeBackground.Dispose();
+            onTextPaint.Dispose();
+            path.Dispose();
+            xpath.Dispose();
+            mypaint.Dispose();
+            columnPaint.Dispose();
         }
 
         private Dictionary<int?, int?> LeftGraphHNOSwitchIndex { get; set; }
