@@ -136,6 +136,9 @@ namespace UIComponent.Shared.VVB
             int index = zennetraItemSource?.IndexOf(zennetraSelectedActualItem) ?? -1;
             if (zennetraSelectedActualItem != null && index >= 0 && index < itemPicker.Children.Count)
             {
+                foreach (View w in itemPicker.Children) {
+                    (w as Label).TextColor = (Color)Application.Current.Resources["FadedTextColor"];
+                }
                 (itemPicker.Children[index] as Label).TextColor = (Color)Application.Current.Resources["DefaultTextColor"];
             }
         }
