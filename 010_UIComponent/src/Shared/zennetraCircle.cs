@@ -107,6 +107,7 @@ namespace UIComponent.Shared
             // The surface edges clip any radius larger than half the smaller side; for example,
             // radius 40 on a surface 60 pixels high is cut off at top and bottom.
             canvas.DrawCircle(center.X, center.Y, zennetraRadius, paint);
+            paint.Dispose();
 
         }
 
