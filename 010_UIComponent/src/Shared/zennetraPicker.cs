@@ -34,7 +34,7 @@ namespace UIComponent.Shared
                 {
                     if(p.Name == ActualItemName)
                     {
-                        SelectedActualItem = p.GetValue(picker.SelectedItem).ToString();
+                        SelectedActualItem = p.GetValue(picker.SelectedItem)?.ToString();
                     }
                 }
             }
@@ -57,7 +57,7 @@ namespace UIComponent.Shared
             // Runs only when nothing is selected, which also stops the value written by the
             // selection handler from starting another search. If several items match, the last one
             // wins.
-            if (picker.SelectedItem == null)
+            if (picker.SelectedItem == null && picker.ItemsSource != null)
             {
                 foreach (var item in picker.ItemsSource)
                 {
@@ -65,7 +65,7 @@ namespace UIComponent.Shared
                     {
                         if(itemType.Name == picker.ActualItemName)
                         {
-                            string i = itemType.GetValue(item).ToString();
+                            string i = itemType.GetValue(item)?.ToString();
                             if(newValue == i)
                             {
                                 picker.SelectedItem = item;
