@@ -7,6 +7,7 @@ namespace UIComponent
     public partial class zennetraBlinkParameterControl : ContentView
     {
         bool IsBlinkOn;
+        int blinkGeneration;
 
         public static readonly BindableProperty zennetraTitleProperty = BindableProperty.Create("zennetraTitle", typeof(string), typeof(zennetraBlinkParameterControl), defaultValue: "Blink function", defaultBindingMode: BindingMode.TwoWay);
 
@@ -101,7 +102,7 @@ namespace UIComponent
         {
             if (IsBlinkOn)
             {
-                if (BlinkStopCommand != null && BlinkStopCommand.CanExecute(null))
+                if (BlinkStopCommand != null && BlinkStopCommand.CanExecute(BlinkStopCommandParameter))
                 {
                     BlinkStopCommand.Execute(BlinkStopCommandParameter);
                     SetBlinkValues(false);
@@ -109,10 +110,11 @@ namespace UIComponent
             }
             else
             {
-                if (BlinkStartCommand != null && BlinkStartCommand.CanExecute(null))
+                if (BlinkStartCommand != null && BlinkStartCommand.CanExecute(BlinkStartCommandParameter))
                 {
                     BlinkStartCommand.Execute(BlinkStartCommandParameter);
                     SetBlinkValues(true);
+                    int generation = ++blinkGeneration;
 
                     Device.StartTimer(new System.TimeSpan(0, 0, 60),
                         () =>
@@ -120,7 +122,10 @@ namespace UIComponent
                             Device.BeginInvokeOnMainThread(
                                 () =>
                                 {
-                                    SetBlinkValues(false);
+                                    if (generation == blinkGeneration)
+                                    {
+                                        SetBlinkValues(false);
+                                    }
                                 });
                             return false;
                         });
