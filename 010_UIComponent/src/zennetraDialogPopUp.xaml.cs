@@ -163,9 +163,10 @@ namespace UIComponent
                     (control as zennetraDialogPopUp).BindableList.SelectedItem = actualItem;
                 else
                     (control as zennetraDialogPopUp).BindableCollectionList.SelectedItem = actualItem;
+                (control as zennetraDialogPopUp).zennetraDisplayName = actualItem?.Value;
+                (control as zennetraDialogPopUp).ParamValueLabel.Text = actualItem?.Value;
                 if (actualItem != null)
                 {
-                    (control as zennetraDialogPopUp).zennetraDisplayName = actualItem.Value;
                     if (Device.RuntimePlatform == "iOS")
                         (control as zennetraDialogPopUp).BindableList.SelectedItem = actualItem;
                     else
