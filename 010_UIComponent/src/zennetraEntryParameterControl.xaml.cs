@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UIComponent.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -99,7 +100,7 @@ namespace UIComponent
         public static readonly BindableProperty zennetraSubTitleProperty =
            BindableProperty.Create("zennetraSubTitle",
            typeof(string),
-           typeof(zennetraPickerParameterControl),
+           typeof(zennetraEntryParameterControl),
            null,
            BindingMode.OneWay);
 
@@ -329,7 +330,7 @@ namespace UIComponent
 
                 if (zennetraIsRightTextAlign && !IsValueSelected)
                 {
-                    var entry = InputValue.Text;
+                    var entry = InputValue.Text ?? string.Empty;
                     if (entry.Contains(','))
                     {
                         entry = entry.Replace(',', '.');
@@ -342,8 +343,9 @@ namespace UIComponent
                     }
                     else
                     {
-                        //Not a number
-                        this.zennetraEntryText = InputValue.Text = InputValue.Text.Remove(InputValue.Text.Length - 1, 1);
+                        //Not a number: back to the previous text where that was a number, else the two would undo each other without end
+                        var oldText = (e as TextChangedEventArgs)?.OldTextValue;
+                        this.zennetraEntryText = InputValue.Text = oldText != null && System.Text.RegularExpressions.Regex.Match(oldText.Replace(',', '.'), @"^-?\d*(\.\d*)?$").Success ? oldText : InputValue.Text.Remove(InputValue.Text.Length - 1, 1);
                     }
 
                     IsValueSelected = false;
@@ -407,11 +409,11 @@ namespace UIComponent
                     }
                     value = System.Text.RegularExpressions.Regex.Match(value, @"^-?\d*(\.\d*)?$").Success ? value : value.Remove(value.Length - 1, 1);
 
-                    float.TryParse(value, out float numericValue);
+                    float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float numericValue);
 
-                    var minText = zennetraMinText.Contains(",") ? zennetraMinText.Replace(",", ".") : zennetraMinText;
+                    var minText = zennetraMinText != null && zennetraMinText.Contains(",") ? zennetraMinText.Replace(",", ".") : zennetraMinText;
 
-                    if (numericValue > float.Parse(zennetraMaxText))
+                    if (numericValue > float.Parse(zennetraMaxText.Replace(',', '.'), CultureInfo.InvariantCulture))
                     {
                         this.ValidationLabel.Style = (Style)Application.Current.Resources["AssetiveTextMax"];
                         if (!IsValueSelected)
@@ -420,7 +422,7 @@ namespace UIComponent
                         }
                         return false;
                     }
-                    else if (numericValue < float.Parse(minText))
+                    else if (!String.IsNullOrEmpty(minText) && numericValue < float.Parse(minText, CultureInfo.InvariantCulture))
                     {
                         this.ValidationLabel.Style = (Style)Application.Current.Resources["AssetiveTextMin"];
                         if (!IsValueSelected)
@@ -454,7 +456,7 @@ namespace UIComponent
                 if (!String.IsNullOrEmpty(value) && !String.IsNullOrEmpty(this.zennetraMaxText))
                 {
                     int valueLength = value.Length;
-                    if (valueLength > int.Parse(zennetraMaxText) || valueLength < int.Parse(zennetraMinText))
+                    if (valueLength > int.Parse(zennetraMaxText) || (!String.IsNullOrEmpty(zennetraMinText) && valueLength < int.Parse(zennetraMinText)))
                     {
                         this.ValidationLabel.Text = Shared.zennetraResourcesManager.ResManager.Value.GetString("RangeValueError", Shared.zennetraResourcesManager.zennetraCultureInfo);
                         this.ValidationLabel.IsVisible = true;
