@@ -140,7 +140,7 @@ namespace UIComponent
         /// </summary>
         public static readonly BindableProperty zennetraMinTextProperty = BindableProperty.Create(nameof(zennetraMinText),
                                                         typeof(string),
-                                                        typeof(zennetraEntryParameterControl),
+                                                        typeof(zennetraEntryPopUp),
                                                         defaultBindingMode: BindingMode.OneWay,
                                                         defaultValue: null,
                                                         validateValue: null,
@@ -160,7 +160,7 @@ namespace UIComponent
         /// </summary>
         public static readonly BindableProperty zennetraMaxTextProperty = BindableProperty.Create(nameof(zennetraMaxText),
                                                        typeof(string),
-                                                       typeof(zennetraEntryParameterControl),
+                                                       typeof(zennetraEntryPopUp),
                                                        defaultBindingMode: BindingMode.OneWay,
                                                        defaultValue: null,
                                                        validateValue: null,
@@ -179,7 +179,7 @@ namespace UIComponent
         /// </summary>
         public static readonly BindableProperty zennetraIsRightTextAlignProperty = BindableProperty.Create(nameof(zennetraIsRightTextAlign),
                                                        typeof(bool),
-                                                       typeof(zennetraEntryParameterControl),
+                                                       typeof(zennetraEntryPopUp),
                                                        defaultBindingMode: BindingMode.OneWay,
                                                        defaultValue: false,
                                                        validateValue: null,
