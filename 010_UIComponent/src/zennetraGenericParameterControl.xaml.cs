@@ -431,7 +431,7 @@ namespace UIComponent
             try
             {
                 zennetraEntryText = ConvertBack((sender as zennetraEntryPopUp).zennetraEntryText);
-                if(ActionCommand!=null && ActionCommand.CanExecute(null))
+                if(ActionCommand!=null && ActionCommand.CanExecute(zennetraButtonCommandParameter))
                 {
                     ActionCommand.Execute(zennetraButtonCommandParameter);
                 }
@@ -512,9 +512,10 @@ namespace UIComponent
         }
         private void DoneClicked(object sender, EventArgs e)
         {
-            CurrentValueLable.Text = zennetraDialogPopUpNew.zennetraDisplayName;
-            zennetraSelectedActualItem = zennetraDialogPopUpNew.zennetraSelectedActualItem;
-            zennetraDialogPopUpNew.HidePopUp();
+            zennetraDialogPopUp popup = sender as zennetraDialogPopUp ?? zennetraDialogPopUpNew;
+            CurrentValueLable.Text = popup.zennetraDisplayName;
+            zennetraSelectedActualItem = popup.zennetraSelectedActualItem;
+            popup.HidePopUp();
         }
         private void PickerWithEntryDoneClicked(object sender, EventArgs e)
         {
@@ -574,7 +575,7 @@ namespace UIComponent
         }
         private void ActionButtonClicked(object sender, EventArgs e)
         {
-            if (ActionCommand != null && ActionCommand.CanExecute(null))
+            if (ActionCommand != null && ActionCommand.CanExecute(zennetraButtonCommandParameter))
             {
                 ActionCommand.Execute(zennetraButtonCommandParameter);
             }
@@ -592,7 +593,7 @@ namespace UIComponent
                         value = value.Replace(',', '.');
                     }
                     float dtemp = 0;
-                    float.TryParse(value, out dtemp);
+                    float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out dtemp);
                     double temp = dtemp;
                     temp = ((temp * zennetraGradient) + zennetraOffset).Value;
                     return ConvertToDisplayFormat((float)temp);
@@ -615,7 +616,7 @@ namespace UIComponent
                         value = value.Replace(',', '.');
                     }
                     float dtemp = 0;
-                    float.TryParse(value, out dtemp);
+                    float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out dtemp);
                     double temp = dtemp;
                     temp = ((temp - zennetraOffset) / zennetraGradient).Value;
                     return ConvertToWritableFormat((float)temp);
