@@ -114,7 +114,7 @@ namespace UIComponent
         {
             TileClicked?.Invoke(this, e);
             // 처리 로직 
-            if (TileClickCommand != null && TileClickCommand.CanExecute(null))
+            if (TileClickCommand != null && TileClickCommand.CanExecute(zennetraTileClickCommandParameter))
             {
                 TileClickCommand.Execute(zennetraTileClickCommandParameter);
             }
@@ -173,6 +173,8 @@ namespace UIComponent
             {
                 foreach (object item in list)
                 {
+                    try
+                    {
                     object? ComboboxStringEntryList = null;
                     object? DeviceParameterValueObject = item.GetType().GetProperty("ReferencedDataModel").GetValue(item);
                     object? DeviceParameterPropertyObject = DeviceParameterValueObject.GetType().GetProperty("DeviceParameterDto").GetValue(DeviceParameterValueObject);
@@ -206,7 +208,7 @@ namespace UIComponent
                                     foreach (var listitem in ComboBoxObjectList)
                                     {
                                         object? combobox_Key = listitem.GetType().GetField("Key").GetValue(listitem);
-                                        if (Convert.ToInt32(Value) == Convert.ToInt32(combobox_Key))
+                                        if (Value != null && Convert.ToDouble(Value, System.Globalization.CultureInfo.InvariantCulture) == Convert.ToDouble(combobox_Key, System.Globalization.CultureInfo.InvariantCulture))
                                         {
                                             r.LabelValue = listitem.GetType().GetField("Value").GetValue(listitem).ToString();
 
@@ -227,18 +229,26 @@ namespace UIComponent
                             }
                             else
                             {
-                                r.LabelValue = ConvertValue(Value, Gradient, Offset, DisplayFormat) + " " + Unit?.ToString();
+                                if (Value != null)
+                                {
+                                    r.LabelValue = ConvertValue(Value, Gradient, Offset, DisplayFormat) + " " + Unit?.ToString();
+                                }
                             }
                         }
                         else
                         {
                             string Name = DeviceParameterPropertyObject.GetType().GetProperty("Name").GetValue(DeviceParameterPropertyObject).ToString();
                             r.LabelText = Name;
-                            string Value = DeviceParameterValueObject.GetType().GetProperty("NewValue").GetValue(DeviceParameterValueObject).ToString();
+                            string Value = DeviceParameterValueObject.GetType().GetProperty("NewValue").GetValue(DeviceParameterValueObject)?.ToString();
                             r.LabelValue = Value;
                         }
 
                         model.Add(r);
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
                     }
                 }
                 return model;
