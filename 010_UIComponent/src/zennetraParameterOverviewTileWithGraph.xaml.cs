@@ -92,7 +92,7 @@ namespace UIComponent
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             TileClicked?.Invoke(this, e);
-            if (TileClickCommand != null && TileClickCommand.CanExecute(null))
+            if (TileClickCommand != null && TileClickCommand.CanExecute(zennetraTileClickCommandParameter))
             {
                 TileClickCommand.Execute(zennetraTileClickCommandParameter);
             }
@@ -118,7 +118,10 @@ namespace UIComponent
             }
             else if (propertyName == zennetraOverviewGraphProperty.PropertyName)
             {
-                CanvasStack.Children.Add(zennetraOverviewGraph);
+                foreach (var oldGraph in CanvasStack.Children.OfType<SKCanvasView>().ToList())
+                    CanvasStack.Children.Remove(oldGraph);
+                if (zennetraOverviewGraph != null)
+                    CanvasStack.Children.Add(zennetraOverviewGraph);
             }
 
             if (ChangeIcon != null)
@@ -175,7 +178,7 @@ namespace UIComponent
                                 foreach (var val in mylist)
                                 {
                                     var mykey = val.GetType().GetField("Key").GetValue(val);
-                                    if (Convert.ToInt32(ReferencedDataModelValue) == Convert.ToInt32(mykey))
+                                    if (ReferencedDataModelValue != null && Convert.ToDouble(ReferencedDataModelValue, CultureInfo.InvariantCulture) == Convert.ToDouble(mykey, CultureInfo.InvariantCulture))
                                     {
                                         overviewTileModel.LabelValue = val.GetType().GetField("Value").GetValue(val).ToString();
 
@@ -220,7 +223,7 @@ namespace UIComponent
             }
             catch (Exception)
             {
-                return value.ToString();
+                return Convert.ToString(value);
             }
         }
 
