@@ -630,12 +630,12 @@ namespace UIComponent
                     // Key and Value both take its text.
                     if (property.Name == zennetraActualItemName)
                     {
-                        var name = property.GetValue(item).ToString();
+                        var name = property.GetValue(item)?.ToString();
                         modelObj.Key = name;
                     }
                     if (property.Name == zennetraBindingText)
                     {
-                        var value = property.GetValue(item).ToString();
+                        var value = property.GetValue(item)?.ToString();
                         modelObj.Value = value;
                     }
                 }
