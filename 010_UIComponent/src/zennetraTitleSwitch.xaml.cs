@@ -13,13 +13,13 @@ namespace UIComponent
     public partial class zennetraTitleSwitch : ContentView
     {
         public static readonly BindableProperty zennetraTitleProperty =
-            BindableProperty.Create("zennetraTitle", typeof(string), typeof(zennetraDialogPopUp), null, BindingMode.OneWay, null);
+            BindableProperty.Create("zennetraTitle", typeof(string), typeof(zennetraTitleSwitch), null, BindingMode.OneWay, null);
 
         public static readonly BindableProperty zennetraSubTitleProperty =
-            BindableProperty.Create("zennetraSubTitle", typeof(string), typeof(zennetraDialogPopUp), null, BindingMode.OneWay, null);
+            BindableProperty.Create("zennetraSubTitle", typeof(string), typeof(zennetraTitleSwitch), null, BindingMode.OneWay, null);
 
         public static readonly BindableProperty zennetraSwitchValueProperty =
-            BindableProperty.Create("zennetraSwitchValue", typeof(string), typeof(zennetraDialogPopUp), null, BindingMode.TwoWay, null);
+            BindableProperty.Create("zennetraSwitchValue", typeof(string), typeof(zennetraTitleSwitch), null, BindingMode.TwoWay, null);
 
         public zennetraTitleSwitch()
         {
