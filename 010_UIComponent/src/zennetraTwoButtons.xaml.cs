@@ -187,7 +187,7 @@ namespace UIComponent
                 LeftButtonClicked?.Invoke(this, e);
                 // The command is optional, and a null command is skipped. If `CanExecute` returns
                 // false, the click event has still been raised.
-                if (zennetraLeftButtonCommand != null && zennetraLeftButtonCommand.CanExecute(null))
+                if (zennetraLeftButtonCommand != null && zennetraLeftButtonCommand.CanExecute(zennetraLeftButtonCommandParameter))
                 {
                     zennetraLeftButtonCommand.Execute(zennetraLeftButtonCommandParameter);
                 }
@@ -201,7 +201,7 @@ namespace UIComponent
             if (zennetraActiveButton == 1)
             {
                 RightButtonClicked?.Invoke(this, e);
-                if (zennetraRightButtonCommand != null && zennetraRightButtonCommand.CanExecute(null))
+                if (zennetraRightButtonCommand != null && zennetraRightButtonCommand.CanExecute(zennetraRightButtonCommandParameter))
                 {
                     zennetraRightButtonCommand.Execute(zennetraRightButtonCommandParameter);
                 }
