@@ -45,7 +45,7 @@ namespace UIComponent.Shared.TCC
             paint2.IsDither = true;
             paint2.Style = SKPaintStyle.Fill;
             paint2.Color = Color.FromHex("#9B9B9B").ToSKColor();
-            for (float i = offsetOfX; i < WidthForUse; i = i + step)
+            for (float i = offsetOfX; step > 0 && i < WidthForUse; i = i + step)
             {
                 if (x <= XMaxValue && x % GapInXAxis == 0)
                 {
@@ -118,6 +118,11 @@ namespace UIComponent.Shared.TCC
                     canvas.DrawRect(90, aspY, info.Width - 150, aepY - aspY, paint1);
                 }
             }
+            strokePaint.Dispose();
+            vertical.Dispose();
+            horizontal.Dispose();
+            paint1.Dispose();
+            paint2.Dispose();
         }
         protected override void OnTouch(SKTouchEventArgs e)
         {
