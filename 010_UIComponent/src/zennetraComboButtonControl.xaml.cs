@@ -133,9 +133,9 @@ namespace UIComponent
         }
         private void ActionButtonClicked(object sender, EventArgs e)
         {
-            // The command runs only if one is bound and its CanExecute, called with null, returns
-            // true.
-            if (ActionCommand != null && ActionCommand.CanExecute(null))
+            // The command runs only if one is bound and its CanExecute, called with the parameter,
+            // returns true.
+            if (ActionCommand != null && ActionCommand.CanExecute(zennetraButtonCommandParameter))
             {
                 ActionCommand.Execute(zennetraButtonCommandParameter);
             }
