@@ -506,8 +506,9 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             HeightofBar = info.Height - HeightOffset;
             WidthForEachValue = Widthofbar / (float)XMaxValue;
             HeightForEachValue = (HeightofBar - HeightOffset) / YMaxVaue;
-            _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+            if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
             canvas.Clear();
+            if (WidthForEachValue <= 0) return;
 
             SKPoint zeroPoint = new SKPoint(PaddingWidth, HeightofBar);
             SKPaint axisPaint = new SKPaint

@@ -310,7 +310,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             canvas.DrawText("Sec", WidthForUse + 10, info2.Height - 45, paintfor2);
             canvas.DrawText(ParameterConfigurationSingleton.TCCCurrentUnit, startingWidthOffset - 10, 30, paintfor2);
 
-            for (float i3 = startingWidthOffset; i3 < WidthForUse; i3 = i3 + sixtyAsWidthForXAxis)
+            for (float i3 = startingWidthOffset; sixtyAsWidthForXAxis > 0 && i3 < WidthForUse; i3 = i3 + sixtyAsWidthForXAxis)
             {
                 //defines the vertical line
                 if (i <= 60 && i % 10 == 0)
