@@ -256,7 +256,7 @@ namespace DrateMex.POC_Area.PageModels
                 HeightofBar = info.Height - 50;
                 widthForEachValue = Widthofbar / 60;
                 heightForEachValue = (HeightofBar - 50) / (float)360;
-                _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+                if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
                 var yAxisThikness = 0.5f;
                 canvas.Clear();
                 if (widthForEachValue <= 0) return;

@@ -24,7 +24,7 @@ namespace UIComponent.Shared.TN
 
         public zennetraParameterOverviewGraph()
         {
-            _sKTypeface = SKFontManager.Default.MatchCharacter(RobotoText[0]);
+            _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
         }
 
         #region UI Values
