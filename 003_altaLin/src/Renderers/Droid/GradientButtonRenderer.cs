@@ -65,6 +65,17 @@ namespace altaLin.Renderers.Droid
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element is GradientButton button)
+            {
+                button.Released -= OnReleased;
+                button.Pressed -= OnPressed;
+                this._hasPressedEvent = false;
+            }
+            base.Dispose(disposing);
+        }
+
         void SetBackgroundColor()
         {
             try
