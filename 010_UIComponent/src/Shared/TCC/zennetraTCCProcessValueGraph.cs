@@ -292,8 +292,15 @@ namespace UIComponent.Shared.TCC
                         {
                             IsFirstEntry = true;
                         }
+                        ProcessValuePaint.PathEffect.Dispose();
+                        ProcessValuePaint.Dispose();
+                        ZonePaint.Dispose();
                     }
                 }
+                path.Dispose();
+                reflinepath.Dispose();
+                CCLBandPath.Dispose();
+                ZonePath.Dispose();
             }
 
             ThreesholdPaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
@@ -316,6 +323,9 @@ namespace UIComponent.Shared.TCC
                 canvas.DrawText("ASP", 40, ASP, textPaint);
                 canvas.DrawText(ASPcurrent, info.Width - 50, ASP, textPaint);
             }
+            ThreesholdPaint.PathEffect.Dispose();
+            ThreesholdPaint.Dispose();
+            textPaint.Dispose();
         }
 
         /// <summary>

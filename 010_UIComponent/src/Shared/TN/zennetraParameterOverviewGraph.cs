@@ -268,6 +268,9 @@ namespace UIComponent.Shared.TN
             drawingPath1.LineTo(Widthofbar, Height);
             canvas.DrawPath(drawingPath1, paint);
             canvas.DrawPoints(SKPointMode.Points, btnDraw_Click(Widthofbar, Height).ToArray(), paint);
+            paint.Dispose();
+            drawingPath.Dispose();
+            drawingPath1.Dispose();
         }
 
         protected override void OnPropertyChanged(string propertyName = null)

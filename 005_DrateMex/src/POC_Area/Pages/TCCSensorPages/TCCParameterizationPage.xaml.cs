@@ -168,6 +168,12 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 axeres.Color = Xamarin.Forms.Color.FromHex("#848484").ToSKColor();
                 axeres.BlendMode = SKBlendMode.Lighten;
                 canvas.DrawPoints(SKPointMode.Points, list.ToArray(), axeres);
+                linepaint.PathEffect.Dispose();
+                axeres.Dispose();
+                linepaint.Dispose();
+                textpaint.Dispose();
+                path.Dispose();
+                path1.Dispose();
             }
 
         }
