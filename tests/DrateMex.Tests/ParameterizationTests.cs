@@ -191,8 +191,11 @@ namespace DrateMex.Tests
       Assert.Same(popup, PopupNavigation.Instance.PopupStack.Last());
       Assert.Equal("20", Sp1.NewValue);
 
-      // Within it, 120 is taken, but breaks the template's rule "[ref#Current] <= 90".
+      // Within it, 120 is taken, but breaks the template's rule "[ref#Current] <= 90". A letter typed into its middle is
+      // taken back, and its digits stay.
       Run(() => entry.FindByName<Entry>("InputValue").Text = "120");
+      Run(() => entry.FindByName<Entry>("InputValue").Text = "1x20");
+      Assert.Equal("120", entry.FindByName<Entry>("InputValue").Text);
       Run(() => Tap((View)popup.FindByName<Label>("PosLabelControl").Parent));
 
       Assert.True(Until(() => control.zennetraIsErrValue && model.IsWarningVisible));
