@@ -336,7 +336,7 @@ namespace UIComponent
                         entry = entry.Replace(',', '.');
                     }
 
-                    if (System.Text.RegularExpressions.Regex.Match(entry, @"^-?\d*(\.\d*)?$").Success)
+                    if (IsNumber(entry))
                     {
                         //Number catch
                         this.zennetraEntryText = InputValue.Text;
@@ -345,7 +345,7 @@ namespace UIComponent
                     {
                         //Not a number: back to the previous text where that was a number, else the two would undo each other without end
                         var oldText = (e as TextChangedEventArgs)?.OldTextValue;
-                        this.zennetraEntryText = InputValue.Text = oldText != null && System.Text.RegularExpressions.Regex.Match(oldText.Replace(',', '.'), @"^-?\d*(\.\d*)?$").Success ? oldText : InputValue.Text.Remove(InputValue.Text.Length - 1, 1);
+                        this.zennetraEntryText = InputValue.Text = oldText != null && IsNumber(oldText) ? oldText : InputValue.Text.Remove(InputValue.Text.Length - 1, 1);
                     }
 
                     IsValueSelected = false;
@@ -397,6 +397,9 @@ namespace UIComponent
             return validationresult;
         }
 
+        // A number, or the start of one being typed, with a point or a comma as decimal separator.
+        private static bool IsNumber(string text) => System.Text.RegularExpressions.Regex.Match(text.Replace(',', '.'), @"^-?\d*(\.\d*)?$").Success;
+
         private bool IntValueValidation(string value)
         {
             try
@@ -407,7 +410,7 @@ namespace UIComponent
                     {
                         value = value.Replace(',', '.');
                     }
-                    value = System.Text.RegularExpressions.Regex.Match(value, @"^-?\d*(\.\d*)?$").Success ? value : value.Remove(value.Length - 1, 1);
+                    value = IsNumber(value) ? value : value.Remove(value.Length - 1, 1);
 
                     float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float numericValue);
 

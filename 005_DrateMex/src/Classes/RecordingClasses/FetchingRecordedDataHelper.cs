@@ -175,13 +175,7 @@ namespace DrateMex.Classes.RecordingClasses
 
                 if (BtPlugFileParser.StoredDataInfoInstance.Status == PlugRecordingParametersEnum.DataIsAvailable && sectorCount > 0)
                 {
-                    _storageState = StorageState.Expect_SectorNrByte1;
-                    _sniffedStorage = string.Empty;
-                    _receivedPageNr = 0;
-                    _receivedPageCRC = 0;
-                    _nrBytesInPage = 0;
-                    _receivedNrBytesOverall = 0;
-                    _receivedBytes = 0;
+                    ResetSniffedStorage();
                     progressPerSector = 0;
                     progressPerSector = 100d / sectorCount;
                     _loadPercent = 0;
@@ -526,6 +520,18 @@ namespace DrateMex.Classes.RecordingClasses
             DecodeSniffedPageData(eventArgs.Content as byte[]);
         }
 
+        // The decoder starts again at a sector's first byte, with nothing sniffed yet.
+        private void ResetSniffedStorage()
+        {
+            _storageState = StorageState.Expect_SectorNrByte1;
+            _sniffedStorage = string.Empty;
+            _receivedPageNr = 0;
+            _receivedPageCRC = 0;
+            _nrBytesInPage = 0;
+            _receivedNrBytesOverall = 0;
+            _receivedBytes = 0;
+        }
+
         private void DecodeSniffedPageData(byte[] responseBytes)
         {
             try
@@ -786,13 +792,7 @@ namespace DrateMex.Classes.RecordingClasses
                 _btPlugFileParser = new BtPlugFileParser();
                 _btPlugFileParser.LoadingFileProgressChanged += LoadingFileProgressChanged;
 
-                _storageState = StorageState.Expect_SectorNrByte1;
-                _sniffedStorage = string.Empty;
-                _receivedPageNr = 0;
-                _receivedPageCRC = 0;
-                _nrBytesInPage = 0;
-                _receivedNrBytesOverall = 0;
-                _receivedBytes = 0;
+                ResetSniffedStorage();
                 DecodeSniffedPageData(recordedData);
                 byte[] arrRaw = Util.ToByteArray(_sniffedStorage);
                 if (_btPlugFileParser.CreateAndSaveCSV(arrRaw, true, Filename_CSV, token, recordedDataInfo))

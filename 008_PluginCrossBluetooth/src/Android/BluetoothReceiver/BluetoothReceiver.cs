@@ -71,16 +71,7 @@ namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 					BluetoothDevice device = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
 
 
-						if (device != null && !string.IsNullOrWhiteSpace(device.Name) &&
-							BluetoothManager.BluetoothConfig != null &&
-							BluetoothManager.BluetoothConfig.FilterScannedDeviceBy.Any(x =>
-							{
-								if (device.Name.ToLower().StartsWith(x.ToLower()))
-								{
-									return true;
-								}
-								return false;
-							}))
+						if (IsConfiguredDevice(device))
 						{
 
 					
@@ -108,9 +99,7 @@ namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 					//to automatically bond with device.
 					BluetoothDevice pairingDevice = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
 					//Auto-pair without the user entering the number, only for configured device names
-					if (pairingDevice != null && !string.IsNullOrWhiteSpace(pairingDevice.Name) &&
-						BluetoothManager.BluetoothConfig != null &&
-						BluetoothManager.BluetoothConfig.FilterScannedDeviceBy.Any(x => pairingDevice.Name.ToLower().StartsWith(x.ToLower())))
+					if (IsConfiguredDevice(pairingDevice))
 					{
 					var PinSetResult = pairingDevice.SetPin(System.Text.Encoding.ASCII.GetBytes(pin));
 
@@ -122,5 +111,11 @@ namespace Plugin.CrossBluetooth.Android.BluetoothReceiver
 					break;
 			}
     }
+
+    // A device whose name starts with one of the configured prefixes (case ignored).
+    private static bool IsConfiguredDevice(BluetoothDevice device) =>
+      device != null && !string.IsNullOrWhiteSpace(device.Name) &&
+      BluetoothManager.BluetoothConfig != null &&
+      BluetoothManager.BluetoothConfig.FilterScannedDeviceBy.Any(x => device.Name.ToLower().StartsWith(x.ToLower()));
   }
 }
