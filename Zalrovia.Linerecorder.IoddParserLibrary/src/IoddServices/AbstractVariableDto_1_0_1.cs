@@ -1043,7 +1043,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             foreach(SingleValueDto svd in listSingleValue)
             {
-                if(svd.valueType == SingleValueDto.ValueType.Value && ((string)svd.value).Equals(buttonValue))
+                if(svd.valueType == SingleValueDto.ValueType.Value && svd.value.Equals(buttonValue))
                 {
                     return svd.name;
                 }

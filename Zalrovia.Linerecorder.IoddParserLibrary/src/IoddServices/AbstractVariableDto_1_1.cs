@@ -291,14 +291,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 int arrayCount = 0;
                 if (pFixedLengthRestricted != null)
                 {
-                    arrayCount = (int)pFixedLengthRestricted.Value;
+                    arrayCount = pFixedLengthRestricted.Value;
                 }
                 else
                 {
                     arrayCount = (int)arrayT.count;
                 }
 
-                for (int i = 1; i <= (int)arrayCount; i++)
+                for (int i = 1; i <= arrayCount; i++)
                 {
                     DeviceParameterExtendedDto bean = new DeviceParameterExtendedDto(new DeviceParameterDto(pBean.getDeviceParameter())
                     {
@@ -317,14 +317,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 int arrayCount = 0;
                 if (pFixedLengthRestricted != null)
                 {
-                    arrayCount = (int)pFixedLengthRestricted.Value;
+                    arrayCount = pFixedLengthRestricted.Value;
                 }
                 else
                 {
                     arrayCount = (int)arrayT.count;
                 }
 
-                for (int i = 1; i <= (int)arrayCount; i++)
+                for (int i = 1; i <= arrayCount; i++)
                 {
                     DeviceParameterExtendedDto bean = new DeviceParameterExtendedDto(new DeviceParameterDto(pBean.getDeviceParameter())
                     {

@@ -190,7 +190,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         /// <param name="pForceSwitch"></param>
         public void refreshCache(string pXmlContent, bool pForceSwitch)
         {
-            Stream fileStream = new MemoryStream(Encoding.UTF8.GetBytes(pXmlContent as string));
+            Stream fileStream = new MemoryStream(Encoding.UTF8.GetBytes(pXmlContent));
 
             lock (ioddCacheMap)
             {

@@ -496,7 +496,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 			if (menuSet.IdentificationMenu != null)
 			{
-				DeviceParameterMenuDto parameterMenuDto = (DeviceParameterMenuDto)mMenu.GetMenu(pLangkey, menuSet.IdentificationMenu.menuId);
+				DeviceParameterMenuDto parameterMenuDto = mMenu.GetMenu(pLangkey, menuSet.IdentificationMenu.menuId);
 				parameterMenuDto.RootMenu = true;
 				parameterMenuDto.RootMenuId = "IdentificationMenu";
 				foreach (DeviceParameterMenuDto parameterMenuDtoVar in parameterMenuDto.MenuReferences)
@@ -508,7 +508,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 			if (menuSet.ParameterMenu != null)
 			{
-				DeviceParameterMenuDto parameterMenuDto = (DeviceParameterMenuDto)mMenu.GetMenu(pLangkey, menuSet.ParameterMenu.menuId);
+				DeviceParameterMenuDto parameterMenuDto = mMenu.GetMenu(pLangkey, menuSet.ParameterMenu.menuId);
 				parameterMenuDto.RootMenu = true;
 				parameterMenuDto.RootMenuId = "ParameterMenu";
 				foreach (DeviceParameterMenuDto parameterMenuDtoVar in parameterMenuDto.MenuReferences)
@@ -520,7 +520,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 			if (menuSet.ObservationMenu != null)
 			{
-				DeviceParameterMenuDto parameterMenuDto = (DeviceParameterMenuDto)mMenu.GetMenu(pLangkey, menuSet.ObservationMenu.menuId);
+				DeviceParameterMenuDto parameterMenuDto = mMenu.GetMenu(pLangkey, menuSet.ObservationMenu.menuId);
 				parameterMenuDto.RootMenu = true;
 				parameterMenuDto.RootMenuId = "ObservationMenu";
 				foreach (DeviceParameterMenuDto parameterMenuDtoVar in parameterMenuDto.MenuReferences)
@@ -532,7 +532,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
 			if (menuSet.DiagnosisMenu != null)
 			{
-				DeviceParameterMenuDto parameterMenuDto = (DeviceParameterMenuDto)mMenu.GetMenu(pLangkey, menuSet.DiagnosisMenu.menuId);
+				DeviceParameterMenuDto parameterMenuDto = mMenu.GetMenu(pLangkey, menuSet.DiagnosisMenu.menuId);
 				parameterMenuDto.RootMenu = true;
 				parameterMenuDto.RootMenuId = "DiagnosisMenu";
 				foreach (DeviceParameterMenuDto parameterMenuDtoVar in parameterMenuDto.MenuReferences)

@@ -10,7 +10,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
         public List<IoddVendorInfo> getVendorList(string xmlPath)
         {
            
-            var elem = XElement.Parse(XDocument.Load(xmlPath).ToString()) as XElement;
+            var elem = XElement.Parse(XDocument.Load(xmlPath).ToString());
       
             return getVendorList(elem);
         }
