@@ -2006,8 +2006,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                     var iTextDocument = (IoddObjects_1_1.ExternalTextDocumentT)xs1.Deserialize(XmlReader.Create(strm, readerSettings));
                     var iLanguage = iTextDocument.Language;
 
-                    var result = iLanguage.Items != null && iLanguage.Items.Length !=0;
-                    return result;
+                    return iLanguage.Items != null && iLanguage.Items.Length !=0;
                 }
                 catch (Exception) //try next iodd version
                 {
@@ -2018,8 +2017,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                         var pTextDocument = (IoddObjects_1_0_1.ExternalTextDocumentT)xs1.Deserialize(XmlReader.Create(strm, readerSettings));
                         var pLanguage = pTextDocument.Language;
 
-                        var result = pLanguage.Text != null && pLanguage.Text.Length != 0;
-                        return result;
+                        return pLanguage.Text != null && pLanguage.Text.Length != 0;
                     }
                     catch (Exception)
                     {

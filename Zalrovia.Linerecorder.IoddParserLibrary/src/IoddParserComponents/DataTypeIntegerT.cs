@@ -36,8 +36,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents {
         #region additional functions
 
         public override string FitPaddingBits(string hexValue) {
-            String paddedHexValue = EnsurePaddingBits(hexValue);
-            return paddedHexValue;
+            return EnsurePaddingBits(hexValue);
         }
 
         public static string EnsurePaddingBits(string hexValue) {

@@ -71,8 +71,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddParserComponents {
 
         public static XPathNodeIterator getElementList(XPathNavigator element, string xpath) {
             System.Xml.XmlNamespaceManager nsManager = getXmlNamespaceManagerFromNavigator(element);
-            XPathNodeIterator subElements = element.Select(xpath, nsManager);
-            return subElements;
+            return element.Select(xpath, nsManager);
         }
 
         public static XPathNavigator getFirstElement(FileInfo file, string xpath) {

@@ -285,8 +285,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddObjects_1_1.IODevice iodd = (IoddObjects_1_1.IODevice)mySerializer.Deserialize(ioddStream);
 
-                IoddDeviceDto_1_1 dto = new IoddDeviceDto_1_1(iodd, ioddStandardDefinition_1_1, directoryName, fileName, ioddUnitCacheList_1_1);
-                return dto;
+                return new IoddDeviceDto_1_1(iodd, ioddStandardDefinition_1_1, directoryName, fileName, ioddUnitCacheList_1_1);
             }
             catch (Exception _e)
             {
@@ -311,8 +310,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddObjects_1_0_1.IODevice iodd = (IoddObjects_1_0_1.IODevice)mySerializer.Deserialize(ioddStream);
 
-                IoddDeviceDto_1_0_1 dto = new IoddDeviceDto_1_0_1(iodd, ioddStandardDefinition_1_0_1, directoryName, fileName, ioddUnitCacheList_1_0_1);
-                return dto;
+                return new IoddDeviceDto_1_0_1(iodd, ioddStandardDefinition_1_0_1, directoryName, fileName, ioddUnitCacheList_1_0_1);
             }
             catch
             {
@@ -699,10 +697,9 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         public List<string> getKeyList()
         {
             var keySet = ioddCacheMap.Keys;
-            var keyList = new List<string>(keySet);
 
 
-            return keyList;
+            return new List<string>(keySet);
         }
 
         public IoddMetaData getIoddMetaData(string key)

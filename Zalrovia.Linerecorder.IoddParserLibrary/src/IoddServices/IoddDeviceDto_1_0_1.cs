@@ -152,8 +152,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             if (this.mStdDirectParameterRef != null && this.mStdDirectParameterRef.id.Equals(pIdent))
             {
-                VariableDto_1_0_1 lVariableDto_1_0 = new VariableDto_1_0_1(this, this.mStdDirectParameterRef);
-                return lVariableDto_1_0;
+                return new VariableDto_1_0_1(this, this.mStdDirectParameterRef);
             }
 
             return null;
@@ -164,9 +163,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             if (this.mVariablen.ContainsKey(pIdent))
             {
                 VariableT lVariableT = this.mVariablen[pIdent];
-                VariableDto_1_0_1 lVariableDto_1_0 = new VariableDto_1_0_1(this, lVariableT);
 
-                return lVariableDto_1_0;
+                return new VariableDto_1_0_1(this, lVariableT);
             }
             else if (this.mRefVariablen.ContainsKey(pIdent))
             {
@@ -190,8 +188,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             }
             else if (this.mStdDirectParameterRef != null && this.mStdDirectParameterRef.id.Equals(pIdent))
             {
-                VariableDto_1_0_1 lVariableDto_1_0 = new VariableDto_1_0_1(this, this.mStdDirectParameterRef);
-                return lVariableDto_1_0;
+                return new VariableDto_1_0_1(this, this.mStdDirectParameterRef);
             }
 
             return null;
@@ -662,8 +659,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         {
             if (mDatatypeDictionary.ContainsKey(pDatatypeId))
             {
-                DatatypeDto_1_0_1 lDatatype = mDatatypeDictionary[pDatatypeId];
-                return lDatatype;
+                return mDatatypeDictionary[pDatatypeId];
             }
 
             return null;
@@ -675,8 +671,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             if (mVariablen.ContainsKey(pDeviceParameter.DataId))
             {
                 VariableT lVariableT = mVariablen[pDeviceParameter.DataId];
-                VariableDto_1_0_1 lVariableDto = new VariableDto_1_0_1(this, lVariableT);
-                return lVariableDto;
+                return new VariableDto_1_0_1(this, lVariableT);
             }
 
             return null;
@@ -690,9 +685,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         public List<VariableInterface> getVariables(bool withProcessDataOut)
         {
 
-            List<VariableInterface> lVariableList = this.getVariableList(false);
 
-            return lVariableList;
+            return this.getVariableList(false);
         }
 
         private void getVariablesRegardingOutProcessData(List<VariableInterface> pVariableList)
@@ -1089,9 +1083,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         */
         public List<string> getAdditionalDeviceIds()
         {
-            List<string> lDeviceIds = new List<string>();
 
-            return lDeviceIds;
+            return new List<string>();
         }
 
         /**

@@ -147,8 +147,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 				StdVariableRefT stdVariableRefT = mRefVariablen[pIdent];
 				if (mStandardVariableDict.ContainsKey(stdVariableRefT.id))
 				{
-					VariableDto_1_1 variableDto = new VariableDto_1_1(this, mStandardVariableDict[stdVariableRefT.id], stdVariableRefT);
-					return variableDto;
+					return new VariableDto_1_1(this, mStandardVariableDict[stdVariableRefT.id], stdVariableRefT);
 				}
 			}
 			else if (mDirectParameterOverlay != null && mDirectParameterOverlay.id.Equals(pIdent))

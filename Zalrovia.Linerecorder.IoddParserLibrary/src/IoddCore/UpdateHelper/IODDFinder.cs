@@ -28,8 +28,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
             private static string urlPrefix => Constants.IoddFinderUrl + "/api/ioddarchive?";
             public string GenerateUrl(IoddId ientry1)
             {
-                string url = urlPrefix + string.Format("vendorId={0}&deviceId={1}&ioLinkRev={2}",ientry1.VendorId,ientry1.DeviceId,ientry1.IoLinkRev);
-                return url;
+                return urlPrefix + string.Format("vendorId={0}&deviceId={1}&ioLinkRev={2}",ientry1.VendorId,ientry1.DeviceId,ientry1.IoLinkRev);
             }
         }
 

@@ -22,8 +22,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.UpdateHelper
         {
             String myJsonString = File.ReadAllText(JOSNFilefullPath);
             var myJObject = JsonConvert.DeserializeObject<RootObject>(myJsonString);
-            List<Content> deviceList = myJObject.content;
-            return deviceList;
+            return myJObject.content;
         }
 
         public int getPages(string JOSNFilefullPath)

@@ -25,8 +25,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 			}
 			XPathNavigator navi = doc.CreateNavigator();
 			navi.MoveToRoot();
-			XPathNavigator element = navi.SelectSingleNode("/");
-			return element;
+			return navi.SelectSingleNode("/");
 		}
 
 		public XmlNamespaceManager GetXmlNamespaceManagerFromNavigator(XPathNavigator navi)
