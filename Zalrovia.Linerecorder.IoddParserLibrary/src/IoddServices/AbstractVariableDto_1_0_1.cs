@@ -103,7 +103,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddObjects_1_0_1.StringT datatype = (IoddObjects_1_0_1.StringT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "StringT";
-                // Feb 2015 MS-2370 BitLength in stringT weglassen
+                // BitLength in stringT weglassen
                 if(pFixedLengthRestricted != null && !pBean.getDeviceParameter().PartOfArray)
                 {
                     pBean.getDeviceParameter().BitLength = pFixedLengthRestricted;
@@ -117,7 +117,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddObjects_1_0_1.OctetStringT datatype = (IoddObjects_1_0_1.OctetStringT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "OctetStringT";
-                // Feb 2015 MS-2370 BitLength in stringT weglassen
+                // BitLength in stringT weglassen
                 if(pFixedLengthRestricted != null && !pBean.getDeviceParameter().PartOfArray)
                 {
                     pBean.getDeviceParameter().BitLength = pFixedLengthRestricted;
@@ -158,7 +158,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         pd.Parameter = pd.Parameter + "." + var.Name.textId;
                     }
                     DeviceParameterExtendedDto childBean = new DeviceParameterExtendedDto(pd, var.Item);
-                    // Dez 2015 MS-2379 RecordT: element restricted auslesen
+                    // RecordT: element restricted auslesen
                     if(var.accessRightRestrictionSpecified)
                     {
                         pd.AccessRights = var.accessRightRestriction.ToString();
@@ -225,7 +225,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_0_1.StringT datatype = (IoddStandardObjects_1_0_1.StringT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "StringT";
-                // Feb 2015 MS-2370 BitLength in stringT weglassen
+                // BitLength in stringT weglassen
                 if(pFixedLengthRestricted != null && !pBean.getDeviceParameter().PartOfArray)
                 {
                     pBean.getDeviceParameter().BitLength = pFixedLengthRestricted;
@@ -239,7 +239,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_0_1.OctetStringT datatype = (IoddStandardObjects_1_0_1.OctetStringT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "OctetStringT";
-                // Feb 2015 MS-2370 BitLength in stringT weglassen
+                // BitLength in stringT weglassen
                 if(pFixedLengthRestricted != null && !pBean.getDeviceParameter().PartOfArray)
                 {
                     pBean.getDeviceParameter().BitLength = pFixedLengthRestricted;
@@ -268,7 +268,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         pd.Parameter = pd.Parameter + "." + var.Name.textId;
                     }
                     DeviceParameterExtendedDto childBean = new DeviceParameterExtendedDto(pd, var.Item);
-                    // Dez 2015 MS-2379 RecordT: element restricted auslesen
+                    // RecordT: element restricted auslesen
                     if(var.accessRightRestrictionSpecified)
                     {
                         pd.AccessRights = var.accessRightRestriction.ToString();
@@ -761,7 +761,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         }
                     }
 
-                    // Umrechnung von gradient / offset in der Minvalue und in der Maxvalue, Feb 2015 MS-2374 Gradient und Offset Berechnung korrigiert
+                    // Umrechnung von gradient / offset in der Minvalue und in der Maxvalue
                     if(!string.IsNullOrEmpty(minValue))
                     {
                         double minimum = IoddParser.RoundNumber(Double.Parse(minValue, CultureInfo.InvariantCulture) * gradient + offset, decimalsRetVal);
@@ -769,7 +769,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         minValueString = IoddParser.FormatNumber(minimum, decimalsRetVal, locale);
                     }
 
-                    // Feb 2015 MS-2374 Gradient und Offset Berechnung korrigiert
                     if(!string.IsNullOrEmpty(maxValue))
                     {
                         double maximum = IoddParser.RoundNumber(Double.Parse(maxValue, CultureInfo.InvariantCulture) * gradient + offset, decimalsRetVal);
@@ -1054,7 +1053,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         public ButtonValueDto getSystemValueButtonObject(string buttonValue, Object obj, string locale)
         {
             ButtonValueDto buttonDto = null;
-            // Mai 2016 - MS-2393 SingleValue nicht korrekt aufgelöst
+            // the button name of a StdSingleValueRef comes from the STD_D_SystemCommand datatype
             if(obj is IoddObjects_1_0_1.StdSingleValueRefT)
             {
                 if(((StdSingleValueRefT)obj).value.Equals(buttonValue))
@@ -1062,7 +1061,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     DatatypeDto_1_0_1 iddObject = mIoddDeviceDto.getDatatypePerId("STD_D_SystemCommand");
                     if(iddObject == null)
                     {
-                        // Mai 2016 - MS-2393 SingleValue nicht korrekt aufgelöst
+                        // without that datatype, the name comes from the single values of the SystemCommand variable
                         string buttonName = mIoddDeviceDto.getVariablePerId(PARAMETER_ID_SYSTEMCOMMAND).getSystemValueButtonName(buttonValue);
                         buttonDto = new ButtonValueDto();
                         buttonDto.buttonValue = buttonValue;
@@ -1416,7 +1415,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 IoddStandardObjects_1_0_1.BooleanT datatype = (IoddStandardObjects_1_0_1.BooleanT)ioddObject;
                 buttonDto = getButtonName(buttonValue, datatype.SingleValue);
             }
-            // Mrz 2015 MS-2361, MS-2362
             else if(ioddObject is StdSingleValueRefT)
             {
             }
@@ -1564,7 +1562,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         }
 
         /// <summary>
-        /// April 2014 MS-2114 "DisplayFormat not always only a number"
+        /// true for a DisplayFormat "Dec." followed by the number of fixed decimals, which is not only a number
         /// </summary>
         private bool isDisplayFormatDecimalFixed(string displayFormat)
         {
@@ -1576,7 +1574,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         }
 
         /// <summary>
-        /// März 2015 MS-2375: Subindex of RecordT and ArrayT respected
+        /// whether a RecordT or ArrayT allows access by subindex
         /// </summary>
         protected bool subindexAccessSupported(Object pIoddFileObject)
         {
