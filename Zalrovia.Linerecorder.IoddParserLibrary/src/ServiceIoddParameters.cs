@@ -460,12 +460,12 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                 int? processDataInBitlength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInBitlength(vendorId, deviceId);
                 if (processDataInBitlength.HasValue)
                 {
-                    indexBitlengthMap[40] = processDataInBitlength.Value;
+                    indexBitlengthMap[IoddParser.PARAMETER_INDEX_PROCESS_DATA_IN] = processDataInBitlength.Value;
                 }
                 int? processDataOutByteLength = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutBitlength(vendorId, deviceId);
                 if (processDataOutByteLength.HasValue)
                 {
-                    indexBitlengthMap[41] = processDataOutByteLength.Value;
+                    indexBitlengthMap[IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT] = processDataOutByteLength.Value;
                 }
 
             }

@@ -103,8 +103,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
 		public string GetHexForProcessValues(string vendorId, string deviceId, string locale, List<DeviceProcessItemDto> processItems)
 		{
 			var deviceParams = new List<DeviceParameterDto>();
-			processItems.ForEach(item => deviceParams.Add(new DeviceParameterDto(item, 41)));
-			return IoddConversationHelper.GetHexValue(41, deviceParams,null, deviceId, vendorId, ServiceIoddParameters.generateCultureInfo(locale));
+			processItems.ForEach(item => deviceParams.Add(new DeviceParameterDto(item, IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT)));
+			return IoddConversationHelper.GetHexValue(IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT, deviceParams,null, deviceId, vendorId, ServiceIoddParameters.generateCultureInfo(locale));
 		}
 
 		public zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter GetProcessDataConverter(string vendorId, string deviceId,
@@ -116,13 +116,13 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
 		public int? GetProcessDataInBitlength(string vendorId, string deviceId)
 		{
 			var parser = IoddParser.GetInstance(null, deviceId, vendorId, null);
-			return parser.getRecordBitlengthForParameterIndex(40);
+			return parser.getRecordBitlengthForParameterIndex(IoddParser.PARAMETER_INDEX_PROCESS_DATA_IN);
 		}
 
 		public int? GetProcessDataOutBitlength(string vendorId, string deviceId)
 		{
 			var parser = IoddParser.GetInstance(null, deviceId, vendorId, null);
-			return parser.getRecordBitlengthForParameterIndex(41);
+			return parser.getRecordBitlengthForParameterIndex(IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT);
 		}
 	}
 }

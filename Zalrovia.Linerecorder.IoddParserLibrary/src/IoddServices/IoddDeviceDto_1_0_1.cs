@@ -994,7 +994,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
         public int? getRecordBitlengthForParameterIndex(int parameterIndex)
         {
-            if (parameterIndex == 0x29)
+            if (parameterIndex == IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT)
             {
                 if (this.mProcessDataT != null)
                 {
@@ -1007,7 +1007,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 return null;
             }
 
-            if(parameterIndex == 0x28)
+            if(parameterIndex == IoddParser.PARAMETER_INDEX_PROCESS_DATA_IN)
             {
                 try
                 {

@@ -866,7 +866,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
         public int? getRecordBitlengthForParameterIndex(int parameterIndex)
         {
-            if (parameterIndex == 41)
+            if (parameterIndex == IoddParser.PARAMETER_INDEX_PROCESS_DATA_OUT)
             {
                 if (mProcessDataT != null && mProcessDataT.ProcessDataOut != null)
                 {
@@ -874,7 +874,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 return null;
             }
-            else if (parameterIndex == 40)
+            else if (parameterIndex == IoddParser.PARAMETER_INDEX_PROCESS_DATA_IN)
             {
                 try
                 {
