@@ -403,7 +403,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     int? index = AbstractVariableDto.GetIndexForStandardParameterId(parameterId);
                     if (!index.HasValue)
                     {
-                        index = 2;
+                        index = DeviceSystemCommandDto.PARAM_SYSTEMCOMMAND_INDEX;
                     }
 
                     // Set SystemCommand as parameter fr this button.
@@ -413,7 +413,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                             buttonValue,
                             "UIntegerT",
                             null,
-                            8,
+                            DeviceSystemCommandDto.PARAM_SYSTEMCOMMAND_BITLENGTH,
                             index.Value,
                             null,
                             "wo",

@@ -363,7 +363,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     int? idx = AbstractVariableDto.GetIndexForStandardParameterId(parameterId);
 
                     if (!idx.HasValue) {
-                        idx = 2;
+                        idx = DeviceSystemCommandDto.PARAM_SYSTEMCOMMAND_INDEX;
                     }
 
                     DeviceParameterDto p = new DeviceParameterDto(parameterId,
@@ -371,7 +371,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         buttonValue,
                         "UIntegerT", 
                         null, 
-                        8,
+                        DeviceSystemCommandDto.PARAM_SYSTEMCOMMAND_BITLENGTH,
                         idx.Value,
                         null,
                         "wo", "0", null);
