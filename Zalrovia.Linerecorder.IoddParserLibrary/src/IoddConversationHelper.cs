@@ -722,7 +722,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                 {
                     if (var.Value.Equals("true"))
                     {
-                        value = 255;
+                        value = DataTypeBooleanT.VALUE_TRUE_HEX;
                     } else if(var.Value.Equals("false"))
                     {
                         value = 0;
@@ -732,7 +732,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
                         value = BigInteger.Parse(var.Value);
                         if(value > 0)
                         {
-                            value = 255;
+                            value = DataTypeBooleanT.VALUE_TRUE_HEX;
                         }
                     }
                     if (var.BitOffset == null)
