@@ -1024,11 +1024,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
         public string getErrorTypeMessage(string errorCodeType, string additionalCode, string defaultText, CultureInfo pCultureInfo)
         {
             string result = defaultText;
-            if (errorCodeType.Equals("128"))
+            if (errorCodeType.Equals(IoddParser.ERROR_TYPE_CODE_STANDARD))
             {
                 return getStandardErrorTypeName(additionalCode, defaultText, pCultureInfo);
             }
-            else if (errorCodeType.Equals("129"))
+            else if (errorCodeType.Equals(IoddParser.ERROR_TYPE_CODE_VENDORSPEFICIC))
             {
                 ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection != null ? mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType : null;
                 if (error129TArray != null)
@@ -1055,7 +1055,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 foreach (ErrorType128T error128T in error128TArray)
                 {
-                    if (error128T.code.ToString().Equals("128"))
+                    if (error128T.code.ToString().Equals(IoddParser.ERROR_TYPE_CODE_STANDARD))
                     {
                         if (error128T.additionalCode.ToString().Equals(additionalCode))
                         {
@@ -1069,11 +1069,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
         public string getErrorTypeDescription(string errorCode, string additionalCode, string defaultText, CultureInfo pCultureInfo)
         {
-            if (errorCode.Equals("128"))
+            if (errorCode.Equals(IoddParser.ERROR_TYPE_CODE_STANDARD))
             {
                 return getStandardErrorTypeDescription(additionalCode, defaultText, pCultureInfo);
             }
-            else if (errorCode.Equals("129"))
+            else if (errorCode.Equals(IoddParser.ERROR_TYPE_CODE_VENDORSPEFICIC))
             {
                 ErrorType129T[] error129TArray = mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection != null ? mIoDevice.ProfileBody.DeviceFunction.ErrorTypeCollection.ErrorType : null;
                 if (error129TArray != null)
@@ -1101,7 +1101,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 foreach (ErrorType128T error128T in error128TArray)
                 {
-                    if (error128T.code.ToString().Equals("128"))
+                    if (error128T.code.ToString().Equals(IoddParser.ERROR_TYPE_CODE_STANDARD))
                     {
                         if (error128T.additionalCode.ToString().Equals(additionalCode))
                         {
