@@ -60,7 +60,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices
         {
             foreach (var zennetraPpDevicesId in ZennetraPpDevicesIds)
             {
-                if (zennetraPpDevicesId.Equals(deviceId) && "310".Equals(vendorId))
+                if (zennetraPpDevicesId.Equals(deviceId) && IoddParser.VENDOR_ID_ZENNETRA.Equals(vendorId))
                 {
                     return true;
                 }
@@ -92,7 +92,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices
         // Only for Pi2 devices application specific name is manipulated only for reading
         private static Boolean isZennetraPi2Device(string vendorId, string deviceId)
         {
-            return ("310".Equals(vendorId) && (DEVICE_ID_ZENNETRA_PI2a.Equals(deviceId) || DEVICE_ID_ZENNETRA_PI2b.Equals(deviceId)));
+            return (IoddParser.VENDOR_ID_ZENNETRA.Equals(vendorId) && (DEVICE_ID_ZENNETRA_PI2a.Equals(deviceId) || DEVICE_ID_ZENNETRA_PI2b.Equals(deviceId)));
         }
         public static Boolean isZennetraPi2OrPn2DeviceAndApplicationSpecNameVariable(string vendorId, string deviceId, string variableId)
         {
@@ -119,7 +119,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices
         // Only for Kq6 devices certain parameter indices are handled differently
         public static Boolean isZennetraKq6Device(string vendorId, string deviceId)
         {
-            return "310".Equals(vendorId) && DEVICE_ID_ZENNETRA_KQ6.Equals(deviceId);
+            return IoddParser.VENDOR_ID_ZENNETRA.Equals(vendorId) && DEVICE_ID_ZENNETRA_KQ6.Equals(deviceId);
         }
         private static Boolean isZennetraKq6WithFirmware699Device(string vendorId, string deviceId, string firmware)
         {
@@ -213,11 +213,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.SpecialDevices
         }
         private static bool isZennetraPn2009(string vendorId, string deviceId)
         {
-            return ("310".Equals(vendorId) && DEVICE_ID_ZENNETRA_PN2009.Equals(deviceId));
+            return (IoddParser.VENDOR_ID_ZENNETRA.Equals(vendorId) && DEVICE_ID_ZENNETRA_PN2009.Equals(deviceId));
         }
         private static bool isZennetraPn2023(string vendorId, string deviceId)
         {
-            return ("310".Equals(vendorId) && DEVICE_ID_ZENNETRA_PN2023.Equals(deviceId));
+            return (IoddParser.VENDOR_ID_ZENNETRA.Equals(vendorId) && DEVICE_ID_ZENNETRA_PN2023.Equals(deviceId));
         }
         private static void setProductIdForZennetraPn2023(IoddDeviceInfoDto deviceInfo)
         {
