@@ -871,22 +871,22 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
             else {
                 List<IoddDefinitionUpdateDto> result2 = new List<IoddDefinitionUpdateDto>();
 
-                IoddDefinitionUpdateDto bla = new IoddDefinitionUpdateDto();
-                IoddDefinitionInfoDto bla2 = new IoddDefinitionInfoDto();
-                IoddDeviceShortInfoDto bla3 = new IoddDeviceShortInfoDto();
+                IoddDefinitionUpdateDto definitionUpdate = new IoddDefinitionUpdateDto();
+                IoddDefinitionInfoDto definitionInfo = new IoddDefinitionInfoDto();
+                IoddDeviceShortInfoDto deviceShortInfo = new IoddDeviceShortInfoDto();
 
-                bla3.DeviceId = deviceId;
-                bla3.VendorId = vendorId;
+                deviceShortInfo.DeviceId = deviceId;
+                deviceShortInfo.VendorId = vendorId;
 
                 List<IoddDeviceShortInfoDto> tempList = new List<IoddDeviceShortInfoDto>();
 
-                tempList.Add(bla3);
+                tempList.Add(deviceShortInfo);
 
-                bla2.DeviceShortInfoList = tempList;
+                definitionInfo.DeviceShortInfoList = tempList;
 
-                bla.UpdateIodd = bla2;
+                definitionUpdate.UpdateIodd = definitionInfo;
 
-                result2.Add(bla);
+                result2.Add(definitionUpdate);
 
                 if (result2 != null) {
                     InstallIoddFilesWithFinder(result2);
