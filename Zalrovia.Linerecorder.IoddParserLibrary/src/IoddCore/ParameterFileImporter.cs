@@ -406,7 +406,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                 string subIndex = nav_child2.GetAttribute("subindex", "");
                 string val = nav_child2.GetAttribute("internalValue", "");
                 string paramName = nav_child2.GetAttribute("name", "");
-                string foo = nav_child2.GetAttribute("value", "");
+                string paramValue = nav_child2.GetAttribute("value", "");
                 string unit = nav_child2.GetAttribute("unit", "");
 
                 foreach (var param_meta in loDpmd)
