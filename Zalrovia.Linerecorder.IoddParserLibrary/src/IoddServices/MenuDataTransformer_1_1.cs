@@ -91,7 +91,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     accessRightRestriction = variablenRef.accessRightRestriction.ToString();
                 }
 
-                DeviceParameterConversationRuleDto pargi = new DeviceParameterConversationRuleDto(parameterId, gradient, 
+                DeviceParameterConversationRuleDto conversationRule = new DeviceParameterConversationRuleDto(parameterId, gradient, 
                     offset,
                     unitCode, displayFormat, subindex, menuT.id, accessRightRestriction, menuElementOrderNumber);
                 if (mIoddDeviceDto.getDirectParameterOverlay(variablenRef.variableId) != null && buttonDisplayFormat != null)
@@ -99,21 +99,21 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     String buttononValue = buttonDisplayFormat.buttonValue;
                     DeviceParameterEditEntryDto button = getButtonEntry(buttononValue,
                         parameterId, pVariablen, pRefVariablen,
-                        pargi, languageKey, description);
+                        conversationRule, languageKey, description);
                     if (button != null)
                     {
                         sbean.MenuButtons.Add(button);
                     }
-                    pargi.Button = true;
+                    conversationRule.Button = true;
                 }
                 else if (buttonDisplayFormat != null)
                 {
                     String buttononValue = buttonDisplayFormat.buttonValue;
-                    pargi.DisplayFormat = "Button";
-                    pargi.Button = true;
+                    conversationRule.DisplayFormat = "Button";
+                    conversationRule.Button = true;
                     DeviceParameterEditEntryDto button = getButtonEntry(buttononValue,
                             parameterId, pVariablen, pRefVariablen,
-                            pargi, languageKey, description);
+                            conversationRule, languageKey, description);
                     if (button != null)
                     {
                         sbean.MenuButtons.Add(button);
@@ -122,18 +122,18 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 else if (displayFormat != null && displayFormat.ToLower(CultureInfo.InvariantCulture).Equals("button"))
                 {
                     String buttononValue = "button";
-                    pargi.DisplayFormat = "Button";
-                    pargi.Button = true;
+                    conversationRule.DisplayFormat = "Button";
+                    conversationRule.Button = true;
                     DeviceParameterEditEntryDto button = getButtonEntry(buttononValue,
                                 parameterId, pVariablen, pRefVariablen,
-                                pargi, languageKey, description);
+                                conversationRule, languageKey, description);
                     if (button != null)
                     {
                         sbean.MenuButtons.Add(button);
                     }
                 }
 
-                sbean.ParameterConversationRules.Add(pargi);
+                sbean.ParameterConversationRules.Add(conversationRule);
             }
             else if (item is UIVariableRefT)
             {
@@ -166,7 +166,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 {
                     accessRightRestriction = variablenRef.accessRightRestriction.ToString();
                 }
-                DeviceParameterConversationRuleDto pargi = new DeviceParameterConversationRuleDto(
+                DeviceParameterConversationRuleDto conversationRule = new DeviceParameterConversationRuleDto(
                         parameterId, gradient,
                         offset,
                         unitCode, displayFormat, subindex, menuT.id, accessRightRestriction, menuElementOrderNumber);
@@ -174,11 +174,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 if (buttonDisplayFormat != null)
                 {
                     String buttononValue = buttonDisplayFormat.buttonValue;
-                    pargi.DisplayFormat = "Button";                    
-                    pargi.Button = true;
+                    conversationRule.DisplayFormat = "Button";                    
+                    conversationRule.Button = true;
                     DeviceParameterEditEntryDto button = getButtonEntry(buttononValue,
                                 parameterId, pVariablen, pRefVariablen,
-                                pargi, languageKey, description);
+                                conversationRule, languageKey, description);
                     if (button != null)
                     {
                         button.DeviceParameter.Value = button.DefaultValue;
@@ -188,17 +188,17 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 else if (displayFormat != null && displayFormat.ToLower(CultureInfo.InvariantCulture).Equals("button"))
                 {
                     String buttononValue = "button";
-                    pargi.DisplayFormat = "Button";
-                    pargi.Button = true;
+                    conversationRule.DisplayFormat = "Button";
+                    conversationRule.Button = true;
                     DeviceParameterEditEntryDto button = getButtonEntry(buttononValue,
                                 parameterId, pVariablen, pRefVariablen,
-                                pargi, languageKey, description);
+                                conversationRule, languageKey, description);
                     if (button != null)
                     {
                         sbean.MenuButtons.Add(button);
                     }
                 }
-                sbean.ParameterConversationRules.Add(pargi);
+                sbean.ParameterConversationRules.Add(conversationRule);
                 return;
             }
             else if (item is UIMenuRefT)
