@@ -4,7 +4,7 @@ using System.Reflection;
 namespace Zalrovia.Linerecorder.IoddParserLibrary.Properties
 {
     /// <summary>
-    /// Text resources of the library (embedded files under Resources/).
+    /// Text resources of the library (embedded files under Properties/).
     /// </summary>
     internal static class Resources
     {
