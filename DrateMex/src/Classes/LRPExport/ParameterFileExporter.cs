@@ -88,7 +88,7 @@ namespace DrateMex.Classes.LRPExport
             foreach (var editEntry in _parameterEditEntries)
             {
 
-                // Name Fix, Backlog #15595
+                // The name parameter names the exported document
                 if (IsParameterExportable(editEntry))
                 {
                     if (editEntry.DeviceParameter.DataId.Equals(TagForName))
