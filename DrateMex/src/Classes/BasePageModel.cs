@@ -51,16 +51,16 @@ namespace DrateMex.Classes
 
         #region HamburgerSlideMenu data
 
-        private HamburgerSlideMenu hjk;
+        private HamburgerSlideMenu _hamburgerSlideMenu;
 
         public HamburgerSlideMenu HamburgerSlideMenu
         {
             get =>
-                hjk;
+                _hamburgerSlideMenu;
             set
             {
-                if (Equals(hjk, value)) return;
-                hjk = value;
+                if (Equals(_hamburgerSlideMenu, value)) return;
+                _hamburgerSlideMenu = value;
                 RaisePropertyChanged(nameof(HamburgerSlideMenu));
             }
         }
