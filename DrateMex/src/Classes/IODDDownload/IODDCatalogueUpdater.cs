@@ -118,7 +118,7 @@ namespace DrateMex.Classes.IODDDownload
 			string sourceDirectory = "";
 			try 
 			{
-				VendorInfo vendorInfo = DownloaderHelperInstance.GetDeviceDownloadURL("310");
+				VendorInfo vendorInfo = DownloaderHelperInstance.GetDeviceDownloadURL(Constants.ZennetraVendorId);
 				sourceDirectory = DownloaderHelperInstance.DownloadJsonFilesPerVendor(vendorInfo);
 			} 
 			catch (Exception e)
