@@ -156,7 +156,7 @@ namespace DrateMex.Classes
             for (int i = 0; i < processvaluelist.ToList().Count; i++)
             {
                 var itemocc = processvaluelist.ToList()[i];
-                LineChartData lineChartData = new LineChartData(60 - ((processvaluelist.ToList().Count) - 1 - i), float.Parse(itemocc.ProcessValue), deviceId == 1129 ? float.Parse(itemocc.ProcessValue) : 0);
+                LineChartData lineChartData = new LineChartData(60 - ((processvaluelist.ToList().Count) - 1 - i), float.Parse(itemocc.ProcessValue), deviceId == Constants.TCC_DEVICE_ID ? float.Parse(itemocc.ProcessValue) : 0);
                 chartData.Add(lineChartData);
             }
 
@@ -179,7 +179,7 @@ namespace DrateMex.Classes
                         {
                             item.XValue = item.XValue - 1;
                         }
-                        pastlineChart.Add(new LineChartData(60, float.Parse(processitem.ProcessValue), deviceId == 1129 ? float.Parse(processitem.ProcessValue) : 0));
+                        pastlineChart.Add(new LineChartData(60, float.Parse(processitem.ProcessValue), deviceId == Constants.TCC_DEVICE_ID ? float.Parse(processitem.ProcessValue) : 0));
                         if (pastlineChart.Count >= 62)
                         {
                             pastlineChart.RemoveAt(0);

@@ -125,7 +125,7 @@ namespace DrateMex.Classes.ProcessValueProvider
             PDSubscriptionMsg.CommandName = "sub_pdin";
             List<string> values = new List<string>();
             values.Add($"/iolinkmaster/port[{App.SelectedPortNumber}]/iolinkdevice/pdin");
-            if (ProcessValueParser.DeviceIDInDecimal != 595 && ProcessValueParser.DeviceIDInDecimal != 1129)
+            if (ProcessValueParser.DeviceIDInDecimal != Constants.MVQ_DEVICE_ID && ProcessValueParser.DeviceIDInDecimal != Constants.TCC_DEVICE_ID)
             {
                 values.Add($"/iolinkmaster/port[{App.SelectedPortNumber}]/iolinkdevice/pdout");
             }
