@@ -1171,7 +1171,7 @@ namespace DrateMex.Classes
                     var kiloBytes = (double)inputBytes / 1024;
                     if (kiloBytes >= 1024)
                     {
-                        var megaBytes = (double)kiloBytes / 1024;
+                        var megaBytes = kiloBytes / 1024;
                         return string.Format("{0:0.00}", megaBytes) + " MB";
                     }
                     return string.Format("{0:0.00}", kiloBytes) + " KB";

@@ -163,7 +163,7 @@ namespace DrateMex.Classes.IoLinkEventLedger
                 uint eventCodeInt = Convert.ToUInt32(eventCodeHex, 16);
                 IoddEventDto eventData1 = eventsAvailable.FirstOrDefault(x => x.EventCode == eventCodeInt);
                 EventState eventState = EventState.Reserved;
-                currentValutInt = (int)(eventData[2] & 0x30);
+                currentValutInt = eventData[2] & 0x30;
                 switch (currentValutInt)
                 {
                     case 0x00:
@@ -180,7 +180,7 @@ namespace DrateMex.Classes.IoLinkEventLedger
                         break;
                 }
                 EventMode eventMode = EventMode.Reserved;
-                currentValutInt = (int)(eventData[1] & 0xC0) >> 6;
+                currentValutInt = (eventData[1] & 0xC0) >> 6;
                 switch (currentValutInt)
                 {
                     case 0x0:

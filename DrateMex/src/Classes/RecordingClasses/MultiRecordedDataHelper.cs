@@ -216,7 +216,7 @@ namespace DrateMex.Classes.RecordingClasses
             }
             if (downloadStatus)
             {
-                int eachpercent = 32 / (int)_recordInformation.ports.Length;
+                int eachpercent = 32 / _recordInformation.ports.Length;
                 int lastpercent = 31;
                 foreach (RecordedPort port in _recordInformation.ports)
                 {
@@ -582,7 +582,7 @@ namespace DrateMex.Classes.RecordingClasses
             UInt32 offset = 0;
 
             //clear list
-            for (int i = 0; i < (int)record_information.ports.Length; i++)
+            for (int i = 0; i < record_information.ports.Length; i++)
             {
                 if (record_information.ports[i] == null)
                 {
