@@ -26,8 +26,7 @@ namespace DrateMex.Classes.ParameterizationConfiguration
 
         protected ConfigurationStep GetConfigurationStep(string id)
         {
-            var step = new ConfigurationStep() { ID = id };
-            return step;
+            return new ConfigurationStep() { ID = id };
         }
 
         public void StartWritingParameterValues(IParameterValuesReaderAndWriter callback)
