@@ -179,12 +179,12 @@ namespace DrateMex.Classes.ParameterizationConfiguration
         /// </summary>
         public void OnErrorOcurred(ErrorCodes error)
         {
-            var clound = "";
+            var errorMessage = "";
             if (error != null)
             {
                 if(error.IsBlockParameterizationError)
                 {
-                    clound = Resources.Localization.cmnLocalization.pvrResource.TxtBlockParametrizationErrorMessage;
+                    errorMessage = Resources.Localization.cmnLocalization.pvrResource.TxtBlockParametrizationErrorMessage;
                 }
 
                 var failedCommandIds = error.FailedCommandIds;
@@ -198,14 +198,14 @@ namespace DrateMex.Classes.ParameterizationConfiguration
                         var parameterName = parameterEdit?.Name;
                         if (parameterName != null)
                         {
-                            clound = string.IsNullOrEmpty(clound) ? parameterName : clound + ", " + parameterName;
+                            errorMessage = string.IsNullOrEmpty(errorMessage) ? parameterName : errorMessage + ", " + parameterName;
                         }
                     }
                 }
 
-                if (!string.IsNullOrEmpty(clound))
+                if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    error.ErroMessage = clound;
+                    error.ErroMessage = errorMessage;
                 }
 
                 IParameterValuesReaderAndWriter?.OnErrorOcurred(error);
