@@ -985,31 +985,31 @@ namespace DrateMex.Classes.RecordingClasses
         }
         private string DecodeEvent(byte[] EventData)
         {
-            string ScacResult = "";
+            string decodedEvent = "";
             if (EventData != null && EventData.Length == 3)
             {
-                ScacResult = "0x" + EventData[2].ToString("X2") + EventData[1].ToString("X2") + " ";
-                ScacResult += "IODD Event Name ToDO ";
+                decodedEvent = "0x" + EventData[2].ToString("X2") + EventData[1].ToString("X2") + " ";
+                decodedEvent += "IODD Event Name ToDO ";
                 switch (((EventData[0] & 0xC0) >> 6))
                 {
                     case 0b00:
-                        ScacResult += "Reserved ";
+                        decodedEvent += "Reserved ";
                         break;
                     case 0b01:
-                        ScacResult += "Single shot ";
+                        decodedEvent += "Single shot ";
                         break;
                     case 0b11:
-                        ScacResult += "Appears ";
+                        decodedEvent += "Appears ";
                         break;
                     case 0b10:
-                        ScacResult += "Disappears ";
+                        decodedEvent += "Disappears ";
                         break;
                     default:
                         break;
                 }
             }
 
-            return ScacResult;
+            return decodedEvent;
         }
         private void WriteHeaderData(StreamWriter streamWriter, RecordedDataInfo record_information, RecordedPort record_port)
         {
