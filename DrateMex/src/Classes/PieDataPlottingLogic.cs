@@ -28,14 +28,14 @@ namespace DrateMex.Classes
                     if (indexofitem != 0)
                     {
                         var newProcessValue = float.Parse(processParameterModel.ParameterValue);
-                        var newColor = processParameterModel.ParameterStatus;
+                        var newProcessValuePosition = processParameterModel.ParameterStatus;
                         var newSscTolerance = float.Parse((processParameterModels.Where(a => a.IndexForSSC == indexofitem).OrderBy(x => x.CommandId)).ToList()[1].ParameterValue);
                         var newHystresis = float.Parse((processParameterModels.Where(a => a.IndexForSSC == indexofitem).OrderBy(x => x.CommandId)).ToList()[2].ParameterValue);
-                        var newProcessParamter = (processParameterModels.Where(a => a.IndexForSSC == indexofitem).OrderBy(x => x.CommandId)).ToList()[3].ParameterValue;
+                        var newColorCode = (processParameterModels.Where(a => a.IndexForSSC == indexofitem).OrderBy(x => x.CommandId)).ToList()[3].ParameterValue;
                         float? newSeal = indexofitem == 2 ? float.Parse((processParameterModels.Where(a => a.IndexForSSC == indexofitem).OrderBy(x => x.CommandId)).ToList()[4].ParameterValue) : default(float?);
 
 
-                        AddPieChartData(pieDatas, (ConvertAngle(newProcessValue)), newSscTolerance, newHystresis, newProcessParamter, newColor, newSeal);
+                        AddPieChartData(pieDatas, (ConvertAngle(newProcessValue)), newSscTolerance, newHystresis, newColorCode, newProcessValuePosition, newSeal);
                     }
                 }
                 return pieDatas;
