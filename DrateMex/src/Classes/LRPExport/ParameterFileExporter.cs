@@ -67,7 +67,6 @@ namespace DrateMex.Classes.LRPExport
             //Sensor
 
 
-            // R09080550 
             vendorIdNode.InnerText = _deviceInfo.VendorId;
             deviceIdNode.InnerText = _deviceInfo.DeviceId;
             productIdNode.InnerText = _deviceInfo.ProductId;
