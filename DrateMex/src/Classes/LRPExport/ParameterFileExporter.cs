@@ -193,7 +193,7 @@ namespace DrateMex.Classes.LRPExport
 
             XmlNode parametersNode = xmlDoc.CreateElement("Parameters");
             //Version
-            versionNode.InnerText = getVersion().ToString();
+            versionNode.InnerText = getVersion();
             //Sensor
 
             vendorIdNode.InnerText = _basicDevice.Device.VendorId;
