@@ -33,12 +33,12 @@ namespace PlugCommandApi.Classes
             // even length and contain only hex digits, or Substring or byte.Parse throws.
             var numberChars = sHexString.Length;
             var bytes = new byte[numberChars / 2];
-            var iLp = 0;
+            var byteIndex = 0;
             for (var i = 0; i < numberChars; i += 2)
             {
                 var stringSector = sHexString.Substring(i, 2);
-                bytes[iLp] = byte.Parse(stringSector, System.Globalization.NumberStyles.AllowHexSpecifier);
-                iLp++;
+                bytes[byteIndex] = byte.Parse(stringSector, System.Globalization.NumberStyles.AllowHexSpecifier);
+                byteIndex++;
             }
             return bytes;
         }
@@ -107,9 +107,8 @@ namespace PlugCommandApi.Classes
                     return null;
                 }
 
-                // Despite its name, this holds the ISO-8859-1 encoding, not bytes. It encodes both
-                // the size text and the payload.
-                var byteArray = Encoding.GetEncoding("iso-8859-1");
+                // The ISO-8859-1 encoding; it encodes both the size text and the payload.
+                var encoding = Encoding.GetEncoding("iso-8859-1");
 
                 // The header is two version bytes, then two type bytes, then the size field, and
                 // the payload follows with no terminator.
@@ -131,7 +130,7 @@ namespace PlugCommandApi.Classes
                 }
                 // Each of the eight hex characters is sent as one text byte, so headerSize is
                 // always 8 bytes and the full header 12.
-                var headerSize = byteArray.GetBytes(finalSize.Replace("-", "").ToArray());
+                var headerSize = encoding.GetBytes(finalSize.Replace("-", "").ToArray());
 
                 // Sized by character count, which matches the encoded byte count under ISO-8859-1:
                 // "hello" gives 12 + 5 = 17 bytes.
@@ -140,7 +139,7 @@ namespace PlugCommandApi.Classes
                 Buffer.BlockCopy(headerType, 0, tempHeaderArray, headerVersion.Length, headerType.Length);
                 Buffer.BlockCopy(headerSize, 0, tempHeaderArray, headerVersion.Length + headerType.Length, headerSize.Length);
 
-                var result = byteArray.GetBytes(inputString);
+                var result = encoding.GetBytes(inputString);
                 Buffer.BlockCopy(result, 0, tempHeaderArray, headerVersion.Length + headerType.Length + headerSize.Length, result.Length);
 
 
