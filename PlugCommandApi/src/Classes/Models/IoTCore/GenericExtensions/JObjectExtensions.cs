@@ -18,12 +18,12 @@ namespace PlugCommandApi.Classes.Models.IoTCore.GenericExtensions
             {
                 // For {"/a/getdata": {"code": 200, "data": 5}} and key "/a/getdata", this gives
                 // "5", because Value<string> turns numbers into text.
-                var x = jObject[key].Value<string>("data");
+                var data = jObject[key].Value<string>("data");
 
-                if (x == null)
+                if (data == null)
                     return string.Empty;
 
-                return x.ToString();
+                return data.ToString();
             }
             catch (Exception)
             {
@@ -39,12 +39,12 @@ namespace PlugCommandApi.Classes.Models.IoTCore.GenericExtensions
         {
             try
             {
-                var x = jObject[key].Value<string>("code");
+                var code = jObject[key].Value<string>("code");
 
-                if (x == null)
+                if (code == null)
                     return string.Empty;
 
-                return x.ToString();
+                return code.ToString();
             }
             catch (Exception)
             {
@@ -60,12 +60,12 @@ namespace PlugCommandApi.Classes.Models.IoTCore.GenericExtensions
         {
             try
             {
-                var x = jToken[key].Value<string>("data");
+                var data = jToken[key].Value<string>("data");
 
-                if (x == null)
+                if (data == null)
                     return string.Empty;
 
-                return x.ToString();
+                return data.ToString();
             }
             catch (Exception)
             {
@@ -83,14 +83,14 @@ namespace PlugCommandApi.Classes.Models.IoTCore.GenericExtensions
         {
             try
             {
-                var x = jObject[key].Value<string>("code");
+                var code = jObject[key].Value<string>("code");
 
-                if (x == null)
+                if (code == null)
                     return string.Empty;
 
              
 
-                return x.ToString();
+                return code.ToString();
 
             }
             catch (Exception)
@@ -109,11 +109,11 @@ namespace PlugCommandApi.Classes.Models.IoTCore.GenericExtensions
             try
             {
                 // Expects {"payload": {key: {"code": .., "data": ..}}}.
-                var x = jObject["payload"][key];
+                var entry = jObject["payload"][key];
 
-                var code = x["code"];
+                var code = entry["code"];
 
-                var data = x["data"];
+                var data = entry["data"];
 
                 // Data comes back through ToString, so a string value has no quotes and an object
                 // comes back as JSON text. A code that is not an integer, or any missing level,
