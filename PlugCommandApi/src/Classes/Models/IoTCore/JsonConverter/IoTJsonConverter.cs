@@ -27,7 +27,7 @@ namespace PlugCommandApi.Classes.Models.IoTCore.JsonConverter
             // Data keeps the raw JToken from the input. Url is assigned before the flag, whose
             // setter edits it: without the flag the /remotemaster prefix is taken off, and
             // SendCommand puts it back once.
-            var _target = new IoTCoreRequest
+            return new IoTCoreRequest
             {
                 CommandId = Int32.Parse(jsonObject["cid"].ToString()),
                 Data = jsonObject["data"],
@@ -35,8 +35,6 @@ namespace PlugCommandApi.Classes.Models.IoTCore.JsonConverter
                 IsIOLinkMasterRequest = Convert.ToBoolean((jsonObject["IsIOLinkMasterRequest"])),
                 Code = Convert.ToInt32(jsonObject["code"].ToString())
             };
-
-            return _target;
         }
 
         /// <summary>
