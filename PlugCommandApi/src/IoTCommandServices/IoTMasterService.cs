@@ -277,12 +277,12 @@ namespace PlugCommandApi.IoTCommandServices
             {
                 var device = new IoLinkDevice();
                 var keyvalue = string.Format("/iolinkmaster/port[{0}]/iolinkdevice/productname", i);
-                string ketConnectsValue = jObject.GetStringValueForIoTDataAttribute(keyvalue);
-                if (!string.IsNullOrEmpty(ketConnectsValue))
+                string productNameValue = jObject.GetStringValueForIoTDataAttribute(keyvalue);
+                if (!string.IsNullOrEmpty(productNameValue))
                 {
                     device.IsDeviceConnectedToPort = true;
                 }
-                device.ArticleNumber = ketConnectsValue?.Trim();
+                device.ArticleNumber = productNameValue?.Trim();
                 device.PortNo = i;
                 ConnectedMaster.ConnectedDevices.Add(device);
 
@@ -331,9 +331,9 @@ namespace PlugCommandApi.IoTCommandServices
             string contentValue = jObject?.Value<string>("value");
             if (contentValue != null)
             {
-                var bytd = StringToByteArray(contentValue);
-                var devId = GetDeviceID(bytd, 9);
-                var venId = GetVendorID(bytd, 7);
+                var responseBytes = StringToByteArray(contentValue);
+                var devId = GetDeviceID(responseBytes, 9);
+                var venId = GetVendorID(responseBytes, 7);
                 device.DeviceId = devId.ToString();
                 device.VendorId = venId.ToString();
             }
@@ -430,8 +430,8 @@ namespace PlugCommandApi.IoTCommandServices
                 {
                     var keyvalue = string.Format("/iolinkmaster/port[{0}]/iolinkdevice/applicationspecifictag",
                         device.PortNo);
-                    string ketApptgValue = jObject.GetStringValueForIoTDataAttribute(keyvalue);
-                    device.ApplicationTag = ketApptgValue?.Trim();
+                    string appTagValue = jObject.GetStringValueForIoTDataAttribute(keyvalue);
+                    device.ApplicationTag = appTagValue?.Trim();
                 }
             }
 
