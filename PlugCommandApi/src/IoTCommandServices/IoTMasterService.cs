@@ -25,7 +25,7 @@ namespace PlugCommandApi.IoTCommandServices
     {
         private IDisposable commandSubscription;
         List<int> _commandIdsForIOLinkReadAcyclic;
-        private IDisposable _commandSubscription;
+        private IDisposable _readAcyclicSubscription;
         private static readonly object _lock = new object();
         private static IoTMasterService _instance;
         int Max_Available_Ports_On_Master = 8;
@@ -73,7 +73,7 @@ namespace PlugCommandApi.IoTCommandServices
         {
             CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
             commandSubscription?.Dispose();
-            _commandSubscription?.Dispose();
+            _readAcyclicSubscription?.Dispose();
             _instance = null;
         }
 
@@ -306,7 +306,7 @@ namespace PlugCommandApi.IoTCommandServices
                  onerror => { },
                  () => { });
 
-            _commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
+            _readAcyclicSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
                 .Where(x => _commandIdsForIOLinkReadAcyclic.Contains(x.EventArgs.CommandId))
                 .Select(x => x.EventArgs)
                 .ObserveOn(NewThreadScheduler.Default)
@@ -362,7 +362,7 @@ namespace PlugCommandApi.IoTCommandServices
                     MasterDetail = ConnectedMaster,
                     ResponseStatus = IoTCoreResponseStatus.Ok
                 });
-                _commandSubscription?.Dispose();
+                _readAcyclicSubscription?.Dispose();
             }
         }
         byte[] StringToByteArray(string hex)
@@ -686,8 +686,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         int QueueCommand(int commandId, int portnumber, int index = 0, int subIndex = 0)
         {
-            IoTCoreRequest message = new IoTCoreRequest();
-            var iotCommand = message.CreateIoLinkReadCommand(portnumber, index, subIndex);
+            var iotCommand = new IoTCoreRequest().CreateIoLinkReadCommand(portnumber, index, subIndex);
             iotCommand.CommandId = commandId;
             iotCommand.CommandName = "";
             iotCommand.SendCommand(true);
