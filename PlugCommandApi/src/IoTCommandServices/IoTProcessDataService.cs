@@ -186,7 +186,7 @@ namespace PlugCommandApi.IoTCommandServices
                 return;
             }
             var commandInputList = commandDataMapForRequest[command.CommandId];
-            var portnowProcessDataPair = new List<ProcessValueEventData>();
+            var processValues = new List<ProcessValueEventData>();
 
             foreach (var commandInput in commandInputList)
             {
@@ -194,7 +194,7 @@ namespace PlugCommandApi.IoTCommandServices
                 {
                     var data = dataReceivedJson.GetDataValueForIoTEventData(url);
 
-                    portnowProcessDataPair.Add(new ProcessValueEventData
+                    processValues.Add(new ProcessValueEventData
                     {
                         ProcessDataType = commandInput.IoLinkProcessDataType,
                         Value = data,
@@ -203,14 +203,14 @@ namespace PlugCommandApi.IoTCommandServices
                 }
             }
 
-            var data2 = new IoTEventResponse<List<ProcessValueEventData>>()
+            var response = new IoTEventResponse<List<ProcessValueEventData>>()
             {
                 EventType = EventType.ProcessValue,
-                Data = portnowProcessDataPair,
+                Data = processValues,
                 ResponseStatus = (IoTCoreResponseStatus)result.ResponseCode
             };
 
-            command.Callback?.Invoke(data2);
+            command.Callback?.Invoke(response);
             return;
         }
 
@@ -222,7 +222,7 @@ namespace PlugCommandApi.IoTCommandServices
             {
                 UnsubscribeFromIoTCoreProcessValueEvents();
 
-                int list = 0;
+                int subscriptionIndex = 0;
 
                 var currentIndex = 0;
                 do
@@ -279,7 +279,7 @@ namespace PlugCommandApi.IoTCommandServices
                         });
                     }
 
-                    var urlpdval = list == 0 ? "/pdval1" : "/pdval2";
+                    var urlpdval = subscriptionIndex == 0 ? "/pdval1" : "/pdval2";
 
                     commandProdval.Data
                     = new
@@ -288,7 +288,7 @@ namespace PlugCommandApi.IoTCommandServices
                         urls = urls.ToArray()
                     };
 
-                    commandProdval.CommandId = list == 0 ? 1 : 2;
+                    commandProdval.CommandId = subscriptionIndex == 0 ? 1 : 2;
 
                     lock (_syncLock)
                     {
@@ -306,7 +306,7 @@ namespace PlugCommandApi.IoTCommandServices
 
                     try
                     {
-                        list++;
+                        subscriptionIndex++;
                         if (currentIndex == ports.Count)
                         {
                             break;
@@ -316,7 +316,7 @@ namespace PlugCommandApi.IoTCommandServices
                     {
                         Console.WriteLine("PlugCommandApi :: IoTEventService :: " + ex.Message);
                     }
-                } while (list < 2);
+                } while (subscriptionIndex < 2);
 
                 return true;
             }
@@ -340,10 +340,10 @@ namespace PlugCommandApi.IoTCommandServices
                 CommandDataMapForRequest?.Clear();
             }
 
-            for (int list = 0; list < 2; list++)
+            for (int subscriptionIndex = 0; subscriptionIndex < 2; subscriptionIndex++)
             {
-                var urlpdval = list == 0 ? "/pdval1" : "/pdval2";
-                var commandId = list == 0 ? 1 : 2;
+                var urlpdval = subscriptionIndex == 0 ? "/pdval1" : "/pdval2";
+                var commandId = subscriptionIndex == 0 ? 1 : 2;
                 var commandProdval = new IoTCoreRequest()
                 {
                     CommandId = commandId,
