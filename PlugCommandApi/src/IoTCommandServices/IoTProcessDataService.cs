@@ -288,7 +288,7 @@ namespace PlugCommandApi.IoTCommandServices
                         urls = urls.ToArray()
                     };
 
-                    commandProdval.CommandId = subscriptionIndex == 0 ? 1 : 2;
+                    commandProdval.CommandId = subscriptionIndex == 0 ? Classes.Constants.PdSubscriptionCommunicationIdFirst : Classes.Constants.PdSubscriptionCommunicationIdSecond;
 
                     lock (_syncLock)
                     {
@@ -343,7 +343,7 @@ namespace PlugCommandApi.IoTCommandServices
             for (int subscriptionIndex = 0; subscriptionIndex < 2; subscriptionIndex++)
             {
                 var urlpdval = subscriptionIndex == 0 ? "/pdval1" : "/pdval2";
-                var commandId = subscriptionIndex == 0 ? 1 : 2;
+                var commandId = subscriptionIndex == 0 ? Classes.Constants.PdSubscriptionCommunicationIdFirst : Classes.Constants.PdSubscriptionCommunicationIdSecond;
                 var commandProdval = new IoTCoreRequest()
                 {
                     CommandId = commandId,
