@@ -192,7 +192,7 @@ namespace PlugCommandApi.IoTCommandServices
             try
             {
                 // Return error response if there has been any error or an unexpected status
-                if (result.HasError || result.ResponseCode != 80)
+                if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.IoLinkEvent)
                 {
                     command.Callback.Invoke(new DeviceServiceResponseClass
                     {
@@ -222,7 +222,7 @@ namespace PlugCommandApi.IoTCommandServices
 
                 var code = (int)ioLinkEventData["code"];
                 string value = string.Empty;
-                if (code == 200)
+                if (code == (int)IoTCoreResponseStatus.Ok)
                 {
                     value = ioLinkEventData["data"].ToString();
                 }
@@ -272,7 +272,7 @@ namespace PlugCommandApi.IoTCommandServices
         private void ParseDeviceInfoAllAttributes(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands> command)
         {
             // Return error response if there has been any error or an unexpected status
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback.Invoke(new DeviceServiceResponseClass
                 {

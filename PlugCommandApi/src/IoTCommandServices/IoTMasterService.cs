@@ -194,7 +194,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         void ParseMasterDetails(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> requestQueueModel)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 requestQueueModel.Callback(new MasterDetailResult
                 {
@@ -259,7 +259,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         void ParsePortsProductNameResponse(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback(new MasterDetailResult
                 {
@@ -413,7 +413,7 @@ namespace PlugCommandApi.IoTCommandServices
         }
         void ParsePortsApptagResponse(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback(new MasterDetailResult
                 {
@@ -466,7 +466,7 @@ namespace PlugCommandApi.IoTCommandServices
         }
         void ParsePortsDeviceIdResponse(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback(new MasterDetailResult
                 {
@@ -527,7 +527,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         void ParsePortsVendorIdResponse(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback(new MasterDetailResult
                 {
@@ -582,7 +582,7 @@ namespace PlugCommandApi.IoTCommandServices
         }
         void ParseMockPortsProductNameResponse(IoTCommandResponseEventArgs result, IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command)
         {
-            if (result.HasError || result.ResponseCode != 200)
+            if (result.HasError || result.ResponseCode != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback(new MasterDetailResult
                 {

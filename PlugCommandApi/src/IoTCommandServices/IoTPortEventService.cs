@@ -147,7 +147,7 @@ namespace PlugCommandApi.IoTCommandServices
 
             var map = commandDataMapForRequest[result.CommandId];
             var portEventData = payload.GetDataValueForIoTEventData($"/iolinkmaster/port[{map.PortNo}]/portevent");
-            if (portEventData.Item1 != 200)
+            if (portEventData.Item1 != (int)IoTCoreResponseStatus.Ok)
             {
                 command.Callback?.Invoke(
                                            new IoTEventResponse<PortChangeEventData>

@@ -162,7 +162,7 @@ namespace PlugCommandApi.Classes.BTPlug
                 if (Event == null)
                     return null;
 
-                var hasError = Event.data == null && Event.code != 200;
+                var hasError = Event.data == null && Event.code != (int)IoTCoreResponseStatus.Ok;
 
 
                 return new IoTCommandResponseEventArgs
