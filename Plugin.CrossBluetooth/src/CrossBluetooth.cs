@@ -140,7 +140,7 @@ namespace Plugin.CrossBluetooth
         /// <param name="isSuccess"></param>
         internal static void RaiseBluetoothEvent(BluetoothEvent btEvent, object data, Exception ex = null, string errormessage = "", bool isSuccess = true)
         {
-            object convertedType = null;
+            object convertedData = null;
             // A read routine hands over its whole response; the event carries its bytes.
             if (data is ApiResponse<byte[]> response)
                 data = response.Data;
@@ -149,28 +149,28 @@ namespace Plugin.CrossBluetooth
             // converts IConvertible values such as an int to bool. A null payload is left null, so
             // the response carries no data.
             if (data != null)
-                convertedType = Convert.ChangeType(data, BluetoothEvents[btEvent]);
+                convertedData = Convert.ChangeType(data, BluetoothEvents[btEvent]);
 
             // Builds the closed ApiResponse type from the table at runtime, for example
             // ApiResponse of bool for ScanningStopped, and creates it with its parameterless
             // constructor.
-            var dParam = typeof(ApiResponse<>).MakeGenericType(BluetoothEvents[btEvent]);
-            object instance = Activator.CreateInstance(dParam);
+            var responseType = typeof(ApiResponse<>).MakeGenericType(BluetoothEvents[btEvent]);
+            object instance = Activator.CreateInstance(responseType);
 
-            var commandId = dParam.GetProperty("CommandId");
-            var emrror2 = dParam.GetProperty("ErrorMessage");
-            var data2 = dParam.GetProperty("Data");
-            var ex2 = dParam.GetProperty("Exception");
-            var success = dParam.GetProperty("IsSuccess");
+            var commandIdProperty = responseType.GetProperty("CommandId");
+            var errorMessageProperty = responseType.GetProperty("ErrorMessage");
+            var dataProperty = responseType.GetProperty("Data");
+            var exceptionProperty = responseType.GetProperty("Exception");
+            var successProperty = responseType.GetProperty("IsSuccess");
 
             // Properties are set by name through reflection, and the null-conditional calls skip
             // any name the type lacks. CommandId is always empty for events, unlike direct write
             // responses, which copy the request's id.
-            commandId?.SetValue(instance, string.Empty);
-            emrror2?.SetValue(instance, errormessage);
-            data2?.SetValue(instance, convertedType);
-            ex2?.SetValue(instance, ex);
-            success?.SetValue(instance, isSuccess);
+            commandIdProperty?.SetValue(instance, string.Empty);
+            errorMessageProperty?.SetValue(instance, errormessage);
+            dataProperty?.SetValue(instance, convertedData);
+            exceptionProperty?.SetValue(instance, ex);
+            successProperty?.SetValue(instance, isSuccess);
 
 
             // The cast in each case matches the table entry for that kind. Handlers always receive
