@@ -109,14 +109,14 @@ namespace Plugin.CrossBluetooth.MockRepository
                             CrossBluetooth.RaiseBluetoothEvent(CrossBluetooth.BluetoothEvent.DataReceived, errResponse, null, string.Empty, true);
                         }
 
-                        DataResponse dr = new DataResponse();
-                        dr.data = new Data();
-                        dr.code = result.HasError ? 531 : 200;
-                        dr.adr = jsonObj.Value<string>("adr");
-                        dr.cid = jsonObj.Value<int>("cid");
-                        dr.data.value = result.Value;
+                        DataResponse dataResponse = new DataResponse();
+                        dataResponse.data = new Data();
+                        dataResponse.code = result.HasError ? 531 : 200;
+                        dataResponse.adr = jsonObj.Value<string>("adr");
+                        dataResponse.cid = jsonObj.Value<int>("cid");
+                        dataResponse.data.value = result.Value;
 
-                        var resultJsonstring = JsonConvert.SerializeObject(dr);
+                        var resultJsonstring = JsonConvert.SerializeObject(dataResponse);
 
                         byte[] dataArray = extendedAsciiEncoding.GetBytes(resultJsonstring);
 
@@ -547,13 +547,13 @@ namespace Plugin.CrossBluetooth.MockRepository
                         return;
                     }
 
-                    var deviceidarr = data.DevicesDetails.Select(x => new {
+                    var deviceInfo = data.DevicesDetails.Select(x => new {
                         PortNo = x.PortNo,
                         ArticleNumber = x.ArticleNumber
                     });
                     JObject obj = new JObject();
 
-                    foreach (var record in deviceidarr)
+                    foreach (var record in deviceInfo)
                     {
                         var recordCode = 200;
                         if (string.IsNullOrEmpty(record.ArticleNumber))
@@ -586,14 +586,14 @@ namespace Plugin.CrossBluetooth.MockRepository
                     var portNo = Convert.ToInt32(json.Substring(json.IndexOf('[') + 1, 1));
                     var statusCode = 200;
 
-                    var deviceId = MockApiClient.Instance.ConnectedMaster?.DevicesDetails.FirstOrDefault(x => x.PortNo == portNo)?.ArticleNumber;
+                    var articleNumber = MockApiClient.Instance.ConnectedMaster?.DevicesDetails.FirstOrDefault(x => x.PortNo == portNo)?.ArticleNumber;
 
                     JObject obj = new JObject();
 
-                    if (!string.IsNullOrEmpty(deviceId))
+                    if (!string.IsNullOrEmpty(articleNumber))
                     {
                         obj = new JObject(
-                                            new JProperty("value", deviceId)); ;
+                                            new JProperty("value", articleNumber)); ;
                     }
 
                     var replyJsonString = JsonConvert.SerializeObject(new
@@ -649,12 +649,12 @@ namespace Plugin.CrossBluetooth.MockRepository
                     var portNo = Convert.ToInt32(json.Substring(json.IndexOf('[') + 1, 1));
                     var statusCode = 200;
                     var device = MockApiClient.Instance.ConnectedMaster?.DevicesDetails.FirstOrDefault(x => x.PortNo == portNo);
-                    var deviceId = json.ToLower().Contains("iolinkdevice/serial/getdata") ? device?.SerialNumber : device?.ApplicationTag;
+                    var attributeValue = json.ToLower().Contains("iolinkdevice/serial/getdata") ? device?.SerialNumber : device?.ApplicationTag;
                     JObject obj = new JObject();
-                    if (!string.IsNullOrEmpty(deviceId))
+                    if (!string.IsNullOrEmpty(attributeValue))
                     {
                         obj = new JObject(
-                                            new JProperty("value", deviceId)); ;
+                                            new JProperty("value", attributeValue)); ;
                     }
 
                     var replyJsonString = JsonConvert.SerializeObject(new 
