@@ -196,9 +196,9 @@ namespace Plugin.CrossBluetooth.MockRepository
 				if (responseBytes != null && responseBytes.Any())
 				{
 					var jsonString = "";
-					foreach (var by in responseBytes)
+					foreach (var responseByte in responseBytes)
 					{
-						jsonString += _extendedAsciiEncoding.GetString(new byte[] { by });
+						jsonString += _extendedAsciiEncoding.GetString(new byte[] { responseByte });
 					}
 
 					return jsonString;

@@ -15,9 +15,9 @@ namespace Plugin.CrossBluetooth.Shared.Classes
                     message = String.IsNullOrWhiteSpace(methodName) ? $"{DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss fff tt")} {message}" : $"{DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss fff tt")} {methodName} - {message}";
                 }
             }
-            catch (Exception ds)
+            catch (Exception ex)
             {
-                WriteExceptionToConsole(ds, false, "WriteCustomLogsToConsole");
+                WriteExceptionToConsole(ex, false, "WriteCustomLogsToConsole");
             }
         }
 
