@@ -141,8 +141,7 @@ namespace Plugin.CrossBluetooth.MockRepository
 		{
 			Task.Run(() =>
 			{
-				var device = new BluetoothConnection();
-				device = Newtonsoft.Json.JsonConvert.DeserializeObject<BluetoothConnection>("{\"DeviceID\":\"CC:78:AB:61:EB:69\",\"DeviceName\":\"E30484 BTMulti\",\"AdapterFullName\":\"E30484 BTMulti\",\"IsConnected\":false,\"IsPaired\":false,\"IsNew\":false,\"IsAvailable\":false,\"IsBonded\":false,\"FadeByValue\":0.3,\"AvaibilityTimer\":0,\"AdapterType\":1,\"IsInlineAdapter\":false,\"DeviceUuid\":null}");
+				var device = Newtonsoft.Json.JsonConvert.DeserializeObject<BluetoothConnection>("{\"DeviceID\":\"CC:78:AB:61:EB:69\",\"DeviceName\":\"E30484 BTMulti\",\"AdapterFullName\":\"E30484 BTMulti\",\"IsConnected\":false,\"IsPaired\":false,\"IsNew\":false,\"IsAvailable\":false,\"IsBonded\":false,\"FadeByValue\":0.3,\"AvaibilityTimer\":0,\"AdapterType\":1,\"IsInlineAdapter\":false,\"DeviceUuid\":null}");
 				
 				CrossBluetooth.RaiseBluetoothEvent(CrossBluetooth.BluetoothEvent.DeviceFound, device, null, String.Empty, true);
 			 });
