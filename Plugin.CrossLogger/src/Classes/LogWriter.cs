@@ -14,7 +14,7 @@ namespace Plugin.CrossLogger.Classes
 	{
 		public string FilePath = string.Empty;
 		int fileCounter = 1;
-		public void LogToAppCenter(LogLevel error, Exception exception, string methodName)
+		public void LogToAppCenter(LogLevel logLevel, Exception exception, string methodName)
 		{
 			try
 			{
