@@ -51,8 +51,7 @@ namespace Plugin.CrossLogger
 
     static ICrossLogger CreateCrossLogger()
     {
-      ICrossLogger crossLogger = new CrossLoggerImplementation();
-      return crossLogger;
+      return new CrossLoggerImplementation();
     }
     /// <summary>
     /// The default level is Info (1). Levels with a larger enum value are filtered out by LogWriter

@@ -53,7 +53,6 @@ namespace Plugin.CrossLogger.Classes
     {
       try
       {
-        var exc = exception;
         var properties = new Dictionary<string, string>
                 {
                      { "Filename - Methodname", "sample|app - "+ methodName  },
@@ -62,7 +61,7 @@ namespace Plugin.CrossLogger.Classes
                 };
         // The properties attach the calling method, behind a fixed prefix, and the app version to
         // the reported error.
-        Crashes.TrackError(exc, properties);
+        Crashes.TrackError(exception, properties);
       }
       catch (Exception) { }
     }
