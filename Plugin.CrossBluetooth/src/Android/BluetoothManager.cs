@@ -25,6 +25,7 @@ using Plugin.CrossLogger;
 using Plugin.CrossBluetooth.Shared;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 using Plugin.CrossBluetooth.Shared.Classes;
+using Plugin.CrossBluetooth.Shared.Classes.Constants;
 
 namespace Plugin.CrossBluetooth.Android
 {
@@ -218,7 +219,7 @@ namespace Plugin.CrossBluetooth.Android
                 // Attempts 1 and 2 remove the bond, wait 1.4 s and build a fresh socket before
                 // retrying. A failure on attempt 3 raises SocketConnectionFailed and nulls the
                 // socket. A success breaks out of the loop at once.
-                for (int i = 1; i <= 3; i++)
+                for (int i = 1; i <= Constants.Android.MaxSocketConnectionRetries; i++)
                 {
                     if (IsSocketTimedOut)
                         break;
@@ -229,7 +230,7 @@ namespace Plugin.CrossBluetooth.Android
                     }
                     catch (Exception ex)
                     {
-                        if (i == 3)
+                        if (i == Constants.Android.MaxSocketConnectionRetries)
                         {
                             TasksAfterSocketConnectionFailed();
                         }
@@ -501,16 +502,16 @@ namespace Plugin.CrossBluetooth.Android
                     {
                         if(System.IO.AndroidExtensions.IsDataAvailable(inputStream))
                         {
-                            var buffer = new byte[5000];
+                            var buffer = new byte[Constants.Android.MaxBluetoothReceiveBufferSize];
                                                         
                             if (token.IsCancellationRequested) { return; }
 
                             // Reads at most 12 bytes, the header. A shorter read is counted but
                             // its bytes are dropped and no length is parsed.
-                            var txtsize = inputStream.Read(buffer, 0, 12);
+                            var txtsize = inputStream.Read(buffer, 0, Constants.IoTHeaderBytesLength);
                             tRead += txtsize;
 
-                            if (txtsize >= 12)
+                            if (txtsize >= Constants.IoTHeaderBytesLength)
                             {
                                 if (!headerByteSet)
                                 {
@@ -559,7 +560,7 @@ namespace Plugin.CrossBluetooth.Android
                         // With ACC = 26 the frame is raised once at least 14 bytes are held. ACC
                         // and the header flag are then reset, so the next 12 bytes are treated as
                         // a new header.
-                        if (ACC != 0 && acumulator.Count + 12 >= ACC)
+                        if (ACC != 0 && acumulator.Count + Constants.IoTHeaderBytesLength >= ACC)
                         {
                             byte[] result = acumulator.ToArray();
 
@@ -598,7 +599,7 @@ namespace Plugin.CrossBluetooth.Android
            var response= new ApiResponse<byte[]>();
             try
             {
-                byte[] header = new byte[5];
+                byte[] header = new byte[Constants.HeaderBytesLengthForInlinePlug];
                 bool headerSet = false;
                 var startedDateTime = DateTime.Now;
                 // A timeout breaks out without data, and the response is still marked successful
@@ -611,17 +612,17 @@ namespace Plugin.CrossBluetooth.Android
                     }
                     if (inputStream.IsDataAvailable())
                     {
-                        byte[] buffer = new byte[5000];
+                        byte[] buffer = new byte[Constants.Android.MaxBluetoothReceiveBufferSize];
 
                         int txtsize = inputStream.Read(buffer, 0, buffer.Length);
                         tRead += txtsize;
                         // A first read of fewer than 5 bytes is still appended but not parsed.
-                        if (txtsize >= 5)
+                        if (txtsize >= Constants.HeaderBytesLengthForInlinePlug)
                         {
                             if (!headerSet)
                             {
                                 // read header
-                                Array.Copy(buffer, header, 5);
+                                Array.Copy(buffer, header, Constants.HeaderBytesLengthForInlinePlug);
                                 StringBuilder sShortBufferLocal = new StringBuilder();
 
                                 foreach (byte b in header)
@@ -657,7 +658,7 @@ namespace Plugin.CrossBluetooth.Android
                             {
                                 continue;
                             }
-                            response.Data = acumulator.Skip(5).ToArray();
+                            response.Data = acumulator.Skip(Constants.HeaderBytesLengthForInlinePlug).ToArray();
                             break;
                         }
                         else
@@ -721,7 +722,7 @@ namespace Plugin.CrossBluetooth.Android
 
             var response = new ApiResponse<byte[]>();
 
-            Int32 headerLength= 0xC;
+            Int32 headerLength= Constants.IoTHeaderBytesLength;
             try
             {
                 byte[] header = new byte[headerLength-4];
@@ -735,7 +736,7 @@ namespace Plugin.CrossBluetooth.Android
                     }
                     if (inputStream.IsDataAvailable())
                     {
-                        byte[] buffer = new byte[5000];
+                        byte[] buffer = new byte[Constants.Android.MaxBluetoothReceiveBufferSize];
 
                         int txtsize = inputStream.Read(buffer, 0, buffer.Length);
                         tRead += txtsize;
@@ -782,7 +783,7 @@ namespace Plugin.CrossBluetooth.Android
                         {
                             // For GetStoredData the whole frame, header included, becomes Data
                             // once the count equals acc + 12.
-                            if (acumulator.Count == acc + 12)
+                            if (acumulator.Count == acc + headerLength)
                             {
                                 response.Data = acumulator.ToArray();
                                 break;

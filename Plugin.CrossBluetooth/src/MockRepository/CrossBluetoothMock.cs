@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Plugin.CrossBluetooth.Shared.Classes.Constants;
 using Plugin.CrossBluetooth.Shared.Classes.Models;
 
 namespace Plugin.CrossBluetooth.MockRepository
@@ -168,7 +169,7 @@ namespace Plugin.CrossBluetooth.MockRepository
 			return Task.Factory.StartNew(() =>
 			{
 				Task.Delay(100).Wait();
-				var json = DecodeJson(apiRequest.DataToWrite.Skip(12).ToList());
+				var json = DecodeJson(apiRequest.DataToWrite.Skip(Constants.IoTHeaderBytesLength).ToList());
 				
 				IoTCommandInterpreter.Instance.ParseCommandData(json);
 
