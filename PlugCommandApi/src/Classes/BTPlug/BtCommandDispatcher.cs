@@ -228,13 +228,13 @@ namespace PlugCommandApi.Classes.BTPlug
 
                 switch (byteValue[0])
                 {
-                    case 4:
+                    case (byte)PlugRecordingParametersEnum.Recording:
                         recordingStatus = PlugRecordingParametersEnum.Recording;
                         break;
-                    case 5:
+                    case (byte)PlugRecordingParametersEnum.RecordAvailable:
                         recordingStatus = PlugRecordingParametersEnum.RecordAvailable;
                         break;
-                    case 6:
+                    case (byte)PlugRecordingParametersEnum.Off:
                         recordingStatus = PlugRecordingParametersEnum.Off;
                         break;
                     case 255:
