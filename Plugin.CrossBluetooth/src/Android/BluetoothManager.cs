@@ -277,21 +277,21 @@ namespace Plugin.CrossBluetooth.Android
         private void CheckTimeout()
         {
             int generation = Interlocked.Increment(ref connectTimeoutGeneration);
-            System.Timers.Timer Timer1 = new System.Timers.Timer();
-            Timer1.Start();
-            Timer1.Interval = 60 * 1000;
-            Timer1.Enabled = true;
+            System.Timers.Timer timeoutTimer = new System.Timers.Timer();
+            timeoutTimer.Start();
+            timeoutTimer.Interval = 60 * 1000;
+            timeoutTimer.Enabled = true;
 
             // Hook up the Elapsed event for the timer. 
-            Timer1.Elapsed += (sender, e) =>
+            timeoutTimer.Elapsed += (sender, e) =>
             {
-                Timer1.Stop();
+                timeoutTimer.Stop();
                 if (generation == Volatile.Read(ref connectTimeoutGeneration))
                     SocketTimedout();
-                Timer1.Dispose();
+                timeoutTimer.Dispose();
 
             };
-            Timer1.Start();
+            timeoutTimer.Start();
         }
         /// <summary>
         /// Stops the reader thread before closing the streams, so it is not left reading a closed
