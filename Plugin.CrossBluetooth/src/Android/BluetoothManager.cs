@@ -367,7 +367,7 @@ namespace Plugin.CrossBluetooth.Android
             } ;
             // A name that starts with the inline prefix, compared case-insensitively, is marked
             // Inline; every other name is marked Multi.
-            BluetoothConnection.AdapterType =  BluetoothConnection.AdapterFullName.ToLower().StartsWith("E30446".ToLower()) ? PlugType.Inline: PlugType.Multi;
+            BluetoothConnection.AdapterType =  BluetoothConnection.AdapterFullName.ToLower().StartsWith(BluetoothConfig.InlinePlugPrefix.ToLower()) ? PlugType.Inline: PlugType.Multi;
             if (BluetoothConnection.IsMultiAdapter())
             {
                 Task.Factory.StartNew(() => StartThreadPollingInputStream(), TaskCreationOptions.AttachedToParent)
