@@ -4,7 +4,7 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue
 {
     public partial class GenericCockpitEventsPage : ContentView
     {
-        private sealed partial class afs
+        private sealed partial class ActiveEventTemplateLoader
         {
             internal GenericCockpitEventsPage root;
             internal object[] parentValues;
@@ -125,7 +125,7 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue
         }
 
         // Row template of the event log list: the same event row the page builds.
-        private sealed class aft
+        private sealed class EventLogTemplateLoader
         {
             internal GenericCockpitEventsPage root;
             internal object[] parentValues;

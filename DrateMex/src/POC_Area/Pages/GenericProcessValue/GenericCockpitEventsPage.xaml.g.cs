@@ -116,7 +116,7 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue {
             };
             activeEventsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ActiveEvents"));
 
-            var activeEventTemplateLoader = new afs { root = this };
+            var activeEventTemplateLoader = new ActiveEventTemplateLoader { root = this };
             var activeEventTemplate = new DataTemplate(activeEventTemplateLoader.LoadDataTemplate);
             activeEventTemplateLoader.parentValues = new object[] {
                 activeEventTemplate, activeEventsLayout, activeEventsScrollView, activeEventsGrid, rootGrid, this
@@ -144,7 +144,7 @@ namespace DrateMex.POC_Area.Pages.GenericProcessValue {
             eventLogView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("EventLogs"));
             Grid.SetRow(eventLogView, 3);
 
-            var eventLogTemplateLoader = new aft { root = this };
+            var eventLogTemplateLoader = new EventLogTemplateLoader { root = this };
             var eventLogTemplate = new DataTemplate(eventLogTemplateLoader.LoadDataTemplate);
             eventLogTemplateLoader.parentValues = new object[] {
                 eventLogTemplate, eventLogView, eventLogGrid, rootGrid, this
