@@ -22,18 +22,18 @@ namespace DrateMex.POC_Area.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterizationPage : MenuContainerPage, IRightSideMasterDetailPage
     {
-        ParameterizationPageModel fws;
+        ParameterizationPageModel _viewModel;
         private ParameterizationPageModel ViewModel
         {
             get
             {
-                return fws;
+                return _viewModel;
             }
             set
             {
-                if (object.Equals(fws, value))
+                if (object.Equals(_viewModel, value))
                     return;
-                fws = value;
+                _viewModel = value;
                 OnPropertyChanged(nameof(ViewModel));
             }
         }

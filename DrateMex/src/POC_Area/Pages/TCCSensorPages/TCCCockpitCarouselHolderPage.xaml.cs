@@ -6,19 +6,19 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
     [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class TCCCockpitCarouselHolderPage : Controls.RightSideMasterDetailPage.MenuContainerPage, IRightSideMasterDetailPage
     {
-        TCCCockpitCarouselHolderPageModel fyi;
+        TCCCockpitCarouselHolderPageModel _viewModel;
 
         TCCCockpitCarouselHolderPageModel ViewModel
         {
-            get => fyi;
+            get => _viewModel;
 
             set
             {
-                if (Equals(fyi, value))
+                if (Equals(_viewModel, value))
                 {
                     return;
                 }
-                fyi = value;
+                _viewModel = value;
                 base.OnPropertyChanged(nameof(ViewModel));
             }
         }
