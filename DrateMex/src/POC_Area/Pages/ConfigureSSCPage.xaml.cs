@@ -452,10 +452,10 @@ namespace DrateMex.POC_Area.Pages
 			int currentPageInex = this.CurrentPageInex + 1;
 			string sscNo =Convert.ToInt32(currentPageInex.ToString()).ToString("X2");
 			IoTCoreRequest iotCoreRequest = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 58, 0, sscNo);
-			iotCoreRequest.CommandId = 12;
+			iotCoreRequest.CommandId = SET_SP1_TEACH_COMMAND_ID;
 			iotCoreRequest.SendCommand(true);
 			IoTCoreRequest iotCoreRequest2 = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "41");
-			iotCoreRequest2.CommandId = 23;
+			iotCoreRequest2.CommandId = TEACH_COMMAND_ID;
 			iotCoreRequest2.SendCommand(true);
 		}
 
@@ -465,7 +465,7 @@ namespace DrateMex.POC_Area.Pages
 			{
 				this.CommandIdsToListen.Remove(result.CommandId);
 			}
-			bool flag = result.CommandId == 23 && result.ResponseCode == 200;
+			bool flag = result.CommandId == TEACH_COMMAND_ID && result.ResponseCode == 200;
 			if (flag)
 			{
 				Device.BeginInvokeOnMainThread(async delegate
@@ -481,7 +481,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			else
 			{
-				bool flag2 = result.CommandId == 23 && result.ResponseCode != 200;
+				bool flag2 = result.CommandId == TEACH_COMMAND_ID && result.ResponseCode != 200;
 				if (flag2)
 				{
 					Device.BeginInvokeOnMainThread(async delegate
