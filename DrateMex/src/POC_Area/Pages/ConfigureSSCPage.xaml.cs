@@ -39,8 +39,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			set
 			{
-				bool flag = object.Equals(this.currentCarouselView, value);
-				if (!flag)
+				if (!object.Equals(this.currentCarouselView, value))
 				{
 					this.currentCarouselView = value;
 					base.OnPropertyChanged("CurrentCarouselView");
@@ -57,8 +56,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			set
 			{
-				bool flag = object.Equals(this.PVRConfigureSSCPageModels, value);
-				if (!flag)
+				if (!object.Equals(this.PVRConfigureSSCPageModels, value))
 				{
 					this.pvrConfigureSSCPageModels = value;
 					base.OnPropertyChanged("PVRConfigureSSCPageModels");
@@ -100,10 +98,8 @@ namespace DrateMex.POC_Area.Pages
 
 		public ConfigureSSCPage(List<ConfigureSSCPageModel> pvrConfigureSSCPageModels, int currrentindex)
 		{
-			bool val;
 			this.CurrentPageInex = currrentindex;
-			val = (this.CurrentPageInex == 3);
-			this.IsOffset = val;
+			this.IsOffset = (this.CurrentPageInex == 3);
 			DrateMex.Controls.TouchProgressPieView.CurrentPageIndex = currrentindex;
 			base.BindingContext =(object)(pvrConfigureSSCPageModels[currrentindex + 1]);
 			this.InitializeComponent();
@@ -128,12 +124,10 @@ namespace DrateMex.POC_Area.Pages
 
 		public void OnResposeDataReceived(object sender, EventArgs eventArgs)
 		{
-			bool flag = this.CurrentCarouselView != null && this.CurrentCarouselView.IsSwipeEnabled;
-			if (flag)
+			if (this.CurrentCarouselView != null && this.CurrentCarouselView.IsSwipeEnabled)
 			{
 				List<DeviceProcessValueDto> pDList = (eventArgs as ProcessValueEventArgs).PDList;
-				bool flag2 = pDList != null && pDList.Count > 1;
-				if (flag2)
+				if (pDList != null && pDList.Count > 1)
 				{
 					ParameterConfigurationSingleton.CurrentProcessValue = float.Parse(pDList[0].Value.ToString());
 					Device.BeginInvokeOnMainThread(delegate
@@ -150,11 +144,9 @@ namespace DrateMex.POC_Area.Pages
 			{
 				this.ChangingAngleLayout.IsVisible = false;
 				this.CurrentCarouselView.IsSwipeEnabled = true;
-				int num;
 				if (this.IsOffset)
 				{
-					bool flag = obj.CurrentSelectArc == null;
-					if (flag)
+					if (obj.CurrentSelectArc == null)
 					{
 						this.OffsetValue.Text = PieDataPlottingLogic.GetDisplayAngle(obj.mPointerPosition);
 						(base.BindingContext as ConfigureSSCPageModel).ValveOffset = ((obj.mPointerPosition > 180f) ? (obj.mPointerPosition - 360f) : obj.mPointerPosition).ToString("0.0");
@@ -163,12 +155,9 @@ namespace DrateMex.POC_Area.Pages
 				}
 				else
 				{
-					num = this.sKCanvasViewPie._ChartData.IndexOf(obj.CurrentSelectArc);
-					bool flag2 = num == this.CurrentPageInex;
-					if (flag2)
+					if (this.sKCanvasViewPie._ChartData.IndexOf(obj.CurrentSelectArc) == this.CurrentPageInex)
 					{
-						bool flag3 = this.ValidateOpenClose(obj.mPointerPosition);
-						if (flag3)
+						if (this.ValidateOpenClose(obj.mPointerPosition))
 						{
 							this.NameValue.Text = PieDataPlottingLogic.GetDisplayAngle(obj.mPointerPosition);
 							this.NameValue.TextColor = CheckAndAssignColorToDirtyChange(Controls.DirtyChangeType.Angle);
@@ -188,8 +177,7 @@ namespace DrateMex.POC_Area.Pages
 
 		private void SetOffsetAngle()
 		{
-			bool isOffset = this.IsOffset;
-			if (isOffset)
+			if (this.IsOffset)
 			{
 				float angle = float.Parse((base.BindingContext as ConfigureSSCPageModel).ValveOffset);
 				this.sKCanvasViewPie.SetTheTouchPoint(angle);
@@ -206,9 +194,8 @@ namespace DrateMex.POC_Area.Pages
 
 		private void SetControlVisibility()
 		{
-			bool flag = this.CurrentPageInex >= this.sKCanvasViewPie._ChartData.Count;
 			PieDataModel currentItem;
-			if (flag)
+			if (this.CurrentPageInex >= this.sKCanvasViewPie._ChartData.Count)
 			{
 				currentItem = this.sKCanvasViewPie._ChartData.FirstOrDefault<PieDataModel>();
 			}
@@ -244,8 +231,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			set
 			{
-				bool flag = object.Equals(this.SelectableButtons, value);
-				if (!flag)
+				if (!object.Equals(this.SelectableButtons, value))
 				{
 					this.selectableButtons = value;
 					base.OnPropertyChanged("SelectableButtons");
@@ -261,8 +247,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			set
 			{
-				bool flag = object.Equals(this.OffsetSelectableButtons, value);
-				if (!flag)
+				if (!object.Equals(this.OffsetSelectableButtons, value))
 				{
 					this.offsetSelectableButtons = value;
 					base.OnPropertyChanged("OffsetSelectableButtons");
@@ -288,15 +273,13 @@ namespace DrateMex.POC_Area.Pages
 
 		private void OnButtonSelected(SelectableButton selectableButton)
 		{
-			bool flag = selectableButton.State == 0;
-			if (flag)
+			if (selectableButton.State == 0)
 			{
 				(base.BindingContext as ConfigureSSCPageModel).ValveOffset = "0.0";
 			}
 			else
 			{
-				bool flag2 = selectableButton.State == 1;
-				if (flag2)
+				if (selectableButton.State == 1)
 				{
 					this.sKCanvasViewPie.SetTheTouchPoint(0f);
 					this.OffsetValue.Text = PieDataPlottingLogic.GetDisplayAngle(0f);
@@ -304,8 +287,7 @@ namespace DrateMex.POC_Area.Pages
 				}
 				else
 				{
-					bool flag3 = selectableButton.State == 2;
-					if (flag3)
+					if (selectableButton.State == 2)
 					{
 						PieDataModel pieDataModel = this.sKCanvasViewPie._ChartData[0];
 						this.sKCanvasViewPie.SetTheTouchPoint(pieDataModel.StartAngle + pieDataModel.SweepAngle / 2f);
@@ -314,8 +296,7 @@ namespace DrateMex.POC_Area.Pages
 					}
 					else
 					{
-						bool flag4 = selectableButton.State == 3;
-						if (flag4)
+						if (selectableButton.State == 3)
 						{
 							PieDataModel pieDataModel2 = this.sKCanvasViewPie._ChartData[1];
 							this.sKCanvasViewPie.SetTheTouchPoint(pieDataModel2.StartAngle + pieDataModel2.SweepAngle / 2f + ((pieDataModel2.Seal != null) ? pieDataModel2.Seal.Value : 0f));
@@ -465,8 +446,7 @@ namespace DrateMex.POC_Area.Pages
 			{
 				this.CommandIdsToListen.Remove(result.CommandId);
 			}
-			bool flag = result.CommandId == TEACH_COMMAND_ID && result.ResponseCode == 200;
-			if (flag)
+			if (result.CommandId == TEACH_COMMAND_ID && result.ResponseCode == 200)
 			{
 				Device.BeginInvokeOnMainThread(async delegate
 				{
@@ -481,8 +461,7 @@ namespace DrateMex.POC_Area.Pages
 			}
 			else
 			{
-				bool flag2 = result.CommandId == TEACH_COMMAND_ID && result.ResponseCode != 200;
-				if (flag2)
+				if (result.CommandId == TEACH_COMMAND_ID && result.ResponseCode != 200)
 				{
 					Device.BeginInvokeOnMainThread(async delegate
 					{
@@ -517,8 +496,7 @@ namespace DrateMex.POC_Area.Pages
 				NegButtonText = cmnLocalization.pvrResource.CmnDlgCancel,
 				IsValidationRequired = true
 			};
-			bool flag = eventHandler != null;
-			if (flag)
+			if (eventHandler != null)
 			{
 				this._zennetraDialogObject.PopupPageClosed += eventHandler;
 			}
