@@ -101,7 +101,7 @@ namespace DrateMex.POC_Area.Pages
 			this.CurrentPageInex = currrentindex;
 			this.IsOffset = (this.CurrentPageInex == 3);
 			DrateMex.Controls.TouchProgressPieView.CurrentPageIndex = currrentindex;
-			base.BindingContext =(object)(pvrConfigureSSCPageModels[currrentindex + 1]);
+			base.BindingContext = pvrConfigureSSCPageModels[currrentindex + 1];
 			this.InitializeComponent();
 			this.PVRConfigureSSCPageModels = pvrConfigureSSCPageModels;
 			this.sKCanvasViewPie = new DrateMex.Controls.TouchProgressPieView(ConvertModelToBindable());
@@ -470,12 +470,12 @@ namespace DrateMex.POC_Area.Pages
 					});
 				}
 			}
-			bool flag3;
+			bool allTeachResponsesReceived;
 			lock (this.CommandIdsToListen)
 			{
-				flag3 = this.CommandIdsToListen.Count == 0;
+				allTeachResponsesReceived = this.CommandIdsToListen.Count == 0;
 			}
-			if (flag3)
+			if (allTeachResponsesReceived)
 			{
 				IDisposable teachCommandSubscription = this.TeachCommandSubscription;
 				if (teachCommandSubscription != null)
