@@ -22,16 +22,16 @@ namespace DrateMex.POC_Area.PageModels
 {
     public class CockpitCarouselPageModel : BasePageModel, IParameterValuesReaderAndWriter
     {
-        private POC_Area.Pages.IRightSideMasterDetailPage gos;
+        private POC_Area.Pages.IRightSideMasterDetailPage _iRightSideMasterDetailPage;
         public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage
         {
-            get => gos;
+            get => _iRightSideMasterDetailPage;
             set
             {
-                if (Equals(gos, value))
+                if (Equals(_iRightSideMasterDetailPage, value))
                     return;
 
-                gos = value;
+                _iRightSideMasterDetailPage = value;
                 RaisePropertyChanged("SelectedPageCommand");
                 RaisePropertyChanged("IRightSideMasterDetailPage");
             }
@@ -85,15 +85,15 @@ namespace DrateMex.POC_Area.PageModels
 
         public class CockpitScreen : BasePageModel
         {
-            private string goy;
+            private string _cockpitScreenName;
             public string CockpitScreenName
             {
-                get => goy;
+                get => _cockpitScreenName;
                 set
                 {
-                    if (string.Equals(goy, value, StringComparison.Ordinal))
+                    if (string.Equals(_cockpitScreenName, value, StringComparison.Ordinal))
                         return;
-                    goy = value;
+                    _cockpitScreenName = value;
                     RaisePropertyChanged(nameof(CockpitScreenName));
                 }
             }
@@ -112,33 +112,33 @@ namespace DrateMex.POC_Area.PageModels
             }
         }
 
-        private ObservableCollection<View> got;
+        private ObservableCollection<View> _carouselPages;
         public ObservableCollection<View> CarouselPages
         {
-            get => got;
+            get => _carouselPages;
             set
             {
                 if (Equals(CarouselPages, value))
                     return;
 
-                got = value;
+                _carouselPages = value;
                 RaisePropertyChanged("CarouselPages");
             }
         }
-        private string gou;
+        private string pageTitle;
         private int _currentPagePosition;
         public int _currentPageIndex;
         private View _diagnosisView;
 
         private string _pageTitle
         {
-            get => gou;
+            get => pageTitle;
             set
             {
-                if (string.Equals(gou, value, StringComparison.Ordinal))
+                if (string.Equals(pageTitle, value, StringComparison.Ordinal))
                     return;
 
-                gou = value;
+                pageTitle = value;
                 RaisePropertyChanged("PageTitle");
                 RaisePropertyChanged("_pageTitle");
             }

@@ -217,13 +217,13 @@ namespace DrateMex.POC_Area.PageModels
             this.IsPieChartSelected = true;
         }
 
-        private ObservableCollection<DeviceEventsModel> grx = new ObservableCollection<DeviceEventsModel>();
+        private ObservableCollection<DeviceEventsModel> _events = new ObservableCollection<DeviceEventsModel>();
 
         public ObservableCollection<DeviceEventsModel> Events
         {
             get
             {
-                return this.grx;
+                return this._events;
             }
             set
             {
@@ -232,7 +232,7 @@ namespace DrateMex.POC_Area.PageModels
                     return;
                 }
 
-                this.grx = value;
+                this._events = value;
                 this.RaisePropertyChanged("Events");
             }
         }

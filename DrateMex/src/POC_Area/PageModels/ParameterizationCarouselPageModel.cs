@@ -28,17 +28,17 @@ namespace DrateMex.POC_Area.PageModels
     {
         private int GridPosition = 0;
 
-        List<View> gss;
+        List<View> _parameterizationPages;
         public List<View> ParameterizationPages
         {
-            get => gss; set
+            get => _parameterizationPages; set
             {
                 if (Equals(ParameterizationPages, value))
                 {
                     return;
                 }
 
-                gss = value;
+                _parameterizationPages = value;
                 RaisePropertyChanged(nameof(ParameterizationPages));
             }
         }
