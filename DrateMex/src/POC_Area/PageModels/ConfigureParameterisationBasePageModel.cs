@@ -387,8 +387,7 @@ namespace DrateMex.POC_Area.PageModels
 			{
 				if (result.ResponseCode == 200 || result.ResponseCode == 80)
 				{
-					zennetraPopupToastPage pval = new zennetraPopupToastPage(cmnLocalization.pvrResource.TxtRestoreSuccess, ToastPopupIcon.Ok);
-					await PopupNavigation.Instance.PushAsync(pval, true);
+					await PopupNavigation.Instance.PushAsync(new zennetraPopupToastPage(cmnLocalization.pvrResource.TxtRestoreSuccess, ToastPopupIcon.Ok), true);
 					if (PopupNavigation.Instance.PopupStack.Count > 0)
 					{
 						await Task.Delay(1500);

@@ -440,8 +440,7 @@ namespace DrateMex.POC_Area.PageModels
                 {
                     Device.BeginInvokeOnMainThread( async () =>
                     {
-                        zennetraPopupToastPage cxp = new zennetraPopupToastPage(cmnLocalization.pvrResource.dlgNothingToWriteError, ToastPopupIcon.Error);
-                        await PopupNavigation.Instance.PushAsync(cxp);
+                        await PopupNavigation.Instance.PushAsync(new zennetraPopupToastPage(cmnLocalization.pvrResource.dlgNothingToWriteError, ToastPopupIcon.Error));
                     });
                 }
                 else
