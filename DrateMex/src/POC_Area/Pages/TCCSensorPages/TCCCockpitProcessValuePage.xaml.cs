@@ -423,8 +423,8 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
         public void OnEventReceived(object sender, EventArgs args)
         {
-            string Ksv = (args as IOLinkEventArgs).Data.ToString();
-            ProcessValueParser.Instance.ParseAndAddEventFromIoTCore(Util.ToByteArray(Ksv), ProcessValueParser.VendorIDInDecimal.ToString(), ProcessValueParser.DeviceIDInDecimal.ToString(), "", cmnLocalization.pvrResource.Culture.Name);
+            string events = (args as IOLinkEventArgs).Data.ToString();
+            ProcessValueParser.Instance.ParseAndAddEventFromIoTCore(Util.ToByteArray(events), ProcessValueParser.VendorIDInDecimal.ToString(), ProcessValueParser.DeviceIDInDecimal.ToString(), "", cmnLocalization.pvrResource.Culture.Name);
 
             try
             {
