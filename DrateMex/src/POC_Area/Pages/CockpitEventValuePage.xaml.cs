@@ -10,8 +10,7 @@ namespace DrateMex.POC_Area.Pages
         public CockpitEventValuePage()
         {
             InitializeComponent();
-            CockpitProcessEventPageModel pageModel = new CockpitProcessEventPageModel();
-            this.BindingContext = pageModel;
+            this.BindingContext = new CockpitProcessEventPageModel();
         }
     }
 }
