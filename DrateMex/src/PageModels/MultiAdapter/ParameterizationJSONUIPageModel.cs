@@ -99,16 +99,16 @@ namespace DrateMex.PageModels.MultiAdapter
             }
         }
 
-        private HamburgerSlideMenu cpv;
+        private HamburgerSlideMenu _slideMenu;
         public HamburgerSlideMenu SlideMenu
         {
-            get { return cpv; }
+            get { return _slideMenu; }
             set
             {
-                if (Equals(cpv, value))
+                if (Equals(_slideMenu, value))
                     return;
 
-                cpv = value;
+                _slideMenu = value;
                 RaisePropertyChanged(nameof(SlideMenu));
             }
         }
