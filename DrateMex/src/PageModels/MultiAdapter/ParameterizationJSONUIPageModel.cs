@@ -408,10 +408,10 @@ namespace DrateMex.PageModels.MultiAdapter
             }
             if (showSuccessPopup)
             {
-                var wsp = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.DlgWriteToDeviceSuccess, ToastPopupIcon.Ok);
+                var toast = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.DlgWriteToDeviceSuccess, ToastPopupIcon.Ok);
                 if (!isSuccess)
-                    wsp = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.DlgWriteToDeviceFailure, ToastPopupIcon.Error);
-                await PopupNavigation.Instance.PushAsync(wsp);
+                    toast = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.DlgWriteToDeviceFailure, ToastPopupIcon.Error);
+                await PopupNavigation.Instance.PushAsync(toast);
             }
             if (TemplateParametersProvider._needToDoReadFunction)
             {
@@ -457,16 +457,16 @@ namespace DrateMex.PageModels.MultiAdapter
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        zennetraPopupToastPage wsp = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.dlgNothingToWriteError, ToastPopupIcon.Error);
-                        await PopupNavigation.Instance.PushAsync(wsp);
+                        zennetraPopupToastPage toast = new zennetraPopupToastPage(DrateMex.Resources.Localization.cmnLocalization.pvrResource.dlgNothingToWriteError, ToastPopupIcon.Error);
+                        await PopupNavigation.Instance.PushAsync(toast);
                     });
                 }
                 else if (error.ErrorCode == (int)ParameterizationErrorStatusCode.ReferenceModelNull)
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        zennetraPopupToastPage wsp = new zennetraPopupToastPage(error.ErroMessage, ToastPopupIcon.Error);
-                        await PopupNavigation.Instance.PushAsync(wsp);
+                        zennetraPopupToastPage toast = new zennetraPopupToastPage(error.ErroMessage, ToastPopupIcon.Error);
+                        await PopupNavigation.Instance.PushAsync(toast);
                     });
                 }
                 else
