@@ -90,10 +90,10 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
             }
         }
 
-        ObservableCollection<DeviceEventsModel> dft = new ObservableCollection<DeviceEventsModel>();
+        ObservableCollection<DeviceEventsModel> _events = new ObservableCollection<DeviceEventsModel>();
         public ObservableCollection<DeviceEventsModel> Events
         {
-            get => dft;
+            get => _events;
             set
             {
                 if (object.Equals(Events, value))
@@ -101,7 +101,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                     return;
                 }
 
-                dft = value;
+                _events = value;
 
                 this.RaisePropertyChanged("Events");
             }
