@@ -55,27 +55,27 @@ namespace DrateMex.PageModels.MultiAdapter.VVBSensorPageModels
             }
         }
 
-        private List<object> dbc;
+        private List<object> _listProcessDataOut1;
 
         public List<object> ListProcessDataOut1
         {
-            get { return dbc; }
+            get { return _listProcessDataOut1; }
             set { 
                 if (Equals(ListProcessDataOut1, value)) return;
-                dbc = value;
+                _listProcessDataOut1 = value;
                 RaisePropertyChanged("ListProcessDataOut1"); }
         }
 
 
-        private List<object> dbd;
+        private List<object> _listProcessDataOut2;
 
         public List<object> ListProcessDataOut2
         {
-            get { return dbd; }
+            get { return _listProcessDataOut2; }
             set
             {
                 if (Equals(ListProcessDataOut2, value)) return;
-                dbd = value; 
+                _listProcessDataOut2 = value; 
                 RaisePropertyChanged("ListProcessDataOut2");
             }
         }
