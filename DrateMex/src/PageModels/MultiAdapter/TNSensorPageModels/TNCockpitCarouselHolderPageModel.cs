@@ -29,7 +29,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
     public class TNCockpitCarouselHolderPageModel : DrateMex.Classes.BasePageModel,
         DrateMex.Classes.ParameterizationConfiguration.IParameterValuesReaderAndWriter
     {
-        private string id = "diagnosisView";
+        private string _diagnosisViewId = "diagnosisView";
         #region Properties
         private POC_Area.Pages.IRightSideMasterDetailPage iRightSideMasterDetailPage;
         public POC_Area.Pages.IRightSideMasterDetailPage IRightSideMasterDetailPage { get { return iRightSideMasterDetailPage; } set { if (Equals(iRightSideMasterDetailPage, value)) { return; } iRightSideMasterDetailPage = value; RaisePropertyChanged(nameof(SelectedPageCommand)); RaisePropertyChanged(nameof(IRightSideMasterDetailPage)); } }
@@ -109,7 +109,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
             _diagnosisView = ServiceProvider.Resolve<ITemplateParametersProvider>()?.GetDiagnosisView();
             if (_diagnosisView != null)
             {
-                _diagnosisView.ClassId = id;
+                _diagnosisView.ClassId = _diagnosisViewId;
                 CarouselPages.Add(_diagnosisView);
 
             }
@@ -298,7 +298,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
                 _diagnosisView = ServiceProvider.Resolve<ITemplateParametersProvider>()?.GetDiagnosisView();
                 if (_diagnosisView != null)
                 {
-                    _diagnosisView.ClassId = id;
+                    _diagnosisView.ClassId = _diagnosisViewId;
                     CarouselPages.Add(_diagnosisView);
                 }
 
