@@ -389,7 +389,7 @@ namespace DrateMex.PageModels
                                         using (FileStream fileStream = file.OpenRead())
                                         {
                                             bytes = new byte[fileStream.Length];
-                                            int numBytesToRead = (int)bytes.Length;
+                                            int numBytesToRead = bytes.Length;
                                             int numBytesRead = 0;
                                             while (numBytesToRead > 0)
                                             {

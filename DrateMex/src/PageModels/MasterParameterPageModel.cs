@@ -767,7 +767,7 @@ namespace DrateMex.PageModels
                     _commandIdsToListen.Remove(result.CommandId);
                     if(result.CommandId != 102)
                     {
-                        int responseCode = (int)result.ResponseCode;
+                        int responseCode = result.ResponseCode;
                         Device.BeginInvokeOnMainThread(async () =>
                         {
                             if (result.CommandId == 101)

@@ -378,7 +378,7 @@ namespace DrateMex.PageModels.MultiAdapter.VVBSensorPageModels
                 IRightSideMasterDetailPage.CloseDrawerMenu();
                 HideProgressDialog();
 
-                _currentPageIndex = (int)Position;
+                _currentPageIndex = Position;
                 CarouselPages.Clear();
 
                 SetParameterModels(models);
