@@ -372,7 +372,7 @@ namespace DrateMex.PageModels
             {
                 MasterOverviewPage.clearUi?.Invoke();
                 await CrossBluetooth.Current.DisconnectDeviceAsync(App.CommonStates.SelectedConnection);
-                NavigateToSpecificPage(CurrentPage, 1);
+                NavigateToSpecificPage(CurrentPage, NavigateDelegate.Scan);
             }
         }
 

@@ -255,7 +255,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
 
         public void OnCockPitScreenSelected()
         {
-            NavigateToSpecificPage(CurrentPage, 3);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.Dashboard);
         }
 
         public async void OnParameterizationSelected()
@@ -278,7 +278,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
 
         public void OnMasterOverviewClicked()
         {
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         public async void NavigateToManagePasswordPage()
@@ -327,7 +327,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
             (sender as zennetraDialogObject).PopupPageClosed -= DisconnectPopupPageClosed;
             if ((sender as zennetraDialogObject).PosResult)
             {
-                NavigateToSpecificPage(CurrentPage, 1);
+                NavigateToSpecificPage(CurrentPage, NavigateDelegate.Scan);
             }
         }
 

@@ -131,7 +131,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
         public void OnMasterOverviewClicked()
         {
             SetPasswordAndSecurityMode();
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         public async void OnDisconnectClicked()
@@ -152,7 +152,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
             }
 
             SetPasswordAndSecurityMode();
-            NavigateToSpecificPage(CurrentPage, 1);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.Scan);
         }
 
         public async void NavigateToAdapterUpdate()

@@ -341,7 +341,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
 
         public void OnMasterOverviewClicked()
         {
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         public async void OnDisconnectClicked()
@@ -363,7 +363,7 @@ namespace DrateMex.PageModels.MultiAdapter.Common
             (sender as zennetraDialogObject).PopupPageClosed -= DisconnectPopupPageClosed;
             if ((sender as zennetraDialogObject).PosResult)
             {
-                NavigateToSpecificPage(CurrentPage, 1);
+                NavigateToSpecificPage(CurrentPage, NavigateDelegate.Scan);
             }
         }
 

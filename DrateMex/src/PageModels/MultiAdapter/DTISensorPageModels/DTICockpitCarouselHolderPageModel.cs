@@ -121,7 +121,7 @@ namespace DrateMex.PageModels.MultiAdapter.DTISensorPageModels
 
         public void NavigateToMasterOverviewScreen()
         {
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         public void OnPageSelected(int currentPosition)

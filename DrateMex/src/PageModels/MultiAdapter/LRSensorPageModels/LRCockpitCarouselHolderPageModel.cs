@@ -185,7 +185,7 @@ namespace DrateMex.PageModels.MultiAdapter.LRSensorPageModels
         /// </summary>
         public void NavigateToMasterOverviewScreen()
         {
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
 
         }
 

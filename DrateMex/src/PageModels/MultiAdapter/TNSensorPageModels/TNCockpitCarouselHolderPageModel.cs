@@ -66,7 +66,7 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
         #endregion
         public void NavigateToMasterOverviewScreen()
         {
-            NavigateToSpecificPage(base.CurrentPage, 2);
+            NavigateToSpecificPage(base.CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         #region PageSelectAndTitleUpdateLogic

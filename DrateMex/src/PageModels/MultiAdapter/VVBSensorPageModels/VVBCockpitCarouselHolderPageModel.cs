@@ -166,7 +166,7 @@ namespace DrateMex.PageModels.MultiAdapter.VVBSensorPageModels
 
         public void NavigateToMasterOverviewScreen()
         {
-            NavigateToSpecificPage(CurrentPage, 2);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         private readonly object _lockObject = new object();
