@@ -315,12 +315,12 @@ namespace DrateMex.PageModels.MultiAdapter
 
         public void NavigateBackToMasterOverview()
         {
-            NavigateToSpecificPage(CurrentPage, Settings.Communication.CommunicationMode.TCC);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.MasterOverview);
         }
 
         public void NavigateBackToCockpit()
         {
-            NavigateToSpecificPage(CurrentPage, Settings.Communication.CommunicationMode.ValueScreen);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.Dashboard);
         }
 
         public void NavigateToHelpScreen()
@@ -330,7 +330,7 @@ namespace DrateMex.PageModels.MultiAdapter
 
         public void NavigateToBTAdapterScreen()
         {
-            NavigateToSpecificPage(CurrentPage, Settings.Communication.CommunicationMode.SensorConfig);
+            NavigateToSpecificPage(CurrentPage, NavigateDelegate.Scan);
         }
 
         //we should use it for navigating to device info view
