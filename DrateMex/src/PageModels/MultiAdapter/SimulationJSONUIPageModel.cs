@@ -106,7 +106,7 @@ namespace DrateMex.PageModels.MultiAdapter
         private readonly double _statusTimerDurationInMilliseconds = TimeSpan.FromSeconds(5).TotalMilliseconds;
 
         private const int SIMULATION_COMMAND = 125;
-        private IDisposable _sOnCommandSubscription;
+        private IDisposable _simulationCommandSubscription;
         private Timer _statusTimer;
         private bool _isViewVisible;
 
@@ -416,7 +416,7 @@ namespace DrateMex.PageModels.MultiAdapter
                 {
                 });
 
-            _sOnCommandSubscription = Observable
+            _simulationCommandSubscription = Observable
                 .FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
                 .Where(x => x.EventArgs.CommandId == SIMULATION_COMMAND)
                 .Select(x => x.EventArgs)
@@ -427,7 +427,7 @@ namespace DrateMex.PageModels.MultiAdapter
 
         private void DisposeSubscription()
         {
-            _sOnCommandSubscription.Dispose();
+            _simulationCommandSubscription.Dispose();
         }
 
         private void QueueSimulationCommand()
