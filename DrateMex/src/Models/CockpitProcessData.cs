@@ -8,15 +8,15 @@ namespace DrateMex.Models
             {
                 switch (DeviceId)
                 {
-                    case 595:
+                    case Classes.Constants.MVQ_DEVICE_ID:
                         return SensorName.MVQ;
-                    case 1129:
+                    case Classes.Constants.TCC_DEVICE_ID:
                         return SensorName.TCC;
-                    case 706:
+                    case Classes.Constants.TN_DEVICE_ID:
                         return SensorName.TN;
-                    case 479:
+                    case Classes.Constants.LR_2050_DEVICE_ID:
                         return SensorName.LR;
-                    case 478:
+                    case Classes.Constants.LR_2750_DEVICE_ID:
                         return SensorName.LR;
                     default:
                         return SensorName.GENERIC;

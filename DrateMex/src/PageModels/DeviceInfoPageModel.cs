@@ -295,7 +295,7 @@ namespace DrateMex.PageModels
             {
                 if (!IsFromGenericDashboard)
                 {
-                    if(ProcessValueParser.DeviceIDInDecimal.ToString().Equals(595.ToString()))
+                    if(ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.MVQ_DEVICE_ID.ToString()))
                     {
                         //Navigation/update page.
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<POC_Area.PageModels.ParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
@@ -303,7 +303,7 @@ namespace DrateMex.PageModels
                         //navigation of the user to the parameterization page (LTR).
                         await CoreMethods.PushPageModel<POC_Area.PageModels.ParameterizationPageModel>(true);
                     }
-                    else if(ProcessValueParser.DeviceIDInDecimal.ToString().Equals(1129.ToString()))
+                    else if(ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.TCC_DEVICE_ID.ToString()))
                     {
                         //Navigation/update page.
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
@@ -362,7 +362,7 @@ namespace DrateMex.PageModels
                 _commandIdsToListen.Add(QueueCommand(113, "SerialNumber", $"/iolinkmaster/port[{App.SelectedPortNumber}]/iolinkdevice/serial/getdata"));
                 _commandIdsToListen.Add(QueueCommand(114, "FunctionTag", "", 25));
                 _commandIdsToListen.Add(QueueCommand(115, "LocationTag", "", 26));
-                if (ProcessValueParser.DeviceIDInDecimal == 1129)
+                if (ProcessValueParser.DeviceIDInDecimal == Constants.TCC_DEVICE_ID)
                 {
                     IsTCCSensor = true;
                     _commandIdsToListen.Add(QueueCommand(116, "InstallationDate", "", 834));

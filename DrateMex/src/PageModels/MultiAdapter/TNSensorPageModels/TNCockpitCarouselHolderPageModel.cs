@@ -396,8 +396,8 @@ namespace DrateMex.PageModels.MultiAdapter.TNSensorPageModels
             ParameterNavigateLock = false;
             if (zennetraGraphBase.GraphPoints != null)
             {
-                zennetraGraphBase.GraphPoints = new(Classes.PieDataPlottingLogic.GetParamLineChartData(706, zennetraGraphBase.GraphPoints));
-                Classes.PieDataPlottingLogic.ClearMOSCacheData(706);
+                zennetraGraphBase.GraphPoints = new(Classes.PieDataPlottingLogic.GetParamLineChartData(Classes.Constants.TN_DEVICE_ID, zennetraGraphBase.GraphPoints));
+                Classes.PieDataPlottingLogic.ClearMOSCacheData(Classes.Constants.TN_DEVICE_ID);
             }
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
             DrateMex.Classes.ProcessValueProvider.ProcessValueSingleton.Instance.SubscribeToIoTEvents();
