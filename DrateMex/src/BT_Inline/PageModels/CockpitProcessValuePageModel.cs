@@ -204,7 +204,7 @@ namespace DrateMex.BT_Inline.PageModels
                     SubscribeToMessagingCenterEvents();
                 }
 
-                SendCommandToPlugForDeviceInformation(18);
+                SendCommandToPlugForDeviceInformation(Constants.IOLinkDeviceNameCommandIndex);
                 UnsubscribeEvents = UnsubscribeEventsCallback;
                 MessagingCenter.Subscribe<string>(this, "InlineCarouselPageDisappearing", StopTimer);
                 MessagingCenter.Subscribe<string>(this, "InlineCarouselPageAppearing", StartTimer);
