@@ -118,7 +118,7 @@ namespace DrateMex.PageModels
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
             MessagingCenter.Subscribe<BluetoothDisconnectionMessage>(this, "BluetoothDisconnected", BluetoothDisconnectionMessageReceived);
             MessagingCenter.Subscribe<DeviceInformationPageBackPressedMessage>(this, "DeviceInformationPageBackPressedMessage", DeviceInformationPageBackPressedMessageReceived);
-            checkSensorStatusTimer = new Timer(1000);
+            checkSensorStatusTimer = new Timer(Constants.TimeInMSforIOLinkStatus);
             checkSensorStatusTimer.Elapsed += CheckDeviceSensorStatus;
             HamburgerSlideMenu.SetSelectedMenu(cmnLocalization.pvrResource.TxtDeviceInfo);
         }
