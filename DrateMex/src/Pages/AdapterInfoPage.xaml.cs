@@ -23,16 +23,16 @@ namespace DrateMex.Pages
         /// <summary>
         /// The view model of this class.
         /// </summary>
-        AdapterInfoPageModel esc;
+        AdapterInfoPageModel viewModel;
 
 		AdapterInfoPageModel ViewModel
 		{
-			get { return esc; }
+			get { return viewModel; }
 			set
 			{
-				if (Equals(esc, value))
+				if (Equals(viewModel, value))
 					return;
-				esc = value;
+				viewModel = value;
 				OnPropertyChanged();
 			}
         }
