@@ -16,20 +16,20 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
     public partial class LRCockpitCarouselHolderPage : MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
     {
         bool _isContructureCalled;
-        LRCockpitCarouselHolderPageModel fbb;
+        LRCockpitCarouselHolderPageModel _viewModel;
         private LRCockpitCarouselHolderPageModel ViewModel
         {
             get
             {
-                return fbb;
+                return _viewModel;
             }
             set
             {
-                if (Object.Equals(fbb, value))
+                if (Object.Equals(_viewModel, value))
                 {
                     return;
                 }
-                fbb = value;
+                _viewModel = value;
                 OnPropertyChanged("ViewModel");
             }
         }
