@@ -16,16 +16,16 @@ namespace DrateMex.Pages.MultiAdapter.TNSensorPages
 
     public partial class TNCockpitCarouselHolderPage : Controls.RightSideMasterDetailPage.MenuContainerPage, POC_Area.Pages.IRightSideMasterDetailPage
     {
-        private TNCockpitCarouselHolderPageModel fas;
+        private TNCockpitCarouselHolderPageModel _viewModel;
         private TNCockpitCarouselHolderPageModel ViewModel
         {
-            get { return fas; }
+            get { return _viewModel; }
             set
             {
 
-                if (Equals(fas, value))
+                if (Equals(_viewModel, value))
                     return;
-                fas = value;
+                _viewModel = value;
                 OnPropertyChanged(nameof(ViewModel));
 
             }
