@@ -18,16 +18,16 @@ namespace DrateMex.Pages.MultiAdapter.VVBSensorPages
 	{
         public delegate void IsGraphViewSwitched(bool isgraphselected);
         
-        PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel faq;
+        PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel _viewModel;
         private bool _isContructureCalled;
         PageModels.MultiAdapter.VVBSensorPageModels.VVBCockpitCarouselHolderPageModel ViewModel
         {
-            get { return faq; }
+            get { return _viewModel; }
             set
             {
-                if (object.Equals(faq, value))
+                if (object.Equals(_viewModel, value))
                     return;
-                faq = value;
+                _viewModel = value;
                 OnPropertyChanged("ViewModel");
             }
         }
