@@ -14,17 +14,17 @@ namespace DrateMex.Pages.MultiAdapter.Common
     public partial class MultiAdapterUpdatePage : MenuContainerPage
     {
 
-        private MultiAdapterUpdatePageModel fmg;
+        private MultiAdapterUpdatePageModel viewModel;
         private MultiAdapterUpdatePageModel ViewModel
         {
-            get => fmg;
+            get => viewModel;
             set
             {
-                if (object.Equals(fmg, value))
+                if (object.Equals(viewModel, value))
                 {
                     return;
                 }
-                fmg = value;
+                viewModel = value;
                 OnPropertyChanged(nameof(ViewModel));
             }
         }
