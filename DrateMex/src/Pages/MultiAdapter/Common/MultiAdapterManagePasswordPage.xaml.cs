@@ -10,19 +10,19 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
     public partial class MultiAdapterManagePasswordPage
     {
-        private MultiAdapterManagePasswordPageModel flr;
+        private MultiAdapterManagePasswordPageModel viewModel;
 
         private MultiAdapterManagePasswordPageModel ViewModel
         {
-            get => flr;
+            get => viewModel;
             set
             {
-                if (object.Equals(flr, value))
+                if (object.Equals(viewModel, value))
                 {
                     return;
                 }
 
-                flr = value;
+                viewModel = value;
                 OnPropertyChanged();
             }
         }
