@@ -16,17 +16,17 @@ namespace DrateMex.Pages.MultiAdapter.Common
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MultiAdapterRecordingSettingsPage : MenuContainerPage
     {
-        MultiAdapterRecordingSettingsPageModel fmb;
+        MultiAdapterRecordingSettingsPageModel viewModel;
         MultiAdapterRecordingSettingsPageModel ViewModel
         {
             get
             {
-                return fmb;
+                return viewModel;
             }
             set
             {
-                if (Equals(fmb, value)) return;
-                fmb = value;
+                if (Equals(viewModel, value)) return;
+                viewModel = value;
                 OnPropertyChanged(nameof(ViewModel));
             }
         }
