@@ -71,8 +71,7 @@ namespace DrateMex.Pages
                 }
 
                 //Reset Click Buttons.
-                //Fix Issue - on Changing Sensor parameters not able to navigate to OverView page.
-                //Issue: because overview page is referring previous instance of configSteps list.
+                //The click commands are set again on the current configSteps list, so that the overview page can still navigate:
                 //After read/write/Pattern selction/Config page back, ViewEngine instance is assigning to parameterConfigSingleton list, But not the configSteps List.
                 SetNavigationClick();      
             });
