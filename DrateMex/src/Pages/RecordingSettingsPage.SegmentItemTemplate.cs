@@ -9,7 +9,7 @@ namespace DrateMex.Pages
     {
         private DataTemplate CreateSegmentItemTemplate()
         {
-            var datatemplate = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
                 var layout = new StackLayout {Orientation = StackOrientation.Horizontal };
 
@@ -28,7 +28,6 @@ namespace DrateMex.Pages
 
                 return new CustomListViewCell { View = layout };
             });
-            return datatemplate;
         }
     }
 }
