@@ -97,12 +97,10 @@ namespace DrateMex.Pages
                 separator.SetBinding(VisualElement.IsVisibleProperty, "IsProcessValueReceived");
                 grid.Children.Add(separator);
 
-                var customViewCell = new Controls.CustomListViewCell
+                return new Controls.CustomListViewCell
                 {
                     View = grid,
                 };
-
-                return customViewCell;
             });
         }
 
