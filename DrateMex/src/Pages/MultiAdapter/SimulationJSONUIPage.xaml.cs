@@ -281,7 +281,7 @@ namespace DrateMex.Pages.MultiAdapter
         {
             // Shared template for the dirty-change prompts: a title from the caller, a common
             // warning caption, and both OK and Cancel enabled.
-            var dialogObject = new zennetraDialogObject
+            return new zennetraDialogObject
             {
                 Title = title,
                 Caption = pvrResource.DlgGoBackMessage,
@@ -290,7 +290,6 @@ namespace DrateMex.Pages.MultiAdapter
                 PosButtonText = pvrResource.CmnDlgOK,
                 NegButtonText = pvrResource.CmnDlgCancel
             };
-            return dialogObject;
         }
 
         /// <summary>
