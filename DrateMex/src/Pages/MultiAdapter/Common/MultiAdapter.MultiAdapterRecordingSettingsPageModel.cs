@@ -497,8 +497,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
         private String GetSampleRateValue()
         {
-            var sampleRate = GetSamplesTime(ChoosenRateIndex, SampleRateValueAsNumeric, false, true, true);
-            return sampleRate;
+            return GetSamplesTime(ChoosenRateIndex, SampleRateValueAsNumeric, false, true, true);
         }
 
         private bool GetSelectedRingBuffer()
