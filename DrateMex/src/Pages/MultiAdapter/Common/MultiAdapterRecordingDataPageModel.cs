@@ -467,8 +467,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         {
             try
             {
-                var da = System.Convert.FromBase64String(_saved_data);
-                Combine(da);
+                Combine(System.Convert.FromBase64String(_saved_data));
 
                 if (_commandIdsToListen.Count == 0)
                 {
