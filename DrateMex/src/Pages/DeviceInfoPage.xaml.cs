@@ -46,7 +46,7 @@ namespace DrateMex.Pages
             if (ViewModel != null)
             {
                 ViewModel.IRightSideMasterDetailPage = this;
-                if (ProcessValueParser.DeviceIDInDecimal == 595)
+                if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
                 {
                     SlideMenu = ViewModel.GetMenu("mvq_101", 3);
                 }

@@ -1311,13 +1311,13 @@ namespace DrateMex.Pages.MultiAdapter.Common
 
             if (!IsFromGenericDashboard)
             {
-                if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(595.ToString()))
+                if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.MVQ_DEVICE_ID.ToString()))
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationPageModel>(Application.Current.MainPage.Navigation);
                     await CoreMethods.PushPageModel<ParameterizationPageModel>(true);
                 }
-                else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(1129.ToString()))
+                else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.TCC_DEVICE_ID.ToString()))
                 {
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationCarouselPageModel>(Application.Current.MainPage.Navigation);
                     ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationPageModel>(Application.Current.MainPage.Navigation);

@@ -105,7 +105,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             // The first matching branch wins, so the simulation check runs before the explicit ID
             // list. For example, ID 1313 gets DataWithPwMenu only when
             // DoesDeviceContainSimulationMenu returns false, and any unlisted ID gets DataMenu.
-            if (ProcessValueParser.DeviceIDInDecimal == 595)
+            if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
             {
                 SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
             }
@@ -113,7 +113,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 SlideMenu = (SlideMenuView)ViewModel.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
             }
-            else if (ProcessValueParser.DeviceIDInDecimal == 1317 || ProcessValueParser.DeviceIDInDecimal == 1313 || ProcessValueParser.DeviceIDInDecimal == 1243)
+            else if (ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_M33379 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO330 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO230)
             {
                 SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
             }

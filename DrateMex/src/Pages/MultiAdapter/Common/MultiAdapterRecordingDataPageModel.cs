@@ -720,13 +720,13 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 if (!IsFromGenericDashboard)
                 {
-                    if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(595.ToString()))
+                    if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.MVQ_DEVICE_ID.ToString()))
                     {
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationCarouselPageModel>(Xamarin.Forms.Application.Current.MainPage.Navigation);
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<ParameterizationPageModel>(Xamarin.Forms.Application.Current.MainPage.Navigation);
                         await this.CoreMethods.PushPageModel<ParameterizationPageModel>(true);
                     }
-                    else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(1129.ToString()))
+                    else if (ProcessValueParser.DeviceIDInDecimal.ToString().Equals(Constants.TCC_DEVICE_ID.ToString()))
                     {
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationCarouselPageModel>(Xamarin.Forms.Application.Current.MainPage.Navigation);
                         ExtensionMethodHelper.CheckAndRemovePageExistsInNavigationStack<TCCParameterizationPageModel>(Xamarin.Forms.Application.Current.MainPage.Navigation);
