@@ -110,21 +110,21 @@ namespace DrateMex.Pages.MultiAdapter.Common
                 // The checks run in order, so 595 wins before the simulation check. For example,
                 // 1313 gets ("other", 9) only if Util.DoesDeviceContainSimulationMenu returns
                 // false for it; any unmatched ID gets ("other", 5).
-                if (ProcessValueParser.DeviceIDInDecimal == 595)
+                if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("mvq_101", 3);
+                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
                 }
                 else if (Util.DoesDeviceContainSimulationMenu(ProcessValueParser.DeviceIDInDecimal))
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("tcc_231", 3);
+                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
                 }
-                else if (ProcessValueParser.DeviceIDInDecimal == 1317 || ProcessValueParser.DeviceIDInDecimal == 1313 || ProcessValueParser.DeviceIDInDecimal == 1243)
+                else if (ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_M33379 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO330 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO230)
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", 9);
+                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
                 }
                 else
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", 5);
+                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", (int)HamMenutype.DataMenu);
                 }
                 // These are subscribed on every appearing and removed in OnDisappearing. Without
                 // that pairing, returning to the page would add a second handler to the same menu

@@ -72,16 +72,16 @@ namespace DrateMex.Pages.MultiAdapter.Common
             ViewModel = BindingContext as MultiAdapterRecordingSettingsPageModel;
             if (ViewModel != null)
             {
-                if (ProcessValueParser.DeviceIDInDecimal == 595)
-                    SlideMenu = ViewModel?.GetMenu("mvq_101", 3);
+                if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
+                    SlideMenu = ViewModel?.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
                 else if (Util.DoesDeviceContainSimulationMenu(ProcessValueParser.DeviceIDInDecimal))
-                    SlideMenu = ViewModel?.GetMenu("tcc_231", 3);
-                else if (ProcessValueParser.DeviceIDInDecimal == 1317
-                    || ProcessValueParser.DeviceIDInDecimal == 1313
-                    || ProcessValueParser.DeviceIDInDecimal == 1243)
-                    SlideMenu = ViewModel?.GetMenu("other", 9);
+                    SlideMenu = ViewModel?.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
+                else if (ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_M33379
+                    || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO330
+                    || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO230)
+                    SlideMenu = ViewModel?.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
                 else
-                    SlideMenu = ViewModel?.GetMenu("other", 5);
+                    SlideMenu = ViewModel?.GetMenu("other", (int)HamMenutype.DataMenu);
 
                 ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
                 ViewModel.HamburgerSlideMenu.MenuTapped += OnMenuTappedEvent;
