@@ -21,32 +21,32 @@ namespace DrateMex.Services.CockpitParameters
         {
             if (deviceId != null)
             {
-                if (deviceId.Equals(706.ToString()))
+                if (deviceId.Equals(Constants.TN_DEVICE_ID.ToString()))
                 {
                     PrepareTNProcessValuesList(editEntryDtos);
                 }
-                else if (deviceId.Equals(479.ToString()))
+                else if (deviceId.Equals(Constants.LR_2050_DEVICE_ID.ToString()))
                 {
                     PrepareLRProcessValuesList(editEntryDtos);
                 }
-                else if (deviceId.Equals(478.ToString()))
+                else if (deviceId.Equals(Constants.LR_2750_DEVICE_ID.ToString()))
                 {
                     PrepareLRProcessValuesList(editEntryDtos);
                 }
-                else if (deviceId.Equals(1129.ToString()))
+                else if (deviceId.Equals(Constants.TCC_DEVICE_ID.ToString()))
                 {
                     ConvertProcessValues();
                     PrepareTCCProcessValuesList(editEntryDtos);
                 }
-                else if (deviceId.Equals(595.ToString()))
+                else if (deviceId.Equals(Constants.MVQ_DEVICE_ID.ToString()))
                 {
                     PrepareMVQProcessValuesList(editEntryDtos);
                 }
-                else if (deviceId.Equals(1367.ToString()))
+                else if (deviceId.Equals(Constants.VVB_DEVICE_ID.ToString()))
                 {
                     PrepareVVBProcessValuesList(editEntryDtos, true);
                 }
-                else if (deviceId.Equals(1028.ToString()))
+                else if (deviceId.Equals(Constants.VVB_STATUSA_DEVICE_ID.ToString()))
                 {
                     PrepareVVBProcessValuesList(editEntryDtos, false);
                 }
