@@ -278,20 +278,20 @@ namespace DrateMex.Services.CockpitParameters
         public void PrepareMVQProcessValuesList(List<DeviceParameterEditEntryDto> editEntryDtos)
         {
             _cockpitParameters.Clear();
-            SetDefaultValueForParameter3("Angle", " ", Color.FromHex("#00000000"), 1, 0, true);
-            SetDefaultValueForParameter3("SSC 1", "(OPEN)", Color.FromHex("#F8DE59"), 2, 1, true, "TI_SSC1-Param_Name.TI_SSC1-ParamSP1_Name", true);
-            SetDefaultValueForParameter3("SSC 1", "TOLERANCE", Color.FromHex("#F8DE59"), 3, 1, false, "TI_Tolerance1_Name", true);
-            SetDefaultValueForParameter3("SSC 1", "HYSTERESIS", Color.FromHex("#F8DE59"), 4, 1, false, "TI_SSC1-Config_Name.TI_SSC1-ConfigHyst_Name", true);
-            SetDefaultValueForParameter3("SSC 1", "COLOR", Color.FromHex("#F8DE59"), 11, 1, false, "TI_LED-Colour_Name.TI_LED-ColourOpen_Name", true);
-            SetDefaultValueForParameter3("SSC 2", "(CLOSE)", Color.FromHex("#425F7A"), 5, 2, true, "TI_SSC2-Param_Name.TI_SSC2-ParamSP1_Name", true);
-            SetDefaultValueForParameter3("SSC 2", "TOLERANCE", Color.FromHex("#425F7A"), 6, 2, false, "TI_Tolerance2_Name", true);
-            SetDefaultValueForParameter3("SSC 2", "HYSTERESIS", Color.FromHex("#425F7A"), 7, 2, false, "TI_SSC2-Config_Name.TI_SSC2-ConfigHyst_Name", true);
-            SetDefaultValueForParameter3("SSC 2", "COLOR", Color.FromHex("#F8DE59"), 12, 2, false, "TI_LED-Colour_Name.TI_LED-ColourClose_Name", true);
-            SetDefaultValueForParameter3("SSC 2", "SEAL", Color.FromHex("#F8DE59"), 14, 2, false, "TI_SealWarnRange_Name", true);
-            SetDefaultValueForParameter3("SSC 3", "(SEAT)", Color.FromHex("#617D5B"), 8, 3, true, "TI_SSC3-Param_Name.TI_SSC3-ParamSP1_Name", true);
-            SetDefaultValueForParameter3("SSC 3", "TOLERANCE", Color.FromHex("#617D5B"), 9, 3, false, "TI_Tolerance3_Name", true);
-            SetDefaultValueForParameter3("SSC 3", "HYSTERESIS", Color.FromHex("#617D5B"), 10, 3, false, "TI_SSC3-Config_Name.TI_SSC3-ConfigHyst_Name", true);
-            SetDefaultValueForParameter3("SSC 3", "COLOR", Color.FromHex("#F8DE59"), 13, 3, false, "TI_LED-Colour_Name.TI_LED-ColourSeat_Name", true);
+            SetDefaultValueForMVQParameter("Angle", " ", Color.FromHex("#00000000"), 1, 0, true);
+            SetDefaultValueForMVQParameter("SSC 1", "(OPEN)", Color.FromHex("#F8DE59"), 2, 1, true, "TI_SSC1-Param_Name.TI_SSC1-ParamSP1_Name", true);
+            SetDefaultValueForMVQParameter("SSC 1", "TOLERANCE", Color.FromHex("#F8DE59"), 3, 1, false, "TI_Tolerance1_Name", true);
+            SetDefaultValueForMVQParameter("SSC 1", "HYSTERESIS", Color.FromHex("#F8DE59"), 4, 1, false, "TI_SSC1-Config_Name.TI_SSC1-ConfigHyst_Name", true);
+            SetDefaultValueForMVQParameter("SSC 1", "COLOR", Color.FromHex("#F8DE59"), 11, 1, false, "TI_LED-Colour_Name.TI_LED-ColourOpen_Name", true);
+            SetDefaultValueForMVQParameter("SSC 2", "(CLOSE)", Color.FromHex("#425F7A"), 5, 2, true, "TI_SSC2-Param_Name.TI_SSC2-ParamSP1_Name", true);
+            SetDefaultValueForMVQParameter("SSC 2", "TOLERANCE", Color.FromHex("#425F7A"), 6, 2, false, "TI_Tolerance2_Name", true);
+            SetDefaultValueForMVQParameter("SSC 2", "HYSTERESIS", Color.FromHex("#425F7A"), 7, 2, false, "TI_SSC2-Config_Name.TI_SSC2-ConfigHyst_Name", true);
+            SetDefaultValueForMVQParameter("SSC 2", "COLOR", Color.FromHex("#F8DE59"), 12, 2, false, "TI_LED-Colour_Name.TI_LED-ColourClose_Name", true);
+            SetDefaultValueForMVQParameter("SSC 2", "SEAL", Color.FromHex("#F8DE59"), 14, 2, false, "TI_SealWarnRange_Name", true);
+            SetDefaultValueForMVQParameter("SSC 3", "(SEAT)", Color.FromHex("#617D5B"), 8, 3, true, "TI_SSC3-Param_Name.TI_SSC3-ParamSP1_Name", true);
+            SetDefaultValueForMVQParameter("SSC 3", "TOLERANCE", Color.FromHex("#617D5B"), 9, 3, false, "TI_Tolerance3_Name", true);
+            SetDefaultValueForMVQParameter("SSC 3", "HYSTERESIS", Color.FromHex("#617D5B"), 10, 3, false, "TI_SSC3-Config_Name.TI_SSC3-ConfigHyst_Name", true);
+            SetDefaultValueForMVQParameter("SSC 3", "COLOR", Color.FromHex("#F8DE59"), 13, 3, false, "TI_LED-Colour_Name.TI_LED-ColourSeat_Name", true);
 
             foreach (ProcessParameterModel mvqParameter in _cockpitParameters)
             {
@@ -468,7 +468,7 @@ namespace DrateMex.Services.CockpitParameters
         {
             return Util.GetParameterValue(editEntry); 
         }
-        public virtual void SetDefaultValueForParameter3(string Name, string paramStatus, Color paramColor, int commandId,
+        public virtual void SetDefaultValueForMVQParameter(string Name, string paramStatus, Color paramColor, int commandId,
             int indexforSSC, bool isvisible = false, string parameterId = "", bool getFromSensor = false)
         {
             ProcessParameterModel mvqParameter = new ProcessParameterModel();
