@@ -20,7 +20,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
         /// </summary>
         /// <returns>The offset graph.</returns>
         /// <param name="customControlDto">Custom control dto.</param>
-        public UIComponent.Shared.TN.zennetraTNOffsetGraph GetOffsetGraph(CustomControlDto customControlDto)// Adding Dynamic Support to Checked For OffsetGraph(Master-303)
+        public UIComponent.Shared.TN.zennetraTNOffsetGraph GetOffsetGraph(CustomControlDto customControlDto)// binds the offset graph to the parameters listed in the template
         {
             UIComponent.Shared.TN.zennetraTNOffsetGraph offsetControl = new UIComponent.Shared.TN.zennetraTNOffsetGraph();
             if (customControlDto != null)
@@ -409,7 +409,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
             }
             return outputControl;
         }
-        public UIComponent.Shared.MVQ.zennetraPieChartView GetPieChartView(CustomControlDto customControlDto)// converting the cakeview control into pieview control(Master 305)
+        public UIComponent.Shared.MVQ.zennetraPieChartView GetPieChartView(CustomControlDto customControlDto)// the template's cakeView control is shown as a pie chart view
         {
             UIComponent.Shared.MVQ.zennetraPieChartView pieChartput = new UIComponent.Shared.MVQ.zennetraPieChartView {EnableTouchEvents = true };
             pieChartput.CurrentProcessValue = ParameterConfigurationSingleton.CurrentProcessValue;
@@ -1043,7 +1043,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
             return comboControl;
         }
 
-        public UIComponent.zennetraBlinkParameterControl GetBlinkParameterControl(CustomControlDto customControlDto)// to implement the button group in one control with the title(Master-462)
+        public UIComponent.zennetraBlinkParameterControl GetBlinkParameterControl(CustomControlDto customControlDto)// the button group and its title in one control
         {
             UIComponent.zennetraBlinkParameterControl comboControl = new UIComponent.zennetraBlinkParameterControl();
             if (customControlDto != null)
