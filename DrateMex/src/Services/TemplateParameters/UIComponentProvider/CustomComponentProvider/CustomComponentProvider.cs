@@ -411,10 +411,10 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
         }
         public UIComponent.Shared.MVQ.zennetraPieChartView GetPieChartView(CustomControlDto customControlDto)// the template's cakeView control is shown as a pie chart view
         {
-            UIComponent.Shared.MVQ.zennetraPieChartView pieChartput = new UIComponent.Shared.MVQ.zennetraPieChartView {EnableTouchEvents = true };
-            pieChartput.CurrentProcessValue = ParameterConfigurationSingleton.CurrentProcessValue;
-            pieChartput.TouchFocused += (sender, e) => TouchStarted(sender, e, customControlDto); // implemented the touch event to disable and enable the scroll. until now the chartview was implemented has UIComponent
-            pieChartput.TouchUnFocused += (sender, e) => TouchEnded(sender, e, customControlDto);// in order to keep consistence the UIComponent.MVQ.ifmpieview migt will be used in the later.
+            UIComponent.Shared.MVQ.zennetraPieChartView pieChartView = new UIComponent.Shared.MVQ.zennetraPieChartView {EnableTouchEvents = true };
+            pieChartView.CurrentProcessValue = ParameterConfigurationSingleton.CurrentProcessValue;
+            pieChartView.TouchFocused += (sender, e) => TouchStarted(sender, e, customControlDto); // implemented the touch event to disable and enable the scroll. until now the chartview was implemented has UIComponent
+            pieChartView.TouchUnFocused += (sender, e) => TouchEnded(sender, e, customControlDto);// in order to keep consistence the UIComponent.MVQ.ifmpieview migt will be used in the later.
             if (customControlDto != null)
             {
                 if (string.IsNullOrEmpty(customControlDto.ControlType) || !customControlDto.ControlType.Equals("cakeView"))
@@ -430,7 +430,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                         {
                             foreach (string bindingProperty in parameterDto.BindingProperties)// List will have property like OffsetValue,ChartType,PointStyle etc so we are going to create a binding with the field using this
                             {
-                                PropertyInfo[] properties = pieChartput.GetType().GetProperties();
+                                PropertyInfo[] properties = pieChartView.GetType().GetProperties();
 
                                 foreach (PropertyInfo info in properties)
                                 {
@@ -440,88 +440,88 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                                         {
 
                                             case "OpenAngle":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenAngleProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenAngleProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "CurrentSelectedArc":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.CurrentSelectedArcProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.CurrentSelectedArcProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.DeviceParameterDto.DeviceParameter.DataId", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "OpenTolerance":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenToleranceProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenToleranceProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "OpenColor":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenColorProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.OpenColorProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "CloseAngle":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseAngleProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseAngleProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "CloseTolerance":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseToleranceProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseToleranceProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
                                             case "CloseColor":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseColorProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CloseColorProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "SeatAngle":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatAngleProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatAngleProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "SeatTolerance":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatToleranceProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatToleranceProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "SeatColor":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatColorProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.SeatColorProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "IsOffset":
-                                                pieChartput.IsOffset = true;
+                                                pieChartView.IsOffset = true;
                                                 break;
                                             case "OffsetAngle":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.OffsetAngleProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.OffsetAngleProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.NewValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "DecimalPoints":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.DecimalPointsProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.DecimalPointsProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.DeviceParameterDto.ConversationRule.DisplayFormat", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                              case "zennetraDisplayFormat":
-                                                pieChartput.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraDisplayFormatProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraDisplayFormatProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.DeviceParameterDto.ConversationRule.DisplayFormat", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "zennetraGradient":
-                                                pieChartput.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraGradientProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraGradientProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.DeviceParameterDto.ConversationRule.Gradient", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "zennetraOffset":
-                                                pieChartput.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraOffsetProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.TN.zennetraParameterOverviewGraph.zennetraOffsetProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.DeviceParameterDto.ConversationRule.Offset", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
                                             case "CurrentProcessValue":
 
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CurrentProcessValueProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraSimplePieChartView.CurrentProcessValueProperty,
                                                    string.Format("ParameterDtos[{0}].ReferencedDataModel.ProcessValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
                                             case "zennetraIsSSC1UpdatingValue":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC1UpdatingValueProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC1UpdatingValueProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.IsHandlerUpdatingValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
                                             case "zennetraIsSSC2UpdatingValue":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC2UpdatingValueProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC2UpdatingValueProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.IsHandlerUpdatingValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
                                             case "zennetraIsSSC3UpdatingValue":
-                                                pieChartput.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC3UpdatingValueProperty,
+                                                pieChartView.SetBinding(UIComponent.Shared.MVQ.zennetraPieChartView.zennetraIsSSC3UpdatingValueProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.IsHandlerUpdatingValue", customControlDto.ParameterDtos.IndexOf(parameterDto)));
 
                                                 break;
@@ -535,8 +535,8 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                     }
                 }
             }
-            pieChartput.BindingContext = customControlDto;// Setting the CustomControlDto as binding context hence when the paramter list chages we can detect the actual change
-            return pieChartput;
+            pieChartView.BindingContext = customControlDto;// Setting the CustomControlDto as binding context hence when the paramter list chages we can detect the actual change
+            return pieChartView;
         }
         private void TouchStarted(object sender, EventArgs e, CustomControlDto customControlDto)// These two method will disable and enable the page scroll respectively
         {
