@@ -327,11 +327,11 @@ namespace DrateMex.Services.GenericParameters
                 if (customDeviceParameterEditEntryDto == null)
                 {
                     // add parameter
-                    var customDeviceParameterEditEntryDto1 = _genericParameterReaderWriterClass.GetParameterEditEntryDto(entry, configurationStep.IndexOfCommandStep);
-                    UpdateParameterDto(customDeviceParameterEditEntryDto1, typeOfControl, entry);
-                    configurationStep.Parameters.Add(customDeviceParameterEditEntryDto1);
+                    var newDeviceParameterEditEntryDto = _genericParameterReaderWriterClass.GetParameterEditEntryDto(entry, configurationStep.IndexOfCommandStep);
+                    UpdateParameterDto(newDeviceParameterEditEntryDto, typeOfControl, entry);
+                    configurationStep.Parameters.Add(newDeviceParameterEditEntryDto);
                     View parameterView = _uiBuilder.GetControlForParameter(typeOfControl, controlData);
-                    parameterView.BindingContext = customDeviceParameterEditEntryDto1;
+                    parameterView.BindingContext = newDeviceParameterEditEntryDto;
                     menuStack?.Children.Add(parameterView);
                 }
                 else
