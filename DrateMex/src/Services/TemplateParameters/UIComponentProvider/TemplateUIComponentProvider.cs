@@ -28,21 +28,21 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
         {
             switch (controlType)
             {
-                case 3:
+                case GenericParameters.ControlType.Button:
                     return _genericComponentProvider.GetButtonControl();
-                case 2:
+                case GenericParameters.ControlType.DropDown:
                     return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.Picker, false);
-                case 4:
+                case GenericParameters.ControlType.DropDownWithEditField:
                     return _genericComponentProvider.GetPickerControl((List<ComboboxStringEntryDto>)data, ControlType.PickerWithEntry, true);
-                case 1:
+                case GenericParameters.ControlType.Entry:
                     return _genericComponentProvider.GetEntryControl();
-                case 5:
+                case GenericParameters.ControlType.EntryWithRange:
                     return _genericComponentProvider.GetEntryControlWithRange();
-                case 8:
+                case GenericParameters.ControlType.Readonly:
                     return _genericComponentProvider.GetReadOnlyControl(data);
-                case 9:
+                case GenericParameters.ControlType.ReadonlyWithoutBinding:
                     return _genericComponentProvider.GetReadOnlyControlWithoutBinding((KeyValuePair<string, string>)data);
-                case 10:
+                case GenericParameters.ControlType.Datepicker:
                     return _genericComponentProvider.GetDatePickerControl();
                 default:
                     return null;
@@ -195,18 +195,18 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
             {
                 if (editEntryDto.EditAndCombo)
                 {
-                    type = 4;
+                    type = GenericParameters.ControlType.DropDownWithEditField;
                 }
                 else
                 {
-                    type = 2;
+                    type = GenericParameters.ControlType.DropDown;
                 }
                 data = editEntryDto.Combo.ComboboxStringEntryList;
             }
 
             else if (editEntryDto.isButton())
             {
-                type = 3;
+                type = GenericParameters.ControlType.Button;
                 data = editEntryDto.Value;
             }
 
@@ -216,24 +216,24 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
                 {
                     if (!string.IsNullOrEmpty(editEntryDto.DefaultValue) && editEntryDto.DefaultValue.Equals("yyyy-mm-dd"))
                     {
-                        type = 10;
+                        type = GenericParameters.ControlType.Datepicker;
                     }
                     else if (!string.IsNullOrEmpty(editEntryDto.Value) && editEntryDto.Value.Equals("yyyy-mm-dd"))
                     {
-                        type = 10;
+                        type = GenericParameters.ControlType.Datepicker;
                     }
                     else if (editEntryDto.DeviceParameter?.DataId == "V_Installation_Date")
                     {
-                        type = 10;
+                        type = GenericParameters.ControlType.Datepicker;
                     }
                     else
                     {
-                        type = 5;
+                        type = GenericParameters.ControlType.EntryWithRange;
                     }
                 }
 
                 else
-                    type = 1;
+                    type = GenericParameters.ControlType.Entry;
 
                 if (editEntryDto.DeviceParameter != null && string.IsNullOrEmpty(editEntryDto.DefaultValue) )
                 {
@@ -247,12 +247,12 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider
 
             if (editEntryDto.ReadOnly)
             {
-                type = 8;
+                type = GenericParameters.ControlType.Readonly;
             }
 
             if (editEntryDto.ReadOnly && editEntryDto.DisplayFormat != null && editEntryDto.DisplayFormat.Equals(DeviceInfoId))
             {
-                type = 9;
+                type = GenericParameters.ControlType.ReadonlyWithoutBinding;
                 data = new KeyValuePair<string, string>(editEntryDto.Name, editEntryDto.DeviceParameter.Value);
             }
 
