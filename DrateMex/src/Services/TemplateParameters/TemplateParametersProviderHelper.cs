@@ -222,12 +222,10 @@ namespace DrateMex.Services.TemplateParameters
 
         private DeviceParameterExchangeDto GetExchangeDto(int index)
         {
-            var exchangeDto = new DeviceParameterExchangeDto()
+            return new DeviceParameterExchangeDto()
             {
                 ParamIndex = index
             };
-
-            return exchangeDto;
         }
 
         #region Store the Menu Condition
@@ -325,8 +323,7 @@ namespace DrateMex.Services.TemplateParameters
                 {
                     if (parameter != null)
                     {
-                        var deviceParameterEdit = GetEditEntry(parameter);
-                        parameter.ReferencedDataModel.DeviceParameterDto = deviceParameterEdit;
+                        parameter.ReferencedDataModel.DeviceParameterDto = GetEditEntry(parameter);
                     }
                 }
             }
