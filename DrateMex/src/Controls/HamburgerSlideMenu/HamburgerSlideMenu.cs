@@ -63,7 +63,7 @@ namespace DrateMex.Controls.HamburgerSlideMenu
                 case 7:
                     keys = new[] { Cockpit, AdapterInfo, DeviceInfo, RecordingSettings, RecordingData };
                     break;
-                case 9:
+                case (int)HamMenutype.DataWithPwMenu:
                 case 11:
                     keys = new[] { MasterOverview, AdapterInfo, ManagePassword, UpdateAdapter, RecordingSettings, RecordingData };
                     break;
