@@ -189,7 +189,7 @@ namespace DrateMex.Controls.FloatingButton
         /// <summary>
         /// Fires for taps on the outer layout, including its padded area around the item list.
         /// </summary>
-        private void TapGestureRecognizer_Tapped_1(object sender, EventArgs e)
+        private void OutsideTapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             OutsideClicked?.Invoke(this, e);
         }
