@@ -35,7 +35,7 @@ namespace DrateMex.Controls.Common
             picker.SelectedItem = picker.ItemsSource[picker.SelectedIndex];
 
             // check and set the selected actual item
-            var propertyList = SetPropertyType(picker.SelectedItem);
+            var propertyList = GetItemProperties(picker.SelectedItem);
             foreach (var item in propertyList)
             {
                 if (item.Name == ActualItemName)
@@ -45,7 +45,7 @@ namespace DrateMex.Controls.Common
             }
         }
 
-        private static PropertyInfo[] SetPropertyType(object selecteditem)
+        private static PropertyInfo[] GetItemProperties(object selecteditem)
         {
             return selecteditem.GetType().GetProperties();
         }
@@ -90,7 +90,7 @@ namespace DrateMex.Controls.Common
                 // loop the item list
                 foreach (var item in picker.ItemsSource)
                 {
-                    var propertyList = SetPropertyType(item);
+                    var propertyList = GetItemProperties(item);
 
                     // loop the property list check whether actualItemName available in item source.
                     foreach (var property in propertyList)
