@@ -264,9 +264,7 @@ namespace DrateMex.Controls.SelectableButtons
                 selectedButton.IsSelected = true;
 
                 // Based on configuration logic check if value match device configuration
-                var isDirty=IsParameterValueDirty();
-                
-                if (isDirty)
+                if (IsParameterValueDirty())
                 {
                     selectedButton.IsDirty = true;
                 }
