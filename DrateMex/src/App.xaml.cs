@@ -157,8 +157,8 @@ namespace DrateMex
                 CommonStates.Security = SecurityLevel.iec;
                 
                 ExtensionMethodHelper.WriteCustomLogsToConsole("LogMessage: Inside initialiseAppSettings before setting navigation ......", "InitialiseAppSettings");
-                // Must run before SetUITheme, because UpdateGUITheme casts
-                // MainNavigationContainer. If the container were null, that cast would throw after
+                // Must run before SetUITheme, because UpdateGUITheme uses
+                // MainNavigationContainer. If the container were null, that use would throw after
                 // Resources and the icons were set but before the theme number was stored.
                 SetupNavigation();
                 CrossLogger.Current.Info("LogMessage: Navigation is set ......");
@@ -500,15 +500,15 @@ namespace DrateMex
         }
 
         /// <summary>
-        /// FreshNavigationContainer derives from NavigationPage, so the cast holds once the
-        /// container exists. Each key must exist in the active theme dictionary, or the indexer
+        /// FreshNavigationContainer derives from NavigationPage, so its bar colours can be set once
+        /// the container exists. Each key must exist in the active theme dictionary, or the indexer
         /// throws, and SetUITheme catches that exception.
         /// </summary>
         private void UpdateGUITheme()
         {
-            ((NavigationPage)MainNavigationContainer).BarBackgroundColor = (Color)Current.Resources["ActionBarBackgroundColor"];
-            ((NavigationPage)MainNavigationContainer).BarTextColor = (Color)Current.Resources["ActionBarTextColor"];
-            ((NavigationPage)MainNavigationContainer).BackgroundColor = (Color)Current.Resources["ActionBarDialogBackgroundColor"];         
+            MainNavigationContainer.BarBackgroundColor = (Color)Current.Resources["ActionBarBackgroundColor"];
+            MainNavigationContainer.BarTextColor = (Color)Current.Resources["ActionBarTextColor"];
+            MainNavigationContainer.BackgroundColor = (Color)Current.Resources["ActionBarDialogBackgroundColor"];         
         }       
 
         /// <summary>
