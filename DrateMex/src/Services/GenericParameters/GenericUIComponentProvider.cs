@@ -7,7 +7,6 @@ using System.Linq;
 using DrateMex.Resources.Localization;
 using DrateMex.Models;
 using static DrateMex.Classes.Util;
-using DeviceParameterCustomLabelEntryDto = DrateMex.Models.CustomDeviceParameterEditEntryDto;
 
 namespace DrateMex.Services.GenericParameters
 {
@@ -94,15 +93,15 @@ namespace DrateMex.Services.GenericParameters
         private zennetraGenericParameterControl GetEntryControl()
         {
             zennetraGenericParameterControl entryControl = new zennetraGenericParameterControl();
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraLabelTextForEntryProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Unit)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Offset)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(CustomDeviceParameterEditEntryDto.NewValue));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraLabelTextForEntryProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Unit)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(CustomDeviceParameterEditEntryDto.IsDirty));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Offset)));
             entryControl.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entryControl.HorizontalOptions = LayoutOptions.Fill;
             entryControl.zennetraControlType = UIComponent.ControlType.Entry;
@@ -119,17 +118,17 @@ namespace DrateMex.Services.GenericParameters
         private zennetraGenericParameterControl GetEntryControlWithRange()
         {
             zennetraGenericParameterControl entryControl = new zennetraGenericParameterControl();
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraLabelTextForEntryProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraMinTextProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.MinValue)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraMaxTextProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.MaxValue)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Unit)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
-            entryControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Offset)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(CustomDeviceParameterEditEntryDto.NewValue));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraLabelTextForEntryProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraMinTextProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.MinValue)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraMaxTextProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.MaxValue)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Unit)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(CustomDeviceParameterEditEntryDto.IsDirty));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
+            entryControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Offset)));
             entryControl.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             entryControl.HorizontalOptions = LayoutOptions.Fill;
             entryControl.zennetraOKButtonText = cmnLocalization.pvrResource.CmnDlgOK;
@@ -154,19 +153,19 @@ namespace DrateMex.Services.GenericParameters
 
             pickerControl.zennetraBindingText = nameof(ModelForPicker.Value);
             pickerControl.zennetraActualItemName = nameof(ModelForPicker.Key);
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Description)));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Unit)));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
-            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Offset)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(CustomDeviceParameterEditEntryDto.NewValue));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Description)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraIsValueChangedProperty, nameof(CustomDeviceParameterEditEntryDto.IsDirty));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Unit)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
+            pickerControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Offset)));
 
             if (hasRange)
             {
-                pickerControl.SetBinding(zennetraGenericParameterControl.zennetraMinTextProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.MinValue)));
-                pickerControl.SetBinding(zennetraGenericParameterControl.zennetraMaxTextProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.MaxValue)));
+                pickerControl.SetBinding(zennetraGenericParameterControl.zennetraMinTextProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.MinValue)));
+                pickerControl.SetBinding(zennetraGenericParameterControl.zennetraMaxTextProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.MaxValue)));
             }
 
             pickerControl.zennetraShowFreeInput = showFreeInput;
@@ -210,10 +209,10 @@ namespace DrateMex.Services.GenericParameters
         {
             zennetraGenericParameterControl buttonControl = new zennetraGenericParameterControl();
             buttonControl.zennetraControlType = UIComponent.ControlType.Button;
-            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Value)));
-            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            buttonControl.SetBinding(zennetraGenericParameterControl.ActionCommandProperty, nameof(DeviceParameterCustomLabelEntryDto.SystemCommand));
-            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraButtonCommandParameterProperty, nameof(DeviceParameterCustomLabelEntryDto.Instance));
+            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Value)));
+            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraSubTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            buttonControl.SetBinding(zennetraGenericParameterControl.ActionCommandProperty, nameof(CustomDeviceParameterEditEntryDto.SystemCommand));
+            buttonControl.SetBinding(zennetraGenericParameterControl.zennetraButtonCommandParameterProperty, nameof(CustomDeviceParameterEditEntryDto.Instance));
             buttonControl.zennetraSubTitleResetText = cmnLocalization.pvrResource.DlgResetFactoryConfirm;
             buttonControl.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             return buttonControl;
@@ -233,7 +232,7 @@ namespace DrateMex.Services.GenericParameters
             overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTitleProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.MenuName));
             overviewTile.SetBinding(zennetraParameterOverviewTile.TileClickCommandProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.OnClickedCommand));
             overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraTileClickCommandParameterProperty, nameof(Classes.ParameterizationConfiguration.ConfigurationStep.ID), BindingMode.OneWay);
-            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraIsValueChangedProperty, nameof(DeviceParameterCustomLabelEntryDto.IsDirty));
+            overviewTile.SetBinding(zennetraParameterOverviewTile.zennetraIsValueChangedProperty, nameof(CustomDeviceParameterEditEntryDto.IsDirty));
 
             if (commands != null)
             {
@@ -262,17 +261,17 @@ namespace DrateMex.Services.GenericParameters
                 readOnlyControl.zennetraActualItemName = nameof(ModelForPicker.Key);
                 if ((itemSource as List<ComboboxStringEntryDto>).Any(a => a.Selected))
                 {
-                    readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
+                    readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraSelectedActualItemProperty, nameof(CustomDeviceParameterEditEntryDto.NewValue));
                 }
             }
             readOnlyControl.zennetraControlType = UIComponent.ControlType.ReadOnly;
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Name)));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(DeviceParameterCustomLabelEntryDto.NewValue));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.ConversationRule.Offset)));
-            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto), nameof(DeviceParameterCustomLabelEntryDto.DeviceParameterDto.Unit)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraTitleProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Name)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraEntryTextProperty, nameof(CustomDeviceParameterEditEntryDto.NewValue));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraDataTypeProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.DeviceParameter.DataType)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraDisplayFormatProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.DisplayFormat)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraGradientProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Gradient)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraOffsetProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.ConversationRule.Offset)));
+            readOnlyControl.SetBinding(zennetraGenericParameterControl.zennetraUnitProperty, GetReferencePath(nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto), nameof(CustomDeviceParameterEditEntryDto.DeviceParameterDto.Unit)));
             readOnlyControl.zennetraCurrentLocale = cmnLocalization.pvrResource.Culture.TwoLetterISOLanguageName;
             return readOnlyControl;
         }
