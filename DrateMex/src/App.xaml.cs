@@ -100,9 +100,9 @@ namespace DrateMex
         {
             try
             {
-                // The mock client is initialized only when UseMock is true (mock mode kept from
-                // before this App). It runs on the thread pool, so the constructor is not blocked,
-                // and the IsClientInitialized check avoids a second initialization.
+                // The mock client is initialized only when UseMock is true. It runs on the thread
+                // pool, so the constructor is not blocked, and the IsClientInitialized check avoids
+                // a second initialization.
                 if (CrossBluetooth.UseMock)
                 {
                     Task.Run(() =>
