@@ -9,14 +9,14 @@ namespace DrateMex.Controls.SelectableButtons
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-           bool  action =(bool) value;
+           bool  isSelected =(bool) value;
            var param=(string)parameter;
             switch (param)
             {
                 case "SelectionIndicator":
-                    return action ? Color.FromHex("#FFFFFF") : Util.GetColor("ButtonUnselectedBgColor");              
+                    return isSelected ? Color.FromHex("#FFFFFF") : Util.GetColor("ButtonUnselectedBgColor");              
                 case "Background":
-                    return action? Util.GetColor("ButtonSelectedBgColor"):Util.GetColor("ButtonUnselectedBgColor") ;                                 
+                    return isSelected? Util.GetColor("ButtonSelectedBgColor"):Util.GetColor("ButtonUnselectedBgColor") ;                                 
                 default:
                     return Color.Transparent;
                     
