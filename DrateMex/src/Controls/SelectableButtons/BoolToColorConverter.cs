@@ -10,8 +10,7 @@ namespace DrateMex.Controls.SelectableButtons
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
            bool  isSelected =(bool) value;
-           var param=(string)parameter;
-            switch (param)
+            switch ((string)parameter)
             {
                 case "SelectionIndicator":
                     return isSelected ? Color.FromHex("#FFFFFF") : Util.GetColor("ButtonUnselectedBgColor");              
