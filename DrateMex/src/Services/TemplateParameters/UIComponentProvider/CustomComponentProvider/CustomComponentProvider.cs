@@ -1045,7 +1045,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
 
         public UIComponent.zennetraBlinkParameterControl GetBlinkParameterControl(CustomControlDto customControlDto)// the button group and its title in one control
         {
-            UIComponent.zennetraBlinkParameterControl comboControl = new UIComponent.zennetraBlinkParameterControl();
+            UIComponent.zennetraBlinkParameterControl blinkControl = new UIComponent.zennetraBlinkParameterControl();
             if (customControlDto != null)
             {
                 if (string.IsNullOrEmpty(customControlDto.ControlType) || !customControlDto.ControlType.Equals("multipleCommandButton"))
@@ -1061,7 +1061,7 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                         {
                             foreach (string bindingProperty in parameterDto.BindingProperties)// List will have property like OffsetValue,ChartType,PointStyle etc so we are going to create a binding with the field using this
                             {
-                                PropertyInfo[] properties = comboControl.GetType().GetProperties();
+                                PropertyInfo[] properties = blinkControl.GetType().GetProperties();
 
                                 foreach (PropertyInfo info in properties)
                                 {
@@ -1070,22 +1070,22 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                                         switch (bindingProperty)// it will set all the binding for all controls   for this area including Q1 and Q2(saturation and voltage property)
                                         {
                                             case "BlinkStartCommand":
-                                                comboControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStartCommandProperty,
+                                                blinkControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStartCommandProperty,
                                                     string.Format("ParameterDtos[{0}].ReferencedDataModel.SystemCommand", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "BlinkStartCommandParameter":
-                                                comboControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStartCommandParameterProperty,
+                                                blinkControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStartCommandParameterProperty,
                                                                string.Format("ParameterDtos[{0}].ReferencedDataModel.Instance", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "zennetraTitle":
-                                                comboControl.zennetraTitle = "Blink function";
+                                                blinkControl.zennetraTitle = "Blink function";
                                                 break;
                                             case "BlinkStopCommand":
-                                                comboControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStopCommandProperty,
+                                                blinkControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStopCommandProperty,
                                                              string.Format("ParameterDtos[{0}].ReferencedDataModel.SystemCommand", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
                                             case "BlinkStopCommandParameter":
-                                                comboControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStopCommandParameterProperty,
+                                                blinkControl.SetBinding(UIComponent.zennetraBlinkParameterControl.BlinkStopCommandParameterProperty,
                                                               string.Format("ParameterDtos[{0}].ReferencedDataModel.Instance", customControlDto.ParameterDtos.IndexOf(parameterDto)));
                                                 break;
 
@@ -1098,9 +1098,9 @@ namespace DrateMex.Services.TemplateParameters.UIComponentProvider.CustomCompone
                         }
                     }
                 }
-                comboControl.BindingContext = customControlDto;
+                blinkControl.BindingContext = customControlDto;
             }
-            return comboControl;
+            return blinkControl;
         }
     }
 }
