@@ -57,7 +57,7 @@ namespace UIComponent
         {
             get
             {
-                return (object)GetValue(BlinkStartCommandParameterProperty);
+                return GetValue(BlinkStartCommandParameterProperty);
             }
             set
             {
@@ -80,7 +80,7 @@ namespace UIComponent
         {
             get
             {
-                return (object)GetValue(BlinkStopCommandParameterProperty);
+                return GetValue(BlinkStopCommandParameterProperty);
             }
             set
             {

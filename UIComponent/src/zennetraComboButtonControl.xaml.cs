@@ -73,7 +73,7 @@ namespace UIComponent
             typeof(object), typeof(zennetraComboButtonControl), null, BindingMode.TwoWay);
         public object zennetraButtonCommandParameter
         {
-            get { return (object)GetValue(zennetraButtonCommandParameterProperty); }
+            get { return GetValue(zennetraButtonCommandParameterProperty); }
             set { SetValue(zennetraButtonCommandParameterProperty, value); }
         }
         //------ Set these properties from the parent view --------

@@ -32,7 +32,7 @@ namespace UIComponent.Shared.LR
                 "XMaxValue",
                 typeof(int),
                 typeof(zennetraLRProcessValueGraph),
-                defaultValue: (int)60, BindingMode.TwoWay);
+                defaultValue: 60, BindingMode.TwoWay);
 
 
 

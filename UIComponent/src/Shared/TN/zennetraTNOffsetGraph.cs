@@ -71,7 +71,7 @@ namespace UIComponent.Shared.TN
             Widthofbar = info.Width - widthbarOffset;
             WidthForUse = Widthofbar + WidthForUseOffset;
             var Height = info.Height - heightOffset;
-            var WidthForEachValue = (float)(Widthofbar) / XMaxValue;
+            var WidthForEachValue = Widthofbar / XMaxValue;
 
             HeightForEachValue = (float)(Height - heightOffset) / (float)TNYMaxValue;
             canvas.Clear();
@@ -278,7 +278,7 @@ namespace UIComponent.Shared.TN
                "OffsetcoFValue",                     // Name of the Property
                typeof(double),                           // Type of the Property
                typeof(zennetraTNOffsetGraph),       // TypeOfTheComponentInAny its derivatives classes
-               (double)0.00, BindingMode.TwoWay);         // default Value and default Binding Type 
+               0.00, BindingMode.TwoWay);         // default Value and default Binding Type 
         #endregion
 
     }
