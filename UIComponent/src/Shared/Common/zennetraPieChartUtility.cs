@@ -287,7 +287,7 @@ namespace UIComponent.Shared.Common
         {
             mPointerPosition = angle;
             calculateProgressDegrees();
-            mProgress = (int)Math.Round(((float)mMax * mProgressDegrees / mTotalCircleDegrees));
+            mProgress = (int)Math.Round((mMax * mProgressDegrees / mTotalCircleDegrees));
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace UIComponent.Shared.Common
         /// </summary>
         protected void calculatePointerAngle()
         {
-            var progressPercent = mProgress / (float)mMax;
+            var progressPercent = mProgress / mMax;
             mPointerPosition = (progressPercent * mTotalCircleDegrees) + mStartAngle;
             mPointerPosition %= 360;
         }

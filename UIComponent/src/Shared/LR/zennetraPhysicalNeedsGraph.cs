@@ -140,7 +140,7 @@ namespace UIComponent.Shared.LR
             Widthofbar = info.Width - widthbarOffset;
             WidthForUse = Widthofbar + WidthForUseOffset;
             float HeightofBar = info.Height - heightOffset;
-            float WidthForEachValue = (float)Widthofbar / (float)XMaxValue;
+            float WidthForEachValue = Widthofbar / (float)XMaxValue;
             HeightForEachValue = (HeightofBar - heightOffset) / (float)LRYMaxValue;
             canvas.Clear();
             if (WidthForEachValue <= 0) return;

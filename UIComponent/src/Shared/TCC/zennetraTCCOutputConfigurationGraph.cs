@@ -17,7 +17,7 @@ namespace UIComponent.Shared.TCC
             WidthForUse = Widthofbar + WidthForUseOffset;
             var height = info.Height - heightOffset; 
             var offsetOfX = offsetForWidth;
-            var step = (float)Widthofbar / XMaxValue;
+            var step = Widthofbar / XMaxValue;
             HeightForEachValue = (height - heightOffset) / (float)TCCYMaxValue;
             var xSpan = (float)CCLValue - (float)CCLLowValue;
             canvas.Clear();

@@ -13,7 +13,7 @@ namespace UIComponent.Shared.TCC
             Widthofbar = info.Width - widthbarOffset;
             WidthForUse = Widthofbar + WidthForUseOffset;
             var height = info.Height - heightOffset;
-            var step = (float)Widthofbar / XMaxValue;
+            var step = Widthofbar / XMaxValue;
             HeightForEachValue = (height - heightOffset) / (float)TCCYMaxValue;
             var xSpan = (float)CCLValue - (float)CCLLowValue;
             canvas.Clear();

@@ -363,8 +363,8 @@ namespace UIComponent.Shared.TN
             if (cosine_points.Count == 0)
             {
                 float centerOffset = OffsetForLine;
-                float originx = (float)Widthofbar / 2 - centerOffset;
-                float endx = (float)Widthofbar / 2;
+                float originx = Widthofbar / 2 - centerOffset;
+                float endx = Widthofbar / 2;
                 float heightForUse = (float)(((YMaxValue - 1) * HeightForEachValue) / 2);
                 float beam = originx + endx;
                 float plus = originx + XStartOffset;
@@ -394,8 +394,8 @@ namespace UIComponent.Shared.TN
             float centerOffset = OffsetForLine;
             float heightOffset = CosineGraphHeightOffset;
             float heightForUseSubtraction = (float)((ASPValue > AEPValue) ? ((ASPValue - AEPValue) * HeightForEachValue) / 2 : ((AEPValue - ASPValue) * HeightForEachValue) / 2);
-            float originx = (float)Widthofbar / 2 - centerOffset;
-            float endx = (float)Widthofbar / 2;
+            float originx = Widthofbar / 2 - centerOffset;
+            float endx = Widthofbar / 2;
             float beam = originx + endx;
             float upperwidthheightOffset = (float)(axisvalue - AEPValue) * HeightForEachValue + heightOffset;
             float plus = originx + 95f;

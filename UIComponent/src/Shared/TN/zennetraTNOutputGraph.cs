@@ -199,7 +199,7 @@ namespace UIComponent.Shared.TN
 			WidthForUse = Widthofbar + WidthForUseOffset;
 			float height = info.Height - heightOffset;
 
-			float WidthForEachValue = (float)Widthofbar / XMaxValue;
+			float WidthForEachValue = Widthofbar / XMaxValue;
 			HeightForEachValue = (float)(((float)height - heightOffset) / YMaxValue);
 			canvas.Clear();
 			if (WidthForEachValue <= 0) return;
