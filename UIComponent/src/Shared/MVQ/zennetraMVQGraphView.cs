@@ -93,12 +93,12 @@ namespace UIComponent.Shared.MVQ
                             // from -150.
                             if (data.StartAngle < 180 && data.StartAngle + data.SweepAngle > 180)
                             {
-                                float forstonumber = 180 - data.StartAngle;
+                                float forFirstCoordinate = 180 - data.StartAngle;
 
-                                float forSecondCoordinate = data.SweepAngle - forstonumber;
+                                float forSecondCoordinate = data.SweepAngle - forFirstCoordinate;
                                 canvas.DrawRect(100,
                                     zennetraUtility.GetCordinateForAngle(180) * heightForEachValue + 50,
-                                    info.Width - widthToBefilled, forstonumber * heightForEachValue, paint);
+                                    info.Width - widthToBefilled, forFirstCoordinate * heightForEachValue, paint);
                                 canvas.DrawRect(100,
                                     zennetraUtility.GetCordinateForAngle((-180 + forSecondCoordinate)) *
                                     heightForEachValue + 50, info.Width - widthToBefilled,
