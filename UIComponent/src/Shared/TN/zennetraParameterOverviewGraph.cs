@@ -267,7 +267,7 @@ namespace UIComponent.Shared.TN
             drawingPath1.MoveTo(origin);
             drawingPath1.LineTo(Widthofbar, Height);
             canvas.DrawPath(drawingPath1, paint);
-            canvas.DrawPoints(SKPointMode.Points, btnDraw_Click(Widthofbar, Height).ToArray(), paint);
+            canvas.DrawPoints(SKPointMode.Points, GetCosinePoints(Widthofbar, Height).ToArray(), paint);
             paint.Dispose();
             drawingPath.Dispose();
             drawingPath1.Dispose();
@@ -299,7 +299,7 @@ namespace UIComponent.Shared.TN
             }
         }
 
-        private List<SKPoint> btnDraw_Click(float width, float height)
+        private List<SKPoint> GetCosinePoints(float width, float height)
         {
             float HighLimit = (float)XAxisHighLimit;
             float xOffSet = Widthofbar / 2 - 25;

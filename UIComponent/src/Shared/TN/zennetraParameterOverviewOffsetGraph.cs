@@ -105,10 +105,10 @@ namespace UIComponent.Shared.TN
 
         private List<SKPoint> GetArcPoints(bool isOffsetLine)
         {
-            return btnDraw_Click(isOffsetLine);
+            return GetCosinePoints(isOffsetLine);
         }
 
-        private List<SKPoint> btnDraw_Click(bool isOffsetLine)
+        private List<SKPoint> GetCosinePoints(bool isOffsetLine)
         {
             float HighLimit = (float)XAxisHighLimit - GapInXAxis;
             float LowLimit = (float)XAxisLowLimit + GapInXAxis;

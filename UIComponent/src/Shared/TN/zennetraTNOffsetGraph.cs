@@ -213,12 +213,12 @@ namespace UIComponent.Shared.TN
         /// <returns>The points</returns>
         private List<SKPoint> GetArcPoints(bool isOffsetLine)
         {
-            return btnDraw_Click(isOffsetLine);
+            return GetCosinePoints(isOffsetLine);
         }
 
         /// <summary>Calculates the cosine curve points</summary>
         /// <param name="isOffsetLine">Whether the curve is shifted by the offset value</param>
-        private List<SKPoint> btnDraw_Click(bool isOffsetLine)
+        private List<SKPoint> GetCosinePoints(bool isOffsetLine)
         {
             float h, l;
             h = TNXAxisHighLimit - 10;

@@ -573,7 +573,7 @@ namespace UIComponent.Shared.TN
 		{
 			if ((ASPValue == 0 && AEPValue == 0) || (ASPValue == 32 && AEPValue == 32))
 			{
-				return btnDraw_Click(width, height);
+				return GetCosinePoints(width, height);
 			}
 			else
 			{
@@ -581,7 +581,7 @@ namespace UIComponent.Shared.TN
 			}
 		}
 
-		List<SKPoint> btnDraw_Click(float width, float height)
+		List<SKPoint> GetCosinePoints(float width, float height)
 		{
 			cosine_points.Clear();
 			if (cosine_points.Count == 0)
