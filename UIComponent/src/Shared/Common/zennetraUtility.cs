@@ -247,8 +247,7 @@ namespace UIComponent.Shared.Common
         {
             // Mirrors an angle across the vertical axis and wraps it into 0 to 360: 90 stays 90, 0
             // becomes 180, and 200 becomes 540 - 200 = 340.
-            float newangle = angle > 180 ? (540 - angle) : (180 - angle);
-            return newangle;
+            return angle > 180 ? (540 - angle) : (180 - angle);
         }
 
         /// <summary>

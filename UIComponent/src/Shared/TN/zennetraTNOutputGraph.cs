@@ -812,8 +812,7 @@ namespace UIComponent.Shared.TN
 		{
 			float YPoint = (e.Location.Y - OffsetXAxisText) / HeightForEachValue;
 
-			var finalValue = double.Parse(ConvertBack(AxisHighValue - YPoint > AxisHighValue ? AxisHighValue : AxisHighValue - YPoint).ToString("0"));
-			return finalValue;
+			return double.Parse(ConvertBack(AxisHighValue - YPoint > AxisHighValue ? AxisHighValue : AxisHighValue - YPoint).ToString("0"));
 		}
 
 		void SetPressEvent(SKTouchEventArgs e, float lowval, float highval, double AxisHighValue, double currentHigh, double currentLow)
