@@ -18,7 +18,7 @@ namespace UIComponent.Android
     {
         protected override global::Android.Views.View GetCellCore(Cell item, global::Android.Views.View convertView, ViewGroup parent, Context context)
         {
-            var context1 = base.GetCellCore(item, convertView, parent, context);
+            var cellView = base.GetCellCore(item, convertView, parent, context);
             var listview = parent as global::Android.Widget.ListView;
             if(listview != null)
             {
@@ -26,7 +26,7 @@ namespace UIComponent.Android
                 listview.CacheColorHint = ((Color)Application.Current.Resources["SelectedItemBg"]).ToAndroid();
             }
             // The cell view itself is returned unchanged.
-            return context1;
+            return cellView;
         }
     }
 }
