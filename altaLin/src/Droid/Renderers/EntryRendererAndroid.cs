@@ -119,9 +119,9 @@ namespace altaLin.Droid.Renderers
                 }
                 else
                 {
-                    IntPtr intPtr1 = Android.Runtime.JNIEnv.FindClass(typeof(TextView));
-                    IntPtr intPtr2 = Android.Runtime.JNIEnv.GetFieldID(intPtr1, "mCursorDrawableRes", "I");
-                    Android.Runtime.JNIEnv.SetField(Control.Handle, intPtr2, Resource.Drawable.CursorColor);
+                    IntPtr textViewClass = Android.Runtime.JNIEnv.FindClass(typeof(TextView));
+                    IntPtr cursorDrawableResField = Android.Runtime.JNIEnv.GetFieldID(textViewClass, "mCursorDrawableRes", "I");
+                    Android.Runtime.JNIEnv.SetField(Control.Handle, cursorDrawableResField, Resource.Drawable.CursorColor);
                 }
 
                 UpdateBottomLine();
