@@ -48,12 +48,12 @@ namespace altaLin.Droid.Renderers
             {
                 if (tabLayout.GetChildAt(i) is ViewGroup)
                 {
-                    ViewGroup viewGroup1 = (ViewGroup)tabLayout.GetChildAt(i);
-                    for (int j = 0; j < viewGroup1.ChildCount; ++j)
+                    ViewGroup tabChild = (ViewGroup)tabLayout.GetChildAt(i);
+                    for (int j = 0; j < tabChild.ChildCount; ++j)
                     {
-                        if (viewGroup1.GetChildAt(j) is LinearLayout)
+                        if (tabChild.GetChildAt(j) is LinearLayout)
                         {
-                            LinearLayout linearLayout = (LinearLayout)viewGroup1.GetChildAt(j);
+                            LinearLayout linearLayout = (LinearLayout)tabChild.GetChildAt(j);
                             for (int k = 0; k < linearLayout.ChildCount; ++k)
                             {
                                 if (linearLayout.GetChildAt(k) is TextView)
