@@ -140,10 +140,10 @@ namespace UIComponent.Shared.TCC
 
             var info = args.Info;
             var canvas = args.Surface.Canvas;
-            var screenwith = info.Width - 150;
-            var screenheight = info.Height - 50;
+            var screenwith = info.Width - WidthOffset;
+            var screenheight = info.Height - HeightOffset;
             WidthForEachValue = screenwith / (float)XMaxValue;
-            HeightForEachValue = (screenheight - 50) / (float)YMaxValue;
+            HeightForEachValue = (screenheight - PaddingHight) / (float)YMaxValue;
             SKPaint ThreesholdPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,

@@ -247,7 +247,7 @@ namespace UIComponent.Shared.TN
             SKSurface surface = args.Surface;
             var canvas = surface.Canvas;
 
-            Widthofbar = info.Width - (50);
+            Widthofbar = info.Width - WidthOffset;
             int Height = info.Height;
             HeightForEachValue = ((float)Height / (float)(YMaxValue));
             canvas.Clear();

@@ -182,10 +182,10 @@ namespace UIComponent.Shared.TN
                 SKImageInfo info = args.Info;
                 SKSurface surface = args.Surface;
                 SKCanvas canvas = surface.Canvas;
-                int width = info.Width - (150);
-                int height = info.Height - (50);
+                int width = info.Width - WidthOffset;
+                int height = info.Height - HeightOffset;
                 WidthForEachValue = (float)width / (float)XMaxValue;
-                HeightForEachValue = (height - (50)) / (float)YMaxValue;
+                HeightForEachValue = (height - PaddingHight) / (float)YMaxValue;
 
                 canvas.Clear();
 
