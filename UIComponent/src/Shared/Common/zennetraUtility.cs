@@ -97,18 +97,18 @@ namespace UIComponent.Shared.Common
         /// </summary>
         public static float GetAngleWithoutRounding(float currentangle)
         {
-            string Gstart;
-            string Gend;
+            string integerPart;
+            string firstDecimal;
             string pointerCurrentAngle = currentangle.ToString(CultureInfo.InvariantCulture);
             if (pointerCurrentAngle.Contains(".") && !pointerCurrentAngle.Contains("E"))
             {
-                Gstart = pointerCurrentAngle.Split('.')[0];
-                var pointerEndAngle = pointerCurrentAngle.Split('.')[1];
-                if (pointerEndAngle.Length > 1)
-                    Gend = pointerEndAngle.ToArray()[0].ToString();
+                integerPart = pointerCurrentAngle.Split('.')[0];
+                var decimalDigits = pointerCurrentAngle.Split('.')[1];
+                if (decimalDigits.Length > 1)
+                    firstDecimal = decimalDigits.ToArray()[0].ToString();
                 else
-                    Gend = pointerEndAngle;
-                var Pointerangle = Gstart + "." + Gend;
+                    firstDecimal = decimalDigits;
+                var Pointerangle = integerPart + "." + firstDecimal;
                 return float.Parse(Pointerangle, CultureInfo.InvariantCulture);
             }
 
