@@ -178,9 +178,9 @@ namespace UIComponent.Shared.LR
         {
             try
             {
-                foreach (var gm in GraphPoints.OrderByDescending(a => a.XValue).ToList())
+                foreach (var item in GraphPoints.OrderByDescending(a => a.XValue).ToList())
                 {
-                    gm.XValue = gm.XValue - 1;
+                    item.XValue = item.XValue - 1;
                 }
                 GraphPoints = GraphPoints.Where(a => a.XValue >= 0).ToList();
 

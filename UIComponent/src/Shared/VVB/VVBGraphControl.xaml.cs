@@ -224,9 +224,9 @@ namespace UIComponent.Shared.VVB
         {
             try
             {
-                foreach (var od in LeftGraphPoints.OrderByDescending(a => a.XValue).ToList())
+                foreach (var item in LeftGraphPoints.OrderByDescending(a => a.XValue).ToList())
                 {
-                    od.XValue -= 1;
+                    item.XValue -= 1;
                 }
                 LeftGraphPoints = LeftGraphPoints.Where(a => a.XValue >= 0).ToList();
                 if (chartitem.YValue <= LeftGraphYAxisHighLimit && chartitem.YValue >= LeftGraphYAxisLowLimit)
@@ -266,9 +266,9 @@ namespace UIComponent.Shared.VVB
         {
             try
             {
-                foreach (var od in RightGraphPoints.OrderByDescending(a => a.XValue).ToList())
+                foreach (var item in RightGraphPoints.OrderByDescending(a => a.XValue).ToList())
                 {
-                    od.XValue -= 1;
+                    item.XValue -= 1;
                 }
                 RightGraphPoints = RightGraphPoints.Where(a => a.XValue >= 0).ToList();
                 if (chartitem.YValue <= RightGraphYAxisHighLimit && chartitem.YValue >= RightGraphYAxisLowLimit)
