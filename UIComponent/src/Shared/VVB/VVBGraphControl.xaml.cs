@@ -335,13 +335,13 @@ namespace UIComponent.Shared.VVB
             else
             {
                 shapePaint.Color = Color.FromHex("#7CA8E1").ToSKColor();
-                var lx1 = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOSwitchPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, lx1, (float)(info.Width - 50), lx1, shapePaint);
-                var lx2 = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOResetPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, lx2, (float)(info.Width - 50), lx2, shapePaint);
+                var leftFnoSwitchY = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOSwitchPointValue) * LeftGraphHeightForEachValue + HeightOffset;
+                canvas.DrawLine(PaddingWidth, leftFnoSwitchY, (float)(info.Width - 50), leftFnoSwitchY, shapePaint);
+                var leftFnoResetY = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOResetPointValue) * LeftGraphHeightForEachValue + HeightOffset;
+                canvas.DrawLine(PaddingWidth, leftFnoResetY, (float)(info.Width - 50), leftFnoResetY, shapePaint);
                 shapePaint.Style = SKPaintStyle.Fill;
                 shapePaint.Color = Color.FromHex("#ABECFF").ToSKColor();
-                canvas.DrawRect(PaddingWidth, lx2, info.Width - WidthOffset, lx1 - lx2, shapePaint);
+                canvas.DrawRect(PaddingWidth, leftFnoResetY, info.Width - WidthOffset, leftFnoSwitchY - leftFnoResetY, shapePaint);
             }
 
             //Right
@@ -352,13 +352,13 @@ namespace UIComponent.Shared.VVB
             else
             {
                 shapePaint.Color = Color.FromHex("#7CA8E1").ToSKColor();
-                var rx1 = (float)(RightGraphYAxisHighLimit - RightGraphFNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, rx1, (float)(info.Width - 50), rx1, shapePaint);
-                var rx2 = (float)(RightGraphYAxisHighLimit - RightGraphFNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, rx2, (float)(info.Width - 50), rx2, shapePaint);
+                var rightFnoSwitchY = (float)(RightGraphYAxisHighLimit - RightGraphFNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
+                canvas.DrawLine(PaddingWidth, rightFnoSwitchY, (float)(info.Width - 50), rightFnoSwitchY, shapePaint);
+                var rightFnoResetY = (float)(RightGraphYAxisHighLimit - RightGraphFNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
+                canvas.DrawLine(PaddingWidth, rightFnoResetY, (float)(info.Width - 50), rightFnoResetY, shapePaint);
                 shapePaint.Style = SKPaintStyle.Fill;
                 shapePaint.Color = Color.FromHex("#ABECFF").ToSKColor();
-                canvas.DrawRect(PaddingWidth, rx2, info.Width - WidthOffset, rx1 - rx2, shapePaint);
+                canvas.DrawRect(PaddingWidth, rightFnoResetY, info.Width - WidthOffset, rightFnoSwitchY - rightFnoResetY, shapePaint);
             }
             shapePaint.Style = SKPaintStyle.Stroke;
             shapePaint.Color = Color.FromHex("#A343CA").ToSKColor();
@@ -377,8 +377,8 @@ namespace UIComponent.Shared.VVB
             if (LeftGraphHNOSwitchIndex.Count > 0)
             {
                 SKPath skpath = new SKPath();
-                var ltemp = LeftGraphHNOSwitchIndex.ElementAt(0);
-                skpath.MoveTo(((int)ltemp.Key) * WidthForEachValue + PaddingWidth, lineY1 * LeftGraphHeightForEachValue + HeightOffset);
+                var firstSwitch = LeftGraphHNOSwitchIndex.ElementAt(0);
+                skpath.MoveTo(((int)firstSwitch.Key) * WidthForEachValue + PaddingWidth, lineY1 * LeftGraphHeightForEachValue + HeightOffset);
                 for (int t = 0; t < LeftGraphHNOSwitchIndex.Count; t++)
                 {
                     if (LeftGraphHNOSwitchIndex.ElementAt(t).Value != null)
@@ -412,22 +412,22 @@ namespace UIComponent.Shared.VVB
                 }
             }
             //Right
-            var rineY1 = (float)(RightGraphYAxisHighLimit - RightGraphHNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, rineY1, (float)(info.Width - 50), rineY1, shapePaint);
+            var rightLineY1 = (float)(RightGraphYAxisHighLimit - RightGraphHNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
+            canvas.DrawLine(PaddingWidth, rightLineY1, (float)(info.Width - 50), rightLineY1, shapePaint);
             if (RightGraphHNOSwitchIndex.Count > 0)
             {
                 SKPath skpath = new SKPath();
-                var ltemp = RightGraphHNOSwitchIndex.ElementAt(0);
-                skpath.MoveTo(((int)ltemp.Key) * WidthForEachValue + PaddingWidth, rineY1 * RightGraphHeightForEachValue + HeightOffset);
+                var firstSwitch = RightGraphHNOSwitchIndex.ElementAt(0);
+                skpath.MoveTo(((int)firstSwitch.Key) * WidthForEachValue + PaddingWidth, rightLineY1 * RightGraphHeightForEachValue + HeightOffset);
                 for (int t = 0; t < RightGraphHNOSwitchIndex.Count; t++)
                 {
                     if (RightGraphHNOSwitchIndex.ElementAt(t).Value != null)
                     {
-                        canvas.DrawLine((int)RightGraphHNOSwitchIndex.ElementAt(t).Value * WidthForEachValue + PaddingWidth, rineY1, (int)RightGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY1, SKPaint);
+                        canvas.DrawLine((int)RightGraphHNOSwitchIndex.ElementAt(t).Value * WidthForEachValue + PaddingWidth, rightLineY1, (int)RightGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rightLineY1, SKPaint);
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, rineY1, (int)RightGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY1, SKPaint);
+                        canvas.DrawLine(info.Width - 50, rightLineY1, (int)RightGraphHNOSwitchIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rightLineY1, SKPaint);
                     }
                 }
                 skpath.Dispose();
@@ -435,19 +435,19 @@ namespace UIComponent.Shared.VVB
             shapePaint.PathEffect.Dispose();
             shapePaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
             //Right
-            var rineY2 = (float)(RightGraphYAxisHighLimit - RightGraphHNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, rineY2, (float)(info.Width - 50), rineY2, shapePaint);
+            var rightLineY2 = (float)(RightGraphYAxisHighLimit - RightGraphHNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
+            canvas.DrawLine(PaddingWidth, rightLineY2, (float)(info.Width - 50), rightLineY2, shapePaint);
             if (RightGraphHNOResetIndex.Count > 0)
             {
                 for (int t = 0; t < RightGraphHNOResetIndex.Count; t++)
                 {
                     if (RightGraphHNOResetIndex.ElementAt(t).Value != null)
                     {
-                        canvas.DrawLine((int)RightGraphHNOResetIndex.ElementAt(t).Value * WidthForEachValue + PaddingWidth, rineY2, (int)RightGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY2, SKPaint);
+                        canvas.DrawLine((int)RightGraphHNOResetIndex.ElementAt(t).Value * WidthForEachValue + PaddingWidth, rightLineY2, (int)RightGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rightLineY2, SKPaint);
                     }
                     else
                     {
-                        canvas.DrawLine(info.Width - 50, rineY2, (int)RightGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rineY2, SKPaint);
+                        canvas.DrawLine(info.Width - 50, rightLineY2, (int)RightGraphHNOResetIndex.ElementAt(t).Key * WidthForEachValue + PaddingWidth, rightLineY2, SKPaint);
                     }
                 }
             }
