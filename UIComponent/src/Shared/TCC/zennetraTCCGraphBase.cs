@@ -174,15 +174,15 @@ namespace UIComponent.Shared.TCC
             float gap = (Widthofbar / 2) - i;
             float w = Widthofbar / 2;
             // ASP and AEP Current Diffrence
-            var dif = (float)(ASPValue > AEPValue ? (ASPValue - AEPValue) * HeightForEachValue / 2 : (AEPValue - ASPValue) * HeightForEachValue / 2);
-            float o = gap + w;
-            float off = (float)(highY - AEPValue) * HeightForEachValue + hight;
+            var amp = (float)(ASPValue > AEPValue ? (ASPValue - AEPValue) * HeightForEachValue / 2 : (AEPValue - ASPValue) * HeightForEachValue / 2);
+            float period = gap + w;
+            float baseShift = (float)(highY - AEPValue) * HeightForEachValue + hight;
             var offsetOfX = gap + 95;
             var points = new List<SKPoint>();
             for (float x = -gap; x <= w; x++)
             {
                 // Calculate the Y as a cosine using the ASP and AEP
-                double y = Math.Cos(x * 2 * Math.PI * 1 / o) * (-dif) + (dif) + off;
+                double y = Math.Cos(x * 2 * Math.PI * 1 / period) * (-amp) + (amp) + baseShift;
                 points.Add(new SKPoint(x + offsetOfX, (float)y));
             }
             return points;
