@@ -241,14 +241,14 @@ namespace UIComponent.Shared.TN
             float period = rightXpoint + LeftXpoint;
             float baseShift = (float)((max - h) * HeightForEachValue) + CosineGraphHeightOffset;
 
-            float Yshift = rightXpoint + 95;
+            float xShift = rightXpoint + 95;
 
             var c = new List<SKPoint>();
 
             for (float x = -rightXpoint; x <= LeftXpoint; x++)
             {
                 double y = ((double)Math.Cos(2 * x * Math.PI / period) * -amp + amp + baseShift);
-                c.Add(new SKPoint((x + Yshift), (float)y));
+                c.Add(new SKPoint((x + xShift), (float)y));
             }
             return c;
         }
