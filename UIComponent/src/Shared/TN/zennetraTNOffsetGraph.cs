@@ -89,7 +89,7 @@ namespace UIComponent.Shared.TN
             AxisPheripherypaint.Style = SKPaintStyle.Stroke;
             AxisPheripherypaint.StrokeWidth = 3;
 
-            int a = 0;
+            int xCount = 0;
             var BtmLeftCornerPoint = new SKPoint(offsetForWidth, Height);
             var path1 = new SKPath();
             path1.MoveTo(BtmLeftCornerPoint);
@@ -113,23 +113,23 @@ namespace UIComponent.Shared.TN
 
             for (float i = offsetForWidth; i < WidthForUse; i += WidthForEachValue)
             {
-                if (a <= XMaxValue && a % GapInXAxis == 0)
+                if (xCount <= XMaxValue && xCount % GapInXAxis == 0)
                 {
                     canvas.DrawLine(i, heightOffset, i, Height, paint);
-                    canvas.DrawText((XMaxValue - a).ToString(), i, (args.Info.Height - GapInYAxis), TextPaint);
+                    canvas.DrawText((XMaxValue - xCount).ToString(), i, (args.Info.Height - GapInYAxis), TextPaint);
                 }
-                a++;
+                xCount++;
             }
-            int b = 0;
+            int yCount = 0;
 
             for (float j = heightOffset; j < Height; j += HeightForEachValue)
             {
-                if (b <= TNYMaxValue && b % GapInYAxis == 0)
+                if (yCount <= TNYMaxValue && yCount % GapInYAxis == 0)
                 {
                     canvas.DrawLine(offsetForWidth, j, WidthForUse, j, paint);
-                    canvas.DrawText(ToFormatedDisplay(TNXAxisHighLimit - b), 20, j, TextPaint);
+                    canvas.DrawText(ToFormatedDisplay(TNXAxisHighLimit - yCount), 20, j, TextPaint);
                 }
-                b++;
+                yCount++;
             }
 
             var points = GetArcPoints(false).ToArray();
@@ -243,14 +243,14 @@ namespace UIComponent.Shared.TN
 
             float xShift = rightXpoint + 95;
 
-            var c = new List<SKPoint>();
+            var points = new List<SKPoint>();
 
             for (float x = -rightXpoint; x <= LeftXpoint; x++)
             {
                 double y = ((double)Math.Cos(2 * x * Math.PI / period) * -amp + amp + baseShift);
-                c.Add(new SKPoint((x + xShift), (float)y));
+                points.Add(new SKPoint((x + xShift), (float)y));
             }
-            return c;
+            return points;
         }
         #endregion ' Private Method '
 
