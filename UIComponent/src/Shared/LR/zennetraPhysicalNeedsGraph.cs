@@ -313,13 +313,13 @@ namespace UIComponent.Shared.LR
             float heightForCosinePosition = (float)(canvasHeight - length) * HeightForEachValue + CosineGraphHeightOffset;
             float xfinal = widthForGraph + 95;
 
-            List<SKPoint> l = new List<SKPoint>();
+            List<SKPoint> points = new List<SKPoint>();
             for (float i = -widthForGraph; i <= WidthforSineCurve; i = i + 1)
             {
                 double y = Math.Cos(2 * i * Math.PI / cosFinalWidth) * (-heightForCosine) + heightForCosine + heightForCosinePosition;
-                l.Add(new SKPoint(i + xfinal, (float)y));
+                points.Add(new SKPoint(i + xfinal, (float)y));
             }
-            return l;
+            return points;
         }
         #endregion
         #region Move the Leg Length Line & Get Value
