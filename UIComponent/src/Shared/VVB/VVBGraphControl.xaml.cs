@@ -527,8 +527,8 @@ namespace UIComponent.Shared.VVB
             {
                 var skpath = new SKPath();
 
-                var s = LeftGraphPoints[0];
-                skpath.MoveTo(s.XValue * WidthForEachValue + PaddingWidth, ((float)LeftGraphYAxisHighLimit - s.YValue) * LeftGraphHeightForEachValue + HeightOffset);
+                var firstPoint = LeftGraphPoints[0];
+                skpath.MoveTo(firstPoint.XValue * WidthForEachValue + PaddingWidth, ((float)LeftGraphYAxisHighLimit - firstPoint.YValue) * LeftGraphHeightForEachValue + HeightOffset);
 
                 foreach (var LeftChartPoint in LeftGraphPoints.ToList())
                 {
@@ -555,8 +555,8 @@ namespace UIComponent.Shared.VVB
             {
                 var skpath = new SKPath();
 
-                var s = RightGraphPoints[0];
-                skpath.MoveTo(s.XValue * WidthForEachValue + PaddingWidth, ((float)RightGraphYAxisHighLimit - s.YValue) * RightGraphHeightForEachValue + HeightOffset);
+                var firstPoint = RightGraphPoints[0];
+                skpath.MoveTo(firstPoint.XValue * WidthForEachValue + PaddingWidth, ((float)RightGraphYAxisHighLimit - firstPoint.YValue) * RightGraphHeightForEachValue + HeightOffset);
 
                 foreach (var rightChartPoint in RightGraphPoints.ToList())
                 {
