@@ -243,7 +243,7 @@ namespace UIComponent
         /// <summary>
         /// Returns the item's public properties; a null entry in the item list throws here.
         /// </summary>
-        private static PropertyInfo[] SetPropertyType(object selecteditem)
+        private static PropertyInfo[] GetItemProperties(object selecteditem)
         {
             return selecteditem.GetType().GetProperties();
         }
@@ -410,7 +410,7 @@ namespace UIComponent
             foreach (var source in items)
             {
                 ModelForPicker model = new ModelForPicker();
-                var properties = SetPropertyType(source);
+                var properties = GetItemProperties(source);
                 foreach (var property in properties)
                 {
                     if (property.Name == zennetraActualItemName)

@@ -386,7 +386,7 @@ namespace UIComponent
 		/// Returns the public properties of each item's runtime type, so items of different types
 		/// in one list are each read through their own properties.
 		/// </summary>
-		private static PropertyInfo[] SetPropertyType(object selecteditem)
+		private static PropertyInfo[] GetItemProperties(object selecteditem)
         {
             var type = selecteditem.GetType();
             PropertyInfo[] properties = type.GetProperties();
@@ -624,7 +624,7 @@ namespace UIComponent
             foreach (var item in items)
             {
                 var modelObj = new ModelForPicker();
-                foreach (var property in SetPropertyType(item))
+                foreach (var property in GetItemProperties(item))
                 {
                     // The two names are checked independently, so if both name the same property,
                     // Key and Value both take its text.

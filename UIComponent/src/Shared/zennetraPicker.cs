@@ -30,7 +30,7 @@ namespace UIComponent.Shared
                 // set. With ActualItemName "Name" and an item whose Name field is 7,
                 // SelectedActualItem becomes "7".
                 picker.SelectedItem = picker.ItemsSource[picker.SelectedIndex];
-                foreach (var p in SetPropertyType(picker.SelectedItem))
+                foreach (var p in GetItemFields(picker.SelectedItem))
                 {
                     if(p.Name == ActualItemName)
                     {
@@ -40,7 +40,7 @@ namespace UIComponent.Shared
             }
         }
 
-        private static System.Reflection.FieldInfo[] SetPropertyType(object selecteditem)
+        private static System.Reflection.FieldInfo[] GetItemFields(object selecteditem)
         {
             return selecteditem.GetType().GetFields();
         }
@@ -61,7 +61,7 @@ namespace UIComponent.Shared
             {
                 foreach (var item in picker.ItemsSource)
                 {
-                    foreach (var itemType in SetPropertyType(item))
+                    foreach (var itemType in GetItemFields(item))
                     {
                         if(itemType.Name == picker.ActualItemName)
                         {

@@ -227,7 +227,7 @@ namespace UIComponent.Shared.Common
             foreach (var selecteditem in items)
             {
                 ModelForPicker ResultPickerVal = new ModelForPicker();
-                var result = SetPropertyType(selecteditem);
+                var result = GetItemProperties(selecteditem);
                 foreach (var disVal in result)
                 {
                     if (disVal.Name == "StringValue")
@@ -238,7 +238,7 @@ namespace UIComponent.Shared.Common
             }
             return lstItemForPicker;
         }
-        private static PropertyInfo[] SetPropertyType(object selecteditem)
+        private static PropertyInfo[] GetItemProperties(object selecteditem)
         {
             return selecteditem.GetType().GetProperties();
         }
