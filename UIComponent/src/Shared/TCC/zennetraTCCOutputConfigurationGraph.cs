@@ -26,10 +26,10 @@ namespace UIComponent.Shared.TCC
             strokePaint.Style = SKPaintStyle.Stroke;
             strokePaint.StrokeWidth = 3;
             int x = 0;
-            var point = new SKPoint(90,height);
+            var point = new SKPoint(offsetForWidth,height);
             var vertical = new SKPath();
             vertical.MoveTo(point);
-            vertical.LineTo(90, heightOffset);
+            vertical.LineTo(offsetForWidth, heightOffset);
             canvas.DrawPath(vertical, strokePaint);
             var horizontal = new SKPath();
             horizontal.MoveTo(point);
@@ -62,7 +62,7 @@ namespace UIComponent.Shared.TCC
             {
                 if (y <= (float)TCCYMaxValue && y % TCCGapInYAxis == 0)
                 {
-                    canvas.DrawLine(90, i, WidthForUse, i, paint);
+                    canvas.DrawLine(offsetForWidth, i, WidthForUse, i, paint);
                     canvas.DrawText(ToFormatedDisplay(AEPHighValue - y), 10, i, TextPaint);
                 }
                 y = y + 1;
@@ -84,7 +84,7 @@ namespace UIComponent.Shared.TCC
                 canvas.DrawPoints(SKPointMode.Polygon, points, strokePaint);
                 // Draw horizontal line to show the AEP
                 var aepY = (float)((AEPHighValue - AEPValue) * HeightForEachValue) + heightOffset;
-                canvas.DrawLine(90, aepY, WidthForUse, aepY, paint1);
+                canvas.DrawLine(offsetForWidth, aepY, WidthForUse, aepY, paint1);
                 paint2.Color = Color.FromHex("#9B9B9B").ToSKColor();
                 canvas.DrawText(AEPCurrent, WidthForUse - 120, aepY - 12, SetRestText);
                 // Draw horizontal line to show the ASP
@@ -99,7 +99,7 @@ namespace UIComponent.Shared.TCC
                     canvas.DrawCircle(WidthForUse + 25f, aepY, 25, paint2);
                 }
                 paint2.Color = Color.FromHex("#9B9B9B").ToSKColor();
-                canvas.DrawLine(90, aspY, WidthForUse, aspY, paint1);
+                canvas.DrawLine(offsetForWidth, aspY, WidthForUse, aspY, paint1);
                 if (IsASPPressed)
                 {
                     paint2.Color = aepY > aspY ? Color.FromHex("#E34B35").ToSKColor() : SKColors.Orange;
@@ -115,7 +115,7 @@ namespace UIComponent.Shared.TCC
                     paint1.Color = Color.FromHex("#E34B35").ToSKColor();
                     paint1.Style = SKPaintStyle.Fill;
                     paint1.BlendMode = SKBlendMode.DstOut;
-                    canvas.DrawRect(90, aspY, info.Width - 150, aepY - aspY, paint1);
+                    canvas.DrawRect(offsetForWidth, aspY, info.Width - widthbarOffset, aepY - aspY, paint1);
                 }
             }
             strokePaint.Dispose();

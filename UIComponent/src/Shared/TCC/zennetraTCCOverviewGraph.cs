@@ -21,10 +21,10 @@ namespace UIComponent.Shared.TCC
             strokePaint.Color = ((Color)Application.Current.Resources["DefaultTextColor"]).ToSKColor();
             strokePaint.Style = SKPaintStyle.Stroke;
             strokePaint.StrokeWidth = 3;
-            var point = new SKPoint(90, height);
+            var point = new SKPoint(offsetForWidth, height);
             var vertical = new SKPath();
             vertical.MoveTo(point);
-            vertical.LineTo(90, heightOffset);
+            vertical.LineTo(offsetForWidth, heightOffset);
             canvas.DrawPath(vertical, strokePaint);
             var horizontal = new SKPath();
             horizontal.MoveTo(point);
@@ -46,13 +46,13 @@ namespace UIComponent.Shared.TCC
                 canvas.DrawPoints(SKPointMode.Polygon, points, strokePaint);
                 // Draw horizontal line to show the AEP
                 var aepY = (float)((AEPHighValue - AEPValue) * HeightForEachValue) + heightOffset;
-                canvas.DrawLine(90, aepY, WidthForUse, aepY, paint1);
+                canvas.DrawLine(offsetForWidth, aepY, WidthForUse, aepY, paint1);
                 
                 
                 // Draw horizontal line to show the ASP
                 var aspY = (float)(AEPHighValue - ASPValue) * HeightForEachValue + heightOffset;
                
-                canvas.DrawLine(90, aspY, WidthForUse, aspY, paint1);
+                canvas.DrawLine(offsetForWidth, aspY, WidthForUse, aspY, paint1);
             
                
             }
