@@ -189,7 +189,7 @@ namespace UIComponent.Shared.TN
 
                 canvas.Clear();
 
-                SKPoint origin = new SKPoint(100, height);
+                SKPoint origin = new SKPoint(PaddingWidth, height);
                 // Graph setup.
                 SKPaint xAxisPaint = new SKPaint
                 {
@@ -208,7 +208,7 @@ namespace UIComponent.Shared.TN
 
 
                 var hnoline = (AEPHighLimit - HNOSwitchPointValue) * HeightForEachValue + 50;
-                canvas.DrawLine(100, (float)hnoline, info.Width - 50, (float)hnoline, stroke);
+                canvas.DrawLine(PaddingWidth, (float)hnoline, info.Width - 50, (float)hnoline, stroke);
 
                 if (HNOSwitchIndex.Count > 0)
                 {
@@ -216,24 +216,24 @@ namespace UIComponent.Shared.TN
                     var new_path = new SKPath();
 
                     // Set the path's starting point
-                    new_path.MoveTo((float)HNOSwitchIndex.ElementAt(0).Key * WidthForEachValue + 100, (float)hnoline * HeightForEachValue + 50);
+                    new_path.MoveTo((float)HNOSwitchIndex.ElementAt(0).Key * WidthForEachValue + PaddingWidth, (float)hnoline * HeightForEachValue + 50);
 
                     for (int i = 0; i < HNOSwitchIndex.Count; i++)
                     {
                         if (HNOSwitchIndex.ElementAt(i).Value != null)
                         {
-                            canvas.DrawLine((float)HNOSwitchIndex.ElementAt(i).Value * WidthForEachValue + 100, (float)hnoline, (float)(HNOSwitchIndex.ElementAt(i).Key) * WidthForEachValue + 100, (float)hnoline, closedStroke);
+                            canvas.DrawLine((float)HNOSwitchIndex.ElementAt(i).Value * WidthForEachValue + PaddingWidth, (float)hnoline, (float)(HNOSwitchIndex.ElementAt(i).Key) * WidthForEachValue + PaddingWidth, (float)hnoline, closedStroke);
                         }
                         else
                         {
-                            canvas.DrawLine(info.Width - 50, (float)hnoline, (float)(HNOSwitchIndex.ElementAt(i).Key) * WidthForEachValue + 100, (float)hnoline, closedStroke);
+                            canvas.DrawLine(info.Width - 50, (float)hnoline, (float)(HNOSwitchIndex.ElementAt(i).Key) * WidthForEachValue + PaddingWidth, (float)hnoline, closedStroke);
                         }
                     }
                     new_path.Dispose();
                 }
                 stroke.PathEffect = dashEffect;
                 var reshnoline = (AEPHighLimit - HNOResetPointValue) * HeightForEachValue + 50;
-                canvas.DrawLine(100, (float)reshnoline, info.Width - 50, (float)reshnoline, stroke);
+                canvas.DrawLine(PaddingWidth, (float)reshnoline, info.Width - 50, (float)reshnoline, stroke);
                 if (HNOResetIndex.Count > 0)
                 {
                     //TNHOResTime1
@@ -241,11 +241,11 @@ namespace UIComponent.Shared.TN
                     {
                         if (HNOResetIndex.ElementAt(i).Value != null)
                         {
-                            canvas.DrawLine((float)HNOResetIndex.ElementAt(i).Value * WidthForEachValue + 100, (float)reshnoline, (float)(HNOResetIndex.ElementAt(i).Key) * WidthForEachValue + 100, (float)reshnoline, closedStroke);
+                            canvas.DrawLine((float)HNOResetIndex.ElementAt(i).Value * WidthForEachValue + PaddingWidth, (float)reshnoline, (float)(HNOResetIndex.ElementAt(i).Key) * WidthForEachValue + PaddingWidth, (float)reshnoline, closedStroke);
                         }
                         else
                         {
-                            canvas.DrawLine(info.Width - 50, (float)reshnoline, (float)(HNOResetIndex.ElementAt(i).Key) * WidthForEachValue + 100, (float)reshnoline, closedStroke);
+                            canvas.DrawLine(info.Width - 50, (float)reshnoline, (float)(HNOResetIndex.ElementAt(i).Key) * WidthForEachValue + PaddingWidth, (float)reshnoline, closedStroke);
                         }
                     }
                 }
@@ -257,9 +257,9 @@ namespace UIComponent.Shared.TN
                 {
                     stroke.Color = Color.FromHex("#7CA8E1").ToSKColor();
                     var fnoline = (AEPHighLimit - FNOSwitchPointValue) * HeightForEachValue + 50;
-                    canvas.DrawLine(100, (float)fnoline, info.Width - 50, (float)fnoline, stroke);
+                    canvas.DrawLine(PaddingWidth, (float)fnoline, info.Width - 50, (float)fnoline, stroke);
                     var resfnoline = (AEPHighLimit - FNOResetPointValue) * HeightForEachValue + 50;
-                    canvas.DrawLine(100, (float)resfnoline, info.Width - 50, (float)resfnoline, stroke);
+                    canvas.DrawLine(PaddingWidth, (float)resfnoline, info.Width - 50, (float)resfnoline, stroke);
                 }
 
                 SKPaint axisPaint = new SKPaint
@@ -282,21 +282,21 @@ namespace UIComponent.Shared.TN
                     StrokeWidth = 8,
                     Typeface = _sKTypeface,
                 };
-                for (float i = 100; i < info.Width && k <= XMaxValue; i = i + WidthForEachValue, k++)
+                for (float i = PaddingWidth; i < info.Width && k <= XMaxValue; i = i + WidthForEachValue, k++)
                 {
                     if (k % 10 == 0)
                     {
-                        canvas.DrawLine(i, 50, i, height, stroke);
+                        canvas.DrawLine(i, PaddingHight, i, height, stroke);
                         canvas.DrawText((XMaxValue - k).ToString(), i, info.Height - 20, gpaint);
                     }
 
                 }
                 int j = 0;
-                for (float i = 50; i < height && j <= YMaxValue; i = i + HeightForEachValue, j++)
+                for (float i = PaddingHight; i < height && j <= YMaxValue; i = i + HeightForEachValue, j++)
                 {
                     if (j % 30 == 0)
                     { 
-                        canvas.DrawLine(100, i, info.Width - 50, i, stroke);
+                        canvas.DrawLine(PaddingWidth, i, info.Width - 50, i, stroke);
                         canvas.DrawText((AEPHighLimit - j).ToString(), 40, i, gpaint);
 
                     }
@@ -309,7 +309,7 @@ namespace UIComponent.Shared.TN
 
                 SKPath path = new SKPath();
                 path.MoveTo(origin);
-                path.LineTo(100, 50);
+                path.LineTo(PaddingWidth, PaddingHight);
                 canvas.DrawPath(path, axisPaint);
 
                 SKPath path1 = new SKPath();
@@ -327,7 +327,7 @@ namespace UIComponent.Shared.TN
                     var firstPoint = GraphPoints[0];
                     if (firstPoint != null)
                     {
-                        soildPath.MoveTo((float)firstPoint.XValue * WidthForEachValue + 100, (float)( AEPHighLimit - firstPoint.YValue) * HeightForEachValue + 50);
+                        soildPath.MoveTo((float)firstPoint.XValue * WidthForEachValue + PaddingWidth, (float)( AEPHighLimit - firstPoint.YValue) * HeightForEachValue + 50);
 
                         foreach (var item in GraphPoints.ToList())
                         {
@@ -342,9 +342,9 @@ namespace UIComponent.Shared.TN
                                 float yCalc = 0;
                                 yCalc = ((float)(AEPHighLimit - item.YValue));
 
-                                var point1 = new SKPoint((float)item.XValue * WidthForEachValue + 100, yCalc * HeightForEachValue + 50);
+                                var point1 = new SKPoint((float)item.XValue * WidthForEachValue + PaddingWidth, yCalc * HeightForEachValue + 50);
 
-                                soildPath.LineTo((float)item.XValue * WidthForEachValue + 100, yCalc * HeightForEachValue + 50);
+                                soildPath.LineTo((float)item.XValue * WidthForEachValue + PaddingWidth, yCalc * HeightForEachValue + 50);
                                 canvas.DrawPath(soildPath, fillPaint);
                             }
                         }
