@@ -167,10 +167,10 @@ namespace UIComponent.Shared.TCC
                 SKPath ZonePath = new SKPath();
                 var firstItem = GraphPoints[0];
 
-                path.MoveTo(firstItem.XValue * WidthForEachValue + 100, (AEPHighLimit - firstItem.YValue) * HeightForEachValue + 50);
-                reflinepath.MoveTo(firstItem.XValue * WidthForEachValue + 100, (AEPHighLimit - firstItem.RefYValue) * HeightForEachValue + 50);
-                CCLBandPath.MoveTo(firstItem.XValue * WidthForEachValue + 100, (AEPHighLimit - firstItem.YValue) * HeightForEachValue + 50);
-                ZonePath.MoveTo(firstItem.XValue * WidthForEachValue + 100, (AEPHighLimit - firstItem.RefYValue) * HeightForEachValue + 50);
+                path.MoveTo(firstItem.XValue * WidthForEachValue + PaddingWidth, (AEPHighLimit - firstItem.YValue) * HeightForEachValue + 50);
+                reflinepath.MoveTo(firstItem.XValue * WidthForEachValue + PaddingWidth, (AEPHighLimit - firstItem.RefYValue) * HeightForEachValue + 50);
+                CCLBandPath.MoveTo(firstItem.XValue * WidthForEachValue + PaddingWidth, (AEPHighLimit - firstItem.YValue) * HeightForEachValue + 50);
+                ZonePath.MoveTo(firstItem.XValue * WidthForEachValue + PaddingWidth, (AEPHighLimit - firstItem.RefYValue) * HeightForEachValue + 50);
 
                 foreach (var item in GraphPoints.ToList())
                 {
@@ -196,7 +196,7 @@ namespace UIComponent.Shared.TCC
                         var AEPVal = AEPHighLimit - item.YValue;
                         var PVVal = AEPHighLimit - item.RefYValue;
 
-                        path.LineTo(item.XValue * WidthForEachValue + 100, AEPVal * HeightForEachValue + 50);
+                        path.LineTo(item.XValue * WidthForEachValue + PaddingWidth, AEPVal * HeightForEachValue + 50);
 
                         if (GraphPoints.IndexOf(item) > 0)
                         {
@@ -212,8 +212,8 @@ namespace UIComponent.Shared.TCC
                         }
                         else
                         {
-                            CCLBandPath.LineTo(item.XValue * WidthForEachValue + 100, (AEPVal + CCLBandValue) * HeightForEachValue + 50);
-                            CCLBandPath.LineTo(item.XValue * WidthForEachValue + 100, (AEPVal - CCLBandValue) * HeightForEachValue + 50);
+                            CCLBandPath.LineTo(item.XValue * WidthForEachValue + PaddingWidth, (AEPVal + CCLBandValue) * HeightForEachValue + 50);
+                            CCLBandPath.LineTo(item.XValue * WidthForEachValue + PaddingWidth, (AEPVal - CCLBandValue) * HeightForEachValue + 50);
                         }
                         CCLBandPath.Close();
                         canvas.DrawPath(path, ThreesholdPaint);
@@ -227,7 +227,7 @@ namespace UIComponent.Shared.TCC
                             StrokeJoin = SKStrokeJoin.Round,
                         };
                         ProcessValuePaint.IsAntialias = true;
-                        reflinepath.LineTo(item.XValue * WidthForEachValue + 100, PVVal * HeightForEachValue + 50);
+                        reflinepath.LineTo(item.XValue * WidthForEachValue + PaddingWidth, PVVal * HeightForEachValue + 50);
                         canvas.DrawPath(reflinepath, ProcessValuePaint);
                         canvas.DrawPath(CCLBandPath, ZonePaint);
 
@@ -246,11 +246,11 @@ namespace UIComponent.Shared.TCC
                             {
                                 if (AEPVal > PVVal)
                                 {
-                                    ZonePath.MoveTo(item.XValue * WidthForEachValue + 100, (AEPVal * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
+                                    ZonePath.MoveTo(item.XValue * WidthForEachValue + PaddingWidth, (AEPVal * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
                                 }
                                 else
                                 {
-                                    ZonePath.MoveTo(item.XValue * WidthForEachValue + 100, (AEPVal * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
+                                    ZonePath.MoveTo(item.XValue * WidthForEachValue + PaddingWidth, (AEPVal * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
                                 }
                                 IsFirstEntry = false;
                             }
@@ -260,12 +260,12 @@ namespace UIComponent.Shared.TCC
                                 var cclborderpoints = CreateZonePoints(prevouspath, item);
                                 if (AEPVal > PVVal)
                                 {
-                                    CCLBandPath.MoveTo(cclborderpoints[0].XValue * WidthForEachValue + 100, (cclborderpoints[0].YValue * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
+                                    CCLBandPath.MoveTo(cclborderpoints[0].XValue * WidthForEachValue + PaddingWidth, (cclborderpoints[0].YValue * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
 
                                 }
                                 else
                                 {
-                                    CCLBandPath.MoveTo(cclborderpoints[0].XValue * WidthForEachValue + 100, (cclborderpoints[0].YValue * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
+                                    CCLBandPath.MoveTo(cclborderpoints[0].XValue * WidthForEachValue + PaddingWidth, (cclborderpoints[0].YValue * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
 
                                 }
 
@@ -274,14 +274,14 @@ namespace UIComponent.Shared.TCC
 
                                     if (AEPVal > PVVal)
                                     {
-                                        ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + 100, (graphpoints.YValue * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
+                                        ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + PaddingWidth, (graphpoints.YValue * HeightForEachValue + 50) - CCLBandValue * HeightForEachValue);
                                     }
                                     else
                                     {
-                                        ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + 100, (graphpoints.YValue * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
+                                        ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + PaddingWidth, (graphpoints.YValue * HeightForEachValue + 50) + CCLBandValue * HeightForEachValue);
                                     }
 
-                                    ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + 100, graphpoints.RefYValue * HeightForEachValue + 50);
+                                    ZonePath.LineTo(graphpoints.XValue * WidthForEachValue + PaddingWidth, graphpoints.RefYValue * HeightForEachValue + 50);
                                     ZonePath.Close();
                                 }
                             }
@@ -309,7 +309,7 @@ namespace UIComponent.Shared.TCC
             if (!CurrentOff)
             {
                 var AEP = (AEPHighLimit - AEPValue) * HeightForEachValue + 50;
-                canvas.DrawLine(100, AEP, info.Width - 50, AEP,
+                canvas.DrawLine(PaddingWidth, AEP, info.Width - 50, AEP,
                     ThreesholdPaint);
 
                 canvas.DrawText("AEP", 40, AEP, textPaint);
@@ -317,7 +317,7 @@ namespace UIComponent.Shared.TCC
 
 
                 var ASP = (AEPHighLimit - ASPValue) * HeightForEachValue + 50;
-                canvas.DrawLine(100, ASP, info.Width - 50, ASP,
+                canvas.DrawLine(PaddingWidth, ASP, info.Width - 50, ASP,
                     ThreesholdPaint);
 
                 canvas.DrawText("ASP", 40, ASP, textPaint);
@@ -343,8 +343,8 @@ namespace UIComponent.Shared.TCC
 
 
             var increment = 50;
-            var startX = pointOne.XValue * WidthForEachValue + 100;
-            var endX = pointTwo.XValue * WidthForEachValue + 100;
+            var startX = pointOne.XValue * WidthForEachValue + PaddingWidth;
+            var endX = pointTwo.XValue * WidthForEachValue + PaddingWidth;
             var startY = AEPHighPointOneDiget * HeightForEachValue + 50;
             var endY = AEPHighPointTwoDiget * HeightForEachValue + 50;
 
