@@ -161,7 +161,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 axeres.StrokeJoin = SKStrokeJoin.Round;
                 axeres.IsAntialias = true;
                 axeres.Color = DrateMex.Classes.Util.GetColor("DefaultTextColor").ToSKColor();
-                var list = btnDraw_Click(Widthofbar, Height);
+                var list = GetCosinePoints(Widthofbar, Height);
                 canvas.DrawPoints(SKPointMode.Points, list.ToArray(), axeres);
 
                 axeres.StrokeWidth = CCLValue1 * HeightForEachValue * 2;
@@ -178,7 +178,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
         }
 
-        List<SKPoint> btnDraw_Click(float width, float height)
+        List<SKPoint> GetCosinePoints(float width, float height)
         {
             float AEPhigh = (float)(BindingContext as TCCParameterizationPageModel).OutputConfigPageModel.AEPHighValue;
             float widthOfGraph = (Widthofbar) / 2 - 25;
