@@ -304,7 +304,7 @@ namespace DrateMex.BT_Inline.PageModels
                 if (!_eventScreenLoading)
                 {
                     UnsubscribeToMessagingCenterEvents();
-                    MessagingCenter.Unsubscribe<EventsProcessedMessage2>(this, "EventProcessed");
+                    MessagingCenter.Unsubscribe<InlineEventsProcessedMessage>(this, "EventProcessed");
                     StopFetchingProcessValues();
                 }
 
@@ -355,7 +355,7 @@ namespace DrateMex.BT_Inline.PageModels
             MessagingCenter.Subscribe<ProcessValuePageBackPressedMessage>(this, Constants.MessagingKeyProcessValuePageBackPressedMessage, ProcessValuePageBackPressedMessageReceived);
             MessagingCenter.Subscribe<BluetoothDisconnectionMessage>(this, "BluetoothDisconnected", BluetoothDisconnectionMessageReceived);
             MessagingCenter.Subscribe<PlugNameReceivedMessage>(this, "PlugNameReceivedMessage", PlugNameReceivedMessageExecuted);
-            MessagingCenter.Subscribe<EventsProcessedMessage2>(this, "EventProcessed", EventsProcessedMessage2Received);
+            MessagingCenter.Subscribe<InlineEventsProcessedMessage>(this, "EventProcessed", InlineEventsProcessedMessageReceived);
             CrossBluetooth.DeviceDisconnected += CrossBluetooth_DeviceDisconnected;
         }
 
@@ -394,7 +394,7 @@ namespace DrateMex.BT_Inline.PageModels
             MessagingCenter.Unsubscribe<ProcessValuePageBackPressedMessage>(this, Constants.MessagingKeyProcessValuePageBackPressedMessage);
             MessagingCenter.Unsubscribe<BluetoothDisconnectionMessage>(this, "BluetoothDisconnected");
             MessagingCenter.Unsubscribe<PlugNameReceivedMessage>(this, "PlugNameReceivedMessage");
-            MessagingCenter.Unsubscribe<EventsProcessedMessage2>(this, "EventProcessed");
+            MessagingCenter.Unsubscribe<InlineEventsProcessedMessage>(this, "EventProcessed");
             CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
         }
 
@@ -707,7 +707,7 @@ namespace DrateMex.BT_Inline.PageModels
         public Command OnEventItemClickedCommnad =>
             new Command(OnEventItemClicked);
 
-        private void EventsProcessedMessage2Received(EventsProcessedMessage2 sender)
+        private void InlineEventsProcessedMessageReceived(InlineEventsProcessedMessage sender)
         {
             try
             {

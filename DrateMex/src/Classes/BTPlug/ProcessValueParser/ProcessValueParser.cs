@@ -218,7 +218,7 @@ namespace DrateMex.Classes.BTPlug.ProcessValueParser
                     AddEvent(eventCode, events[i], events[i], VendorIDInDecimal.ToString(), DeviceIDInDecimal.ToString(), cmnLocalization.pvrResource.Culture.Name);
                 }
             }
-            MessagingCenter.Send(new EventsProcessedMessage2(), "EventProcessed");
+            MessagingCenter.Send(new InlineEventsProcessedMessage(), "EventProcessed");
             MessagingCenter.Send(new EventsProcessedMessage(), "EventProcessed");
         }
 

@@ -1,7 +1,7 @@
 namespace DrateMex.Classes.Messages
 {
     // The IO-Link events were updated, for the inline process value page.
-    public class EventsProcessedMessage2
+    public class InlineEventsProcessedMessage
     {
     }
 }
