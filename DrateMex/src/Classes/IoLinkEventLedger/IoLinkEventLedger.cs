@@ -233,9 +233,9 @@ namespace DrateMex.Classes.IoLinkEventLedger
                 {
                     activatingEvent = EventsAvailable.First(x => x.EventCode == eventCode && x.Mode == EventMode.Appears);
                 }
-                catch (Exception exe)
+                catch (Exception ex)
                 {
-                    exe.WriteExceptionToConsole(false, "AddEventToList");
+                    ex.WriteExceptionToConsole(false, "AddEventToList");
                 }
                 if (activatingEvent != null)
                 {

@@ -67,9 +67,9 @@ namespace DrateMex.Classes.Localization
             using (StreamReader sr = new StreamReader(stream))
             {
                 string json = sr.ReadToEnd();
-                JObject stuff = JObject.Parse(json);
-                var joken = stuff["localizations"];
-                return JsonConvert.DeserializeObject<List<Models.Localization>>(JsonConvert.SerializeObject(joken));
+                JObject root = JObject.Parse(json);
+                var localizations = root["localizations"];
+                return JsonConvert.DeserializeObject<List<Models.Localization>>(JsonConvert.SerializeObject(localizations));
             }
         }
     }

@@ -45,7 +45,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                     }
                 }
             }
-            TCCViewModel vmu = new TCCViewModel(this, sensorCurrentConfiguration);
+            TCCViewModel viewModel = new TCCViewModel(this, sensorCurrentConfiguration);
 
             TempSlider.Value = vm.TempValue;
             TempSlider.PropertyChanged += (s, e) =>
@@ -76,7 +76,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             SelectableButtonsForSimulationStartStop.SelectableButtonsList.Add(new SelectableButtonsModel(LanguageExtension.Localize("Start"), "START_SIMULATION"));
             SelectableButtonsForSimulationStartStop.SelectableButtonsList.Add(new SelectableButtonsModel(LanguageExtension.Localize("Stop"), "STOP_SIMULATION"));
 
-            BindingContext = vmu;
+            BindingContext = viewModel;
         }
 
         private void InitializeComponent()

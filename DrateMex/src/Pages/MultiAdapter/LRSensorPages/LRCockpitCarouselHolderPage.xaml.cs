@@ -67,10 +67,10 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
             {
 				MessagingCenter.Send<ContentPage>(this, "DataLoaded");
             }
-            catch (Exception ewx)
+            catch (Exception ex)
             {
 
-                Console.WriteLine(ewx.Message);
+                Console.WriteLine(ex.Message);
 
             }
 
