@@ -411,7 +411,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary
             double precision = 1 / maxUInt32;
             double itemsAfterPoint = Math.Round((timeValueAfterPoint * precision), 3, MidpointRounding.AwayFromZero);
 
-            DateTime baseTimeWithValueBeforePoint = baseTime.AddSeconds((double)timeValueBeforePoint);
+            DateTime baseTimeWithValueBeforePoint = baseTime.AddSeconds(timeValueBeforePoint);
             DateTime result = baseTimeWithValueBeforePoint.AddSeconds(itemsAfterPoint);
             var.Value = result.ToString("yyyy-MM-ddTHH:mm:ss.fff");
         }

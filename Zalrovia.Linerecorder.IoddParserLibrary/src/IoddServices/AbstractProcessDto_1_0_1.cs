@@ -78,8 +78,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 pBean.BitLength = recordT.bitLength;
                 foreach (RecordItemT item in recordT.RecordItem)
                 {
-                    int? subindex = (int)item.subindex;
-                    int? bitOffset = (int)item.bitOffset;
+                    int? subindex = item.subindex;
+                    int? bitOffset = item.bitOffset;
                     int bitlength = 0;
                     String pname = pBean.Name + "." + item.Name.textId;
                     String variableId = pBean.DataId;
@@ -117,8 +117,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 pBean.BitLength = recordT.bitLength;
                 foreach (IoddStandardObjects_1_0_1.RecordItemT item in recordT.RecordItem)
                 {
-                    int? subindex = (int)item.subindex;
-                    int? bitOffset = (int)item.bitOffset;
+                    int? subindex = item.subindex;
+                    int? bitOffset = item.bitOffset;
                     int bitlength = 0;
                     String pname = pBean.Name + "." + item.Name.textId;
                     String variableId = pBean.DataId;

@@ -67,8 +67,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 pBean.BitLength = recordT.bitLength;
                 foreach (RecordItemT recordItem in recordT.RecordItem)
                 {
-                    int? subindex = (int?)recordItem.subindex;
-                    int? bitOffset = (int?)recordItem.bitOffset;
+                    int? subindex = recordItem.subindex;
+                    int? bitOffset = recordItem.bitOffset;
                     int index = 0;
                     string name = pBean.Name + "." + recordItem.Name.textId;
                     string description = pBean.Name + "." + recordItem.Description?.textId;
@@ -102,8 +102,8 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 pBean.BitLength = standardRecordT.bitLength;
                 foreach (IoddStandardObjects_1_1.RecordItemT recordItem in standardRecordT.RecordItem)
                 {
-                    int? subindex = (int?)recordItem.subindex;
-                    int? bitOffset = (int?)recordItem.bitOffset;
+                    int? subindex = recordItem.subindex;
+                    int? bitOffset = recordItem.bitOffset;
                     int index = 0;
                     string name = pBean.Name + "." + recordItem.Name.textId;
                     string description = pBean.Name + "." + recordItem.Description?.textId;

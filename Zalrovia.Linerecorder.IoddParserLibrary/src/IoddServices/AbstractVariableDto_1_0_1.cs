@@ -43,14 +43,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 UIntegerT datatype = (UIntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "UIntegerT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), datatype.Items);
             }
             else if(pBean.getIoddFileObject() is IntegerT)
             {
                 IntegerT datatype = (IntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "IntegerT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), datatype.Items);
             }
             else if(pBean.getIoddFileObject() is Float32T)
@@ -110,7 +110,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)datatype.fixedLength;
+                    pBean.getDeviceParameter().BitLength = datatype.fixedLength;
                 }
             }
             else if(pBean.getIoddFileObject() is IoddObjects_1_0_1.OctetStringT)
@@ -124,7 +124,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)datatype.fixedLength;
+                    pBean.getDeviceParameter().BitLength = datatype.fixedLength;
                 }
             }
             else if(pBean.getIoddFileObject() is IoddObjects_1_0_1.TimeT)
@@ -143,15 +143,15 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 RecordT datatype = (RecordT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "RecordT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 pBean.getDeviceParameter().PartOfArray = false;
 
                 foreach(RecordItemT var in datatype.RecordItem)
                 {
                     DeviceParameterDto pd = new DeviceParameterDto(pBean.getDeviceParameter());
                     pd.PartOfArray = false;
-                    pd.BitOffset = (int)var.bitOffset;
-                    pd.ParamSubIndex = (int)var.subindex;
+                    pd.BitOffset = var.bitOffset;
+                    pd.ParamSubIndex = var.subindex;
                     pd.BitLength = null;
                     if(var.Name != null)
                     {
@@ -179,14 +179,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_0_1.UIntegerT datatype = (IoddStandardObjects_1_0_1.UIntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "UIntegerT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), datatype.Items);
             }
             else if(pBean.getIoddFileObject() is IoddStandardObjects_1_0_1.IntegerT)
             {
                 IoddStandardObjects_1_0_1.IntegerT datatype = (IoddStandardObjects_1_0_1.IntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "IntegerT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), datatype.Items);
             }
             else if(pBean.getIoddFileObject() is IoddStandardObjects_1_0_1.BooleanT)
@@ -232,7 +232,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)datatype.fixedLength;
+                    pBean.getDeviceParameter().BitLength = datatype.fixedLength;
                 }
             }
             else if(pBean.getIoddFileObject() is IoddStandardObjects_1_0_1.OctetStringT)
@@ -246,22 +246,22 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)datatype.fixedLength;
+                    pBean.getDeviceParameter().BitLength = datatype.fixedLength;
                 }
             }
             else if(pBean.getIoddFileObject() is IoddStandardObjects_1_0_1.RecordT)
             {
                 IoddStandardObjects_1_0_1.RecordT datatype = (IoddStandardObjects_1_0_1.RecordT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "RecordT";
-                pBean.getDeviceParameter().BitLength = (int)datatype.bitLength;
+                pBean.getDeviceParameter().BitLength = datatype.bitLength;
                 pBean.getDeviceParameter().PartOfArray = false;
 
                 foreach(IoddStandardObjects_1_0_1.RecordItemT var in datatype.RecordItem)
                 {
                     DeviceParameterDto pd = new DeviceParameterDto(pBean.getDeviceParameter());
                     pd.PartOfArray = false;
-                    pd.BitOffset = (int)var.bitOffset;
-                    pd.ParamSubIndex = (int)var.subindex;
+                    pd.BitOffset = var.bitOffset;
+                    pd.ParamSubIndex = var.subindex;
                     pd.BitLength = null;
                     if(var.Name != null)
                     {
@@ -293,7 +293,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    countElements = (int)datatype.count;
+                    countElements = datatype.count;
                 }
 
                 for(int i = 1;i <= countElements;i++)
@@ -322,7 +322,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    countElements = (int)datatype.count;
+                    countElements = datatype.count;
                 }
 
                 for(int i = 1;i <= countElements;i++)
@@ -721,9 +721,9 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 // für String Datentypen
                 int? bitLength = deviceParameterExtendedDto.getDeviceParameter().BitLength;
-                maxValueGradientOffset = bitLength != null ? (double?)bitLength.GetValueOrDefault() : null;
+                maxValueGradientOffset = bitLength != null ? bitLength.GetValueOrDefault() : null;
                 maxValueString = maxValueGradientOffset != null ? maxValueGradientOffset.ToString() : null;
-                minValueGradientOffset = maxValueGradientOffset != null ? (double?)0 : null;
+                minValueGradientOffset = maxValueGradientOffset != null ? 0 : null;
                 minValueString = minValueGradientOffset != null ? minValueGradientOffset.ToString() : null;
             }
             else

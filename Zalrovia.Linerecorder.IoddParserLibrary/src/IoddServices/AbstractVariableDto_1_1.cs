@@ -59,7 +59,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 UIntegerT uintegerT = (UIntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "UIntegerT";
-                pBean.getDeviceParameter().BitLength = (int)uintegerT.bitLength;
+                pBean.getDeviceParameter().BitLength = uintegerT.bitLength;
 
                 getAbstractValues(pBean.getDeviceParameter(), uintegerT.Items);
             }
@@ -67,7 +67,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IntegerT integerT = (IntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "IntegerT";
-                pBean.getDeviceParameter().BitLength = (int)integerT.bitLength;
+                pBean.getDeviceParameter().BitLength = integerT.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), integerT.Items);
             }
             else if (pBean.getIoddFileObject() is Float32T)
@@ -117,7 +117,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)stringT.fixedLength;
+                    pBean.getDeviceParameter().BitLength = stringT.fixedLength;
                 }
             }
             else if (pBean.getIoddFileObject() is IoddStandardObjects_1_1.StringT)
@@ -130,7 +130,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)stringT.fixedLength;
+                    pBean.getDeviceParameter().BitLength = stringT.fixedLength;
                 }
             }
             else if (pBean.getIoddFileObject() is OctetStringT)
@@ -143,7 +143,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)octetstring.fixedLength;
+                    pBean.getDeviceParameter().BitLength = octetstring.fixedLength;
                 }
             }
             else if (pBean.getIoddFileObject() is IoddStandardObjects_1_1.OctetStringT)
@@ -156,7 +156,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    pBean.getDeviceParameter().BitLength = (int)octetstring.fixedLength;
+                    pBean.getDeviceParameter().BitLength = octetstring.fixedLength;
                 }
             }
             else if (pBean.getIoddFileObject() is TimeT)
@@ -175,14 +175,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 RecordT recordT = (RecordT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "RecordT";
-                pBean.getDeviceParameter().BitLength = (int)recordT.bitLength;
+                pBean.getDeviceParameter().BitLength = recordT.bitLength;
                 pBean.getDeviceParameter().PartOfArray = false;
                 foreach (RecordItemT recordItemT in recordT.RecordItem)
                 {
                     DeviceParameterDto deviceParameterDtoRecordItem = new DeviceParameterDto(pBean.getDeviceParameter());
                     deviceParameterDtoRecordItem.PartOfArray = false;
-                    deviceParameterDtoRecordItem.BitOffset = (int)recordItemT.bitOffset;
-                    deviceParameterDtoRecordItem.ParamSubIndex = (int)recordItemT.subindex;
+                    deviceParameterDtoRecordItem.BitOffset = recordItemT.bitOffset;
+                    deviceParameterDtoRecordItem.ParamSubIndex = recordItemT.subindex;
                     deviceParameterDtoRecordItem.BitLength = null;
                     if (recordItemT.Name != null)
                     {
@@ -217,7 +217,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_1.UIntegerT uintegerT = (IoddStandardObjects_1_1.UIntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "UIntegerT";
-                pBean.getDeviceParameter().BitLength = (int)uintegerT.bitLength;
+                pBean.getDeviceParameter().BitLength = uintegerT.bitLength;
 
                 getAbstractValues(pBean.getDeviceParameter(), uintegerT.Items);
             }
@@ -225,7 +225,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_1.IntegerT integerT = (IoddStandardObjects_1_1.IntegerT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "IntegerT";
-                pBean.getDeviceParameter().BitLength = (int)integerT.bitLength;
+                pBean.getDeviceParameter().BitLength = integerT.bitLength;
                 getAbstractValues(pBean.getDeviceParameter(), integerT.Items);
             }
             else if (pBean.getIoddFileObject() is IoddStandardObjects_1_1.BooleanT)
@@ -255,14 +255,14 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 IoddStandardObjects_1_1.RecordT recordT = (IoddStandardObjects_1_1.RecordT)pBean.getIoddFileObject();
                 pBean.getDeviceParameter().DataType = "RecordT";
-                pBean.getDeviceParameter().BitLength = (int)recordT.bitLength;
+                pBean.getDeviceParameter().BitLength = recordT.bitLength;
                 pBean.getDeviceParameter().PartOfArray = false;
                 foreach (IoddStandardObjects_1_1.RecordItemT recordItemT in recordT.RecordItem)
                 {
                     DeviceParameterDto deviceParameterDtoRecordItem = new DeviceParameterDto(pBean.getDeviceParameter());
                     deviceParameterDtoRecordItem.PartOfArray = false;
-                    deviceParameterDtoRecordItem.BitOffset = (int)recordItemT.bitOffset;
-                    deviceParameterDtoRecordItem.ParamSubIndex = (int)recordItemT.subindex;
+                    deviceParameterDtoRecordItem.BitOffset = recordItemT.bitOffset;
+                    deviceParameterDtoRecordItem.ParamSubIndex = recordItemT.subindex;
                     deviceParameterDtoRecordItem.BitLength = null;
                     if (recordItemT.Name != null)
                     {
@@ -295,7 +295,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    arrayCount = (int)arrayT.count;
+                    arrayCount = arrayT.count;
                 }
 
                 for (int i = 1; i <= arrayCount; i++)
@@ -321,7 +321,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                 }
                 else
                 {
-                    arrayCount = (int)arrayT.count;
+                    arrayCount = arrayT.count;
                 }
 
                 for (int i = 1; i <= arrayCount; i++)
@@ -748,7 +748,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 maxValueNumber = devParaExtDto.getDeviceParameter().BitLength;
                 maxValueText = (maxValueNumber != null) ? maxValueNumber.ToString() : null;
-                minValueNumber = (maxValueNumber != null) ? 0 : (double?)null;
+                minValueNumber = (maxValueNumber != null) ? 0 : null;
                 minValueText = (minValueNumber != null) ? minValueNumber.ToString() : null;
             }
             else

@@ -1011,7 +1011,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 try
                 {
-                    return (int)this.mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
+                    return this.mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
                 }
                 catch
                 {

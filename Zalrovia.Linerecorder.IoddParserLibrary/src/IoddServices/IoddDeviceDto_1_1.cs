@@ -870,7 +870,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 if (mProcessDataT != null && mProcessDataT.ProcessDataOut != null)
                 {
-                    return (int)mProcessDataT.ProcessDataOut.bitLength;
+                    return mProcessDataT.ProcessDataOut.bitLength;
                 }
                 return null;
             }
@@ -878,7 +878,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
             {
                 try
                 {
-                    return (int)mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
+                    return mProcessData.Values.Where(x => x.ProcessDataIn != null).Max(x => x.ProcessDataIn.bitLength);
                 }
                 catch
                 {

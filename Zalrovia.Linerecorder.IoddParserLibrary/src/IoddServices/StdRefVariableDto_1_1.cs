@@ -43,7 +43,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                     String lDefaultValue = null;
                     DeviceParameterExtendedDto rootParameter = new DeviceParameterExtendedDto(
                     new DeviceParameterDto(variable.id, variable.Name.textId, lDefaultValue, "UIntegerT",
-                        null, null, (int)variable.index, null, variable.accessRights.ToString(), "0", mStdVariable.defaultValue),
+                        null, null, variable.index, null, variable.accessRights.ToString(), "0", mStdVariable.defaultValue),
                          variable.Item);
                     List<DeviceParameterExtendedDto> subParamList = new List<DeviceParameterExtendedDto>();
                     processItem(subParamList, rootParameter, null);

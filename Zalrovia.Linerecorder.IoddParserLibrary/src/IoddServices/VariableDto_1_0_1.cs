@@ -205,7 +205,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
 
                 if (mRefVariable.fixedLengthRestrictionSpecified)
                 {
-                    processItem(subParamList, rootParameter, (int?)mRefVariable.fixedLengthRestriction);
+                    processItem(subParamList, rootParameter, mRefVariable.fixedLengthRestriction);
                 } else
                 {
                     processItem(subParamList, rootParameter);
