@@ -157,7 +157,7 @@ namespace UIComponent.Shared.Common
 
             int WidthofBar = info.Width - WidthOffset;
             int HeightofBar = info.Height - HeightOffset;
-            float WidthForEachValue = (float)WidthofBar / (float)XMaxValue;
+            float WidthForEachValue = WidthofBar / (float)XMaxValue;
             float HeightForEachValue = (HeightofBar - PaddingHight) / (float)YMaxValue;
             canvas.Clear();
             if (WidthForEachValue <= 0)

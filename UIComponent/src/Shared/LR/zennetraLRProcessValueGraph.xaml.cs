@@ -204,7 +204,7 @@ namespace UIComponent.Shared.LR
 
             var width = info.Width - WidthOffset;
             var height = info.Height - HeightOffset;
-            WidthForEachValue = (float)width / (float)XMaxValue;
+            WidthForEachValue = width / (float)XMaxValue;
             HeightForEachValue = ((height - PaddingHight)) / (float)YMaxValue;
             if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
             canvas.Clear();

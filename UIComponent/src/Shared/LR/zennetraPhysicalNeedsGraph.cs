@@ -140,7 +140,7 @@ namespace UIComponent.Shared.LR
             Widthofbar = info.Width - widthbarOffset;
             WidthForUse = Widthofbar + WidthForUseOffset;
             float HeightofBar = info.Height - heightOffset;
-            float WidthForEachValue = Widthofbar / (float)XMaxValue;
+            float WidthForEachValue = Widthofbar / XMaxValue;
             HeightForEachValue = (HeightofBar - heightOffset) / (float)LRYMaxValue;
             canvas.Clear();
             if (WidthForEachValue <= 0) return;

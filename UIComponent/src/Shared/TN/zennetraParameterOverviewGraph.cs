@@ -249,7 +249,7 @@ namespace UIComponent.Shared.TN
 
             Widthofbar = info.Width - WidthOffset;
             int Height = info.Height;
-            HeightForEachValue = ((float)Height / (float)(YMaxValue));
+            HeightForEachValue = (Height / (float)(YMaxValue));
             canvas.Clear();
             SKPoint origin = new SKPoint(50, Height);
            

@@ -184,7 +184,7 @@ namespace UIComponent.Shared.TN
                 SKCanvas canvas = surface.Canvas;
                 int width = info.Width - WidthOffset;
                 int height = info.Height - HeightOffset;
-                WidthForEachValue = (float)width / (float)XMaxValue;
+                WidthForEachValue = width / (float)XMaxValue;
                 HeightForEachValue = (height - PaddingHight) / (float)YMaxValue;
 
                 canvas.Clear();

@@ -285,8 +285,8 @@ namespace UIComponent.Shared.VVB
             // full width. info.Height / 2 uses integer division, so a height of 41 puts the line
             // at y 20.
             var lines = new SKPath();
-            lines.MoveTo((float)((zennetraLineMinValue + midxo) * WidthForEachValue), (float)(info.Height / 2));
-            lines.LineTo((float)((zennetraLineMaxValue + midxo) * WidthForEachValue), (float)(info.Height / 2));
+            lines.MoveTo((float)((zennetraLineMinValue + midxo) * WidthForEachValue), info.Height / 2);
+            lines.LineTo((float)((zennetraLineMaxValue + midxo) * WidthForEachValue), info.Height / 2);
             canvas.DrawPath(lines, paintGrey);
 
             float parsedValue = 0f;

@@ -336,9 +336,9 @@ namespace UIComponent.Shared.VVB
             {
                 shapePaint.Color = Color.FromHex("#7CA8E1").ToSKColor();
                 var leftFnoSwitchY = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOSwitchPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, leftFnoSwitchY, (float)(info.Width - 50), leftFnoSwitchY, shapePaint);
+                canvas.DrawLine(PaddingWidth, leftFnoSwitchY, info.Width - 50, leftFnoSwitchY, shapePaint);
                 var leftFnoResetY = (float)(LeftGraphYAxisHighLimit - LeftGraphFNOResetPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, leftFnoResetY, (float)(info.Width - 50), leftFnoResetY, shapePaint);
+                canvas.DrawLine(PaddingWidth, leftFnoResetY, info.Width - 50, leftFnoResetY, shapePaint);
                 shapePaint.Style = SKPaintStyle.Fill;
                 shapePaint.Color = Color.FromHex("#ABECFF").ToSKColor();
                 canvas.DrawRect(PaddingWidth, leftFnoResetY, info.Width - WidthOffset, leftFnoSwitchY - leftFnoResetY, shapePaint);
@@ -353,9 +353,9 @@ namespace UIComponent.Shared.VVB
             {
                 shapePaint.Color = Color.FromHex("#7CA8E1").ToSKColor();
                 var rightFnoSwitchY = (float)(RightGraphYAxisHighLimit - RightGraphFNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, rightFnoSwitchY, (float)(info.Width - 50), rightFnoSwitchY, shapePaint);
+                canvas.DrawLine(PaddingWidth, rightFnoSwitchY, info.Width - 50, rightFnoSwitchY, shapePaint);
                 var rightFnoResetY = (float)(RightGraphYAxisHighLimit - RightGraphFNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
-                canvas.DrawLine(PaddingWidth, rightFnoResetY, (float)(info.Width - 50), rightFnoResetY, shapePaint);
+                canvas.DrawLine(PaddingWidth, rightFnoResetY, info.Width - 50, rightFnoResetY, shapePaint);
                 shapePaint.Style = SKPaintStyle.Fill;
                 shapePaint.Color = Color.FromHex("#ABECFF").ToSKColor();
                 canvas.DrawRect(PaddingWidth, rightFnoResetY, info.Width - WidthOffset, rightFnoSwitchY - rightFnoResetY, shapePaint);
@@ -373,7 +373,7 @@ namespace UIComponent.Shared.VVB
             };
             //Left
             var lineY1 = (float)(LeftGraphYAxisHighLimit - LeftGraphHNOSwitchPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, lineY1, (float)(info.Width - 50), lineY1, shapePaint);
+            canvas.DrawLine(PaddingWidth, lineY1, info.Width - 50, lineY1, shapePaint);
             if (LeftGraphHNOSwitchIndex.Count > 0)
             {
                 SKPath skpath = new SKPath();
@@ -396,7 +396,7 @@ namespace UIComponent.Shared.VVB
             shapePaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
             //Left
             var lineY2 = (float)(LeftGraphYAxisHighLimit - LeftGraphHNOResetPointValue) * LeftGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, lineY2, (float)(info.Width - 50), lineY2, shapePaint);
+            canvas.DrawLine(PaddingWidth, lineY2, info.Width - 50, lineY2, shapePaint);
             if (LeftGraphHNOResetIndex.Count > 0)
             {
                 for (int t = 0; t < LeftGraphHNOResetIndex.Count; t++)
@@ -413,7 +413,7 @@ namespace UIComponent.Shared.VVB
             }
             //Right
             var rightLineY1 = (float)(RightGraphYAxisHighLimit - RightGraphHNOSwitchPointValue) * RightGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, rightLineY1, (float)(info.Width - 50), rightLineY1, shapePaint);
+            canvas.DrawLine(PaddingWidth, rightLineY1, info.Width - 50, rightLineY1, shapePaint);
             if (RightGraphHNOSwitchIndex.Count > 0)
             {
                 SKPath skpath = new SKPath();
@@ -436,7 +436,7 @@ namespace UIComponent.Shared.VVB
             shapePaint.PathEffect = SKPathEffect.CreateDash(new float[] { 5, 5 }, 3);
             //Right
             var rightLineY2 = (float)(RightGraphYAxisHighLimit - RightGraphHNOResetPointValue) * RightGraphHeightForEachValue + HeightOffset;
-            canvas.DrawLine(PaddingWidth, rightLineY2, (float)(info.Width - 50), rightLineY2, shapePaint);
+            canvas.DrawLine(PaddingWidth, rightLineY2, info.Width - 50, rightLineY2, shapePaint);
             if (RightGraphHNOResetIndex.Count > 0)
             {
                 for (int t = 0; t < RightGraphHNOResetIndex.Count; t++)
@@ -488,7 +488,7 @@ namespace UIComponent.Shared.VVB
             {
                 if (x <= LeftGraphYMaxValue && x % LeftGraphGapInYAxis == 0)
                 {
-                    canvas.DrawLine(PaddingWidth, gl, (float)(info.Width - 50), gl, shapePaint);
+                    canvas.DrawLine(PaddingWidth, gl, info.Width - 50, gl, shapePaint);
                     canvas.DrawText(ToFormatedDisplay((LeftGraphYAxisHighLimit - x) / LeftGraphMultiplicationFactor, zennetraLeftDisplayFormat), 20, gl, onTextPaint);
                 }
                 x++;
@@ -499,14 +499,14 @@ namespace UIComponent.Shared.VVB
             {
                 if (x <= RightGraphYMaxValue && x % RightGraphGapInYAxis == 0)
                 {
-                    canvas.DrawText(ToFormatedDisplay((RightGraphYAxisHighLimit - x) / RightGraphMultiplicationFactor, zennetraRightDisplayFormat), (float)(info.Width - HeightOffset), gl, onTextPaint);
+                    canvas.DrawText(ToFormatedDisplay((RightGraphYAxisHighLimit - x) / RightGraphMultiplicationFactor, zennetraRightDisplayFormat), info.Width - HeightOffset, gl, onTextPaint);
                 }
                 x++;
             }
             shapePaint.Color = ((Color)Application.Current.Resources["DefaultTextColor"]).ToSKColor();
-            canvas.DrawText("Sec", (float)(info.Width - 40), (float)(info.Height - 40), onTextPaint);
+            canvas.DrawText("Sec", info.Width - 40, info.Height - 40, onTextPaint);
             canvas.DrawText(LeftGraphYAxisUnit, 80, 30, onTextPaint);
-            canvas.DrawText(RightGraphYAxisUnit, (float)(info.Width - 40), 30, onTextPaint);
+            canvas.DrawText(RightGraphYAxisUnit, info.Width - 40, 30, onTextPaint);
 
             SKPath path = new SKPath();
             path.MoveTo(origin);
@@ -517,7 +517,7 @@ namespace UIComponent.Shared.VVB
 
             SKPath xpath = new SKPath();
             xpath.MoveTo(origin);
-            xpath.LineTo((float)(info.Width - 50), height);
+            xpath.LineTo(info.Width - 50, height);
 
             //Draw the X Axsis
             canvas.DrawPath(xpath, shapeBackground);
