@@ -82,7 +82,7 @@ namespace PlugCommandApi
             var value = data == null ? null : JObject.FromObject(data);
             var index = value?.GetValue("index", StringComparison.OrdinalIgnoreCase);
             ICommandRequest request = data == null
-                ? (ICommandRequest)new JsonRequestNoData { adr = command.Url }
+                ? new JsonRequestNoData { adr = command.Url }
                 : btPlugCommand == BtPlugCommandEnum.IOLinkReadAcyclic && index != null
                 ? new JsonRequestWithIndexData { adr = command.Url, data = new JsonIndexData { index = (ushort)index, subindex = (byte)(value.GetValue("subindex", StringComparison.OrdinalIgnoreCase) ?? 0) } }
                 : value["HexString"] != null
