@@ -190,7 +190,7 @@ namespace DrateMex.PageModels
         private void BreadcrumbEntryChosen(object sender, EventArgs e)
         {
             var portNo = int.Parse(((Classes.Utility.ParameterValueChangedEventArgs)e).ParameterId);
-            _breadcrumbPortNo = portNo > 0 ? portNo : (int?)null;
+            _breadcrumbPortNo = portNo > 0 ? portNo : null;
             var shown = CurrentPage.Navigation.NavigationStack.Last();
             ((BasePageModel)shown.BindingContext).NavigateToSpecificPage(shown, portNo == 0 ? (int)MultiAdapter.Tabs.ADTab : (int)MultiAdapter.Nodes.MasterOverViewNodeId);
         }

@@ -341,8 +341,8 @@ namespace DrateMex.PageModels
         private string UpdateSampleRateRequired()
         {
             var sampleTimeInMin = GetTimeValInMins(Util.SampleTimeUnits[ChoosenTimeIndex], SampleTimeValueAsNumeric);
-            var rateRequired = (_pdBytes + 3) * 60 * 1000 * (long)sampleTimeInMin /
-                               (long)ConvertToUInt32("33554432");
+            var rateRequired = (_pdBytes + 3) * 60 * 1000 * sampleTimeInMin /
+                               ConvertToUInt32("33554432");
             return rateRequired.ToString();
         }
 

@@ -17,7 +17,7 @@ namespace DrateMex.Pages
         {
             string Translate(string key)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { CurrentCulture = key }).ProvideValue(null);
+                return (string)new TranslateExtension { CurrentCulture = key }.ProvideValue(null);
             }
 
             Label Caption(string text)
@@ -178,7 +178,7 @@ namespace DrateMex.Pages
 
             var firmwareCaption = new Label
             {
-                Text = (string)((IMarkupExtension)new pvrTranslateExtension { Text = "DlgPlugSWVersionLabel" }).ProvideValue(null)
+                Text = (string)new pvrTranslateExtension { Text = "DlgPlugSWVersionLabel" }.ProvideValue(null)
             };
             firmwareCaption.SetDynamicResource(VisualElement.StyleProperty, "zennetraEntryLabel");
             firmwareCaption.SetDynamicResource(Label.TextColorProperty, "DefaultTextColor");

@@ -51,7 +51,7 @@ namespace DrateMex.Pages
             base.OnAppearing();
             ViewModel = (CockpitCarouselPageModel)this.BindingContext;
             CarouselViewControl.Position = 0;
-            SlideMenu = (Controls.RightSideMasterDetailPage.SlideMenuView)ViewModel.GetMenu("other", 7);
+            SlideMenu = ViewModel.GetMenu("other", 7);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
 
             ViewModel.HamburgerSlideMenu.DisconnectTapped += DisconnectedTapped;

@@ -264,7 +264,7 @@ namespace DrateMex.Pages
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { CurrentCulture = key }).ProvideValue(null);
+            return (string)new TranslateExtension { CurrentCulture = key }.ProvideValue(null);
         }
 
         private static Thickness DialogMargin()

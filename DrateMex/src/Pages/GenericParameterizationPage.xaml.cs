@@ -287,7 +287,7 @@ namespace DrateMex.Pages
         {
             base.OnAppearing();
             ViewModel = (GenericParameterizationPageModel)BindingContext;
-            SlideMenu = (DrateMex.Controls.RightSideMasterDetailPage.SlideMenuView)ViewModel.SlideMenu;
+            SlideMenu = ViewModel.SlideMenu;
             ViewModel.SlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.SlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             ViewModel.SlideMenu.MenuTapped += OnMenuTappedEvent;

@@ -55,7 +55,7 @@ namespace DrateMex.Pages
                 // The cast throws if BindingContext is any other type; the catch below then skips
                 // every later step, so the menu is never wired.
                 ViewModel = (InlineDeviceInfoPageModel)BindingContext;
-                SlideMenu = (Controls.RightSideMasterDetailPage.SlideMenuView)ViewModel.GetMenu("other", 6);
+                SlideMenu = ViewModel.GetMenu("other", 6);
                 // These subscriptions run on every appearance, and OnDisappearing removes them so
                 // handlers do not pile up.
                 ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;

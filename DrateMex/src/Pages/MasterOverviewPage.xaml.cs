@@ -67,7 +67,7 @@ namespace DrateMex.Pages
             _viewModel = BindingContext as MasterOverviewPageModel;
 
             UIComponent.Shared.Common.zennetraGraphBase.GraphPoints.Clear();
-            SlideMenu = (SlideMenuView)_viewModel.GetMenu("other", 12);
+            SlideMenu = _viewModel.GetMenu("other", 12);
 
             _viewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             _viewModel.HamburgerSlideMenu.MenuTapped += OnMenuTappedEvent;

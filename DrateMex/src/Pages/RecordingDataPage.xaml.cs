@@ -65,7 +65,7 @@ namespace DrateMex.Pages
                 ViewModel.IRightSideMasterDetailPage = this;
 
                 //Set the Default Hamburger Menu
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", 6);
+                SlideMenu = ViewModel.GetMenu("other", 6);
 
                 MessagingCenter.Send<ContentPage>(this, "DataLoaded");
 

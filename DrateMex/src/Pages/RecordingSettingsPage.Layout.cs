@@ -200,12 +200,12 @@ namespace DrateMex.Pages
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { CurrentCulture = key }).ProvideValue(null);
+            return (string)new TranslateExtension { CurrentCulture = key }.ProvideValue(null);
         }
 
         private static string TranslateText(string key)
         {
-            return (string)((IMarkupExtension)new pvrTranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new pvrTranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static Behavior CreateCommandBehavior(string eventName, string commandPath, string parameterPath)

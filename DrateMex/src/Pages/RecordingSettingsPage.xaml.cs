@@ -44,7 +44,7 @@ namespace DrateMex.Pages
             {
                 ViewModel = (RecordingSettingsPageModel)BindingContext;
                 ViewModel.IRightSideMasterDetailPage = this;
-                SlideMenu = (Controls.RightSideMasterDetailPage.SlideMenuView)this.ViewModel.GetMenu("other", 6);
+                SlideMenu = this.ViewModel.GetMenu("other", 6);
 
                 MessagingCenter.Send<ContentPage>(this, "DataLoaded");
 

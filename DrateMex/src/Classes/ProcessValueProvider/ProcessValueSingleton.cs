@@ -307,7 +307,7 @@ namespace DrateMex.Classes.ProcessValueProvider
             // Turns the queue processor's CommandResponseReceived event into a stream, keeps only
             // listened command ids, and moves handling onto a new thread before the observer runs.
             var subscriptionProcessSubscribe = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-                                      .Where(x => EventIdsToListen.Contains(((CommandResponseEventArgs)x.EventArgs).CommandId))
+                                      .Where(x => EventIdsToListen.Contains(x.EventArgs.CommandId))
                                       .Select(x => x.EventArgs)
                                       .ObserveOn(NewThreadScheduler.Default)
                                       .Subscribe(response =>

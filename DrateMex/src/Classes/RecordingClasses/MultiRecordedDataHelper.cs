@@ -85,7 +85,7 @@ namespace DrateMex.Classes.RecordingClasses
                         lastpercent += eachpercent;
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            _progressDialog.SetProgress((int)lastpercent, -1.0, -1.0);
+                            _progressDialog.SetProgress(lastpercent, -1.0, -1.0);
                         });
                         if (cancellationTokenSource.IsCancellationRequested)
                         {
@@ -119,7 +119,7 @@ namespace DrateMex.Classes.RecordingClasses
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        _progressDialog.SetProgress((int)95, -1.0, -1.0);
+                        _progressDialog.SetProgress(95, -1.0, -1.0);
                     });
 
                     await HideProgressDialog();
@@ -223,7 +223,7 @@ namespace DrateMex.Classes.RecordingClasses
                     lastpercent += eachpercent;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        _progressDialog.SetProgress((int)lastpercent, -1.0, -1.0);
+                        _progressDialog.SetProgress(lastpercent, -1.0, -1.0);
                     });
 
                     if (port != null)
@@ -476,13 +476,13 @@ namespace DrateMex.Classes.RecordingClasses
             return (((UInt32)arrBytes[offset]) << 24) +
                    (((UInt32)arrBytes[offset + 1]) << 16) +
                    (((UInt32)arrBytes[offset + 2]) << 8) +
-                   (((UInt32)arrBytes[offset + 3]));
+                   arrBytes[offset + 3];
         }
 
         private UInt16 ArrayToUInt16(byte[] arrBytes, UInt32 offset)
         {
 
-            return (UInt16)((((UInt16)arrBytes[offset + 0]) << 8) + arrBytes[offset + 1]);
+            return (UInt16)((arrBytes[offset + 0] << 8) + arrBytes[offset + 1]);
         }
         public async Task<bool> SetDataOfRecordingPort(RecordedPort port)
         {
@@ -508,7 +508,7 @@ namespace DrateMex.Classes.RecordingClasses
                 port.device_family = myDeviceVendrInggInformation.DeviceFamily;
                 port.vendor_url = myDeviceVendrInggInformation.VendorUrl;
 
-                port.processValueItems_in = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
+                port.processValueItems_in = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataInByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsIn = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
                 foreach (Zalrovia.Linerecorder.IoddParserLibrary.DataEntries.DeviceProcessItemDto item in port.processValueItems_in)
@@ -517,7 +517,7 @@ namespace DrateMex.Classes.RecordingClasses
                 }
                 port.ioddProcessDataConverter_in = new zennetra.Suite.Libraries.IoddProcessDataConverter.IoddProcessDataConverter(processItemsIn, vendorId.ToString(), device_id.ToString());
 
-                port.processValueItems_out = (System.Collections.Generic.List<DeviceProcessItemDto>)IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
+                port.processValueItems_out = IoddServiceFactory.GetInstance().GetIoddServiceProcessItems().GetProcessDataOutByDevice(vendorId.ToString(), device_id.ToString(), "", "en");
 
                 List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto> processItemsOut = new List<zennetra.Suite.Libraries.IoddProcessDataConverter.DataEntries.DeviceProcessItemDto>();
 
@@ -611,7 +611,7 @@ namespace DrateMex.Classes.RecordingClasses
                                     offset++;
                                     iCycleDifference = (arrBytes[offset] & 0x3C) >> 2;
                                     offset++;
-                                    TimeStampFromByte.Year = (UInt16)(arrBytes[offset] | (((UInt16)arrBytes[offset + 1]) << 8));
+                                    TimeStampFromByte.Year = (UInt16)(arrBytes[offset] | (arrBytes[offset + 1] << 8));
                                     TimeStampFromByte.Month = arrBytes[offset + 2];
                                     TimeStampFromByte.Day = arrBytes[offset + 3];
                                     TimeStampFromByte.Hour = arrBytes[offset + 4];

@@ -255,7 +255,7 @@ namespace DrateMex.POC_Area.PageModels
                 Widthofbar = info.Width - 150;
                 HeightofBar = info.Height - 50;
                 widthForEachValue = Widthofbar / 60;
-                heightForEachValue = (HeightofBar - 50) / (float)360;
+                heightForEachValue = (HeightofBar - 50) / 360;
                 if (_sKTypeface == null) _sKTypeface = SKTypeface.FromFamilyName(RobotoText);
                 var yAxisThikness = 0.5f;
                 canvas.Clear();
@@ -264,7 +264,7 @@ namespace DrateMex.POC_Area.PageModels
                 {
                     Color = Util.GetColor("GraphAxisColor").ToSKColor().WithAlpha(76),
                     Style = SKPaintStyle.Stroke,
-                    StrokeWidth = (float)5
+                    StrokeWidth = 5
                 };
 
                 var borderWidth = info.Width - (60 * widthForEachValue);

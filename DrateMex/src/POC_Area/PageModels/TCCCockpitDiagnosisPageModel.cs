@@ -149,11 +149,11 @@ namespace DrateMex.POC_Area.PageModels
 
         private void QueueLoCommands()
         {
-            IoTCoreRequest resetLoCommand = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, (ushort)2, 0, "A2");
+            IoTCoreRequest resetLoCommand = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "A2");
             resetLoCommand.CommandId = LO_COMMAND_ID;
             lock (CommandIdsToListen) CommandIdsToListen.Add(resetLoCommand.CommandId);
 
-            IoTCoreRequest readDiagValueCommand = new IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber.Value, (ushort)561, 0);
+            IoTCoreRequest readDiagValueCommand = new IoTCoreRequest().CreateIoLinkReadCommand(App.SelectedPortNumber.Value, 561, 0);
             readDiagValueCommand.CommandId = LO_READ_COMMAND_ID;
             lock (CommandIdsToListen) CommandIdsToListen.Add(readDiagValueCommand.CommandId);
             resetLoCommand.SendCommand(true);
@@ -162,7 +162,7 @@ namespace DrateMex.POC_Area.PageModels
 
         private void QueueHiCommands()
         {
-            IoTCoreRequest resetH1Command = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, (ushort)2, 0, "A3");
+            IoTCoreRequest resetH1Command = new IoTCoreRequest().CreateIoLinkWriteCommand(App.SelectedPortNumber.Value, 2, 0, "A3");
             resetH1Command.CommandId = HI_COMMAND_ID;
             lock (CommandIdsToListen) CommandIdsToListen.Add(resetH1Command.CommandId);
 

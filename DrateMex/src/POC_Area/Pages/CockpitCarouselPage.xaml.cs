@@ -49,7 +49,7 @@ namespace DrateMex.POC_Area.Pages
         {
             ViewModel = BindingContext as CockpitCarouselPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            this.SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 1);
+            this.SlideMenu = ViewModel.GetMenu("mvq_101", 1);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             //Clear list of chart data before redirection.

@@ -50,9 +50,9 @@ namespace DrateMex.POC_Area.Pages
             ViewModel.IRightSideMasterDetailPage = this;          
 
             if (ViewModel.diagnosisView == null)
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("o5d_080", 1);
+                SlideMenu = ViewModel.GetMenu("o5d_080", 1);
             else
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 1);
+                SlideMenu = ViewModel.GetMenu("mvq_101", 1);
 
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;

@@ -53,7 +53,7 @@ namespace DrateMex.POC_Area.Pages
         protected override void OnAppearing()
         {
             ViewModel = BindingContext as MultiAdapterInfoPageModel;
-            SlideMenu = (DrateMex.Controls.RightSideMasterDetailPage.SlideMenuView)ViewModel.GetMenu("other", 9);
+            SlideMenu = ViewModel.GetMenu("other", 9);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.MenuTapped += OnMenuTappedEvent;
             ViewModel.HamburgerSlideMenu.DisconnectTapped += HamburgerSlideMenu_DisconnectTapped;

@@ -62,7 +62,7 @@ namespace DrateMex.POC_Area.Pages
         {
             ViewModel = BindingContext as ParameterizationCarouselPageModel;
             OnPageSelected(Controls.HamburgerSlideMenu.HamburgerSlideMenu.ParameterizationSelectedMenu);
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 2);
+            SlideMenu = ViewModel.GetMenu("mvq_101", 2);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             ViewModel.IRightSideMasterDetailPage = this;

@@ -60,7 +60,7 @@ namespace DrateMex.POC_Area.Pages
             {
                 ViewModel = this.BindingContext as ParameterizationPageModel;
                 ViewModel.IRightSideMasterDetailPage = this;
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 2);
+                SlideMenu = ViewModel.GetMenu("mvq_101", 2);
                 ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
                 ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
                 ParameterizationPageModel.BindingModels = new List<ConfigureSSCPageModel>();

@@ -584,16 +584,16 @@ namespace DrateMex.PageModels.Common
 			string sampleRateExpanded = GetSamplesTime(choosenUnitIndex: ChoosenRateIndex, sampleValue: SampleRateValueAsNumeric, isMinRequired: false, useDefaults: true, isRateValue: true);
 			string sampleTimeExpanded = GetSamplesTime(choosenUnitIndex: ChoosenTimeIndex, sampleValue: SampleTimeValueAsNumeric, isMinRequired: true);
 
-			if ((long)ConvertToUInt32(sampleRateExpanded) >= master_cycle_time)
+			if (ConvertToUInt32(sampleRateExpanded) >= master_cycle_time)
 			{
-				if ((_pdBytes+3) * ((long)ConvertToUInt32(sampleTimeExpanded)) * 60 * 1000 / (long)(ConvertToUInt32(sampleRateExpanded)) > ConvertToUInt32(btplugMinExtraSpace))
+				if ((_pdBytes+3) * ConvertToUInt32(sampleTimeExpanded) * 60 * 1000 / ConvertToUInt32(sampleRateExpanded) > ConvertToUInt32(btplugMinExtraSpace))
 				{
 					return true;
 				}
 			}
 			else
 			{
-				if ((_pdBytes+3) * ((long)ConvertToUInt32(sampleTimeExpanded)) * 60 * 1000 / master_cycle_time > ConvertToUInt32(btplugMinExtraSpace))
+				if ((_pdBytes+3) * ConvertToUInt32(sampleTimeExpanded) * 60 * 1000 / master_cycle_time > ConvertToUInt32(btplugMinExtraSpace))
 				{
 					return true;
 				}

@@ -144,7 +144,7 @@ namespace DrateMex.Pages.MultiAdapter
             try
             {
                 ViewModel = (ParameterizationJSONUIPageModel)BindingContext;
-                SlideMenu = (SlideMenuView)ViewModel.SlideMenu;
+                SlideMenu = ViewModel.SlideMenu;
                 if (ParameterConfigurationSingleton.IsPVRequiredInParameter)
                 {
                     ProcessValueSingleton.Instance.OnProcessValueChange += OnResposeDataReceived;

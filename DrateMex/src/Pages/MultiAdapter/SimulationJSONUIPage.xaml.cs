@@ -109,7 +109,7 @@ namespace DrateMex.Pages.MultiAdapter
             ViewModel = (SimulationJSONUIPageModel)this.BindingContext;
             // The page model's menu is cast to SlideMenuView so the base page's ShowMenu and
             // HideMenu act on the same instance whose events are wired below.
-            this.SlideMenu = (SlideMenuView)ViewModel.SlideMenu;
+            this.SlideMenu = ViewModel.SlideMenu;
             // Handlers are attached on every appearance; OnDisappearing removes the same four, so
             // a page that reappears never receives duplicate events.
             ViewModel.SlideMenu.CloseIconTapped += CloseDrawer;

@@ -86,7 +86,7 @@ namespace DrateMex.Pages.cmnPages
                 ProgressBoxes[i].Color = (Color)Application.Current.Resources["DefaultTextColor"];
             }
             await Task.Delay(1);
-            Application.Current.MainPage = (Page)App.MainNavigationContainer;
+            Application.Current.MainPage = App.MainNavigationContainer;
         }
     }
 }

@@ -603,7 +603,7 @@ namespace DrateMex.Services.BLOBTransfer
             uint p = 0;
             while (length-- > 0)
             {
-                crc ^= (uint)Data[p++];
+                crc ^= Data[p++];
                 for (byte j = 0; j < 8; j++)
                 {
                     crc = (crc >> 1) ^ (uint)(-(int)(crc & 1) & 0xEB31D82E);

@@ -40,7 +40,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         {
             ViewModel = this.BindingContext as TCCCockpitCarouselHolderPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            this.SlideMenu = (Controls.RightSideMasterDetailPage.SlideMenuView)this.ViewModel.GetMenu("tcc_231", 1);
+            this.SlideMenu = this.ViewModel.GetMenu("tcc_231", 1);
 
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;

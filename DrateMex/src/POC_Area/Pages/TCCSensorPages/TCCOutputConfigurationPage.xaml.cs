@@ -254,7 +254,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             Widthofbar = info2.Width - startingHeightOffset;
             WidthForUse = Widthofbar + 92;
             var HeightForOrigin = info2.Height - heightOffset;
-            float sixtyAsWidthForXAxis = (float)Widthofbar / 60.0f;
+            float sixtyAsWidthForXAxis = Widthofbar / 60.0f;
             HeightForEachValue = ((float)HeightForOrigin - heightOffset) / minLimitForValuesForGraph;
             canvas.Clear();
             SKPaint paintCircle = new SKPaint

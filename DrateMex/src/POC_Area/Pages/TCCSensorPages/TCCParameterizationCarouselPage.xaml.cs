@@ -69,7 +69,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             ViewModel = BindingContext as TCCParameterizationCarouselPageModel;
             OnPageSelected(HamburgerSlideMenu.ParameterizationSelectedMenu);
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = ViewModel.GetMenu("tcc_231", 2) as  SlideMenuView;
+            SlideMenu = ViewModel.GetMenu("tcc_231", 2);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             ViewModel.IRightSideMasterDetailPage = this;

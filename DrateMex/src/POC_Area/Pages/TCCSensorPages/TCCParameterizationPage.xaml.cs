@@ -237,7 +237,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                 ParameterizationBasePageModel.TCCBindingModels = new List<ConfigureTCCPageModel>();
             }
 
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("tcc_231", 2);
+            SlideMenu = ViewModel.GetMenu("tcc_231", 2);
             ViewModel.IRightSideMasterDetailPage = this;
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;

@@ -271,7 +271,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
             ViewModel = BindingContext as TCCSimulationPageModel;
 
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("tcc_231", 4);
+            SlideMenu = ViewModel.GetMenu("tcc_231", 4);
 
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
 
@@ -410,7 +410,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
 
         private void TimePicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            SetParameterValue(1, ((int)TimePicker.SelectedIndex).ToString());
+            SetParameterValue(1, TimePicker.SelectedIndex.ToString());
         }
 
         #region helper methods 

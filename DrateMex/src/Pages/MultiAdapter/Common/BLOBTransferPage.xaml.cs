@@ -112,19 +112,19 @@ namespace DrateMex.Pages.MultiAdapter.Common
                 // false for it; any unmatched ID gets ("other", 5).
                 if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
+                    SlideMenu = ViewModel?.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
                 }
                 else if (Util.DoesDeviceContainSimulationMenu(ProcessValueParser.DeviceIDInDecimal))
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
+                    SlideMenu = ViewModel?.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
                 }
                 else if (ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_M33379 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO330 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO230)
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
+                    SlideMenu = ViewModel?.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
                 }
                 else
                 {
-                    SlideMenu = (SlideMenuView)ViewModel?.GetMenu("other", (int)HamMenutype.DataMenu);
+                    SlideMenu = ViewModel?.GetMenu("other", (int)HamMenutype.DataMenu);
                 }
                 // These are subscribed on every appearing and removed in OnDisappearing. Without
                 // that pairing, returning to the page would add a second handler to the same menu

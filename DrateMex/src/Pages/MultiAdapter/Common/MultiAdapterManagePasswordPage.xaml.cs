@@ -60,7 +60,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         {
             ViewModel = BindingContext as MultiAdapterManagePasswordPageModel;
 
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", 11);
+            SlideMenu = ViewModel.GetMenu("other", 11);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.MenuTapped += OnMenuTappedEvent;
             ViewModel.HamburgerSlideMenu.IconHolderTapped += OnIconHolderTappedEvent;

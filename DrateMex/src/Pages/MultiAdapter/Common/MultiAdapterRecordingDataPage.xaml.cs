@@ -107,19 +107,19 @@ namespace DrateMex.Pages.MultiAdapter.Common
             // DoesDeviceContainSimulationMenu returns false, and any unlisted ID gets DataMenu.
             if (ProcessValueParser.DeviceIDInDecimal == Constants.MVQ_DEVICE_ID)
             {
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
+                SlideMenu = ViewModel.GetMenu("mvq_101", (int)HamMenutype.HamMenuForZennetraAdapter);
             }
             else if (Util.DoesDeviceContainSimulationMenu(ProcessValueParser.DeviceIDInDecimal))
             {
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
+                SlideMenu = ViewModel.GetMenu("tcc_231", (int)HamMenutype.HamMenuForZennetraAdapter);
             }
             else if (ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_M33379 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO330 || ProcessValueParser.DeviceIDInDecimal == Constants.MULTI_ADAPTER_DEVICE_ID_EIO230)
             {
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
+                SlideMenu = ViewModel.GetMenu("other", (int)HamMenutype.DataWithPwMenu);
             }
             else
             {
-                SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", (int)HamMenutype.DataMenu);
+                SlideMenu = ViewModel.GetMenu("other", (int)HamMenutype.DataMenu);
             }
 
             // Handlers are attached on every appearance and detached in OnDisappearing, which

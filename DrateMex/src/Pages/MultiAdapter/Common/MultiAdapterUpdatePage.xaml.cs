@@ -56,7 +56,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         protected override void OnAppearing()
         {
             ViewModel = (BindingContext as MultiAdapterUpdatePageModel);
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("other", 11);
+            SlideMenu = ViewModel.GetMenu("other", 11);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.MenuTapped += OnMenuTappedEvent;
             ViewModel.HamburgerSlideMenu.IconHolderTapped += OnIconHolderTappedEvent;

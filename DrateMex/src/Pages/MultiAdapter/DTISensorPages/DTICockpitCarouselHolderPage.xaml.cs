@@ -51,7 +51,7 @@ namespace DrateMex.Pages.MultiAdapter.DTISensorPages
         {
             ViewModel = BindingContext as DTICockpitCarouselHolderPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 1);
+            SlideMenu = ViewModel.GetMenu("mvq_101", 1);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             try

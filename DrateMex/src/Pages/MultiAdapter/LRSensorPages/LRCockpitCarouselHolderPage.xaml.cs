@@ -53,7 +53,7 @@ namespace DrateMex.Pages.MultiAdapter.LRSensorPages
         {
             ViewModel = BindingContext as LRCockpitCarouselHolderPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("tcc_231", 1);
+            SlideMenu = ViewModel.GetMenu("tcc_231", 1);
 
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;

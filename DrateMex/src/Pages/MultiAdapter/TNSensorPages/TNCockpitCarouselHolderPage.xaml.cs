@@ -52,7 +52,7 @@ namespace DrateMex.Pages.MultiAdapter.TNSensorPages
         {
             ViewModel = BindingContext as TNCockpitCarouselHolderPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = (Controls.RightSideMasterDetailPage.SlideMenuView)ViewModel.GetMenu("mvq_101", 1);
+            SlideMenu = ViewModel.GetMenu("mvq_101", 1);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             if (!IsContructureCalled)

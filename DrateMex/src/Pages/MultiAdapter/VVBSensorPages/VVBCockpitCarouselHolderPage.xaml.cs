@@ -50,7 +50,7 @@ namespace DrateMex.Pages.MultiAdapter.VVBSensorPages
         {
             ViewModel = BindingContext as VVBCockpitCarouselHolderPageModel;
             ViewModel.IRightSideMasterDetailPage = this;
-            SlideMenu = (SlideMenuView)ViewModel.GetMenu("mvq_101", 1);
+            SlideMenu = ViewModel.GetMenu("mvq_101", 1);
             ViewModel.HamburgerSlideMenu.CloseIconTapped += CloseDrawer;
             ViewModel.HamburgerSlideMenu.SubMenuTapped += OnSubMenuTappedEvent;
             if(!_isContructureCalled)
