@@ -16,7 +16,7 @@ namespace DrateMex.Tests
   {
     const string Vendor = "4711", Device11 = "1001", Device101 = "1002";
 
-    internal static IoddServiceFactory Open()
+    internal static IoddServiceFactory Open(string folder = null)
     {
       var protection = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.Utilities.LibraryProtection");
       var instance = protection.GetMethod("getInstance").Invoke(null, null);
@@ -31,8 +31,16 @@ namespace DrateMex.Tests
       ((System.Collections.IDictionary)typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.IoddCore.IoddParser").GetField("IoddParserCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
       // Set on every call: other tests (MultiAdapterTests) point the library at their own folder.
       var factory = IoddServiceFactory.GetInstance();
-      factory.GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
+      factory.GetIoddServiceFiles().SetIoddFolder(folder ?? Path.Combine(AppContext.BaseDirectory, "Data", "Iodd"));
       return factory;
+    }
+
+    // The library on a changed copy of one of the two IODDs, alone in a folder of its own.
+    static IoddServiceFactory OpenChanged(string file, Func<string, string> change)
+    {
+      var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DrateMexIoddParserTests-" + Environment.ProcessId, Guid.NewGuid().ToString("N")));
+      File.WriteAllText(Path.Combine(folder.FullName, file), change(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd", file))));
+      return Open(folder.FullName);
     }
 
     [Fact]
@@ -82,6 +90,16 @@ namespace DrateMex.Tests
 
       var menus = parameters.GetMenusByDevice(Vendor, Device11, "TS-100", "en");
       Assert.Equal(new[] { "Identification", "Parameter", "Observation", "Diagnosis" }, menus.Select(m => m.Name));
+    }
+
+    // A record item's info without a default value: the record is read all the same.
+    [Fact]
+    public void ARecordItemInfoWithoutADefaultValueLeavesTheRecordReadable()
+    {
+      var parameters = OpenChanged("TestVendor-TS100-20240101-IODD1.1.xml", iodd => iodd.Replace("<RecordItemInfo subindex=\"2\" defaultValue=\"10\"/>", "<RecordItemInfo subindex=\"2\"/>")).GetIoddServiceParameters();
+      var entries = parameters.GetParameterEditEntriesByDeviceWithDefaultValues(Vendor, Device11, "TS-100", "en");
+
+      Assert.Equal("On", entries.Single(e => e.DeviceParameter.DataId == "V_Config" && e.DeviceParameter.ParamSubIndex == 1).Value);
     }
 
     [Fact]

@@ -99,11 +99,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         {
                             if (lRecordItem.subindex == lDeviceParameterDto.getDeviceParameter().ParamSubIndex)
                             {
-                                if ("true".Equals(lRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture)))
+                                if ("true".Equals(lRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture)))
                                 {
                                     lDeviceParameterDto.getDeviceParameter().DefaultValue = "1";
                                     break;
-                                } else if ("false".Equals(lRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture)))
+                                } else if ("false".Equals(lRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture)))
                                 {
                                     lDeviceParameterDto.getDeviceParameter().DefaultValue = "0";
                                     break;
@@ -157,11 +157,11 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices
                         {
                             if (lRecordItem.subindex == lDeviceParameterDto.getDeviceParameter().ParamSubIndex)
                             {
-                                if ("true".Equals(lRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture)))
+                                if ("true".Equals(lRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture)))
                                 {
                                     lDeviceParameterDto.getDeviceParameter().DefaultValue = "1";
                                     break;
-                                } else if ("false".Equals(lRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture)))
+                                } else if ("false".Equals(lRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture)))
                                 {
                                     lDeviceParameterDto.getDeviceParameter().DefaultValue = "0";
                                     break;

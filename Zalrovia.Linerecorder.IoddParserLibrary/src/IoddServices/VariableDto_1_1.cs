@@ -114,10 +114,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                     foreach (IoddObjects_1_1.RecordItemInfoT iterRecordItem in standardRecordItem) {
                         foreach (DeviceParameterExtendedDto deviceParamExtended in deviceParameterList) {
                             if (iterRecordItem.subindex == (deviceParamExtended.getDeviceParameter()).ParamSubIndex) {
-                                if ("true".Equals(iterRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture))) {
+                                if ("true".Equals(iterRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture))) {
                                     deviceParamExtended.getDeviceParameter().DefaultValue = "1";
                                     break;
-                                } else if ("false".Equals(iterRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture))) {
+                                } else if ("false".Equals(iterRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture))) {
                                     deviceParamExtended.getDeviceParameter().DefaultValue = "0";
                                     break;
                                 }
@@ -177,10 +177,10 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddServices {
                     foreach (IoddObjects_1_1.RecordItemInfoT iterRecordItem in standardRecordItem) {
                         foreach (DeviceParameterExtendedDto deviceParamExtended in deviceParameterList) {
                             if (iterRecordItem.subindex == (deviceParamExtended.getDeviceParameter()).ParamSubIndex) {
-                                if ("true".Equals(iterRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture))) {
+                                if ("true".Equals(iterRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture))) {
                                     deviceParamExtended.getDeviceParameter().DefaultValue = "1";
                                     break;
-                                } else if ("false".Equals(iterRecordItem.defaultValue.ToLower(CultureInfo.InvariantCulture))) {
+                                } else if ("false".Equals(iterRecordItem.defaultValue?.ToLower(CultureInfo.InvariantCulture))) {
                                     deviceParamExtended.getDeviceParameter().DefaultValue = "0";
                                     break;
                                 }
