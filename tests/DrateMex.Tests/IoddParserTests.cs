@@ -102,6 +102,18 @@ namespace DrateMex.Tests
       Assert.Equal("On", entries.Single(e => e.DeviceParameter.DataId == "V_Config" && e.DeviceParameter.ParamSubIndex == 1).Value);
     }
 
+    // A value with a range and named values, edited without its combobox: a named value typed in is stored.
+    [Fact]
+    public void ANamedValueTypedForAValueWithARangeIsStored()
+    {
+      var parameters = OpenChanged("TestVendor-TS100-20240101-IODD1.1.xml", iodd => iodd.Replace("<ValueRange lowerValue=\"0\" upperValue=\"1000\"/>", "<SingleValue value=\"0\"><Name textId=\"TN_Mode_Off\"/></SingleValue><ValueRange lowerValue=\"0\" upperValue=\"1000\"/>")).GetIoddServiceParameters();
+      var setpoint = parameters.GetParameterEditEntriesByDeviceWithDefaultValues(Vendor, Device11, "TS-100", "en").Single(e => e.DeviceParameter.DataId == "V_Setpoint");
+      setpoint.Combo = null;
+      setpoint.Value = "0";
+
+      Assert.Equal("0", parameters.GetParameterByParameterEditEntry(setpoint, Vendor, Device11, "TS-100").Value);
+    }
+
     [Fact]
     public void HexAndParameterValuesConvertBothWaysForARecordAndASingleValue()
     {

@@ -1048,6 +1048,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                         {
                             valid = true;
                             editfield = key;
+                            bean.Value = editfield;
                             break;
                         }
                     }
