@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -155,6 +156,18 @@ namespace DrateMex.Tests
       Assert.Equal((25.1, "°C"), (values[0].Value.Value, values[0].Unit));
       Assert.Equal(42, values[1].Value);
       Assert.Equal("true", values[2].StringValue);
+    }
+
+    // A 1.0 IODD of vendor 310 without process data references: the unit read at index 225 goes to the value after a boolean item.
+    [Fact]
+    public void TheIndex225UnitReachesTheValueAfterABooleanItem()
+    {
+      var record = "<Datatype xsi:type=\"RecordT\" bitLength=\"16\"><RecordItem subindex=\"1\" bitOffset=\"15\"><SimpleDatatype xsi:type=\"BooleanT\"/><Name textId=\"TN_PDin\"/></RecordItem>"
+        + "<RecordItem subindex=\"2\" bitOffset=\"0\"><SimpleDatatype xsi:type=\"UIntegerT\" bitLength=\"14\"/><Name textId=\"TN_PDin\"/></RecordItem></Datatype>";
+      var processItems = OpenChanged("TestVendor-TS200-20240101-IODD1.0.1.xml", iodd => iodd.Replace("vendorId=\"4711\"", "vendorId=\"310\"").Replace("<Datatype xsi:type=\"UIntegerT\" bitLength=\"16\"/>", record)).GetIoddServiceProcessItems();
+
+      var items = processItems.GetProcessDataInByDevice("310", Device101, "TS-200", "en", new List<DeviceParameterDto> { new DeviceParameterDto { ParamIndex = 225, ParamSubIndex = 3, Value = "1001" } });
+      Assert.Equal("°C", items.Single(i => !i.isDataTypeBoolean()).Unit);
     }
 
     [Fact]

@@ -744,7 +744,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                                     if (item.isDataTypeBoolean())
                                     {
                                         processingValuesSTR.Add(item);
-                                        counter++;
                                     }
                                     else
                                     {
