@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -194,6 +195,26 @@ namespace DrateMex.Tests
       Assert.Equal(("4711", "1001", "TS-100"), (read.DeviceInfo.VendorId, read.DeviceInfo.DeviceId, read.DeviceInfo.ProductId));
       Assert.Equal("250", read.Parameters.Single(p => p.DataId == "V_Setpoint").Value);
       Assert.Equal("10", read.Parameters.Single(p => p.DataId == "V_Config" && p.ParamSubIndex == 2).Value);
+    }
+
+    // Archives unpacked into one folder: one without an IODD is taken out again, but not a file a valid one before it brought.
+    [Fact]
+    public void AnArchiveWithoutAnIoddLeavesTheFilesOfAValidOneBeforeIt()
+    {
+      Open();
+      var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DrateMexIoddParserTests-" + Environment.ProcessId, Guid.NewGuid().ToString("N")));
+      using (var zip = ZipFile.Open(Path.Combine(folder.FullName, "valid.zip"), ZipArchiveMode.Create))
+      {
+        zip.CreateEntryFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd", "TestVendor-TS100-20240101-IODD1.1.xml"), "TestVendor-TS100-20240101-IODD1.1.xml");
+        zip.CreateEntry("TestVendor-logo.png");
+      }
+      // in a subfolder: unpacked after the one above
+      using (var zip = ZipFile.Open(Path.Combine(folder.CreateSubdirectory("later").FullName, "other.zip"), ZipArchiveMode.Create))
+        zip.CreateEntry("TestVendor-logo.png");
+
+      typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper.CompressionHelper").GetMethod("extractZipFiles").Invoke(null, new object[] { folder, folder });
+
+      Assert.True(File.Exists(Path.Combine(folder.FullName, "TestVendor-logo.png")));
     }
 
     [Fact]

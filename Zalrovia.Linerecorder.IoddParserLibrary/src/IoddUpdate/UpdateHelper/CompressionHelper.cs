@@ -65,6 +65,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
             var zips = pSourceDirectory.EnumerateFiles("*.*", SearchOption.AllDirectories)
                         .Where(file => file.FullName.ToLowerInvariant().EndsWith(".zip"));
 
+            HashSet<String> keptFiles = new HashSet<String>();
             foreach (FileInfo zip in zips)
             {
                 List<String> listUnzippedFiles = decompressZipFile(zip.FullName, pTargetDirectory.FullName);
@@ -84,13 +85,17 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
 
                 if (!validIoddFileFound)
                 {
-                    // no valid IODD file, delete the unzipped files again
-                    foreach (String unzippedFileName in listUnzippedFiles)
+                    // no valid IODD file, delete the unzipped files again (but not those of an earlier valid archive)
+                    foreach (String unzippedFileName in listUnzippedFiles.Where(file => !keptFiles.Contains(file)))
                     {
                         var unzippedFile = new FileInfo(unzippedFileName);
                         unzippedFile.IsReadOnly = false;
                         unzippedFile.Delete();
                     }
+                }
+                else
+                {
+                    keptFiles.UnionWith(listUnzippedFiles);
                 }
             }
             // delete ZIP files
