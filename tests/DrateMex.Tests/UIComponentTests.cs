@@ -51,6 +51,19 @@ namespace DrateMex.Tests
     }
 
     [Fact]
+    public void TNOutputGraphMultipliesTheAEPAndASPLimitsOnceWhenItPaints()
+    {
+      // AEP 20 and ASP 5 with a multiplier of 10: the graph's limits are 200 and 50 after a paint.
+      var graph = new zennetraTNOutputGraph { AEPXAxisHighLimit = 20, ASPXAxisLowLimit = 5, Multiplier = 10 };
+      graph.Layout(new Rectangle(0, 0, 600 / Device.Info.ScalingFactor, 450 / Device.Info.ScalingFactor));
+
+      graph.Snapshot();
+
+      Assert.Equal(200, graph.XAxisHighLimit);
+      Assert.Equal(50, graph.XAxisLowLimit);
+    }
+
+    [Fact]
     public void GenericTextParameterOpensEntryPopupThatRejectsTooLongTextWithTheResourceError()
     {
       zennetraResourcesManager.zennetraResourceId = "DrateMex.Tests.UIComponentStrings";

@@ -48,8 +48,8 @@ namespace UIComponent.Shared.TN
                
                 if (AEPXAxisHighLimit > 0)
                 {
-                    XAxisHighLimit = AEPXAxisHighLimit;
-                    XAxisLowLimit = ASPXAxisLowLimit;
+                    XAxisHighLimit = (float)GetValue(AEPXAxisHighLimitProperty);
+                    XAxisLowLimit = (double)GetValue(ASPXAxisLowLimitProperty);
                     return AEPXAxisHighLimit - ASPXAxisLowLimit;
                 }
                 else
