@@ -4,7 +4,8 @@
  * texts, the dialog's title, subtitle, item list and binding text, and the selected value.
  * OnPropertyChanged copies the label text and the selected value into the named XAML controls
  * whenever those properties change. On each tap the current values are copied onto a freshly
- * created dialog, and that dialog's DoneClicked event hides it again.
+ * created dialog, and that dialog's DoneClicked event takes its chosen key as the selected value
+ * and hides it again.
  */
 using System;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace UIComponent
     {
         /// <summary>
         /// Holds only the dialog opened by the latest tap, and is null until the first tap;
-        /// DoneClicked hides whatever instance is stored here.
+        /// DoneClicked reads and hides whatever instance is stored here.
         /// </summary>
         zennetraDialogPopUp zennetraDialogPopUpNew;
 
@@ -222,7 +223,9 @@ namespace UIComponent
 
         private void DoneClicked(object sender, EventArgs e)
         {
-            // Hides only the dialog held in the field, which is the one opened by the latest tap.
+            // Takes the chosen key from the dialog held in the field, which is the one opened by the
+            // latest tap, then hides only that dialog.
+            zennetraSelectedActualItem = zennetraDialogPopUpNew.zennetraSelectedActualItem;
             zennetraDialogPopUpNew.HidePopUp();
         }
 

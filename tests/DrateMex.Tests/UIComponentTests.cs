@@ -84,6 +84,22 @@ namespace DrateMex.Tests
       Assert.Equal("pump", control.zennetraEntryText);
     }
 
+    [Fact]
+    public void PickerParameterControlRecordsTheItemPickedInItsDialogOnDone()
+    {
+      Application.Current.Resources["SelectedButtonBackgroundColor"] = Color.Gray;
+      var items = new[] { new ModelForPicker { Key = "1", Value = "Red" }, new ModelForPicker { Key = "2", Value = "Blue" } };
+      var control = new zennetraPickerParameterControl { zennetraItemSource = items.Cast<object>().ToList() };
+
+      Tap((View)control.Content);
+      var dialog = Assert.IsType<zennetraDialogPopUp>(PopupNavigation.Instance.PopupStack.Last());
+      dialog.FindByName<CollectionView>("BindableCollectionList").SelectedItem = dialog.CustomListItemSource[1];
+      Tap((View)dialog.FindByName<Label>("PosLabelControl").Parent);
+
+      Assert.Equal("2", control.zennetraSelectedActualItem);
+      Assert.DoesNotContain(dialog, PopupNavigation.Instance.PopupStack);
+    }
+
     class SSCParameter
     {
       public string NewValue { get; set; }
