@@ -414,19 +414,19 @@ namespace UIComponent.Shared.TCC
 
         private String GetOUTCompareValue(bool isOn)
         {
-            if (CurrentUnit.Equals("00") & isOn)
+            if (CurrentUnit == 0 & isOn)
             {
                 return InEg;
             }
-            else if (CurrentUnit.Equals("00") & (!isOn))
+            else if (CurrentUnit == 0 & (!isOn))
             {
                 return IOFF;
             }
-            else if (CurrentUnit.Equals("01") & isOn)
+            else if (CurrentUnit == 1 & isOn)
             {
                 return InEgG;
             }
-            else if (CurrentUnit.Equals("01") & (!isOn))
+            else if (CurrentUnit == 1 & (!isOn))
             {
                 return IOFFG;
             }
