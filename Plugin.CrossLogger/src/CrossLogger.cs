@@ -54,8 +54,8 @@ namespace Plugin.CrossLogger
       return new CrossLoggerImplementation();
     }
     /// <summary>
-    /// The default level is Info (1). Levels with a larger enum value are filtered out by LogWriter
-    /// until SetLogLevelTo raises the level.
+    /// The default level is Info (1). LogWriter always writes Info, Warning and Error; Debug and
+    /// Trace are filtered out until SetLogLevelTo raises the level to them.
     /// </summary>
     static CrossLogger()
     {

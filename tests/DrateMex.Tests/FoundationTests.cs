@@ -59,6 +59,17 @@ namespace DrateMex.Tests
       var logs = Path.Combine(Android.App.Application.Context.ExternalCacheDir.AbsolutePath, "logs");
       Assert.Contains(Directory.GetFiles(logs, "unittest_*.log"), f => File.ReadAllText(f).Contains("[INFO]") && File.ReadAllText(f).Contains("logger line 42"));
     }
+
+    [Fact]
+    public void LoggedExceptionIsWrittenToTheLogFileAtTheDefaultLevel()
+    {
+      CrossLogger.Current.Init(null, "unittest");
+      var message = "logger error " + System.Guid.NewGuid();
+      CrossLogger.Current.Log(new System.InvalidOperationException(message));
+
+      var logs = Path.Combine(Android.App.Application.Context.ExternalCacheDir.AbsolutePath, "logs");
+      Assert.Contains(Directory.GetFiles(logs, "unittest_*.log"), f => File.ReadAllText(f).Contains("[ERROR]") && File.ReadAllText(f).Contains(message));
+    }
   }
 
   // 001: recorded IoT-Core traffic becomes mock data.

@@ -46,7 +46,7 @@ namespace Plugin.CrossLogger.Classes
 				{
 					Console.WriteLine("AppCenter sdk is not initiated");
 				}
-				if (logLevel > CrossLogger.LogLevel)
+				if (logLevel > LogLevel.Error && logLevel > CrossLogger.LogLevel)
 					return;
 				foreach (string message in logsToWrite)
 				{
@@ -74,9 +74,9 @@ namespace Plugin.CrossLogger.Classes
 		{
 			try
 			{
-				// Filters by enum order: with the level set to Error (3), Info, Warning and Error
-				// are written, while Debug (4) and Trace (5) are dropped.
-				if (logLevel > CrossLogger.LogLevel)
+				// Info, Warning and Error are always written; Debug (4) and Trace (5) only once the
+				// level is raised to them.
+				if (logLevel > LogLevel.Error && logLevel > CrossLogger.LogLevel)
 					return;
 				using (System.IO.StreamWriter writer = new System.IO.StreamWriter(FilePath, true, Encoding.UTF8))
 				{
