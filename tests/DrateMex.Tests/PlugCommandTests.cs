@@ -264,6 +264,19 @@ namespace DrateMex.Tests
       }
     }
 
+    [Fact]
+    public void ConversionRulesAskedTwiceListenForRepliesOnce()
+    {
+      var received = typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+      Func<int> listeners = () => ((Delegate)received.GetValue(QueueProcessor.Instance))?.GetInvocationList().Length ?? 0;
+      IoTMasterService.Instance.GetConversionRules();
+      var once = listeners();
+
+      IoTMasterService.Instance.GetConversionRules();
+
+      Assert.Equal(once, listeners());
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

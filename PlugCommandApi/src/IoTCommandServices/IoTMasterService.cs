@@ -26,6 +26,7 @@ namespace PlugCommandApi.IoTCommandServices
         private IDisposable commandSubscription;
         List<int> _commandIdsForIOLinkReadAcyclic;
         private IDisposable _readAcyclicSubscription;
+        private IDisposable _conversionRulesSubscription;
         private static readonly object _lock = new object();
         private static IoTMasterService _instance;
         int Max_Available_Ports_On_Master = 8;
@@ -74,6 +75,7 @@ namespace PlugCommandApi.IoTCommandServices
             CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
             commandSubscription?.Dispose();
             _readAcyclicSubscription?.Dispose();
+            _conversionRulesSubscription?.Dispose();
             _instance = null;
         }
 
@@ -626,7 +628,8 @@ namespace PlugCommandApi.IoTCommandServices
                  onerror => { },
                  () => { });
 
-                Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
+                _conversionRulesSubscription?.Dispose();
+                _conversionRulesSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
                     .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
                     .Select(x => x.EventArgs)
                     .ObserveOn(NewThreadScheduler.Default)
