@@ -277,6 +277,43 @@ namespace DrateMex.Tests
       Assert.Equal(once, listeners());
     }
 
+    [Fact]
+    public void DeviceServiceStillHearsRepliesAfterCommandsWereAddedAndRemovedWhileRepliesCameIn()
+    {
+      var received = typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+      Action<int> reply = cid => ((EventHandler<IoTCommandResponseEventArgs>)received.GetValue(QueueProcessor.Instance))?.Invoke(QueueProcessor.Instance, new IoTCommandResponseEventArgs { CommandId = cid, HasError = true });
+      Action<DeviceServiceResponseClass> ignore = r => { }, keep = r => { };
+      var heard = new TaskCompletionSource<bool>();
+      QueueProcessor.Instance.ShouldProcessCommands = false;
+      try
+      {
+        for (int i = 0; i < 200; i++)
+          IoTIoLinkDeviceService.Instance.GetDeviceInfo(1, keep);
+        var adding = Task.Run(() =>
+        {
+          for (int i = 0; i < 2000; i++)
+          {
+            IoTIoLinkDeviceService.Instance.GetDeviceInfo(1, ignore);
+            IoTIoLinkDeviceService.Instance.RemoveCallback(ignore);
+          }
+        });
+        while (!adding.IsCompleted)
+          reply(-1);
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(3, r => heard.TrySetResult(true));
+
+        reply(Constants.IoLinkEventCommandIds[3]);
+
+        Assert.True(heard.Task.Wait(5000));
+      }
+      finally
+      {
+        IoTIoLinkDeviceService.Instance.RemoveCallback(keep);
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(3);
+        QueueProcessor.Instance.ClearCommandQueue();
+        QueueProcessor.Instance.ShouldProcessCommands = true;
+      }
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

@@ -42,6 +42,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         private Dictionary<int, int> CommandIdPortNoMap { get; set; }
         IDisposable commandSubscription;
+        private readonly object _syncLock = new object();
         private IoTIoLinkDeviceService()
         {
             ActiveCommands = new List<IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>>();
@@ -77,13 +78,16 @@ namespace PlugCommandApi.IoTCommandServices
                     $"/iolinkmaster/port[{portNo}]/iolinkdevice/pdin",
                     $"/iolinkmaster/port[{portNo}]/iolinkdevice/pdout"
                 });
-                ActiveCommands.Add(new IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>()
+                lock (_syncLock)
                 {
-                    Callback = deviceInfoCallback,
-                    CommandName = DeviceServiceCommands.AllAttributes,
-                    CommandId = req.CommandId
-                });
-                CommandIdPortNoMap.Add(req.CommandId, portNo);
+                    ActiveCommands.Add(new IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>()
+                    {
+                        Callback = deviceInfoCallback,
+                        CommandName = DeviceServiceCommands.AllAttributes,
+                        CommandId = req.CommandId
+                    });
+                    CommandIdPortNoMap.Add(req.CommandId, portNo);
+                }
                 req.SendCommand(true);
 
                 return true;
@@ -110,25 +114,31 @@ namespace PlugCommandApi.IoTCommandServices
             };
 
             req.CommandId = Classes.Constants.IoLinkEventCommandIds[portNo];
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>()
+            lock (_syncLock)
             {
-                Callback = callback,
-                CommandName = DeviceServiceCommands.IoLinkEvent,
-                CommandId = req.CommandId
-            });
-            CommandIdPortNoMap.Add(req.CommandId, portNo);
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>()
+                {
+                    Callback = callback,
+                    CommandName = DeviceServiceCommands.IoLinkEvent,
+                    CommandId = req.CommandId
+                });
+                CommandIdPortNoMap.Add(req.CommandId, portNo);
+            }
             req.SendCommand(true);
         }
 
         public void UnsubscribeFromDeviceIoLinkEvents(int portNo)
         {
             var key = $"soeevnt{portNo}";
-            if (CommandIdPortNoMap.ContainsValue(portNo))
+            lock (_syncLock)
             {
-                var commandIdMap = CommandIdPortNoMap.FirstOrDefault(x => x.Value == portNo);
-                CommandIdPortNoMap?.Remove(commandIdMap.Key);
-                var activeCommand = ActiveCommands?.FirstOrDefault(x => x.CommandId == commandIdMap.Key);
-                ActiveCommands?.Remove(activeCommand);
+                if (CommandIdPortNoMap.ContainsValue(portNo))
+                {
+                    var commandIdMap = CommandIdPortNoMap.FirstOrDefault(x => x.Value == portNo);
+                    CommandIdPortNoMap?.Remove(commandIdMap.Key);
+                    var activeCommand = ActiveCommands?.FirstOrDefault(x => x.CommandId == commandIdMap.Key);
+                    ActiveCommands?.Remove(activeCommand);
+                }
             }
             
             new IoTCoreRequest
@@ -151,7 +161,11 @@ namespace PlugCommandApi.IoTCommandServices
 
                 var observer = Observer.Create<IoTCommandResponseEventArgs>(result =>
                 {
-                    var command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                    IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands> command;
+                    lock (_syncLock)
+                    {
+                        command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                    }
                     if (command == null)
                         return;
 
@@ -176,7 +190,13 @@ namespace PlugCommandApi.IoTCommandServices
                 commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(
                     handler => QueueProcessor.Instance.CommandResponseReceived += handler,
                     handler => QueueProcessor.Instance.CommandResponseReceived -= handler)
-                    .Where(x => ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId))
+                    .Where(x =>
+                    {
+                        lock (_syncLock)
+                        {
+                            return ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId);
+                        }
+                    })
                     .Select(x => x.EventArgs)
                     .ObserveOn(NewThreadScheduler.Default)
                     .Subscribe(observer);
@@ -216,7 +236,11 @@ namespace PlugCommandApi.IoTCommandServices
                 }
 
                 var jObject = result.Content as JObject;
-                int portNo = CommandIdPortNoMap[command.CommandId];
+                int portNo;
+                lock (_syncLock)
+                {
+                    portNo = CommandIdPortNoMap[command.CommandId];
+                }
 
                 var ioLinkEventData = (jObject["payload"] as JObject)[$"/iolinkmaster/port[{portNo}]/iolinkdevice/iolinkevent"];
 
@@ -250,15 +274,18 @@ namespace PlugCommandApi.IoTCommandServices
         {
             try
             {
-                for (int i = 0; i < ActiveCommands.Count; i++)
+                lock (_syncLock)
                 {
-                    var currentElement = ActiveCommands[i];
-                    if (currentElement.Callback.Method.DeclaringType == callback.Method.DeclaringType &&
-                        currentElement.Callback.Method.Name == callback.Method.Name)
+                    for (int i = 0; i < ActiveCommands.Count; i++)
                     {
-                        ActiveCommands.Remove(currentElement);
-                        CommandIdPortNoMap.Remove(currentElement.CommandId);
-                        i--;
+                        var currentElement = ActiveCommands[i];
+                        if (currentElement.Callback.Method.DeclaringType == callback.Method.DeclaringType &&
+                            currentElement.Callback.Method.Name == callback.Method.Name)
+                        {
+                            ActiveCommands.Remove(currentElement);
+                            CommandIdPortNoMap.Remove(currentElement.CommandId);
+                            i--;
+                        }
                     }
                 }
                 return true;
@@ -284,7 +311,11 @@ namespace PlugCommandApi.IoTCommandServices
             }
 
             var jObject = result.Content as JObject;
-            int portNo = CommandIdPortNoMap[command.CommandId];
+            int portNo;
+            lock (_syncLock)
+            {
+                portNo = CommandIdPortNoMap[command.CommandId];
+            }
 
             var deviceInfo = new IoLinkDevice
             {
@@ -304,8 +335,11 @@ namespace PlugCommandApi.IoTCommandServices
                 }
             };
 
-            CommandIdPortNoMap.Remove(command.CommandId);
-            ActiveCommands.Remove(command);
+            lock (_syncLock)
+            {
+                CommandIdPortNoMap.Remove(command.CommandId);
+                ActiveCommands.Remove(command);
+            }
 
             // Invoke callback with the deserialized object 
             command.Callback?.Invoke(oResponse);

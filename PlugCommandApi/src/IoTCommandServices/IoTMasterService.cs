@@ -27,6 +27,7 @@ namespace PlugCommandApi.IoTCommandServices
         List<int> _commandIdsForIOLinkReadAcyclic;
         private IDisposable _readAcyclicSubscription;
         private IDisposable _conversionRulesSubscription;
+        private readonly object _syncLock = new object();
         private static readonly object _lock = new object();
         private static IoTMasterService _instance;
         int Max_Available_Ports_On_Master = 8;
@@ -90,12 +91,16 @@ namespace PlugCommandApi.IoTCommandServices
             var commandObserver = Observer.Create<IoTCommandResponseEventArgs>(
                 result =>
                 {
-                    var command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
-                    if (command == null)
+                    IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands> command;
+                    lock (_syncLock)
                     {
-                        return;
+                        command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                        if (command == null)
+                        {
+                            return;
+                        }
+                        ActiveCommands.Remove(command);
                     }
-                    ActiveCommands.Remove(command);
 
                     switch (command.CommandName)
                     {
@@ -133,7 +138,13 @@ namespace PlugCommandApi.IoTCommandServices
                         {
                             QueueProcessor.Instance.CommandResponseReceived -= handler;
                         })
-                    .Where(x => ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId))
+                    .Where(x =>
+                    {
+                        lock (_syncLock)
+                        {
+                            return ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId);
+                        }
+                    })
                     .Select(x => x.EventArgs)
                     .ObserveOn(NewThreadScheduler.Default)
                     .Subscribe(commandObserver);
@@ -162,17 +173,20 @@ namespace PlugCommandApi.IoTCommandServices
                     "/iotsetup/network/subnetmask"
                 });
 
-                if (ActiveCommands.Any(x => x.CommandId == iotCommand.CommandId))
+                lock (_syncLock)
                 {
-                    ActiveCommands.Remove(ActiveCommands.First(x => x.CommandId == iotCommand.CommandId));
-                }
+                    if (ActiveCommands.Any(x => x.CommandId == iotCommand.CommandId))
+                    {
+                        ActiveCommands.Remove(ActiveCommands.First(x => x.CommandId == iotCommand.CommandId));
+                    }
 
-                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
-                {
-                    CommandName = MasterCommands.MasterDetails,
-                    CommandId = iotCommand.CommandId,
-                    Callback = callback
-                });
+                    ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                    {
+                        CommandName = MasterCommands.MasterDetails,
+                        CommandId = iotCommand.CommandId,
+                        Callback = callback
+                    });
+                }
 
                 iotCommand.SendCommand(true);
                 return true;
@@ -249,12 +263,15 @@ namespace PlugCommandApi.IoTCommandServices
             };
             message.CreateGetDataMultiRequest(commandStrings);
 
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+            lock (_syncLock)
             {
-                Callback = commandCallback,
-                CommandName = MasterCommands.PortsProductNames,
-                CommandId = message.CommandId
-            });
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                {
+                    Callback = commandCallback,
+                    CommandName = MasterCommands.PortsProductNames,
+                    CommandId = message.CommandId
+                });
+            }
 
             message.SendCommand(true);
         }
@@ -404,12 +421,15 @@ namespace PlugCommandApi.IoTCommandServices
                 CommandId = Util.GetCommandId()
             };
             message.CreateGetDataMultiRequest(commandStrings);
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+            lock (_syncLock)
             {
-                Callback = commandCallback,
-                CommandName = MasterCommands.PortsAppTags,
-                CommandId = message.CommandId
-            });
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                {
+                    Callback = commandCallback,
+                    CommandName = MasterCommands.PortsAppTags,
+                    CommandId = message.CommandId
+                });
+            }
 
             message.SendCommand(true);
         }
@@ -437,7 +457,10 @@ namespace PlugCommandApi.IoTCommandServices
                 }
             }
 
-            ActiveCommands.Remove(command);
+            lock (_syncLock)
+            {
+                ActiveCommands.Remove(command);
+            }
             FetchPortsDeviceVendorIOLinkRevision();
         }
 
@@ -457,12 +480,15 @@ namespace PlugCommandApi.IoTCommandServices
             };
             message.CreateGetDataMultiRequest(commandStrings);
 
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+            lock (_syncLock)
             {
-                Callback = callback,
-                CommandName = MasterCommands.PortsDeviceIds,
-                CommandId = message.CommandId
-            });
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                {
+                    Callback = callback,
+                    CommandName = MasterCommands.PortsDeviceIds,
+                    CommandId = message.CommandId
+                });
+            }
 
             message.SendCommand(true);
         }
@@ -517,12 +543,15 @@ namespace PlugCommandApi.IoTCommandServices
             message.CreateGetDataMultiRequest(commandStrings);
 
 
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+            lock (_syncLock)
             {
-                Callback = commandCallback,
-                CommandName = MasterCommands.PortsVendorIds,
-                CommandId = message.CommandId
-            });
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                {
+                    Callback = commandCallback,
+                    CommandName = MasterCommands.PortsVendorIds,
+                    CommandId = message.CommandId
+                });
+            }
 
             message.SendCommand(true);
         }
@@ -573,12 +602,15 @@ namespace PlugCommandApi.IoTCommandServices
             };
             message.CreateGetDataMultiRequest(commandStrings);
 
-            ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+            lock (_syncLock)
             {
-                Callback = commandCallback,
-                CommandName = MasterCommands.MockPortsProductNames,
-                CommandId = message.CommandId
-            });
+                ActiveCommands.Add(new IoTCoreRequestQueueModel<MasterDetailResult, MasterCommands>
+                {
+                    Callback = commandCallback,
+                    CommandName = MasterCommands.MockPortsProductNames,
+                    CommandId = message.CommandId
+                });
+            }
 
             message.SendCommand(true);
         }
@@ -605,7 +637,10 @@ namespace PlugCommandApi.IoTCommandServices
                     device.ArticleNumber = productNameValue?.Trim();
                 }
             }
-            ActiveCommands.Remove(command);
+            lock (_syncLock)
+            {
+                ActiveCommands.Remove(command);
+            }
             command.Callback?.Invoke(new MasterDetailResult
             {
                 MasterDetail = ConnectedMaster,

@@ -53,6 +53,7 @@ namespace PlugCommandApi.IoTCommandServices
 
         private IDisposable commandSubscription;
         private IObserver<IoTCommandResponseEventArgs> commandResponseObserver;
+        private readonly object _syncLock = new object();
 
         #endregion
 
@@ -86,8 +87,11 @@ namespace PlugCommandApi.IoTCommandServices
         }
         private void ResetVariables()
         {
-            ActiveCommands?.Clear();
-            CommandDataMapForRequest?.Clear();
+            lock (_syncLock)
+            {
+                ActiveCommands?.Clear();
+                CommandDataMapForRequest?.Clear();
+            }
         }
 
         private void AddObserver()
@@ -95,7 +99,11 @@ namespace PlugCommandApi.IoTCommandServices
             commandResponseObserver = Observer.Create<IoTCommandResponseEventArgs>(
                 result =>
                 {
-                    var command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                    IoTCoreRequestQueueModel<IoTEventResponse<PortChangeEventData>, Constants.EventType> command;
+                    lock (_syncLock)
+                    {
+                        command = ActiveCommands.FirstOrDefault(x => x.CommandId == result.CommandId);
+                    }
                     if (command == null)
                         return;
 
@@ -123,7 +131,13 @@ namespace PlugCommandApi.IoTCommandServices
                                                                             handler => QueueProcessor.Instance.CommandResponseReceived += handler,
                                                                             handler => QueueProcessor.Instance.CommandResponseReceived -= handler
                                                                          )
-                                                                         .Where(x => ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId))
+                                                                         .Where(x =>
+                                                                         {
+                                                                             lock (_syncLock)
+                                                                             {
+                                                                                 return ActiveCommands.Any(y => y.CommandId == x.EventArgs.CommandId);
+                                                                             }
+                                                                         })
                                                                          .Select(x => x.EventArgs)
                                                                          .ObserveOn(CurrentThreadScheduler.Instance)
                                                                          .Subscribe(commandResponseObserver);
@@ -145,7 +159,11 @@ namespace PlugCommandApi.IoTCommandServices
                 return;
             }
 
-            var map = commandDataMapForRequest[result.CommandId];
+            CommandDataMap map;
+            lock (_syncLock)
+            {
+                map = commandDataMapForRequest[result.CommandId];
+            }
             var portEventData = payload.GetDataValueForIoTEventData($"/iolinkmaster/port[{map.PortNo}]/portevent");
             if (portEventData.Item1 != (int)IoTCoreResponseStatus.Ok)
             {
@@ -264,15 +282,18 @@ namespace PlugCommandApi.IoTCommandServices
 
                 command.CommandId = Classes.Constants.PortEventCommandIds[portNo];
 
-                ActiveCommands.Add(new IoTCoreRequestQueueModel<IoTEventResponse<PortChangeEventData>, Constants.EventType>
+                lock (_syncLock)
                 {
-                    Callback = callback,
-                    CommandName = Constants.EventType.PortEvent,
-                    CommandId = command.CommandId
-                });
+                    ActiveCommands.Add(new IoTCoreRequestQueueModel<IoTEventResponse<PortChangeEventData>, Constants.EventType>
+                    {
+                        Callback = callback,
+                        CommandName = Constants.EventType.PortEvent,
+                        CommandId = command.CommandId
+                    });
 
-                var map = new CommandDataMap { PortNo = portNo, UrlsRequested = listofValues };
-                CommandDataMapForRequest.Add(command.CommandId, map);
+                    var map = new CommandDataMap { PortNo = portNo, UrlsRequested = listofValues };
+                    CommandDataMapForRequest.Add(command.CommandId, map);
+                }
 
                 //Lets fire and forget 
                 command.SendCommand(true);
