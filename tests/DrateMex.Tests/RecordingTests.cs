@@ -28,4 +28,20 @@ namespace DrateMex.Tests
       Assert.Equal("Sensor dirty", parser.GetPastEvents().Single().EventName);
     }
   }
+
+  // The plug file page decodes the plug's stored data info (its JSON reply, hex in data.value).
+  public class PlugFileOpsTests
+  {
+    [Fact]
+    public void StoredDataInfoWithDataGivesTheRecordingsHeader()
+    {
+      MainLoop.Load();
+      // Status 5 (data), 256 bytes in 1 sector; rate 1000, duration 60, no circular buffer; port 1: device 1001 of vendor 4711.
+      var json = "{\"data\":{\"value\":\"05000001000001000003E80000003C00000003E9126701\"}}";
+      var header = (DrateMex.Classes.BTPlug.StorageParser.RecordedDataInfo)new PageModels.PlugFileOpsPageModel().DecodeStoredDataInfo(json)?.Content;
+      ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
+      Assert.NotNull(header);
+      Assert.Equal((1000u, 60u, 1001u, (ushort)4711), (header.record_rate, header.record_duration, header.ports[0].device_id, header.ports[0].vendor_id));
+    }
+  }
 }

@@ -26,7 +26,7 @@ namespace DrateMex.PageModels
         private bool _bluetoothDisconnectionPopupShown;
         private string _sniffedStorage = "";
 
-        private BtPlugFileParser _btPlugFileParser;
+        private BtPlugFileParser _btPlugFileParser = new BtPlugFileParser();
         private byte _tempData;
         private byte[] _pageData;
         private ushort _receivedPageNr;
