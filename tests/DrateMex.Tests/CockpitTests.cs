@@ -223,37 +223,56 @@ namespace DrateMex.Tests
       Assert.Equal(("01", "41"), (ReadFromSimulatedDevice(2, 58), ReadFromSimulatedDevice(2, 2)));
     }
 
-    [Fact]
-    public void SimulationPageSwitchesTheDeviceSimulationOn()
+    // The TCC's simulation page, read from the device (the simulation switch, index 570, off) and past an answer of its poll.
+    (PageModels.MultiAdapter.SimulationJSONUIPageModel Model, Services.TemplateParameters.ITemplateParametersProvider Provider) OpenReadSimulationPage()
     {
-      // The TCC's parameters as its IODD gives them: the simulation switch (index 570) off.
       ConnectSimulatedDevice(3, 1129);
       var provider = Services.ServiceProvider.Resolve<Services.TemplateParameters.ITemplateParametersProvider>().InitDeviceDetails("310", "1129", "TT-1129", "en");
       var page = FreshPageModelResolver.ResolvePageModel<PageModels.MultiAdapter.SimulationJSONUIPageModel>();
       var model = (PageModels.MultiAdapter.SimulationJSONUIPageModel)page.BindingContext;
       Run(() => navigation.PushAsync(page));
-      Classes.GenericParameterization.Models.ReferencedDataModel OnOff() => provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
       var template = provider.GetDeviceDto();
       model.OnReadFromDeviceClicked();
       // The read's end makes the device's values anew, and closes its dialog (a write before would share its reader).
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != template && OnOff()?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != template && SimulationSwitch(provider)?.CurrentValue == "0" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
 
-      // The page asks the device for its switch every 5 s (command id 125) and shows its answer: the change and the write
-      // follow an answer the page has shown, so that the next one comes after the write has taken the change.
+      // The page asks the device for its switch every 5 s (command id 125) and shows its answer: a change
+      // follows an answer the page has shown, so that the next one comes after a write has taken the change.
       var answers = 0;
       EventHandler<PlugCommandApi.Classes.BTPlug.IoTCommandResponseEventArgs> onAnswer = (sender, e) => answers += e.CommandId == 125 ? 1 : 0;
       PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived += onAnswer;
       Assert.True(Headless.Forms.MainLoop.RunUntil(() => answers > 0, TimeSpan.FromSeconds(10)));
       PlugCommandApi.Queuing.QueueProcessor.Instance.CommandResponseReceived -= onAnswer;
+      return (model, provider);
+    }
+
+    static Classes.GenericParameterization.Models.ReferencedDataModel SimulationSwitch(Services.TemplateParameters.ITemplateParametersProvider provider) =>
+      provider.GetDeviceDto()?.SimulationMenu?.ParameterDtos?.Find(p => p.Id == "TI_S-On_Name")?.ReferencedDataModel;
+
+    [Fact]
+    public void SimulationPageSwitchesTheDeviceSimulationOn()
+    {
+      var (model, provider) = OpenReadSimulationPage();
       Headless.Forms.MainLoop.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
 
       var read = provider.GetDeviceDto();
-      OnOff().NewValue = "1";
+      SimulationSwitch(provider).NewValue = "1";
       model.OnWriteToDeviceClicked();
 
       // After the write the page reads the device again.
-      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != read && OnOff()?.CurrentValue == "1", TimeSpan.FromSeconds(30)));
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => provider.GetDeviceDto() != read && SimulationSwitch(provider)?.CurrentValue == "1", TimeSpan.FromSeconds(30)));
       Assert.Equal("01", ReadFromSimulatedDevice(3, 570));
+    }
+
+    [Fact]
+    public void SimulationPageAsksBeforeTheCockpitEntryDiscardsAChangedValue()
+    {
+      var (model, provider) = OpenReadSimulationPage();
+
+      SimulationSwitch(provider).NewValue = "1";
+      Run(() => AppUiTests.Tap(model.SlideMenu, Controls.HamburgerSlideMenu.HamburgerSlideMenu.Cockpit));
+
+      Assert.Equal((Text("DlgGoBackToCockpit"), "1"), (TopDialog()?.Title, SimulationSwitch(provider).NewValue));
     }
 
     [Fact]

@@ -442,14 +442,12 @@ namespace DrateMex.Pages.MultiAdapter
             var menuName = (eventArgs as HamburgerEventArgs<string>).EventValue;
             switch (menuName)
             {
-                // For most keys the simulated values are reset here, before the target method runs
-                // its own dirty-change check.
+                // Cockpit and master overview run their own dirty-change check, which resets the
+                // simulated values on leaving; for the other keys they are reset here.
                 case "cockpit":
-                    ServiceProvider.Resolve<ITemplateParametersProvider>().ResetSimulationDeviceDtoParameterValues();
                     OnCockpitScreenSelected();
                     break;
                 case "master_overview":
-                    ServiceProvider.Resolve<ITemplateParametersProvider>().ResetSimulationDeviceDtoParameterValues();
                     OnMasterOverviewScreenSelected();
                     break;
                 case "device_info":
