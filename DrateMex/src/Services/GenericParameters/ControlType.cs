@@ -53,7 +53,7 @@ namespace DrateMex.Services.GenericParameters
         /// <summary>
         /// Dropdown control with edit field and range.
         /// </summary>
-        public const int DropDownWithEditFieldWithRange = 9;
+        public const int DropDownWithEditFieldWithRange = 11;
 
         /// <summary>
         /// Overview tile with control.
