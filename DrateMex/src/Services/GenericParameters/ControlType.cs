@@ -58,7 +58,7 @@ namespace DrateMex.Services.GenericParameters
         /// <summary>
         /// Overview tile with control.
         /// </summary>
-        public const int OverviewTileWithControl = 8;
+        public const int OverviewTileWithControl = 12;
 
         /// <summary>
         /// Datepicker with navigation icon.
