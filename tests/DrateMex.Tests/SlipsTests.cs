@@ -63,6 +63,41 @@ namespace DrateMex.Tests
         Assert.Equal(pdout, paths.Contains("/iolinkmaster/port[2]/iolinkdevice/pdout"));
       }
     }
+
+    // TS100 (4711/1001) has one 8-bit output value: the adapter's process data event with its output data is raised as
+    // every device's.
+    [Fact]
+    public void OutputDataOfADeviceWithOneOutputValueIsRaised()
+    {
+      IoddParserTests.Open();
+      ProcessValueParser.VendorIDInDecimal = 4711;
+      ProcessValueParser.DeviceIDInDecimal = 1001;
+      App.SelectedPortNumber = 2;
+      // The UI language the app's start sets (App.SetUILanguage), by which the values are decoded; the resource class is internal.
+      var culture = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
+      culture.SetValue(null, new System.Globalization.CultureInfo("en"));
+      ProcessValueEventArgs raised = null;
+      EventHandler onChange = (s, e) => raised = ((ProcessValueEventArgs)e).PDOutList != null ? (ProcessValueEventArgs)e : raised;
+      ProcessValueSingleton.Instance.OnProcessValueChange += onChange;
+      try
+      {
+        ProcessValueSingleton.Instance.SubscribeToIoTEvents();
+        var frame = "{\"code\":80,\"cid\":1,\"adr\":\"/pdval1\",\"data\":{\"payload\":{\"/iolinkmaster/port[2]/iolinkdevice/pdout\":{\"code\":200,\"data\":\"05\"}}}}";
+        typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
+        {
+          Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), System.Text.Encoding.Latin1.GetBytes(frame), null, "", true
+        });
+
+        Assert.True(Headless.Forms.MainLoop.RunUntil(() => raised != null, TimeSpan.FromSeconds(10)));
+        Assert.Single(raised.PDOutList);
+      }
+      finally
+      {
+        ProcessValueSingleton.Instance.OnProcessValueChange -= onChange;
+        culture.SetValue(null, null);
+        ProcessValueParser.VendorIDInDecimal = 0;
+      }
+    }
   }
 
   [Collection("simulator")]

@@ -271,9 +271,9 @@ namespace DrateMex.Classes.ProcessValueProvider
                                                                                                                                           ProcessValueParser.DeviceIDInDecimal.ToString(),
                                                                                                                                           "",
                                                                                                                                           cmnLocalization.pvrResource.Culture.Name, null);
-                                    // Raised only when more than one output value is decoded, so
-                                    // an empty or single-value list is not forwarded.
-                                    if (pdOutlist != null && pdOutlist.Count > 1)
+                                    // Raised whenever at least one output value is decoded, so
+                                    // only an empty list is not forwarded.
+                                    if (pdOutlist != null && pdOutlist.Count > 0)
                                     {
                                         ProcessValueEventArgs args = new ProcessValueEventArgs { PDOutList = pdOutlist };
                                         OnProcessValueChanged(args);
