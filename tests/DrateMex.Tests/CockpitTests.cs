@@ -171,6 +171,21 @@ namespace DrateMex.Tests
       Assert.Equal(42.5f, ParameterConfigurationSingleton.CurrentProcessValue);
     }
 
+    // A TCC update whose reference temperature has no value: the actual temperature and OUT 2 are still shown.
+    [Fact]
+    public void TccCockpitTakesAnUpdateWithoutAReferenceTemperature()
+    {
+      var parameters = new[] { ("TEMP", true, " "), ("REF. TEMP", true, " "), ("OUT 2", true, " "), ("UNIT", false, "0"), ("AEP", false, "150"), ("ASP", false, "-25"), ("OU2", false, "10") }
+        .Select(p => new CockpitProcessValuePage.ProcessParameterModel { ParameterName = p.Item1, IsVisible = p.Item2, ParameterValue = p.Item3 }).ToList();
+      App.SelectedPortNumber = 1;
+      var page = new POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage(parameters);
+      var update = new ProcessValueEventArgs { PDList = new List<DeviceProcessValueDto> { new DeviceProcessValueDto { Value = 20 }, new DeviceProcessValueDto(), new DeviceProcessValueDto { Value = 0 }, new DeviceProcessValueDto { Value = 1 } } };
+
+      page.OnResposeDataReceived(null, update);
+
+      Assert.Equal(("20.00", "1"), (parameters[0].ParameterValue, parameters[2].ParameterValue));
+    }
+
     // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
     (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
     {

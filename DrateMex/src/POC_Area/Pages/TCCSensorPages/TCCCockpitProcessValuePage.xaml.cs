@@ -445,7 +445,8 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
              if (ActualTemprature != null)
             {
                 (BindingContext as TCCCockpitProcessValuePageModel).ProcessParameterModels.Where(a => a.ParameterName.Equals("TEMP")).FirstOrDefault().ParameterValue = ActualTemprature.Value.ToString("0.00");
-                (BindingContext as TCCCockpitProcessValuePageModel).ProcessParameterModels.Where(a => a.ParameterName.Equals("REF. TEMP")).FirstOrDefault().ParameterValue = ReferenceTemprature.Value.ToString("0.00");
+                if (ReferenceTemprature != null)
+                    (BindingContext as TCCCockpitProcessValuePageModel).ProcessParameterModels.Where(a => a.ParameterName.Equals("REF. TEMP")).FirstOrDefault().ParameterValue = ReferenceTemprature.Value.ToString("0.00");
             }
             
             (BindingContext as TCCCockpitProcessValuePageModel).ProcessParameterModels.Where(a => a.ParameterName.Equals("OUT 2")).FirstOrDefault().ParameterValue = OUT2Value.ToString();
