@@ -152,6 +152,23 @@ namespace DrateMex.Tests
       Assert.Equal("0050", ReadFromSimulatedDevice(3, 82));
     }
 
+    // The TCC overview left by back with nothing edited no longer takes the device's process values.
+    [Fact]
+    public void TccParameterizationLeftByBackTakesNoMoreProcessValues()
+    {
+      ConnectSimulatedDevice(3, 1129);
+      var overview = (POC_Area.Pages.TCCSensorPages.TCCParameterizationPage)FreshPageModelResolver.ResolvePageModel<POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel>();
+      ((POC_Area.PageModels.TCCSensorPageModels.TCCParameterizationPageModel)overview.BindingContext).StartReadingParameterValues();
+      Assert.True(Headless.Forms.MainLoop.RunUntil(() => ParameterConfigurationSingleton.GetInstance().ConfigurationSteps.Count == 5, TimeSpan.FromSeconds(20)));
+      Run(() => navigation.PushAsync(overview));
+
+      Run(() => overview.NavigateBack());
+
+      var handlers = (Delegate)typeof(ProcessValueSingleton).GetField("OnProcessValueChange", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ProcessValueSingleton.Instance);
+      Assert.NotSame(overview, navigation.CurrentPage);
+      Assert.DoesNotContain(overview, handlers?.GetInvocationList().Select(h => h.Target) ?? Enumerable.Empty<object>());
+    }
+
     static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
 
     [Fact]

@@ -480,6 +480,7 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
         private async void PopThisPage()
         {
             DeInit();
+            ProcessValueSingleton.Instance.OnProcessValueChange -= OnResposeDataReceived;
             await Navigation.PopAsync();
         }
 
