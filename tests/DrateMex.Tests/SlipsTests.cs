@@ -78,6 +78,10 @@ namespace DrateMex.Tests
       culture.SetValue(null, new System.Globalization.CultureInfo("en"));
       ProcessValueEventArgs raised = null;
       EventHandler onChange = (s, e) => raised = ((ProcessValueEventArgs)e).PDOutList != null ? (ProcessValueEventArgs)e : raised;
+      // Pages of earlier tests may still take the values; the first that throws on output data alone would stop the rest.
+      var handlers = typeof(ProcessValueSingleton).GetField("OnProcessValueChange", BindingFlags.NonPublic | BindingFlags.Instance);
+      var earlier = handlers.GetValue(ProcessValueSingleton.Instance);
+      handlers.SetValue(ProcessValueSingleton.Instance, null);
       ProcessValueSingleton.Instance.OnProcessValueChange += onChange;
       try
       {
@@ -93,7 +97,7 @@ namespace DrateMex.Tests
       }
       finally
       {
-        ProcessValueSingleton.Instance.OnProcessValueChange -= onChange;
+        handlers.SetValue(ProcessValueSingleton.Instance, earlier);
         culture.SetValue(null, null);
         ProcessValueParser.VendorIDInDecimal = 0;
       }
