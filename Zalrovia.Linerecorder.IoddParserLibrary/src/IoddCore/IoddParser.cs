@@ -738,7 +738,6 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                             var additionalInfos = getProcessingDescriptionsForIFMdevicesAtIndex225(parameterList);
                             if (additionalInfos != null && additionalInfos.Count > 0)
                             {
-                                int counter = 0;
                                 foreach (var item in result)
                                 {
                                     if (item.isDataTypeBoolean())
@@ -747,7 +746,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddCore
                                     }
                                     else
                                     {
-                                        var info = additionalInfos[counter];
+                                        var info = additionalInfos[0];
                                         item.Gradient = info.Gradient;
                                         item.Unit = info.Unit;
                                         if (info.BitLength > 0 && item.BitLength != info.BitLength)
