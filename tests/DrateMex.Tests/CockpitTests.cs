@@ -169,7 +169,7 @@ namespace DrateMex.Tests
       Assert.DoesNotContain(overview, handlers?.GetInvocationList().Select(h => h.Target) ?? Enumerable.Empty<object>());
     }
 
-    static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
+    internal static readonly PropertyInfo Strings = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
 
     [Fact]
     public void SscCockpitPieTakesAProcessValueUpdate()

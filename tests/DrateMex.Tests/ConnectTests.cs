@@ -69,7 +69,7 @@ namespace DrateMex.Tests
     // Runs the action on the main loop, as the platform runs a tap or a navigation: async handlers resume there.
     static void Run(Action action) => MainLoop.Run(() => Headless.Forms.MainLoop.Post(action));
 
-    static void Feed(string frame) =>
+    internal static void Feed(string frame) =>
       typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
       {
         Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), Encoding.Latin1.GetBytes(frame), null, "", true
@@ -80,7 +80,7 @@ namespace DrateMex.Tests
       typeof(QueueProcessor).GetField("_inFlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) == null
       && ((System.Collections.ICollection)typeof(QueueProcessor).GetField("_queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance)).Count == 0;
 
-    static int ResponseHandlers() =>
+    internal static int ResponseHandlers() =>
       (typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QueueProcessor.Instance) as Delegate)?.GetInvocationList().Length ?? 0;
 
     // Six taps on Home's logo, as a user turns mock mode on.

@@ -46,9 +46,7 @@ namespace DrateMex.Tests
         var reply = new JObject { ["cid"] = request["cid"], ["adr"] = request["adr"], ["code"] = code };
         if (value != null)
           reply["data"] = value as JObject ?? new JObject { ["value"] = JToken.FromObject(value) };
-        var dataReceived = Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived");
-        System.Threading.Tasks.Task.Delay(20).ContinueWith(_ => typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static)
-          .Invoke(null, new object[] { dataReceived, Encoding.Latin1.GetBytes(reply.ToString(Formatting.None)), null, "", true }));
+        System.Threading.Tasks.Task.Delay(20).ContinueWith(_ => ConnectTests.Feed(reply.ToString(Formatting.None)));
         return System.Threading.Tasks.Task.FromResult(true);
       }
     }
@@ -83,13 +81,7 @@ namespace DrateMex.Tests
     // The IODD library is opened as IoddParserTests do (test code only) on a folder with a device that has a BLOB.
     static void OpenIoddWithBlob()
     {
-      var protection = typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.Utilities.LibraryProtection");
-      var instance = protection.GetMethod("getInstance").Invoke(null, null);
-      protection.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(instance, true);
-      var factoryField = typeof(IoddServiceFactory).GetField("mServiceFactory", BindingFlags.NonPublic | BindingFlags.Static);
-      if (factoryField.GetValue(null) == null)
-        factoryField.SetValue(null, Activator.CreateInstance(typeof(IoddServiceFactory), true));
-      IoddServiceFactory.GetInstance().GetIoddServiceFiles().SetIoddFolder(Path.Combine(AppContext.BaseDirectory, "Data", "MultiAdapter"));
+      IoddParserTests.Open(Path.Combine(AppContext.BaseDirectory, "Data", "MultiAdapter"));
       ProcessValueParser.VendorIDInDecimal = 4711;
       ProcessValueParser.DeviceIDInDecimal = 1003;
     }

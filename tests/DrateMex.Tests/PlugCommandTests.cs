@@ -267,14 +267,12 @@ namespace DrateMex.Tests
     [Fact]
     public void ConversionRulesAskedTwiceListenForRepliesOnce()
     {
-      var received = typeof(QueueProcessor).GetField("CommandResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
-      Func<int> listeners = () => ((Delegate)received.GetValue(QueueProcessor.Instance))?.GetInvocationList().Length ?? 0;
       IoTMasterService.Instance.GetConversionRules();
-      var once = listeners();
+      var once = ConnectTests.ResponseHandlers();
 
       IoTMasterService.Instance.GetConversionRules();
 
-      Assert.Equal(once, listeners());
+      Assert.Equal(once, ConnectTests.ResponseHandlers());
     }
 
     [Fact]

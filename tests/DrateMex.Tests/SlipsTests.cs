@@ -74,8 +74,7 @@ namespace DrateMex.Tests
       ProcessValueParser.DeviceIDInDecimal = 1001;
       App.SelectedPortNumber = 2;
       // The UI language the app's start sets (App.SetUILanguage), by which the values are decoded; the resource class is internal.
-      var culture = typeof(App).Assembly.GetType("DrateMex.Resources.Localization.cmnLocalization.pvrResource").GetProperty("Culture", BindingFlags.Static | BindingFlags.NonPublic);
-      culture.SetValue(null, new System.Globalization.CultureInfo("en"));
+      CockpitTests.Strings.SetValue(null, new System.Globalization.CultureInfo("en"));
       ProcessValueEventArgs raised = null;
       EventHandler onChange = (s, e) => raised = ((ProcessValueEventArgs)e).PDOutList != null ? (ProcessValueEventArgs)e : raised;
       // Pages of earlier tests may still take the values; the first that throws on output data alone would stop the rest.
@@ -86,11 +85,7 @@ namespace DrateMex.Tests
       try
       {
         ProcessValueSingleton.Instance.SubscribeToIoTEvents();
-        var frame = "{\"code\":80,\"cid\":1,\"adr\":\"/pdval1\",\"data\":{\"payload\":{\"/iolinkmaster/port[2]/iolinkdevice/pdout\":{\"code\":200,\"data\":\"05\"}}}}";
-        typeof(CrossBluetooth).GetMethod("RaiseBluetoothEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
-        {
-          Enum.Parse(typeof(CrossBluetooth).GetNestedType("BluetoothEvent", BindingFlags.NonPublic), "DataReceived"), System.Text.Encoding.Latin1.GetBytes(frame), null, "", true
-        });
+        ConnectTests.Feed("{\"code\":80,\"cid\":1,\"adr\":\"/pdval1\",\"data\":{\"payload\":{\"/iolinkmaster/port[2]/iolinkdevice/pdout\":{\"code\":200,\"data\":\"05\"}}}}");
 
         Assert.True(Headless.Forms.MainLoop.RunUntil(() => raised != null, TimeSpan.FromSeconds(10)));
         Assert.Single(raised.PDOutList);
@@ -98,7 +93,7 @@ namespace DrateMex.Tests
       finally
       {
         handlers.SetValue(ProcessValueSingleton.Instance, earlier);
-        culture.SetValue(null, null);
+        CockpitTests.Strings.SetValue(null, null);
         ProcessValueParser.VendorIDInDecimal = 0;
       }
     }
