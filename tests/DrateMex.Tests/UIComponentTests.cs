@@ -6,7 +6,9 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using UIComponent;
 using UIComponent.Shared;
+using UIComponent.Shared.Common;
 using UIComponent.Shared.MVQ;
+using UIComponent.Shared.TCC;
 using UIComponent.Shared.TN;
 using Xamarin.Forms;
 using Xunit;
@@ -61,6 +63,27 @@ namespace DrateMex.Tests
 
       Assert.Equal(200, graph.XAxisHighLimit);
       Assert.Equal(50, graph.XAxisLowLimit);
+    }
+
+    [Fact]
+    public void TCCProcessValueGraphTakesOut2AsTheCurrentOutputNotAsAPoint()
+    {
+      // Current unit 0: OUT 2 "0A" is the current on, "10" off. AEP 80 of 100 on a 600x450 pixel surface: its dashed line in row 120.
+      zennetraGraphBase.GraphPoints.Clear();
+      var graph = new zennetraTCCProcessValueGraph { AEPHighLimit = 100, AEPValue = 80, ASPValue = 20 };
+      graph.Layout(new Rectangle(0, 0, 600 / Device.Info.ScalingFactor, 450 / Device.Info.ScalingFactor));
+      Func<int> aepLinePixels = () =>
+      {
+        using (var bitmap = SKBitmap.FromImage(graph.Snapshot()))
+          return Enumerable.Range(100, 450).Count(x => bitmap.GetPixel(x, 120) == Color.Red.ToSKColor());
+      };
+
+      graph.Ou2Value = "0A";
+      Assert.NotEqual(0, aepLinePixels());
+      graph.Ou2Value = "10";
+
+      Assert.Equal(0, aepLinePixels());
+      Assert.Empty(zennetraGraphBase.GraphPoints);
     }
 
     [Fact]

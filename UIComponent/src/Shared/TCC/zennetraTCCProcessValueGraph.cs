@@ -96,8 +96,7 @@ namespace UIComponent.Shared.TCC
 
         private static void Ou2Changed(BindableObject bindable, object oldValue, object newValue)
         {
-            var xaxisData = new LineChartData(60, float.Parse(newValue.ToString()), 0);
-            AddNewChartData(xaxisData);
+            (bindable as zennetraTCCProcessValueGraph).GetASPandAEPValues();
         }
 
         public static readonly BindableProperty CurrentProcessValueProperty =
