@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 using Zalrovia.Linerecorder.IoddParserLibrary;
 using Zalrovia.Linerecorder.IoddParserLibrary.DataEntries;
@@ -68,6 +71,28 @@ namespace DrateMex.Tests
       update.UpdateIodd.DeviceShortInfoList[0].DeviceId = "999";
 
       Assert.Throws<IoddOnlineUpdateIODDNotFoundException>(() => files.InstallIoddFilesWithFinder(new[] { update }.ToList()));
+    }
+
+    // A day after the drivers list was read, the finder drops the connection under the next request (a web error the
+    // download does not tell apart): that is a download failure (the error was dropped, and the day-old list taken as read
+    // again, or with no list held, no internet reported).
+    [Fact]
+    public void ADriversListTheFinderDropsIsADownloadFailure()
+    {
+      var dropping = Build(DataFolder);
+      dropping.Use((HttpContext context, Func<Task> next) => { context.Abort(); return Task.CompletedTask; });
+      dropping.StartAsync().Wait();
+      Constants.IoddFinderUrl = dropping.Urls.First();
+      typeof(IoddServiceFactory).Assembly.GetType("Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.IODDFinderUpdateManager")
+        .GetField("lastUpdatedTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.Now.AddDays(-2));
+      try
+      {
+        Assert.Throws<IoddOnlineUpdateIODDDownloadFailureException>(() => files.GetIoddFinderUpdateFile(new[] { "4711" }, IoddFinderMode.Mixed));
+      }
+      finally
+      {
+        dropping.DisposeAsync().AsTask().Wait();
+      }
     }
 
     [Fact]

@@ -168,6 +168,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                     {
                         return downloadDeviceJSONFile(url, fileFullName);
                     }
+                    throw new IoddOnlineUpdateIODDDownloadFailureException();
                 }
                 catch (Exception)
                 {
