@@ -308,7 +308,7 @@ namespace Zalrovia.Linerecorder.IoddParserLibrary.IoddUpdate.UpdateHelper
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception) when (docPath == "")
             {
             }
             if (docPath == "")
