@@ -113,6 +113,19 @@ namespace DrateMex.Tests
       Assert.Equal("41424344", read.Value);
     }
 
+    // A value past the service's message size: the service closes the connection under the write, which gets no reply,
+    // as when not connected (the failed call escaped the request and ended the process); the client starts anew.
+    [Fact]
+    public async Task AWriteTheServiceDropsTheConnectionUnderGetsNoReply()
+    {
+      await Provision(2);
+      Client.WriteAcyclicDataToDevice(24, 0, new string('4', 40000), 1, _ => { });
+      await Until(() => Client.MasterId == "" && Client.IsClientInitialized);
+
+      await Provision(2);
+      Assert.True(await Reply<bool>(cb => Client.WriteAcyclicDataToDevice(24, 0, "41424344", 1, cb)));
+    }
+
     [Fact]
     public async Task UnknownParameterReadReportsAnError()
     {

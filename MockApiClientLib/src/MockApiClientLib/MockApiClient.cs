@@ -248,13 +248,13 @@ namespace MockApiClientLib
             ProcessValueUpdateCallback = processValueUpdateCallback;
             // If the connection is not Connected, the hub call is skipped and neither callback
             // ever fires.
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("SubscribeToProcessValues", MasterId);
+            await InvokeIfConnected("SubscribeToProcessValues", MasterId);
         }
 
         /// <summary>
-        /// Invokes the hub method while the connection is Connected. A call that lands while the connection is
-        /// being stopped (DisconnectApiClient) gets no reply, as when it is not Connected, instead of throwing.
+        /// Invokes the hub method while the connection is Connected. A call the service fails, or that lands while the
+        /// connection drops or is being stopped (DisconnectApiClient), gets no reply, as when it is not Connected,
+        /// instead of throwing.
         /// </summary>
         private async Task InvokeIfConnected(string methodName, params object[] args)
         {
@@ -318,8 +318,7 @@ namespace MockApiClientLib
             }
             IoLinkEventSubscriptionCallback = subscriptionCallback;
             IoLinkEventUpdateCallback = callback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("SubscribeToIoLinkEvent", MasterId, portNo);
+            await InvokeIfConnected("SubscribeToIoLinkEvent", MasterId, portNo);
         }
 
         public async void UnsubscribeFromDeviceIoLinkEvents(int portNo, Action<IoLinkEventUnsubscriptionResponse> unsubscribeCallback)
@@ -364,8 +363,7 @@ namespace MockApiClientLib
                 PortNo = portNo,
                 Value = value
             };
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("WriteAcyclicDataToDevice", parameter);
+            await InvokeIfConnected("WriteAcyclicDataToDevice", parameter);
         }
 
         public async void ReadAcyclicDataFromDevice(int index, int subIndex, int portNo, Action<ReadAcyclicDataResponse> callback)
@@ -386,8 +384,7 @@ namespace MockApiClientLib
                 PortNo = portNo,
                 Value = string.Empty
             };
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("ReadAcyclicDataFromDevice", parameter);
+            await InvokeIfConnected("ReadAcyclicDataFromDevice", parameter);
         }
         /// <summary>
         /// The master's network settings block (IoT-Core /iotsetup/network/setblock); the callback gets
@@ -401,8 +398,7 @@ namespace MockApiClientLib
             }
 
             SetNetworkSettingsCallback = callback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("SetNetworkSettings", MasterId, ipAddress, subnetMask, defaultGateway, dhcp);
+            await InvokeIfConnected("SetNetworkSettings", MasterId, ipAddress, subnetMask, defaultGateway, dhcp);
         }
 
         /// <summary>
@@ -417,8 +413,7 @@ namespace MockApiClientLib
             }
 
             SignalMasterCallback = callback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("SignalMaster", MasterId);
+            await InvokeIfConnected("SignalMaster", MasterId);
         }
 
         /// <summary>
@@ -490,8 +485,7 @@ namespace MockApiClientLib
                 return;
             }
             GetMasterDetailsCallback = callback;
-            if (Connection?.State == HubConnectionState.Connected)
-                await Connection.InvokeAsync("getMasterDetails", MasterId);
+            await InvokeIfConnected("getMasterDetails", MasterId);
         }
 
         /// <summary>
