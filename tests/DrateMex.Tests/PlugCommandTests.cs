@@ -312,6 +312,21 @@ namespace DrateMex.Tests
       }
     }
 
+    [Fact]
+    public void DeviceServiceDisposedStopsHearingRepliesUntilAskedForAgain()
+    {
+      // As at the app's start: the service logs its disposal.
+      Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+      var service = IoTIoLinkDeviceService.Instance;
+      var listening = ConnectTests.ResponseHandlers();
+
+      service.Dispose();
+
+      Assert.True(System.Threading.SpinWait.SpinUntil(() => ConnectTests.ResponseHandlers() == listening - 1, 5000));
+      Assert.NotSame(service, IoTIoLinkDeviceService.Instance);
+      Assert.Equal(listening, ConnectTests.ResponseHandlers());
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

@@ -348,6 +348,8 @@ namespace PlugCommandApi.IoTCommandServices
         public void Dispose()
         {
             CrossLogger.Current.Debug("Disposing IoLinkDeviceService");
+            CrossBluetooth.DeviceDisconnected -= CrossBluetooth_DeviceDisconnected;
+            commandSubscription?.Dispose();
             _instance = null;
         }
     }
