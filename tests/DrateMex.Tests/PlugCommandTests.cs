@@ -327,6 +327,29 @@ namespace DrateMex.Tests
       Assert.Equal(listening, ConnectTests.ResponseHandlers());
     }
 
+    [Fact]
+    public void IoLinkEventsOfAPortSubscribedTwiceGoToTheLastCallback()
+    {
+      Action<DeviceServiceResponseClass> first = r => { };
+      var heard = new TaskCompletionSource<bool>();
+      QueueProcessor.Instance.ShouldProcessCommands = false;
+      try
+      {
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(4, first);
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(4, r => heard.TrySetResult(true));
+
+        ConnectTests.Feed("{\"code\":80,\"cid\":14,\"adr\":\"soeevnt4\",\"data\":{\"payload\":{\"/iolinkmaster/port[4]/iolinkdevice/iolinkevent\":{\"code\":200,\"data\":\"0000108C\"}}}}");
+
+        Assert.True(heard.Task.Wait(5000));
+      }
+      finally
+      {
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(4);
+        QueueProcessor.Instance.ClearCommandQueue();
+        QueueProcessor.Instance.ShouldProcessCommands = true;
+      }
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

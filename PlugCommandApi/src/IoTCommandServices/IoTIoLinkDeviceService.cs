@@ -116,13 +116,15 @@ namespace PlugCommandApi.IoTCommandServices
             req.CommandId = Classes.Constants.IoLinkEventCommandIds[portNo];
             lock (_syncLock)
             {
+                // A port subscribed again keeps one entry (its id is fixed per port), with the new callback.
+                ActiveCommands.RemoveAll(x => x.CommandId == req.CommandId);
                 ActiveCommands.Add(new IoTCoreRequestQueueModel<DeviceServiceResponseClass, DeviceServiceCommands>()
                 {
                     Callback = callback,
                     CommandName = DeviceServiceCommands.IoLinkEvent,
                     CommandId = req.CommandId
                 });
-                CommandIdPortNoMap.Add(req.CommandId, portNo);
+                CommandIdPortNoMap[req.CommandId] = portNo;
             }
             req.SendCommand(true);
         }
