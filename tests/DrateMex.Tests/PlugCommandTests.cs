@@ -350,6 +350,40 @@ namespace DrateMex.Tests
       }
     }
 
+    [Fact]
+    public void IoLinkEventsOfAPortUnsubscribedWithADeviceInfoRequestPendingAreNoLongerHeard()
+    {
+      // A service of its own, so that its port map lists what it holds in the order it was added (its disposal logged, as after the app's start).
+      Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
+      IoTIoLinkDeviceService.Instance.Dispose();
+      var service = IoTIoLinkDeviceService.Instance;
+      Action<DeviceServiceResponseClass> info = r => { };
+      var heard = new List<int>();
+      var laterHeard = new TaskCompletionSource<bool>();
+      QueueProcessor.Instance.ShouldProcessCommands = false;
+      try
+      {
+        service.GetDeviceInfo(5, info);
+        service.SubscribeToIoLinkDeviceEvent(5, r => heard.Add(5));
+        service.SubscribeToIoLinkDeviceEvent(6, r => laterHeard.TrySetResult(true));
+        service.UnsubscribeFromDeviceIoLinkEvents(5);
+
+        // The replies are handled in the order they come: port 6's event is heard after port 5's would have been.
+        ConnectTests.Feed("{\"code\":80,\"cid\":15,\"adr\":\"soeevnt5\",\"data\":{\"payload\":{\"/iolinkmaster/port[5]/iolinkdevice/iolinkevent\":{\"code\":200,\"data\":\"0000108C\"}}}}");
+        ConnectTests.Feed("{\"code\":80,\"cid\":16,\"adr\":\"soeevnt6\",\"data\":{\"payload\":{\"/iolinkmaster/port[6]/iolinkdevice/iolinkevent\":{\"code\":200,\"data\":\"0000108C\"}}}}");
+
+        Assert.True(laterHeard.Task.Wait(5000));
+        Assert.Empty(heard);
+      }
+      finally
+      {
+        service.RemoveCallback(info);
+        service.UnsubscribeFromDeviceIoLinkEvents(6);
+        QueueProcessor.Instance.ClearCommandQueue();
+        QueueProcessor.Instance.ShouldProcessCommands = true;
+      }
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

@@ -132,13 +132,14 @@ namespace PlugCommandApi.IoTCommandServices
         public void UnsubscribeFromDeviceIoLinkEvents(int portNo)
         {
             var key = $"soeevnt{portNo}";
+            // The port's event entry is found by the port's fixed command id: the port's device info requests map to the port as well.
+            var commandId = Classes.Constants.IoLinkEventCommandIds[portNo];
             lock (_syncLock)
             {
-                if (CommandIdPortNoMap.ContainsValue(portNo))
+                if (CommandIdPortNoMap.ContainsKey(commandId))
                 {
-                    var commandIdMap = CommandIdPortNoMap.FirstOrDefault(x => x.Value == portNo);
-                    CommandIdPortNoMap?.Remove(commandIdMap.Key);
-                    var activeCommand = ActiveCommands?.FirstOrDefault(x => x.CommandId == commandIdMap.Key);
+                    CommandIdPortNoMap?.Remove(commandId);
+                    var activeCommand = ActiveCommands?.FirstOrDefault(x => x.CommandId == commandId);
                     ActiveCommands?.Remove(activeCommand);
                 }
             }
