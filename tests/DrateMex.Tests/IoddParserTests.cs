@@ -38,7 +38,7 @@ namespace DrateMex.Tests
     }
 
     // The library on a changed copy of one of the two IODDs, alone in a folder of its own.
-    static IoddServiceFactory OpenChanged(string file, Func<string, string> change)
+    internal static IoddServiceFactory OpenChanged(string file, Func<string, string> change)
     {
       var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DrateMexIoddParserTests-" + Environment.ProcessId, Guid.NewGuid().ToString("N")));
       File.WriteAllText(Path.Combine(folder.FullName, file), change(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Iodd", file))));

@@ -16,6 +16,7 @@ using PlugCommandApi.Classes.Models.IoTCore.GenericExtensions;
 using PlugCommandApi.Classes.Models.IoTCore.Request;
 using PlugCommandApi.Enums;
 using PlugCommandApi.IoTCommandServices;
+using PlugCommandApi.IoTCommandServices.Models;
 using PlugCommandApi.IoTCommandServices.Models.Responses;
 using PlugCommandApi.Queuing;
 using Xunit;
@@ -325,6 +326,31 @@ namespace DrateMex.Tests
       Assert.True(System.Threading.SpinWait.SpinUntil(() => ConnectTests.ResponseHandlers() == listening - 1, 5000));
       Assert.NotSame(service, IoTIoLinkDeviceService.Instance);
       Assert.Equal(listening, ConnectTests.ResponseHandlers());
+    }
+
+    [Fact]
+    public void ConversionRulesOfADeviceWithoutAGradientAreStillReported()
+    {
+      // A device whose "uni" parameter's menu has no entry with a gradient.
+      IoddParserTests.OpenChanged("TestVendor-TS100-20240101-IODD1.1.xml", iodd => iodd.Replace("value=\"Setpoint\"", "value=\"uni\""));
+      var master = IoTMasterService.Instance;
+      master.ConnectedMaster.ConnectedDevices = new List<IoLinkDevice> { new IoLinkDevice { PortNo = 1, VendorId = "4711", DeviceId = "1001", IsDeviceConnectedToPort = true } };
+      var updated = new TaskCompletionSource<IoLinkMaster>();
+      master.ConversionUpdated = m => updated.TrySetResult(m);
+      QueueProcessor.Instance.ShouldProcessCommands = false;
+      try
+      {
+        master.GetConversionRules();
+        ConnectTests.Feed("{\"code\":200,\"cid\":1001,\"adr\":\"/iolinkmaster/port[1]/iolinkdevice/iolreadacyclic\",\"data\":{\"value\":\"0064\"}}");
+
+        Assert.True(updated.Task.Wait(5000));
+      }
+      finally
+      {
+        master.ConversionUpdated = null;
+        QueueProcessor.Instance.ClearCommandQueue();
+        QueueProcessor.Instance.ShouldProcessCommands = true;
+      }
     }
 
     [Fact]

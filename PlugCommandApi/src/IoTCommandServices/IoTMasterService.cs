@@ -708,7 +708,7 @@ namespace PlugCommandApi.IoTCommandServices
                 editEntriesForDevice.AddRange(IoddServiceFactory.GetInstance().GetIoddServiceParameters().GetParameterEditEntriesByDeviceAndParameters(device.VendorId, device.DeviceId, String.Empty, "en", devParameters, true));
 
                 device.ConvertedParameterDto = devParameters;
-                device.ConversationRule = editEntriesForDevice.Where(s => s.ConversationRule.Gradient != null).FirstOrDefault().ConversationRule;
+                device.ConversationRule = editEntriesForDevice.Where(s => s.ConversationRule.Gradient != null).FirstOrDefault()?.ConversationRule;
                 device.ConvertedUnit = editEntriesForDevice.Where(s => s.Name == "uni").FirstOrDefault().Value;
                 if (_commandIdsToListen.Count == 0)
                 {
