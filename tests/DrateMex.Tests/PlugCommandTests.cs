@@ -410,6 +410,28 @@ namespace DrateMex.Tests
       }
     }
 
+    [Fact]
+    public void MasterDetailOfAMasterWithNoDeviceOnAnyPortComesBack()
+    {
+      // Every path a multi read asks for is answered empty, as by a master with no device on any port.
+      MultiAdapterTests.ScriptedAdapter.Answer = r => (200, new JObject(r["data"]["data"].Select(path => new JProperty((string)path, new JObject { ["code"] = 200, ["data"] = "" }))));
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, MultiAdapterTests.ScriptedAdapter>(), RuntimePlatform.Android, DeviceType.MultiPlug);
+      CrossBluetooth.UseMock = false;
+      try
+      {
+        var result = new TaskCompletionSource<MasterDetailResult>();
+        Assert.True(IoTMasterService.Instance.GetIoLinkMasterDetail(r => result.TrySetResult(r)));
+
+        // A request an earlier test left in flight holds the queue until its reply time is over.
+        Assert.True(result.Task.Wait(20000));
+        Assert.Equal(8, result.Task.Result.MasterDetail.ConnectedDevices.Count(d => !d.IsDeviceConnectedToPort));
+      }
+      finally
+      {
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.InlinePlug);
+      }
+    }
+
     // A multi adapter that never answers; the test ends each write by failing it.
     public class SilentAdapter : DispatchProxy
     {

@@ -342,6 +342,17 @@ namespace PlugCommandApi.IoTCommandServices
                     _commandIdsForIOLinkReadAcyclic.Add(QueueCommand(device.PortNo, device.PortNo));
                 }
             }
+
+            if (_commandIdsForIOLinkReadAcyclic.Count == 0)
+            {
+                //no device on any port: no read to wait for, the details are complete
+                _command.Callback?.Invoke(new MasterDetailResult
+                {
+                    MasterDetail = ConnectedMaster,
+                    ResponseStatus = IoTCoreResponseStatus.Ok
+                });
+                _readAcyclicSubscription?.Dispose();
+            }
         }
         void ParsePortsDeviceVendorIOLinkRevisionResponse(IoTCommandResponseEventArgs result)
         {
