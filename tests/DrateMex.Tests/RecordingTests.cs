@@ -1,7 +1,14 @@
 using System.Linq;
+using System.Reflection;
 using DrateMex.Classes.BTPlug.ProcessValueParser;
 using DrateMex.Models;
+using PlugCommandApi.Classes.Enums;
+using PlugCommandApi.Enums;
+using Plugin.CrossBluetooth;
+using Rg.Plugins.Popup.Services;
 using Xunit;
+using Api = PlugCommandApi.PlugCommandApi;
+using static DrateMex.Tests.MainLoop;
 
 namespace DrateMex.Tests
 {
@@ -42,6 +49,30 @@ namespace DrateMex.Tests
       ProcessValueParser.VendorIDInDecimal = ProcessValueParser.DeviceIDInDecimal = 0;
       Assert.NotNull(header);
       Assert.Equal((1000u, 60u, 1001u, (ushort)4711), (header.record_rate, header.record_duration, header.ports[0].device_id, header.ports[0].vendor_id));
+    }
+
+    // Reset storage data on a plug that sends no reply to the erase: the page does not say the file was cleared.
+    [Fact]
+    public void ClearingThePlugFileWithoutAReplyShowsTheFailure()
+    {
+      var navigation = MainLoop.Load();
+      PlugCommandTests.InlinePlug.Reply = null;
+      Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, PlugCommandTests.InlinePlug>(), RuntimePlatform.Android, DeviceType.InlinePlug);
+      try
+      {
+        var pageModel = Show<PageModels.PlugFileOpsPageModel>();
+
+        Run(() => pageModel.ClearPlugFileCommand.Execute(null));
+
+        Until(() => TopDialog() != null);
+        Assert.Equal(Text("DlgWriteToDeviceFailure"), TopDialog().Caption);
+      }
+      finally
+      {
+        Run(() => PopupNavigation.Instance.PopAllAsync(false));
+        Run(() => navigation.PopToRootAsync(false));
+        Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
+      }
     }
   }
 }

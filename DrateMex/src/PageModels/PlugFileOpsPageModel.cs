@@ -164,9 +164,9 @@ namespace DrateMex.PageModels
                 {
                     try
                     {
-                        PlugCommandApi.PlugCommandApi.GetInstance()
+                        var response = PlugCommandApi.PlugCommandApi.GetInstance()
                             .SendCommand(PlugCommandApi.Enums.BtPlugCommandEnum.APP_CMD_PLUG_ERASE, 0);
-                        ResetPlugFileCommandResponseReceived();
+                        ResetPlugFileCommandResponseReceived(response);
                     }
                     catch (Exception ex)
                     {
@@ -184,13 +184,13 @@ namespace DrateMex.PageModels
             }
         }
 
-        private void ResetPlugFileCommandResponseReceived()
+        private void ResetPlugFileCommandResponseReceived(CommandResponseEventArgs response)
         {
             HideWaitPopup();
 
             try
             {
-                string message = cmnLocalization.pvrResource.DlgPlugFileCleared;
+                string message = response != null && !response.HasError ? cmnLocalization.pvrResource.DlgPlugFileCleared : cmnLocalization.pvrResource.DlgWriteToDeviceFailure;
 
                 var dialogObject = new zennetraDialogObject("", message, cmnLocalization.pvrResource.CmnDlgOK);
                 dialogObject.IsCancelAvailable = false;
