@@ -203,6 +203,21 @@ namespace DrateMex.Tests
       Assert.Equal(("20.00", "1"), (parameters[0].ParameterValue, parameters[2].ParameterValue));
     }
 
+    // A TCC update whose actual temperature is above the range while its reference temperature is within it: the error stays shown.
+    [Fact]
+    public void TccCockpitKeepsTheErrorOfAnActualTemperatureOutOfRange()
+    {
+      var parameters = new[] { ("TEMP", true, " "), ("REF. TEMP", true, " "), ("OUT 2", true, " "), ("UNIT", false, "0"), ("AEP", false, "150"), ("ASP", false, "-25"), ("OU2", false, "10") }
+        .Select(p => new CockpitProcessValuePage.ProcessParameterModel { ParameterName = p.Item1, IsVisible = p.Item2, ParameterValue = p.Item3 }).ToList();
+      App.SelectedPortNumber = 1;
+      var page = new POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage(parameters) { AEPHighLimit = 150, ASPLowLimit = -25 };
+      var update = new ProcessValueEventArgs { PDList = new List<DeviceProcessValueDto> { new DeviceProcessValueDto { Value = 200 }, new DeviceProcessValueDto { Value = 20 }, new DeviceProcessValueDto { Value = 0 }, new DeviceProcessValueDto { Value = 1 } } };
+
+      page.OnResposeDataReceived(null, update);
+
+      Assert.True(((View)page.FindByName<Label>("Errorpopup").Parent).IsVisible);
+    }
+
     // The SSC parameterization as its overview opens it on the first switching channel, after the overview's read.
     (POC_Area.Pages.ParameterizationPage, ParameterizationCarouselPageModel, POC_Area.Pages.ConfigureSSCPage) OpenSscCarousel()
     {

@@ -1,7 +1,7 @@
 /*
  * The connect path from the app's start (StartTests.Start) in mock mode against the simulation service:
  * mock mode from Home, a master provisioned in the mock configuration, scan and connect on the scan page,
- * the master overview's tiles, a port's cockpit, a TCC cockpit's graph, its diagnosis and its parameterization overview, the breadcrumb to another port, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
+ * the master overview's tiles, a port's cockpit, a TCC cockpit's temperature out of range, its diagnosis and its parameterization overview, the breadcrumb to another port, a port device's BLOB read, port events, disconnect; the multi adapter's own pages against the
  * simulated adapter (adapter info, rename and factory reset, security mode and password, firmware update); the scan with
  * mock mode off; and
  * with mock mode off the inline plug stand-in in reach: its cockpit's process values and events, its device info,
@@ -230,13 +230,14 @@ namespace DrateMex.Tests
       return (POC_Area.PageModels.TCCSensorPageModels.TCCCockpitCarouselHolderPageModel)navigation.CurrentPage.BindingContext;
     }
 
-    // The TCC cockpit's graph takes the temperatures the device sends;
+    // The TCC cockpit takes the temperatures the device sends: the simulated ones (its sine, 1000 to 31000) lie beyond the
+    // TCC's range (-50 to 150), so the cockpit shows its range error (and keeps them out of its graph);
     // the menu's Parameterization leaves the cockpit and opens the overview with the device template's tile.
     [Fact]
-    public void TccCockpitGraphsItsTemperatureAndItsMenuOpensTheParameterizationOverview()
+    public void TccCockpitShowsItsTemperatureOutOfRangeAndItsMenuOpensTheParameterizationOverview()
     {
-      OpenTccCockpit();
-      Until(() => POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage.GraphPoints.Count > 1);
+      var cockpit = OpenTccCockpit().CarouselPages.OfType<POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage>().Single();
+      Until(() => ((View)cockpit.FindByName<Label>("Errorpopup").Parent).IsVisible && double.TryParse(cockpit._ProcessParameterModels.Single(p => p.ParameterName == "TEMP").ParameterValue, out var temperature) && temperature >= 1000);
 
       Run(() => AppUiTests.Tap(((BasePageModel)navigation.CurrentPage.BindingContext).HamburgerSlideMenu, Menu.Parameterization));
       Until(() => navigation.CurrentPage.BindingContext is PageModels.MultiAdapter.ParameterizationJSONUIPageModel);

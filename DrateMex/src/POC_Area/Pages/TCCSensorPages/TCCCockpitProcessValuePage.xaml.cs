@@ -403,8 +403,6 @@ namespace DrateMex.POC_Area.Pages.TCCSensorPages
                         ReferenceTemprature = (float)BasePageModel.ConvertValueAsPerUnit(dtolist[1].Value.Value);
                         if (ReferenceTemprature > AEPHighLimit || ReferenceTemprature < ASPLowLimit)
                             ViewModel.SetPopupValues(ReferenceTemprature.ToString());
-                        else
-                            ViewModel.IsErrorActive = false;
                     }
                     else
                         ViewModel.SetPopupValues(dtolist[1].StringValue);
