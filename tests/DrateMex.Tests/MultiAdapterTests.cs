@@ -30,10 +30,12 @@ namespace DrateMex.Tests
   public class MultiAdapterTests : IDisposable
   {
     // A multi adapter: every IoT-Core request written to it is kept, and Answer's reply (code, value) for it comes back
-    // through CrossBluetooth.DataReceived a moment later, as the Bluetooth read hands it on.
+    // through CrossBluetooth.DataReceived a moment later, as the Bluetooth read hands it on; with AtOnce, at once on the
+    // read's own thread while the write is still going on (the write waits up to 500 ms for it to be handed on).
     public class ScriptedAdapter : DispatchProxy
     {
       public static Func<JObject, (int code, object value)> Answer;
+      public static bool AtOnce;
       public static readonly List<JObject> Requests = new List<JObject>();
 
       protected override object Invoke(MethodInfo method, object[] args)
@@ -46,7 +48,14 @@ namespace DrateMex.Tests
         var reply = new JObject { ["cid"] = request["cid"], ["adr"] = request["adr"], ["code"] = code };
         if (value != null)
           reply["data"] = value as JObject ?? new JObject { ["value"] = JToken.FromObject(value) };
-        System.Threading.Tasks.Task.Delay(20).ContinueWith(_ => ConnectTests.Feed(reply.ToString(Formatting.None)));
+        if (AtOnce)
+        {
+          var read = new System.Threading.Thread(() => ConnectTests.Feed(reply.ToString(Formatting.None)));
+          read.Start();
+          read.Join(500);
+        }
+        else
+          System.Threading.Tasks.Task.Delay(20).ContinueWith(_ => ConnectTests.Feed(reply.ToString(Formatting.None)));
         return System.Threading.Tasks.Task.FromResult(true);
       }
     }
@@ -66,6 +75,7 @@ namespace DrateMex.Tests
 
     public void Dispose()
     {
+      ScriptedAdapter.AtOnce = false;
       while (navigation.Navigation.NavigationStack.Count > 1)
         Run(() => navigation.PopAsync());
       Api.GetInstance().InitCommandApi(null, RuntimePlatform.Android, DeviceType.Both);
@@ -113,6 +123,32 @@ namespace DrateMex.Tests
       Assert.Equal(new[] { "F1F000", "F0" }, BlobWrites());
       Assert.True(string.IsNullOrEmpty(pageModel.BlobData));
       Assert.True(pageModel.IsExportEnabled);
+    }
+
+    // The recorded data page against an adapter whose every reply comes in while the page is still sending its request:
+    // each is taken, the recording is held (status), and its one chunk of recorded data is fetched, after which the page
+    // asks for the recording's time to decode it (the recording here: 1 s for 60 min, no circular buffer, no port).
+    [Fact]
+    public void RecordedDataRepliesThatComeInAtOnceAreTakenAndTheChunkIsFetched()
+    {
+      ScriptedAdapter.AtOnce = true;
+      ScriptedAdapter.Answer = r => (string)r["adr"] switch
+      {
+        "/multi_adapter/record/status/getdata" => (200, "finished"),
+        "/multi_adapter/record/recorded_data/size/getdata" => (200, "4"),
+        "/multi_adapter/record/recorded_data/chunksize/getdata" => (200, "4"),
+        "/multi_adapter/record/recorded_data_info/getdata" => (200, Convert.ToBase64String(new byte[] { 0, 0, 3, 0xE8, 0, 0, 0, 60, 0 })),
+        "/multi_adapter/record/recorded_data/getblobdata" => (200, new JObject { ["data"] = Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) }),
+        "/multi_adapter/record/time/getdata" => (200, "2024-01-01 10.00.00"),
+        _ => (200, "1")
+      };
+      var pageModel = Show<DrateMex.Pages.MultiAdapter.Common.MultiAdapterRecordingDataPageModel>();
+      Until(() => (bool)pageModel.GetType().GetField("_newRecordAvailable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pageModel));
+
+      Run(() => pageModel.LoadPlugFileCommand.Execute(null));
+
+      Until(() => Sent("/multi_adapter/record/time/getdata").Any());
+      Assert.Single(Sent("/multi_adapter/record/recorded_data/getblobdata"));
     }
   }
 }

@@ -308,7 +308,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
                 if (_commandSubscription == null)
                 {
                     _commandSubscription = Observable.FromEventPattern<IoTCommandResponseEventArgs>(QueueProcessor.Instance, "CommandResponseReceived")
-                     .Where(x => _commandIdsToListen.Contains(x.EventArgs.CommandId))
+                     .Where(x => { lock (_lock) { return _commandIdsToListen.Contains(x.EventArgs.CommandId); } })
                      .Select(x => x.EventArgs)
 
                      .ObserveOn(NewThreadScheduler.Default).Subscribe(observer);
@@ -323,9 +323,12 @@ namespace DrateMex.Pages.MultiAdapter.Common
         async void HandleObserverResponse(IoTCommandResponseEventArgs result)
         {
             string value = string.Empty;
-            if (_commandIdsToListen.Count > 0 && _commandIdsToListen.Contains(result.CommandId))
+            lock (_lock)
             {
-                _commandIdsToListen.Remove(result.CommandId);
+                if (_commandIdsToListen.Count > 0 && _commandIdsToListen.Contains(result.CommandId))
+                {
+                    _commandIdsToListen.Remove(result.CommandId);
+                }
             }
             value = (result.Content as JObject)?.Value<string>("value");
             switch (result.CommandId)
@@ -458,8 +461,11 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 Task.Delay(1200);
                 AddQueueSubscription();
-                int commandId = QueueCommand(RECORD_STATUS, "RecordStatusGet", "/multi_adapter/record/status/getdata");
-                _commandIdsToListen.Add(commandId);
+                lock (_lock)
+                {
+                    int commandId = QueueCommand(RECORD_STATUS, "RecordStatusGet", "/multi_adapter/record/status/getdata");
+                    _commandIdsToListen.Add(commandId);
+                }
             }
 
         }
@@ -526,8 +532,11 @@ namespace DrateMex.Pages.MultiAdapter.Common
                             MultiRecordedDataHelper._progressDialog.SetProgress(lastpercent, -1, -1); ;
                         });
 
-                    int commandId = QueueCommand(RECORD_BLOB_GET_DATA, "RecordBlobGetBlobdata", "/multi_adapter/record/recorded_data/getblobdata", getSize);
-                    _commandIdsToListen.Add(commandId);
+                    lock (_lock)
+                    {
+                        int commandId = QueueCommand(RECORD_BLOB_GET_DATA, "RecordBlobGetBlobdata", "/multi_adapter/record/recorded_data/getblobdata", getSize);
+                        _commandIdsToListen.Add(commandId);
+                    }
                     i += getSize.length;
                 }
             }
@@ -622,8 +631,11 @@ namespace DrateMex.Pages.MultiAdapter.Common
             if (_newRecordAvailable)
             {
 
-                int commandId = QueueCommand(RECORD_RESET, "RecordReset", "/multi_adapter/record/status/reset");
-                _commandIdsToListen.Add(commandId);
+                lock (_lock)
+                {
+                    int commandId = QueueCommand(RECORD_RESET, "RecordReset", "/multi_adapter/record/status/reset");
+                    _commandIdsToListen.Add(commandId);
+                }
 
             }
             else
