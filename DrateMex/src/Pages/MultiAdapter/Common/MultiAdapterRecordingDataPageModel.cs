@@ -510,6 +510,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
         {
             try
             {
+                _savedDataArray.Clear();
                 _multiRecordedDataHelper = new MultiRecordedDataHelper();
                 await _multiRecordedDataHelper.ShowProgressDialog();
 
