@@ -51,18 +51,21 @@ namespace DrateMex.Tests
       Assert.Equal((1000u, 60u, 1001u, (ushort)4711), (header.record_rate, header.record_duration, header.ports[0].device_id, header.ports[0].vendor_id));
     }
 
-    // Reset storage data on a plug that sends no reply to the erase: the page does not say the file was cleared.
-    [Fact]
-    public void ClearingThePlugFileWithoutAReplyShowsTheFailure()
+    // Clearing the plug file on a plug that sends no reply (the plug file page's reset storage data, the recorded data
+    // page's clear): the page does not say the file was cleared.
+    [Theory]
+    [InlineData("plug file")]
+    [InlineData("recorded data")]
+    public void ClearingThePlugFileWithoutAReplyShowsTheFailure(string page)
     {
       var navigation = MainLoop.Load();
       PlugCommandTests.InlinePlug.Reply = null;
       Api.GetInstance().InitCommandApi(DispatchProxy.Create<ICrossBluetooth, PlugCommandTests.InlinePlug>(), RuntimePlatform.Android, DeviceType.InlinePlug);
       try
       {
-        var pageModel = Show<PageModels.PlugFileOpsPageModel>();
+        var clear = page == "plug file" ? Show<PageModels.PlugFileOpsPageModel>().ClearPlugFileCommand : Show<PageModels.RecordingDataPageModel>().ClearPlugFileCommand;
 
-        Run(() => pageModel.ClearPlugFileCommand.Execute(null));
+        Run(() => clear.Execute(null));
 
         Until(() => TopDialog() != null);
         Assert.Equal(Text("DlgWriteToDeviceFailure"), TopDialog().Caption);

@@ -217,14 +217,15 @@ namespace DrateMex.PageModels
 
                 await Task.Delay(1000).ConfigureAwait(true);
 
+                CommandResponseEventArgs resetResponse = null;
                 await Task.Run(() =>
                 {
-                    PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(
+                    resetResponse = PlugCommandApi.PlugCommandApi.GetInstance().SendCommand(
                         BtPlugCommandEnum.Btc_resetPlugEventLog);
                 }).ConfigureAwait(true);
 
                 await HideWaitPopup().ConfigureAwait(true);
-                await ShowMessageDialog(cmnLocalization.pvrResource.DlgPlugFileCleared)
+                await ShowMessageDialog(resetResponse != null && !resetResponse.HasError ? cmnLocalization.pvrResource.DlgPlugFileCleared : cmnLocalization.pvrResource.DlgWriteToDeviceFailure)
                     .ConfigureAwait(true);
             }
             catch (Exception e)
