@@ -150,5 +150,24 @@ namespace DrateMex.Tests
       Until(() => Sent("/multi_adapter/record/time/getdata").Any());
       Assert.Single(Sent("/multi_adapter/record/recorded_data/getblobdata"));
     }
+
+    // Clearing the recording on an adapter that refuses the reset: the page does not say the file was cleared.
+    [Fact]
+    public void RecordedDataClearedOnAnAdapterThatRefusesTheResetShowsTheFailure()
+    {
+      ScriptedAdapter.Answer = r => (string)r["adr"] switch
+      {
+        "/multi_adapter/record/status/getdata" => (200, "finished"),
+        "/multi_adapter/record/status/reset" => (500, "refused"),
+        _ => (200, "1")
+      };
+      var pageModel = Show<DrateMex.Pages.MultiAdapter.Common.MultiAdapterRecordingDataPageModel>();
+      Until(() => (bool)pageModel.GetType().GetField("_newRecordAvailable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pageModel));
+
+      Run(() => pageModel.ClearPlugFileCommand.Execute(null));
+
+      Until(() => TopDialog() != null);
+      Assert.Equal(Text("DlgWriteToDeviceFailure"), TopDialog().Caption);
+    }
   }
 }

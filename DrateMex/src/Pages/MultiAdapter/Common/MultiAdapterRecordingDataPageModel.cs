@@ -406,7 +406,10 @@ namespace DrateMex.Pages.MultiAdapter.Common
                     }
                 case RECORD_RESET:
                     {
-                        ResetSuccess();
+                        if (result.ResponseCode == 200)
+                            ResetSuccess();
+                        else
+                            await ShowMessageDialog(cmnLocalization.pvrResource.DlgWriteToDeviceFailure);
 
                         break;
                     }
