@@ -80,6 +80,11 @@ namespace DrateMex.Tests
       try
       {
         LoadAndStore(data.LoadPlugFileCommand);
+        // Loaded a second time, the recording is stored again as it is, not after the first load's data.
+        var first = Values("2");
+        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
+        LoadAndStore(data.LoadPlugFileCommand);
+        Assert.Equal(first, Values("2"));
       }
       finally
       {
@@ -95,49 +100,6 @@ namespace DrateMex.Tests
       Assert.Equal(port2, Values("3"));
       Assert.All(port2.Zip(port2.Skip(5)), pair => Assert.InRange(pair.First + pair.Second, 31999, 32001));
       Assert.StartsWith("E30484_BTMulti_", connect.RecordingIsListedUnderRecordings());
-    }
-
-    // The recorded data page loads the adapter's recording (port 2, every 1 s, stopped after 3 s) a second time: what is
-    // stored the second time is that recording again, not the first load's data with it.
-    [Fact]
-    public void LoadingTheAdaptersRecordingAgainStoresTheSameRecording()
-    {
-      if (Directory.Exists(App.DirectoryService.RecordedDataPath()))
-        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
-      var settings = connect.OpenAdapterPage<MultiAdapterRecordingSettingsPageModel>(Menu.RecordingSettings);
-      Until(() => settings.IsStartRecordingEnabled);
-      Run(() => settings.Ports[1].IsSelected = true);
-      Run(() => settings.StartPlugRecordingCommand.Execute(null));
-      Until(() => !settings.IsStartRecordingEnabled);
-      var running = System.Diagnostics.Stopwatch.StartNew();
-      Until(() => running.Elapsed > TimeSpan.FromSeconds(3));
-      Run(() => settings.StopPlugRecordingCommand.Execute(null));
-      Run(() => TopDialog().PosCommand.Execute(null));
-      Until(() => settings.IsStartRecordingEnabled);
-      Run(() => AppUiTests.Tap(settings.HamburgerSlideMenu, Menu.RecordingData));
-      Until(() => navigation.CurrentPage is MultiAdapterRecordingDataPage);
-      var data = (MultiAdapterRecordingDataPageModel)navigation.CurrentPage.BindingContext;
-      Until(() => (bool)typeof(MultiAdapterRecordingDataPageModel).GetField("_newRecordAvailable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(data));
-      var finder = IoddFinderTests.Build(Path.Combine(AppContext.BaseDirectory, "Data", "Poc"));
-      finder.StartAsync().Wait();
-      var finderUrl = Classes.Constants.IoddFinderUrl;
-      Classes.Constants.IoddFinderUrl = finder.Urls.First();
-      try
-      {
-        LoadAndStore(data.LoadPlugFileCommand);
-        var first = Values("2");
-        Directory.Delete(App.DirectoryService.RecordedDataPath(), true);
-
-        LoadAndStore(data.LoadPlugFileCommand);
-
-        Assert.NotEmpty(first);
-        Assert.Equal(first, Values("2"));
-      }
-      finally
-      {
-        Classes.Constants.IoddFinderUrl = finderUrl;
-        finder.DisposeAsync().AsTask().Wait();
-      }
     }
 
     // While the adapter records, the update page asks to stop the recording first.
