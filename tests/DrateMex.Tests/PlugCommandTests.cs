@@ -319,13 +319,26 @@ namespace DrateMex.Tests
       // As at the app's start: the service logs its disposal.
       Plugin.CrossLogger.CrossLogger.Current.Init(null, "unittest");
       var service = IoTIoLinkDeviceService.Instance;
-      var listening = ConnectTests.ResponseHandlers();
+      var disposedHeard = false;
+      var heard = new TaskCompletionSource<bool>();
+      QueueProcessor.Instance.ShouldProcessCommands = false;
+      try
+      {
+        service.SubscribeToIoLinkDeviceEvent(7, r => disposedHeard = true);
+        service.Dispose();
+        IoTIoLinkDeviceService.Instance.SubscribeToIoLinkDeviceEvent(7, r => heard.TrySetResult(true));
 
-      service.Dispose();
+        ConnectTests.Feed("{\"code\":80,\"cid\":17,\"adr\":\"soeevnt7\",\"data\":{\"payload\":{\"/iolinkmaster/port[7]/iolinkdevice/iolinkevent\":{\"code\":200,\"data\":\"0000108C\"}}}}");
 
-      Assert.True(System.Threading.SpinWait.SpinUntil(() => ConnectTests.ResponseHandlers() == listening - 1, 5000));
-      Assert.NotSame(service, IoTIoLinkDeviceService.Instance);
-      Assert.Equal(listening, ConnectTests.ResponseHandlers());
+        Assert.True(heard.Task.Wait(5000));
+        Assert.False(System.Threading.SpinWait.SpinUntil(() => disposedHeard, 1000));
+      }
+      finally
+      {
+        IoTIoLinkDeviceService.Instance.UnsubscribeFromDeviceIoLinkEvents(7);
+        QueueProcessor.Instance.ClearCommandQueue();
+        QueueProcessor.Instance.ShouldProcessCommands = true;
+      }
     }
 
     [Fact]
