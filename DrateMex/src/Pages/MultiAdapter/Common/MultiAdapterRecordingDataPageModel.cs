@@ -464,11 +464,7 @@ namespace DrateMex.Pages.MultiAdapter.Common
             {
                 Task.Delay(1200);
                 AddQueueSubscription();
-                lock (_lock)
-                {
-                    int commandId = QueueCommand(RECORD_STATUS, "RecordStatusGet", "/multi_adapter/record/status/getdata");
-                    _commandIdsToListen.Add(commandId);
-                }
+                QueueRecordingStatusCommand();
             }
 
         }
