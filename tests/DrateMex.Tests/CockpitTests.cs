@@ -188,14 +188,20 @@ namespace DrateMex.Tests
       Assert.Equal(42.5f, ParameterConfigurationSingleton.CurrentProcessValue);
     }
 
-    // A TCC update whose reference temperature has no value: the actual temperature and OUT 2 are still shown.
-    [Fact]
-    public void TccCockpitTakesAnUpdateWithoutAReferenceTemperature()
+    // The TCC cockpit page on port 1 with its parameters (TEMP, REF. TEMP, OUT 2 shown; unit 0, AEP 150, ASP -25, OU2 10).
+    static (POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage, List<CockpitProcessValuePage.ProcessParameterModel>) TccCockpitPage()
     {
       var parameters = new[] { ("TEMP", true, " "), ("REF. TEMP", true, " "), ("OUT 2", true, " "), ("UNIT", false, "0"), ("AEP", false, "150"), ("ASP", false, "-25"), ("OU2", false, "10") }
         .Select(p => new CockpitProcessValuePage.ProcessParameterModel { ParameterName = p.Item1, IsVisible = p.Item2, ParameterValue = p.Item3 }).ToList();
       App.SelectedPortNumber = 1;
-      var page = new POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage(parameters);
+      return (new POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage(parameters), parameters);
+    }
+
+    // A TCC update whose reference temperature has no value: the actual temperature and OUT 2 are still shown.
+    [Fact]
+    public void TccCockpitTakesAnUpdateWithoutAReferenceTemperature()
+    {
+      var (page, parameters) = TccCockpitPage();
       var update = new ProcessValueEventArgs { PDList = new List<DeviceProcessValueDto> { new DeviceProcessValueDto { Value = 20 }, new DeviceProcessValueDto(), new DeviceProcessValueDto { Value = 0 }, new DeviceProcessValueDto { Value = 1 } } };
 
       page.OnResposeDataReceived(null, update);
@@ -207,10 +213,8 @@ namespace DrateMex.Tests
     [Fact]
     public void TccCockpitKeepsTheErrorOfAnActualTemperatureOutOfRange()
     {
-      var parameters = new[] { ("TEMP", true, " "), ("REF. TEMP", true, " "), ("OUT 2", true, " "), ("UNIT", false, "0"), ("AEP", false, "150"), ("ASP", false, "-25"), ("OU2", false, "10") }
-        .Select(p => new CockpitProcessValuePage.ProcessParameterModel { ParameterName = p.Item1, IsVisible = p.Item2, ParameterValue = p.Item3 }).ToList();
-      App.SelectedPortNumber = 1;
-      var page = new POC_Area.Pages.TCCSensorPages.TCCCockpitProcessValuePage(parameters) { AEPHighLimit = 150, ASPLowLimit = -25 };
+      var (page, _) = TccCockpitPage();
+      (page.AEPHighLimit, page.ASPLowLimit) = (150, -25);
       var update = new ProcessValueEventArgs { PDList = new List<DeviceProcessValueDto> { new DeviceProcessValueDto { Value = 200 }, new DeviceProcessValueDto { Value = 20 }, new DeviceProcessValueDto { Value = 0 }, new DeviceProcessValueDto { Value = 1 } } };
 
       page.OnResposeDataReceived(null, update);
